@@ -1,0 +1,14 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace belreren.Classes
+{
+    public class PageCustomization
+    {
+        public string MainTitle { set; get; }
+
+        public TextChangedEventHandler SearchBarEvent { set; get; }
+
+        public UIElement Buttons { set; get; }
+    }
+}

@@ -1,0 +1,35 @@
+namespace belreren.Scheduling
+{
+    using libmpv.Extensions;
+    using System;
+
+    public class ScheduleEntry
+    {
+        public ScheduleEntry()
+        {
+        }
+
+        public Guid OperaionId { get; set; }
+
+        public ScheduledAction Action { get; set; }
+
+        public DateTime ActionTime { get; set; }
+
+        public string StartAt { get; set; }
+
+        public string StopAt { get; set; }
+
+        public override string ToString()
+        {
+            switch (this.Action)
+            {
+                case ScheduledAction.StartRecording:
+                    return Strings.Time + this.StartAt;
+                case ScheduledAction.StopRecording:
+                    return Strings.OffTime + this.StopAt;
+                default:
+                    return Strings.None;
+            }
+        }
+    }
+}

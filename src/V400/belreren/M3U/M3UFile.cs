@@ -1,0 +1,124 @@
+using belreren.Helpers.Else;
+using belreren.M3U.Models;
+using belreren.M3U.Xtream.Entities;
+using belreren.ModernControls;
+using libmpv.HttpWeb;
+using libmpv.Extensions;
+using libmpv.Json;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace belreren.M3U
+{
+    public class M3UFile : IM3UFile
+    {
+        private static IM3UFile _instance;
+
+        public M3UFile()
+        {
+        }
+
+        public static IM3UFile Instance => _instance ?? (_instance = new M3UFile());
+
+        public async Task<List<M3UEntry>> LoadFromFileAsync(string file, CancellationToken ct)
+        {
+            try
+            {
+                var entries = await LoadFromStreamAsync(FileExtensions.OpenRead(file), ct);
+                return entries;
+            }
+            catch
+            {
+            }
+
+            return null;
+        }
+
+        public async Task<List<M3UEntry>> LoadFromUrlAsync(string url, string userAgent, CancellationToken ct)
+        {
+            try
+            {
+                using (var client = new HttpClientEx())
+                {
+                    client.UserAgent = userAgent;
+                    client.AutomaticDecompression = System.Net.DecompressionMethods.GZip |
+                                                    System.Net.DecompressionMethods.Deflate;
+                    client.HttpProxy = PortalClient.GetInstance().GetContentType();
+
+                    using (var stream = await client.GetStreamAsync(url, ct))
+                    {
+                        if (stream != null)
+                        {
+                            var entries = await LoadFromStreamAsync(stream, ct);
+                            return entries;
+                        }
+                    }
+                }
+            }
+            catch
+            {
+            }
+
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public async Task<List<M3UEntry>> LoadFromStreamAsync(Stream stream, CancellationToken ct)
+        {
+            var entries = await Task.Run<List<M3UEntry>>(() =>
+            {
+                var parser = new M3UParser();
+                var result = parser.ParseByStream(stream);
+                return result;
+            }, ct).ConfigureAwait(false);
+
+            return entries;
+        }
+
+        public async Task<MagUserInfo> GetUserInfoAsync(string url, string userAgent, CancellationToken ct)
+        {
+            try
+            {
+                var info = await GetTextFromWebAsync(url, userAgent, ct);
+                if (info?.user_info != null) return info.user_info;
+            }
+            catch
+            {
+            }
+
+            return null;
+        }
+
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        private async Task<MagPlayerApi> GetTextFromWebAsync(string url, string userAgent, CancellationToken ct)
+        {
+            try
+            {
+                MagPlayerApi info = null;
+                using (var client = new HttpClientEx())
+                {
+                    client.UserAgent = userAgent;
+                    client.HttpProxy = PortalClient.GetInstance().GetContentType();
+                    client.AutomaticDecompression = System.Net.DecompressionMethods.GZip |
+                                                    System.Net.DecompressionMethods.Deflate;
+                    var text = await client.GetStringAsync(url, ct);
+                    if (text.Any())
+                    {
+                        info = JsonSerializer.DeserializeObject<MagPlayerApi>(text);
+                    }
+                }
+
+                return info;
+            }
+            catch
+            {
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,3 @@
+namespace belreren.Events;
+
+public delegate void AccountEventHandler(object sender, AccountEventArgs e);

@@ -1,0 +1,8 @@
+using System.Windows.Input;
+
+namespace belreren.Classes;
+
+public interface IRelayCommand : ICommand
+{
+    void NotifyCanExecuteChanged();
+}

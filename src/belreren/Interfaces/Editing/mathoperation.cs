@@ -1,0 +1,9 @@
+namespace belreren.Classes;
+
+public enum MathOperation
+{
+    Add,
+    Subtract,
+    Multiply,
+    Divide
+}

@@ -1,0 +1,10 @@
+namespace belreren.M3U;
+
+public enum UrlTypeEnum
+{
+    Live,
+    Vod,
+    Series,
+    TvArchive,
+    Clipboard
+}

@@ -1,0 +1,6 @@
+namespace belreren.Controls.MessageBox;
+
+public enum MsgBoxButtons
+{
+    YesNoCancel
+}

@@ -1,0 +1,8 @@
+namespace belreren.Controls.MessageBox;
+
+public enum MsgBoxResult
+{
+    Yes,
+    No,
+    Cancel
+}

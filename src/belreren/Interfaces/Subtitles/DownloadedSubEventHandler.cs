@@ -1,0 +1,3 @@
+namespace belreren.Controls.Subtitles;
+
+public delegate void DownloadedSubEventHandler(object sender, DownloadedSubEventArgs e);

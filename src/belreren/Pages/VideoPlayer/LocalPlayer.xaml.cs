@@ -1,0 +1,815 @@
+using System;
+using System.Collections;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Markup;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+using libmpv.Extensions;
+using libmpv.Host.Types;
+using libthemes.Shells;
+using belreren.Extensions;
+using belreren.Helpers;
+using belreren.M3U;
+using belreren.M3U.Models;
+using belreren.M3U.Xtream.Entities;
+using belreren.Pages.Other;
+
+namespace belreren.Pages.VideoPlayer
+{
+	public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConnector
+	{
+		private partial struct OpenStateMachine : IAsyncStateMachine
+		{
+			void IAsyncStateMachine.MoveNext()
+			{
+				int num = this.State;
+				LocalPlayer localPlayer = this.Player;
+				try
+				{
+					if (num != 1)
+					{
+						if (num == 0)
+						{
+							TaskAwaiter awaiter = this.DelayAwaiter;
+							this.DelayAwaiter = default(TaskAwaiter);
+							num = (this.State = -1);
+							awaiter.GetResult();
+							localPlayer._logoCancelToken = null;
+						}
+						else
+						{
+							this.Args = new CancelLoadScope();
+							this.Args.owner = this.Player;
+							this.Args.index = this.Flags;
+							this.Args.contentKey = this.CategoryName;
+							this.Args.contentPath = this.Host;
+							this.Args.contentLabel = this.Path;
+							if (localPlayer._logoCancelToken != null && !localPlayer._logoCancelToken.IsCancellationRequested)
+							{
+								localPlayer._logoCancelToken.Cancel(false);
+								TaskAwaiter awaiter = Task.Delay(100).GetAwaiter();
+								if (!awaiter.IsCompleted)
+								{
+									this.State = (num = 0);
+									this.DelayAwaiter = awaiter;
+									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref awaiter, ref this);
+									return;
+								}
+								awaiter.GetResult();
+								localPlayer._logoCancelToken = null;
+							}
+						}
+						if (localPlayer.FilterText.Any())
+						{
+							localPlayer.SearchBoxClear();
+						}
+						if (this.Args.contentKey.IsNullOrEmpty())
+						{
+							localPlayer._modeSeries = 1;
+						}
+						else
+						{
+							if (!this.Args.contentPath.IsNullOrEmpty())
+							{
+								localPlayer.NotificationMessage = StringExtensions.StringConcat(new string[]
+								{
+									localPlayer._playerCategoryString,
+									StringResolver.Decode(1224088479),
+									this.Args.contentPath
+								});
+							}
+							localPlayer._magCancelToken = new CancellationTokenSource();
+							localPlayer._logoCancelToken = new CancellationTokenSource();
+							this.Args.waitDialog = new PleaseWait();
+							this.Args.waitDialog.CancelClick += new RoutedEventHandler(this.Args.OnCancelClick);
+							localPlayer.AddPage(this.Args.waitDialog);
+							((Collection<M3UEntry>)localPlayer._seriesCollectionEntry).Clear();
+							TaskAwaiter awaiter2 = Task.Run(new Func<Task>(this.Args.LoadSeriesAsync), localPlayer._magCancelToken.Token).GetAwaiter();
+							if (!awaiter2.IsCompleted)
+							{
+								this.State = (num = 1);
+								this.DelayAwaiter = awaiter2;
+								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref awaiter2, ref this);
+								return;
+							}
+							awaiter2.GetResult();
+						}
+					}
+					else
+					{
+						TaskAwaiter awaiter3 = this.DelayAwaiter;
+						this.DelayAwaiter = default(TaskAwaiter);
+						num = (this.State = -1);
+						awaiter3.GetResult();
+					}
+				}
+				catch (Exception ex)
+				{
+					this.State = -2;
+					this.Args = null;
+					this.Builder.SetException(ex);
+					return;
+				}
+				this.State = -2;
+				this.Args = null;
+				this.Builder.SetResult();
+			}
+
+			[DebuggerHidden]
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+			{
+				this.Builder.SetStateMachine(c);
+			}
+		}
+
+		private sealed partial class ChannelLoadContext
+		{
+			public ChannelLoadContext()
+			{
+			}
+
+			public LocalPlayer Player;
+
+			public IList Channels;
+
+			[StructLayout(LayoutKind.Auto)]
+			internal struct ChannelLoadStateMachine : IAsyncStateMachine
+			{
+				void IAsyncStateMachine.MoveNext()
+				{
+					int num = this.State;
+					LocalPlayer.ChannelLoadContext context = this.Context;
+					try
+					{
+						TaskAwaiter awaiter;
+						bool updateLogos = true;
+						if (num != 1)
+						{
+							if (num != 0)
+							{
+								LocalPlayer.ChannelHolder holder = new LocalPlayer.ChannelHolder();
+								holder.Context = context;
+								holder.Ratio = MainWindow.ConfigMng.Instance.LogoSize;
+								holder.VisibleState = ((!context.Player.IsLogoEnabled || context.Player.AccountType == PortalType.Playlist) ? Visibility.Collapsed : Visibility.Visible);
+								holder.HiddenState = Visibility.Visible;
+								awaiter = context.Channels.ForEachAsync<MagChannel>(new Func<MagChannel, int, Task>(holder.AddChannelAsync), 1, default(CancellationToken)).GetAwaiter();
+								if (!awaiter.IsCompleted)
+								{
+									this.State = (num = 0);
+									this.Awaiter = awaiter;
+									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.ChannelLoadContext.ChannelLoadStateMachine>(ref awaiter, ref this);
+									return;
+								}
+							}
+							else
+							{
+								awaiter = this.Awaiter;
+								this.Awaiter = default(TaskAwaiter);
+								num = (this.State = -1);
+							}
+							awaiter.GetResult();
+							DispatcherHelper.CheckBeginInvokeOnUI(new Action(context.ClearSearchAndFocus));
+							updateLogos = context.Player.IsLogoEnabled;
+						}
+						if (updateLogos)
+						{
+							try
+							{
+								if (num != 1)
+								{
+									awaiter = DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(context.UpdateLogosAsync), DispatcherPriority.Background).GetAwaiter();
+									if (!awaiter.IsCompleted)
+									{
+										this.State = (num = 1);
+										this.Awaiter = awaiter;
+										this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.ChannelLoadContext.ChannelLoadStateMachine>(ref awaiter, ref this);
+										return;
+									}
+								}
+								else
+								{
+									awaiter = this.Awaiter;
+									this.Awaiter = default(TaskAwaiter);
+									num = (this.State = -1);
+								}
+								awaiter.GetResult();
+							}
+							catch
+							{
+							}
+						}
+					}
+					catch (Exception exception)
+					{
+						this.State = -2;
+						this.Builder.SetException(exception);
+						return;
+					}
+					this.State = -2;
+					this.Builder.SetResult();
+				}
+
+				[DebuggerHidden]
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+				{
+					this.Builder.SetStateMachine(c);
+				}
+
+				public int State;
+
+				public AsyncTaskMethodBuilder Builder;
+
+				public LocalPlayer.ChannelLoadContext Context;
+
+				private TaskAwaiter Awaiter;
+			}
+
+			[StructLayout(LayoutKind.Auto)]
+			internal struct FavoriteRefreshStateMachine : IAsyncStateMachine
+			{
+				void IAsyncStateMachine.MoveNext()
+				{
+					int num = this.State;
+					LocalPlayer.ChannelLoadContext context = this.Context;
+					try
+					{
+						ConfiguredTaskAwaitable.ConfiguredTaskAwaiter configuredTaskAwaiter;
+						if (num == 0)
+						{
+							configuredTaskAwaiter = this.Awaiter;
+							this.Awaiter = default(ConfiguredTaskAwaitable.ConfiguredTaskAwaiter);
+							num = (this.State = -1);
+							configuredTaskAwaiter.GetResult();
+						}
+						else if (context.Player._favoriteCollectionEntry != null && ((Collection<M3UEntry>)context.Player._favoriteCollectionEntry).Count > 0)
+						{
+							configuredTaskAwaiter = context.Player._favoriteCollectionEntry.ParallelForEachAsync(new Func<M3UEntry, CancellationToken, Task>(context.DownloadLogoAsync), 2, default(CancellationToken)).ConfigureAwait(false).GetAwaiter();
+							if (!configuredTaskAwaiter.IsCompleted)
+							{
+								this.State = (num = 0);
+								this.Awaiter = configuredTaskAwaiter;
+								this.Builder.AwaitUnsafeOnCompleted<ConfiguredTaskAwaitable.ConfiguredTaskAwaiter, LocalPlayer.ChannelLoadContext.FavoriteRefreshStateMachine>(ref configuredTaskAwaiter, ref this);
+								return;
+							}
+							configuredTaskAwaiter.GetResult();
+						}
+					}
+					catch (Exception exception)
+					{
+						this.State = -2;
+						this.Builder.SetException(exception);
+						return;
+					}
+					this.State = -2;
+					this.Builder.SetResult();
+				}
+
+				[DebuggerHidden]
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+				{
+					this.Builder.SetStateMachine(c);
+				}
+
+				public int State;
+
+				public AsyncTaskMethodBuilder Builder;
+
+				public LocalPlayer.ChannelLoadContext Context;
+
+				private ConfiguredTaskAwaitable.ConfiguredTaskAwaiter Awaiter;
+			}
+
+			[StructLayout(LayoutKind.Auto)]
+			internal struct LogoDownloadStateMachine : IAsyncStateMachine
+			{
+				void IAsyncStateMachine.MoveNext()
+				{
+					int num = this.State;
+					LocalPlayer.ChannelLoadContext context = this.Context;
+					try
+					{
+						TaskAwaiter<ImageSource> awaiter;
+						if (num != 0)
+						{
+							this.CurrentEntry2 = this.Entry;
+							awaiter = BitmapExtensions.DownloadRemoteImageAsync(this.Entry.LogoUrl, context.Player._stbUserAgent, this.CancelToken, 0).GetAwaiter();
+							if (!awaiter.IsCompleted)
+							{
+								this.State = (num = 0);
+								this.LogoAwaiter = awaiter;
+								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter<ImageSource>, LocalPlayer.ChannelLoadContext.LogoDownloadStateMachine>(ref awaiter, ref this);
+								return;
+							}
+						}
+						else
+						{
+							awaiter = this.LogoAwaiter;
+							this.LogoAwaiter = default(TaskAwaiter<ImageSource>);
+							num = (this.State = -1);
+						}
+						ImageSource result = awaiter.GetResult();
+						this.CurrentEntry2.Logo = result ?? context.Player._notAvailableBitmapLogo;
+						this.CurrentEntry2 = null;
+					}
+					catch (Exception exception)
+					{
+						this.State = -2;
+						this.Builder.SetException(exception);
+						return;
+					}
+					this.State = -2;
+					this.Builder.SetResult();
+				}
+
+				[DebuggerHidden]
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+				{
+					this.Builder.SetStateMachine(c);
+				}
+
+				public int State;
+
+				public AsyncTaskMethodBuilder Builder;
+
+				public M3UEntry Entry;
+
+				public LocalPlayer.ChannelLoadContext Context;
+
+				public CancellationToken CancelToken;
+
+				private M3UEntry CurrentEntry2;
+
+				private TaskAwaiter<ImageSource> LogoAwaiter;
+			}
+		}
+
+		private sealed class CategoryEntryContext
+		{
+			public CategoryEntryContext()
+			{
+			}
+
+			internal void AddCategoryEntry()
+			{
+				((Collection<M3UEntry>)this.Owner.Player._vodCollectionEntry).Add(new M3UEntry
+				{
+					Index = this.Index,
+					Title = this.Category.category_name,
+					Url = null,
+					LogoUrl = null,
+					LogoSize = this.Owner.ItemSize,
+					Logo = this.Owner.Player._fileFolderBitmapLogo,
+					LogoVisible = this.Owner.PanelVisibility,
+					Id = this.Category.category_id.ToString(),
+					Series = null,
+					StreamType = null,
+					Description = null,
+					UseHttpTmpLink = 0,
+					UrlType = UrlTypeEnum.Vod
+				});
+			}
+
+			public int Index;
+
+			public XtreamCategory Category;
+
+			public LocalPlayer.CategoryLoader Owner;
+		}
+
+		private sealed class AudioMenuOwner
+		{
+			public AudioMenuOwner()
+			{
+			}
+
+			internal void HandleMouseDown(object c, MouseStateEventArgs e)
+			{
+				if (e.Button == MouseInput.MouseBtn0)
+				{
+					if (e.ClickCount == 2)
+					{
+						this.Player.ToggleFullscreen();
+						return;
+					}
+					if (this.Player.TogglePlaylist && MainWindow.ConfigMng.Instance.AutohidePlaylist)
+					{
+						DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.HidePlaylistDeferred));
+					}
+					if (this.Player._screenState != 1)
+					{
+						this.Player._lastMousePosition = this.Player.PointToScreen(e.Location);
+						SysCommands.CaptionDragMove((Window)MainWindow.Instance, this.Player._lastMousePosition);
+					}
+				}
+			}
+
+			internal void HidePlaylistDeferred()
+			{
+				this.Player.HidePlaylist_Click(this.Sender, new RoutedEventArgs());
+			}
+
+			internal void HandleRightClick(object c, MouseStateEventArgs e)
+			{
+				if (e.Button == MouseInput.MouseBtn1)
+				{
+					DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.OpenLocalPlayerMenu));
+				}
+			}
+
+			internal void OpenLocalPlayerMenu()
+			{
+				this.Player.LocalPlayerMenu.Placement = PlacementMode.MousePoint;
+				this.Player.LocalPlayerMenu.HorizontalOffset = 0.0;
+				this.Player.LocalPlayerMenu.VerticalOffset = 0.0;
+				this.Player.LocalPlayerMenu.IsOpen = true;
+			}
+
+			internal void HandleMouseMove(object c, MouseStateEventArgs e)
+			{
+				Point point = this.Player.PointToScreen(e.Location);
+				if (!point.X.AboutEquals(this.Player._lastMousePosition.X) || !point.Y.AboutEquals(this.Player._lastMousePosition.Y))
+				{
+					this.Player._lastMouseMoveTime = UnixtimeExtensions.UtcNow;
+				}
+				this.Player._lastMousePosition = point;
+				if (!this.Player._mouseMoveTimer.IsEnabled)
+				{
+					this.Player._mouseMoveTimer.Start();
+				}
+			}
+
+			internal void ResetMouseIdleTimer(object c, EventArgs e)
+			{
+				try
+				{
+					this.Player._lastMouseMoveTime = UnixtimeExtensions.UtcNow.Subtract(TimeSpan.FromSeconds(10.0));
+				}
+				catch
+				{
+				}
+				this.Player._mouseMoveTimer.Start();
+			}
+
+			internal void UpdateControlsVisibility(object c, EventArgs e)
+			{
+				try
+				{
+					if (UnixtimeExtensions.UtcNow.Subtract(this.Player._lastMouseMoveTime).TotalMilliseconds >= 2000.0 && !this.Player.RightPanel.IsMouseOver && !this.Player.BottomBar.IsMouseOver && !this.Player.TopBar.IsMouseOver && !this.Player.LocalPlayerMenu.IsOpen && !this.Player.BorderShowList.IsMouseOver)
+					{
+						if (!this.Player.BottomBar.Opacity.AboutEquals(0.0))
+						{
+							Storyboard storyboard = this.Player._sbOpacityDown.Clone();
+							storyboard.Completed += new EventHandler(this.HideListButtonAndCursor);
+							storyboard.Begin(this.Player.TopBar);
+							storyboard.Begin(this.Player.BottomBar);
+							storyboard.Begin(this.Player.BorderShowList);
+							double value = -40.0;
+							ThicknessAnimation thicknessAnimation = new ThicknessAnimation(new Thickness(0.0, 0.0, value, 0.0), this.Player._thicknessDuration);
+							this.Player.BorderShowList.BeginAnimation(FrameworkElement.MarginProperty, thicknessAnimation);
+							this.Player._mouseMoveTimer.Stop();
+						}
+						else
+						{
+							this.Player.Videoview.HideCursor();
+							this.Player._mouseMoveTimer.Stop();
+						}
+					}
+					else if (!this.Player.BottomBar.Opacity.AboutEquals(1.0))
+					{
+						Storyboard storyboard2 = this.Player._sbOpacityUp.Clone();
+						storyboard2.Begin(this.Player.TopBar);
+						storyboard2.Begin(this.Player.BottomBar);
+						if (this.Player.RightPanel.Visibility != Visibility.Visible)
+						{
+							Storyboard storyboard3 = this.Player._sbOpacityUpRightArrow.Clone();
+							this.Player.BorderShowList.Visibility = Visibility.Visible;
+							storyboard3.Begin(this.Player.BorderShowList);
+							ThicknessAnimation thicknessAnimation2 = new ThicknessAnimation(new Thickness(0.0), this.Player._thicknessDuration);
+							this.Player.BorderShowList.BeginAnimation(FrameworkElement.MarginProperty, thicknessAnimation2);
+						}
+					}
+				}
+				catch
+				{
+				}
+			}
+
+			internal void HideListButtonAndCursor(object c, EventArgs e)
+			{
+				this.Player.BorderShowList.Visibility = Visibility.Collapsed;
+				this.Player.Videoview.HideCursor();
+			}
+
+			internal void UpdateClock(object c, EventArgs e)
+			{
+				DateTime now = DateTime.Now;
+				this.Player.DigClock.Hours = now.Hour;
+				this.Player.DigClock.Minutes = now.Minute;
+				this.Player.DigClock.Seconds = now.Second;
+			}
+
+			internal void HandleFileDrop(object c, MouseDragDropEventArgs e)
+			{
+				this.Player.DropFiles(e.Files);
+			}
+
+			public LocalPlayer Player;
+
+			public object Sender;
+		}
+
+		private sealed class LiveRefreshContext
+		{
+			public LiveRefreshContext()
+			{
+			}
+
+			internal void OnCancelClick(object c, RoutedEventArgs e)
+			{
+				if (this.Player._magCancelToken != null && !this.Player._magCancelToken.IsCancellationRequested)
+				{
+					this.Player._magCancelToken.Cancel(false);
+				}
+				if (this.Player._logoCancelToken != null && !this.Player._logoCancelToken.IsCancellationRequested)
+				{
+					this.Player._logoCancelToken.Cancel(false);
+				}
+				DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.CloseWaitPage));
+			}
+
+			internal void CloseWaitPage()
+			{
+				this.PleaseWaitPage.IsArcsActive = false;
+				this.Player.RemovePage();
+			}
+
+			[AsyncStateMachine(typeof(LocalPlayer.LiveRefreshContext.PlaylistLoadStateMachine))]
+			internal Task LoadPlaylistAsync()
+			{
+				LocalPlayer.LiveRefreshContext.PlaylistLoadStateMachine machine = default(LocalPlayer.LiveRefreshContext.PlaylistLoadStateMachine);
+				machine.Builder = AsyncTaskMethodBuilder.Create();
+				machine.Context = this;
+				machine.State = -1;
+				machine.Builder.Start<LocalPlayer.LiveRefreshContext.PlaylistLoadStateMachine>(ref machine);
+				return machine.Builder.Task;
+			}
+
+			internal void UpdateFavoriteFlag(M3UEntry c)
+			{
+				LocalPlayer.FavoriteContext favoriteContext = new LocalPlayer.FavoriteContext();
+				favoriteContext.entry = c;
+				favoriteContext.entry.FavoriteVisibility = this.FavoriteVisibility;
+				favoriteContext.entry.IsFavorite = (this.FavoriteChecked && AsyncEnumerableExtensions.AnyEnumerable<M3UEntry>(this.Player._favoriteCollectionEntry, new Func<M3UEntry, bool>(favoriteContext.MatchesTitle)));
+			}
+
+			public LocalPlayer Player;
+
+			public PleaseWait PleaseWaitPage;
+
+			public string ChannelKey;
+
+			public Visibility FavoriteVisibility;
+
+			public bool FavoriteChecked;
+
+			[StructLayout(LayoutKind.Auto)]
+			internal struct PlaylistLoadStateMachine : IAsyncStateMachine
+			{
+				void IAsyncStateMachine.MoveNext()
+				{
+					int num = this.State;
+					LocalPlayer.LiveRefreshContext context = this.Context;
+					try
+					{
+						TaskAwaiter awaiter;
+						if (num <= 5)
+						{
+							if (num == 5)
+							{
+								awaiter = this.TakeTaskAwaiter();
+							}
+							else
+							{
+								if (this.LoadPlaylistData(num, context))
+								{
+									return;
+								}
+								awaiter = DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(this.Playlist.RefreshLiveListAsync), DispatcherPriority.Send).GetAwaiter();
+								if (!awaiter.IsCompleted)
+								{
+									this.AwaitTask(5, ref awaiter);
+									return;
+								}
+							}
+							awaiter.GetResult();
+							num = -1;
+						}
+						if (num == 6)
+						{
+							awaiter = this.TakeTaskAwaiter();
+							awaiter.GetResult();
+							context.Player._magCancelToken = null;
+							num = -1;
+						}
+						else if (num < 6 && context.Player._magCancelToken != null && !context.Player._magCancelToken.IsCancellationRequested)
+						{
+							context.Player._magCancelToken.Cancel(false);
+							awaiter = Task.Delay(100).GetAwaiter();
+							if (!awaiter.IsCompleted)
+							{
+								this.AwaitTask(6, ref awaiter);
+								return;
+							}
+							awaiter.GetResult();
+							context.Player._magCancelToken = null;
+						}
+						if (num == 7)
+						{
+							awaiter = this.TakeTaskAwaiter();
+							awaiter.GetResult();
+						}
+						else if (num == 8)
+						{
+							awaiter = this.TakeTaskAwaiter();
+							awaiter.GetResult();
+							context.Player._logoCancelToken = null;
+						}
+						else if (context.Player.IsLogoEnabled && context.Player._logoCancelToken != null && !context.Player._logoCancelToken.IsCancellationRequested)
+						{
+							awaiter = context.Player.UpdateLogo(UrlTypeEnum.Live, context.Player._logoCancelToken.Token).GetAwaiter();
+							if (!awaiter.IsCompleted)
+							{
+								this.AwaitTask(7, ref awaiter);
+								return;
+							}
+							awaiter.GetResult();
+						}
+						else if (context.Player._logoCancelToken != null)
+						{
+							if (!context.Player._logoCancelToken.IsCancellationRequested)
+							{
+								context.Player._logoCancelToken.Cancel(false);
+								awaiter = Task.Delay(100).GetAwaiter();
+								if (!awaiter.IsCompleted)
+								{
+									this.AwaitTask(8, ref awaiter);
+									return;
+								}
+								awaiter.GetResult();
+							}
+							context.Player._logoCancelToken = null;
+						}
+					}
+					catch (Exception exception)
+					{
+						this.State = -2;
+						this.Playlist = null;
+						this.Builder.SetException(exception);
+						return;
+					}
+					this.State = -2;
+					this.Playlist = null;
+					this.Builder.SetResult();
+				}
+
+				private bool LoadPlaylistData(int num, LocalPlayer.LiveRefreshContext context)
+				{
+					TaskAwaiter<PlaylistData> playlistAwaiter;
+					switch (num)
+					{
+					case 0:
+					{
+						TaskAwaiter awaiter = this.TakeTaskAwaiter();
+						awaiter.GetResult();
+						return false;
+					}
+					case 1:
+					case 2:
+					case 3:
+					case 4:
+						playlistAwaiter = this.PlaylistAwaiter;
+						this.PlaylistAwaiter = default(TaskAwaiter<PlaylistData>);
+						this.State = -1;
+						break;
+					default:
+					{
+						this.Playlist = new LocalPlayer.LiveRefreshHelper();
+						this.Playlist.Owner = context;
+						if (context.Player._liveDict.TryGetValue(context.ChannelKey, out this.Playlist.PreviousEntries) && this.Playlist.PreviousEntries != null && this.Playlist.PreviousEntries.Count > 0)
+						{
+							this.Playlist.Playlist = new PlaylistData(null, this.Playlist.PreviousEntries, null, null, null, context.Player.AccountType, null);
+							TaskAwaiter delayAwaiter = Task.Delay(50).GetAwaiter();
+							if (!delayAwaiter.IsCompleted)
+							{
+								this.AwaitTask(0, ref delayAwaiter);
+								return true;
+							}
+							delayAwaiter.GetResult();
+							return false;
+						}
+						int nextState;
+						if (context.Player.AccountType == PortalType.Mag)
+						{
+							if (context.ChannelKey == StringResolver.Decode(1224111339))
+							{
+								playlistAwaiter = PortalClient.GetInstance().LoadHostPlaylistAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
+								nextState = 1;
+							}
+							else
+							{
+								playlistAwaiter = PortalClient.GetInstance().LoadUserPlaylistAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
+								nextState = 2;
+							}
+						}
+						else if (context.ChannelKey == StringResolver.Decode(1224111339))
+						{
+							playlistAwaiter = XtreamPortalClient.GetInstance().GetEpgListingsAsync(null, context.Player._magCancelToken.Token).GetAwaiter();
+							nextState = 3;
+						}
+						else
+						{
+							playlistAwaiter = XtreamPortalClient.GetInstance().GetEpgListingsAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
+							nextState = 4;
+						}
+						if (!playlistAwaiter.IsCompleted)
+						{
+							this.State = nextState;
+							this.PlaylistAwaiter = playlistAwaiter;
+							this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter<PlaylistData>, LocalPlayer.LiveRefreshContext.PlaylistLoadStateMachine>(ref playlistAwaiter, ref this);
+							return true;
+						}
+						break;
+					}
+					}
+					this.Playlist.Playlist = playlistAwaiter.GetResult();
+					return false;
+				}
+
+				private void AwaitTask(int state, ref TaskAwaiter awaiter)
+				{
+					this.State = state;
+					this.TaskAwaiter = awaiter;
+					this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.LiveRefreshContext.PlaylistLoadStateMachine>(ref awaiter, ref this);
+				}
+
+				private TaskAwaiter TakeTaskAwaiter()
+				{
+					TaskAwaiter awaiter = this.TaskAwaiter;
+					this.TaskAwaiter = default(TaskAwaiter);
+					this.State = -1;
+					return awaiter;
+				}
+
+				[DebuggerHidden]
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+				{
+					this.Builder.SetStateMachine(c);
+				}
+
+				public int State;
+
+				public AsyncTaskMethodBuilder Builder;
+
+				public LocalPlayer.LiveRefreshContext Context;
+
+				private LocalPlayer.LiveRefreshHelper Playlist;
+
+				private TaskAwaiter TaskAwaiter;
+
+				private TaskAwaiter<PlaylistData> PlaylistAwaiter;
+			}
+		}
+
+		private sealed partial class LogoLoaders
+		{
+			public LogoLoaders()
+			{
+			}
+
+			[AsyncStateMachine(typeof(LiveCollectionLogoMachine))]
+			internal Task RefreshLogoAsync()
+			{
+				LiveCollectionLogoMachine machine = default(LiveCollectionLogoMachine);
+				machine.LiveLogoBuilder = AsyncTaskMethodBuilder.Create();
+				machine.LiveLogoOwner = this;
+				machine.LiveLogoState = -1;
+				machine.LiveLogoBuilder.Start<LiveCollectionLogoMachine>(ref machine);
+				return machine.LiveLogoBuilder.Task;
+			}
+
+			public LocalPlayer Player;
+
+			public CancellationToken CancelToken;
+		}
+	}
+}

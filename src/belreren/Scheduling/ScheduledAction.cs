@@ -1,0 +1,8 @@
+namespace belreren.Scheduling;
+
+public enum ScheduledAction
+{
+    None,
+    StartRecording,
+    StopRecording
+}

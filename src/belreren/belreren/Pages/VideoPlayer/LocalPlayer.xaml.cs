@@ -1,0 +1,113 @@
+using System.ComponentModel;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Windows.Threading;
+using libmpv.Extensions;
+using belreren.Helpers;
+using belreren.M3U;
+using belreren.M3U.Models;
+using Page = System.Windows.Controls.Page;
+
+namespace belreren.Pages.VideoPlayer;
+
+public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConnector
+{
+    private sealed partial class CancelLoadScope
+    {
+        internal async Task CloseAndRemove()
+        {
+            PlaylistContext context = new PlaylistContext();
+            context.Context = this;
+            bool isSeries;
+            if (owner.AccountType == PortalType.UserPass)
+            {
+                isSeries = index == 2;
+                context.Playlist = await XtreamPortalClient.GetInstance().LoadPlaylistPageAsync(contentKey, index, owner._magCancelToken.Token);
+            }
+            else
+            {
+                isSeries = index >= 3;
+                context.Playlist = await PortalClient.GetInstance().LoadPlaylistWithCredentialsAsync(contentPath, contentLabel, contentKey, index, owner._magCancelToken.Token);
+            }
+            await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(context.RunSeriesRefreshAsync, DispatcherPriority.Send);
+            if (owner._magCancelToken != null && !owner._magCancelToken.IsCancellationRequested)
+            {
+                owner._magCancelToken.Cancel(throwOnFirstException: false);
+                await Task.Delay(100);
+                owner._magCancelToken = null;
+            }
+            if (isSeries && owner.IsLogoEnabled && owner._logoCancelToken != null && !owner._logoCancelToken.IsCancellationRequested)
+            {
+                await owner.UpdateLogo(UrlTypeEnum.Series, owner._logoCancelToken.Token);
+                return;
+            }
+            if (owner.IsLogoEnabled && owner._logoCancelToken != null && !owner._logoCancelToken.IsCancellationRequested)
+            {
+                await owner._seriesCollectionEntry.ParallelForEachAsync(loadDelegate ?? (loadDelegate = LoadEntryAsync), 2, owner._logoCancelToken.Token).ConfigureAwait(continueOnCapturedContext: false);
+            }
+            if (owner._logoCancelToken != null)
+            {
+                if (!owner._logoCancelToken.IsCancellationRequested)
+                {
+                    owner._logoCancelToken.Cancel(throwOnFirstException: false);
+                    await Task.Delay(100);
+                }
+                owner._logoCancelToken = null;
+            }
+        }
+
+        internal async Task LoadEntryAsync(M3UEntry entry, CancellationToken token)
+        {
+            entry.Logo = owner._fileFolderBitmapLogo;
+            await Task.Delay(1, token);
+        }
+    }
+
+    private sealed class AudioTrackClickContext
+    {
+        public string TrackName;
+
+        public LocalPlayer Owner;
+
+        internal void SelectAudioTrack(object item)
+        {
+            MenuItem menuItem = item as MenuItem;
+            if (menuItem != null)
+            {
+                menuItem.IsChecked = (string)menuItem.Header == TrackName;
+            }
+        }
+
+        internal void SelectAudioTrack()
+        {
+            Owner._player.AudioTrack = TrackName;
+        }
+    }
+
+    private sealed class FavoriteMatchContext
+    {
+        public string Title;
+
+        internal bool MatchesTitle(M3UEntry entry)
+        {
+            return entry.Title.FastEqualsIgnoreCase(Title);
+        }
+    }
+
+    private sealed class SubtitleFileScope
+    {
+        public string SubtitlePath;
+
+        public DownloadScope Owner;
+
+        internal void ApplySubtitle()
+        {
+            Owner.source.player._player.RemoveSubtitle();
+            Owner.source.player._player.AddSubtitle(SubtitlePath);
+            Owner.source.player.NotificationMessage = Owner.source.player._playerContextMenuSubtitle + StringResolver.Decode(1224111239) + StringExtensions.SafeFileName(Owner.source.url);
+            Owner.source.player.LoadAllTracks();
+        }
+    }
+}
