@@ -10,6 +10,10 @@ namespace belreren.Classes
 
         public static readonly string ConfigName = "config.json";
 
+        public static readonly string ProductName = "BifElevator";
+
+        public static readonly string ConfigLocationFile = "BifElevator.location.json";
+
         #endregion
 
         #region Extensions

@@ -1,0 +1,11 @@
+namespace belreren
+{
+    public static class Strings
+    {
+        public static readonly string Time = "Start: ";
+
+        public static readonly string OffTime = "Stop: ";
+
+        public static readonly string None = "None";
+    }
+}
