@@ -21,7 +21,6 @@ using libmpv.Extensions;
 using libmpv.Player;
 
 using libthemes.Controls;
-using libthemes.Shells;
 using libthemes.Themes;
 
 using Player.Ui;

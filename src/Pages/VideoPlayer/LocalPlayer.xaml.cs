@@ -20,27 +20,14 @@ using libmpv;
 using libmpv.Collections;
 using libmpv.Extensions;
 using libmpv.Host.Types;
-using libmpv.Osd;
 using libmpv.Player;
-using libmpv.Utils;
-using libmpv.Constants;
-using libmpv.Player.Manage.Constants;
 using libmpv.Player.AudioDevice;
-using libmpv.Constants.GridView;
 using belreren.M3U.Xtream.Entities;
 using belreren.M3U.Models;
 using belreren.M3U;
 using belreren.Classes;
-using belreren.Classes.LogParsers;
-using belreren.Classes.User;
 using belreren.Pages.Other;
-using belreren.Services;
-using belreren.Services.Response;
-using belreren.Providers;
 using belreren.Helpers;
-using belreren.Helpers.MultiThread;
-using belreren.Playlists.Manage;
-using belreren.Playlists.Providers;
 
 namespace belreren.Pages.VideoPlayer
 {

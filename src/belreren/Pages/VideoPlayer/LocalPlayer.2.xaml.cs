@@ -3,7 +3,6 @@ namespace belreren.Pages.VideoPlayer
     using libmpv.Extensions;
     using belreren.Controls.MessageBox;
     using belreren.Controls.OpenDialog;
-    using belreren.Enums;
     using belreren.Extensions;
     using belreren.Helpers;
     using belreren.Language;

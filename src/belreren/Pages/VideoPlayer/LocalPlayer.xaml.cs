@@ -16,7 +16,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using libmpv.Extensions;
 using libmpv.Host.Types;
-using libthemes.Shells;
 using belreren.Extensions;
 using belreren.Helpers;
 using belreren.M3U;

@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using belreren.M3U.Models;
-using belreren.MainWindow;
+using static belreren.MainWindow;
 
 namespace belreren.Pages.VideoPlayer
 {

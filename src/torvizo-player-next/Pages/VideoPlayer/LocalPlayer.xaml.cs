@@ -13,30 +13,18 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using libmpv.Audio.SimpleAudioPlayer;
 using libmpv.Collections;
-using libmpv.Configuration;
 using libmpv.Extensions;
-using libmpv.Helpers;
-using libmpv.Http;
 using libmpv.Player;
-using libmpv.Streams.Argument;
-using libmpv.Util;
 using libthemes.Controls;
-using libthemes.Theme;
 using belreren.Classes;
 using belreren.Controls;
 using belreren.Language;
 using belreren.M3U;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
-using belreren.Network.Xtream;
-using belreren.Pages.UserControls;
 using UserControl = System.Windows.Controls.UserControl;
-using belreren.M3U.Globals;
-using belreren.SubDownloader.models;
 using Path = System.Windows.Shapes.Path;
-using MessageBox = libthemes.Controls.MessageBox;
 
 namespace belreren.Pages.VideoPlayer
 {
