@@ -98,7 +98,7 @@ namespace belreren.Pages.VideoPlayer
 						mp._playCancelToken = new CancellationTokenSource();
 						PlayEntry playEntry = null;
 						string item = null;
-						if (mp.AccountType == PortalType.StalkerPortal)
+						if (mp.AccountType == PortalType.Mac)
 						{
 							if (isTvArchive)
 							{
@@ -375,7 +375,7 @@ namespace belreren.Pages.VideoPlayer
 								mp._cropVideo = string.Empty;
 								mp.VideoCropMenu(string.Empty);
 							}
-							bool updateTimeTable = m3uEntry.UrlType == UrlTypeEnum.Live && mp.AccountType == PortalType.StalkerPortal && !isTvArchive;
+							bool updateTimeTable = m3uEntry.UrlType == UrlTypeEnum.Live && mp.AccountType == PortalType.Mac && !isTvArchive;
 							if (updateTimeTable)
 							{
 								mp.UpdateEpgTimeTable(m3uEntry, default(CancellationToken));

@@ -327,6 +327,13 @@ namespace belreren
             }
         }
 
+        public enum ContentStateKind
+        {
+            PiP,
+            Fullscreen,
+            Standard
+        }
+
         private ContentStateKind _currentState = ContentStateKind.Standard;
 
         public static ContentStateKind SwitchState( ContentStateKind state )

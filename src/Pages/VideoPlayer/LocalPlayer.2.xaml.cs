@@ -106,7 +106,7 @@ public partial class LocalPlayer
 
                 break;
             }
-            case RepeatModeKind.None:
+            case RepeatModeKind.RepeatOff:
             {
                 if (_player.Loop > 0) _player.Loop = 0;
 
@@ -434,7 +434,7 @@ public partial class LocalPlayer
                     }
                     else
                     {
-                        if (AccountType == belreren.M3U.Models.PortalType.Stalker && (entry.Url.IsNullOrEmpty() || _modeSeries < 4))
+                        if (AccountType == belreren.M3U.Models.PortalType.Mac && (entry.Url.IsNullOrEmpty() || _modeSeries < 4))
                         {
                             SeriesItemSelected(entry.Id!, entry.StreamType, entry.Title, _modeSeries);
                             _modeSeries++;
@@ -620,7 +620,7 @@ public partial class LocalPlayer
 
     private void StopButton_Click(object sender, RoutedEventArgs e)
     {
-        RepeatMode = RepeatModeKind.None;
+        RepeatMode = RepeatModeKind.RepeatOff;
         CurrentEntry = null;
 
         if (_player is not null)
@@ -662,9 +662,9 @@ public partial class LocalPlayer
 
     private void AlwaysTopIcon_Click(object sender, RoutedEventArgs e)
     {
-        _screenState = (int)SwitchState(ContentStateKind.TopMost);
-        GridResizeGrip.Visibility = _screenState == (int)ContentStateKind.TopMost ? Visibility.Visible : Visibility.Collapsed;
-        string styleState = _screenState == (int)ContentStateKind.TopMost ? _playerOnString : _playerOffString;
+        _screenState = (int)SwitchState(ContentStateKind.PiP);
+        GridResizeGrip.Visibility = _screenState == (int)ContentStateKind.PiP ? Visibility.Visible : Visibility.Collapsed;
+        string styleState = _screenState == (int)ContentStateKind.PiP ? _playerOnString : _playerOffString;
         NotificationMessage = $"{_playerPiPString} {styleState}";
     }
 
@@ -940,7 +940,7 @@ public partial class LocalPlayer
                     }
                     else
                     {
-                        if (AccountType == belreren.M3U.Models.PortalType.Stalker && (entry.Url.IsNullOrEmpty() || _modeSeries < 4))
+                        if (AccountType == belreren.M3U.Models.PortalType.Mac && (entry.Url.IsNullOrEmpty() || _modeSeries < 4))
                         {
                             if (_modeSeries == 1) LastEntry[UrlTypeEnum.Series] = entry;
 

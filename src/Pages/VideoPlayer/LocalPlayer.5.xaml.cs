@@ -106,7 +106,7 @@ namespace belreren.Pages.VideoPlayer
                 awaiter = default(TaskAwaiter);
                 switch (localPlayer.RepeatMode)
                 {
-                    case RepeatModeKind.Single:
+                    case RepeatModeKind.RepeatOne:
                         if (localPlayer.CurrentEntry == null)
                         {
                             return -1;
@@ -114,7 +114,7 @@ namespace belreren.Pages.VideoPlayer
 
                         awaiter = Task.Delay(500).GetAwaiter();
                         return 1;
-                    case RepeatModeKind.All:
+                    case RepeatModeKind.RepeatAll:
                         awaiter = Task.Delay(500).GetAwaiter();
                         return 3;
                     default:

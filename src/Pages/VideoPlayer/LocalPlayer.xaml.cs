@@ -633,16 +633,16 @@ namespace belreren.Pages.VideoPlayer
                 var repeatMode = MainWindow.ConfigMng.Instance.RepeatMode;
                 switch (repeatMode)
                 {
-                    case (int)RepeatModeKind.Stop:
-                        this.RepeatMode = RepeatModeKind.Stop;
+                    case (int)RepeatModeKind.RepeatOff:
+                        this.RepeatMode = RepeatModeKind.RepeatOff;
                         RepeatPath.Data = GetStoryboardResource<Geometry>("IconStop");
                         break;
-                    case (int)RepeatModeKind.One:
-                        this.RepeatMode = RepeatModeKind.One;
+                    case (int)RepeatModeKind.RepeatOne:
+                        this.RepeatMode = RepeatModeKind.RepeatOne;
                         RepeatPath.Data = GetStoryboardResource<Geometry>("IconRepeatOne");
                         break;
                     default:
-                        this.RepeatMode = RepeatModeKind.Repeat;
+                        this.RepeatMode = RepeatModeKind.RepeatAll;
                         RepeatPath.Data = GetStoryboardResource<Geometry>("IconRepeatAll");
                         break;
                 }
@@ -1151,7 +1151,7 @@ namespace belreren.Pages.VideoPlayer
         {
             try
             {
-                ShowForm(UrlTypeEnum.Default);
+                ShowForm(UrlTypeEnum.Undefined);
                 BackToCategories();
                 CategoriesVisible = Visibility.Visible;
                 ZoomBlockVisibility = _player.IsMediaLoaded ? Visibility.Visible : Visibility.Collapsed;

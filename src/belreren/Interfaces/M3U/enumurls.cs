@@ -6,5 +6,7 @@ public enum UrlTypeEnum
     Vod,
     Series,
     TvArchive,
-    Clipboard
+    Clipboard,
+    Favorite,
+    Undefined
 }

@@ -185,7 +185,7 @@ namespace belreren.Pages.VideoPlayer
                         e.Handled = true;
                         break;
                     case Key.Escape:
-                        if (this._screenState != ScreenState.Normal)
+                        if (this._screenState != (int)ContentStateKind.Standard)
                         {
                             this.ToggleFullscreen();
                         }
@@ -232,7 +232,7 @@ namespace belreren.Pages.VideoPlayer
                         e.Handled = true;
                         break;
                     case Key.S:
-                        if (this._screenState != ScreenState.Normal)
+                        if (this._screenState != (int)ContentStateKind.Standard)
                         {
                             this.ToggleFullscreen();
                         }

@@ -717,7 +717,7 @@ namespace belreren.Pages.VideoPlayer
 							return false;
 						}
 						int nextState;
-						if (context.Player.AccountType == PortalType.Mag)
+						if (context.Player.AccountType == PortalType.Mac)
 						{
 							if (context.ChannelKey == StringResolver.Decode(1224111339))
 							{
@@ -793,17 +793,6 @@ namespace belreren.Pages.VideoPlayer
 		{
 			public LogoLoaders()
 			{
-			}
-
-			[AsyncStateMachine(typeof(LiveCollectionLogoMachine))]
-			internal Task RefreshLogoAsync()
-			{
-				LiveCollectionLogoMachine machine = default(LiveCollectionLogoMachine);
-				machine.LiveLogoBuilder = AsyncTaskMethodBuilder.Create();
-				machine.LiveLogoOwner = this;
-				machine.LiveLogoState = -1;
-				machine.LiveLogoBuilder.Start<LiveCollectionLogoMachine>(ref machine);
-				return machine.LiveLogoBuilder.Task;
 			}
 
 			public LocalPlayer Player;

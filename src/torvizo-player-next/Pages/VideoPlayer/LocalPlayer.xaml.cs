@@ -507,8 +507,8 @@ namespace belreren.Pages.VideoPlayer
 
                 switch (AccountType)
                 {
-                    case PortalType.Xc:
-                    case PortalType.Pl:
+                    case PortalType.UserPass:
+                    case PortalType.Mac:
                     {
                         if (data.Entry != null && data.Entry.Count > 0)
                         {
@@ -548,7 +548,7 @@ namespace belreren.Pages.VideoPlayer
                             FavoriteTabItem.Visibility = Visibility.Collapsed;
                         }
 
-                        if (AccountType != PortalType.Xc)
+                        if (AccountType != PortalType.UserPass)
                         {
                             if (userAgent.IsNullOrEmpty())
                             {

@@ -878,22 +878,22 @@ namespace belreren.Pages.VideoPlayer
                 switch (MainWindow.ConfigMng.Instance.RepeatMode)
                 {
                     case 0:
-                        RepeatMode = RepeatModeKind.One;
-                        MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.One;
+                        RepeatMode = RepeatModeKind.RepeatOne;
+                        MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.RepeatOne;
                         RepeatPath.Data = this.GetStoryboardResource<Geometry>("Clip_OnDemandRepeatOne");
                         NotificationMessage = _repeatOneString;
                         MainWindow.Log.Write("Repeat Clicked Repeat One.");
                         break;
                     case 1:
-                        RepeatMode = RepeatModeKind.All;
-                        MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.All;
+                        RepeatMode = RepeatModeKind.RepeatAll;
+                        MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.RepeatAll;
                         RepeatPath.Data = this.GetStoryboardResource<Geometry>("Clip_OnDemandRepeat");
                         NotificationMessage = _repeatAllString;
                         MainWindow.Log.Write("Repeat Clicked Repeat All.");
                         break;
                     default:
-                        RepeatMode = RepeatModeKind.Off;
-                        MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.Off;
+                        RepeatMode = RepeatModeKind.RepeatOff;
+                        MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.RepeatOff;
                         RepeatPath.Data = this.GetStoryboardResource<Geometry>("Clip_OnDemandRepeatOff");
                         NotificationMessage = _repeatOffString;
                         MainWindow.Log.Write("Repeat Clicked Repeat Off.");

@@ -377,7 +377,7 @@ namespace belreren.Pages.VideoPlayer
 
                     MainWindow.EnableScreenSaver();
                     MainWindow.ShowContent();
-                    MainWindow.SwitchState(MainWindow.ContentStateKind.Library);
+                    MainWindow.SwitchState(MainWindow.ContentStateKind.Standard);
                     MainWindow.RemovePage();
                     LibraryPage.RefreshCurrentPage();
                 }
@@ -540,41 +540,6 @@ namespace belreren.Pages.VideoPlayer
             {
                 waitDialog.IsArcsActive = false;
                 owner.RemovePage();
-            }
-
-            internal Task LoadSeriesAsync()
-            {
-                var machine = default(PlaybackStateMachine);
-                machine.Builder = AsyncTaskMethodBuilder.Create();
-                machine.Owner = this;
-                machine.State = -1;
-                machine.Builder.Start(ref machine);
-                return machine.Builder.Task;
-            }
-
-            internal Task LoadEntryAsync(M3UEntry entry, CancellationToken token)
-            {
-                var machine = default(LogoDelayStateMachine);
-                machine.Builder = AsyncTaskMethodBuilder.Create();
-                machine.Owner = this;
-                machine.Entry = entry;
-                machine.Token = token;
-                machine.State = -1;
-                machine.Builder.Start(ref machine);
-                return machine.Builder.Task;
-            }
-
-            [StructLayout(LayoutKind.Auto)]
-            internal partial struct PlaybackStateMachine : IAsyncStateMachine
-            {
-                public int State;
-                public AsyncTaskMethodBuilder Builder;
-                public CancelLoadScope Owner;
-                private PlaylistContext context;
-                private bool isFirstPass;
-                private TaskAwaiter<PlaylistData> playlistAwaiter;
-                private TaskAwaiter delayAwaiter;
-                private ConfiguredTaskAwaitable.ConfiguredTaskAwaiter configuredAwaiter;
             }
         }
     }

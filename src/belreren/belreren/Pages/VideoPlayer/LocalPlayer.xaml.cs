@@ -16,7 +16,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
 {
     private sealed partial class CancelLoadScope
     {
-        internal async Task CloseAndRemove()
+        internal async Task LoadSeriesAsync()
         {
             PlaylistContext context = new PlaylistContext();
             context.Context = this;
