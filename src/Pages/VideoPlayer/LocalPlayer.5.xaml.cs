@@ -163,15 +163,15 @@ namespace belreren.Pages.VideoPlayer
                         if (num < 0)
                         {
                             Today = UnixtimeExtensions.UtcNow;
-                            TodayKey = Today.ToString(StringResolver.Decode(1224110861));
+                            TodayKey = Today.ToString("yyyy-MM-dd");
                             if (localPlayer._epgDictionary.TryGetValue(Entry.Id, out value) && value.Key == TodayKey)
                             {
                                 localPlayer.EpgTimeTableView.EpgData = new Dictionary<string, List<MagEpgDataTableItem>>(value.Value);
-                                localPlayer.EpgTimeTableView.YesterdayVisibility = (value.Value.ContainsKey(StringResolver.Decode(1224083713)) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
-                                if (value.Value.ContainsKey(StringResolver.Decode(1224083685)))
+                                localPlayer.EpgTimeTableView.YesterdayVisibility = (value.Value.ContainsKey("Yesterday") ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed);
+                                if (value.Value.ContainsKey("AfterYesterday"))
                                 {
                                     dateTime = Today.AddDays(-2.0);
-                                    text = dateTime.ToString(StringResolver.Decode(1224110861));
+                                    text = dateTime.ToString("yyyy-MM-dd");
                                     localPlayer.EpgTimeTableView.AfterYesterdayName = text;
                                     localPlayer.EpgTimeTableView.AfterYesterdayVisibility = System.Windows.Visibility.Visible;
                                 }
@@ -181,10 +181,10 @@ namespace belreren.Pages.VideoPlayer
                                     localPlayer.EpgTimeTableView.AfterYesterdayName = libmpv.Extensions.StringExtensions.Empty;
                                 }
 
-                                if (value.Value.ContainsKey(StringResolver.Decode(1224083689)))
+                                if (value.Value.ContainsKey("OldYesterday"))
                                 {
                                     dateTime = Today.AddDays(-3.0);
-                                    text2 = dateTime.ToString(StringResolver.Decode(1224110861));
+                                    text2 = dateTime.ToString("yyyy-MM-dd");
                                     localPlayer.EpgTimeTableView.OldYesterdayName = text2;
                                     localPlayer.EpgTimeTableView.OldYesterdayVisibility = System.Windows.Visibility.Visible;
                                 }
@@ -228,18 +228,18 @@ namespace belreren.Pages.VideoPlayer
                                 case 0:
                                     if (result != null && result.Count > 0)
                                     {
-                                        EpgBuffer.Add(StringResolver.Decode(1224083729), result);
+                                        EpgBuffer.Add("Today", result);
                                     }
 
                                     dateTime = Today.AddDays(-1.0);
-                                    text3 = dateTime.ToString(StringResolver.Decode(1224110861));
+                                    text3 = dateTime.ToString("yyyy-MM-dd");
                                     awaiter = PortalClient.GetInstance().GetXtreamEpgDataAsync(Entry.Id, text3, CancelToken).GetAwaiter();
                                     next = 1;
                                     break;
                                 case 1:
                                     if (result != null && result.Count > 0)
                                     {
-                                        EpgBuffer.Add(StringResolver.Decode(1224083713), result);
+                                        EpgBuffer.Add("Yesterday", result);
                                         localPlayer.EpgTimeTableView.YesterdayVisibility = System.Windows.Visibility.Visible;
                                     }
                                     else
@@ -248,7 +248,7 @@ namespace belreren.Pages.VideoPlayer
                                     }
 
                                     dateTime = Today.AddDays(-2.0);
-                                    DayBeforeKey = dateTime.ToString(StringResolver.Decode(1224110861));
+                                    DayBeforeKey = dateTime.ToString("yyyy-MM-dd");
                                     awaiter = PortalClient.GetInstance().GetXtreamEpgDataAsync(Entry.Id, DayBeforeKey, CancelToken).GetAwaiter();
                                     next = 2;
                                     break;
@@ -256,7 +256,7 @@ namespace belreren.Pages.VideoPlayer
                                     if (result != null && result.Count > 0)
                                     {
                                         localPlayer.EpgTimeTableView.AfterYesterdayName = DayBeforeKey;
-                                        EpgBuffer.Add(StringResolver.Decode(1224083685), result);
+                                        EpgBuffer.Add("AfterYesterday", result);
                                         localPlayer.EpgTimeTableView.AfterYesterdayVisibility = System.Windows.Visibility.Visible;
                                     }
                                     else
@@ -266,7 +266,7 @@ namespace belreren.Pages.VideoPlayer
                                     }
 
                                     dateTime = Today.AddDays(-3.0);
-                                    OldDayKey = dateTime.ToString(StringResolver.Decode(1224110861));
+                                    OldDayKey = dateTime.ToString("yyyy-MM-dd");
                                     awaiter = PortalClient.GetInstance().GetXtreamEpgDataAsync(Entry.Id, OldDayKey, CancelToken).GetAwaiter();
                                     next = 3;
                                     break;
@@ -274,7 +274,7 @@ namespace belreren.Pages.VideoPlayer
                                     if (result != null && result.Count > 0)
                                     {
                                         localPlayer.EpgTimeTableView.OldYesterdayName = OldDayKey;
-                                        EpgBuffer.Add(StringResolver.Decode(1224083689), result);
+                                        EpgBuffer.Add("OldYesterday", result);
                                         localPlayer.EpgTimeTableView.OldYesterdayVisibility = System.Windows.Visibility.Visible;
                                     }
                                     else
@@ -587,7 +587,7 @@ namespace belreren.Pages.VideoPlayer
             internal void ShowErrorAndReset()
             {
                 Owner.NotificationMessage = ErrorArgs.Text;
-                MainWindow.Log.Write(string.Concat(StringResolver.Decode(1224111347), ErrorArgs.Text, StringResolver.Decode(1224108797)));
+                MainWindow.Log.Write(string.Concat("mpv error: ", ErrorArgs.Text, "."));
                 Owner.FullChannelName.Text = string.Empty;
                 Owner.ResetPlayer();
             }
@@ -649,7 +649,7 @@ namespace belreren.Pages.VideoPlayer
                                 m3UEntry.IsFavorite = true;
                                 entryContext.target.IsFavorite = true;
                                 localPlayer._favoriteCollectionEntry.Add(m3UEntry);
-                                localPlayer.NotificationMessage = localPlayer._addedFavoriteString + StringResolver.Decode(1224088479) + entryContext.target.Title;
+                                localPlayer.NotificationMessage = localPlayer._addedFavoriteString + " " + entryContext.target.Title;
                                 if (localPlayer.FavoriteTabItem.Visibility != Visibility.Visible)
                                 {
                                     localPlayer.FavoriteTabItem.Visibility = Visibility.Visible;
@@ -668,7 +668,7 @@ namespace belreren.Pages.VideoPlayer
                                 if (num3 != -1)
                                 {
                                     localPlayer._favoriteCollectionEntry.RemoveAt(num3);
-                                    localPlayer.NotificationMessage = localPlayer._removedFavoriteString + StringResolver.Decode(1224088479) + entryContext.target.Title;
+                                    localPlayer.NotificationMessage = localPlayer._removedFavoriteString + " " + entryContext.target.Title;
                                 }
                             }
 
@@ -701,7 +701,7 @@ namespace belreren.Pages.VideoPlayer
                             {
                                 localPlayer.FavoriteTabItem.Visibility = Visibility.Collapsed;
                                 localPlayer.LiveTabItem.IsSelected = true;
-                                System.IO.Path.Combine(MainWindow.ConfigMng.RoamingDir, StringResolver.Decode(1224085087), buildContext.FavoritesPath + StringResolver.Decode(1224085039)).FileDelete();
+                                System.IO.Path.Combine(MainWindow.ConfigMng.RoamingDir, "Favorites", buildContext.FavoritesPath + ".json").FileDelete();
                             }
                         }
                     }

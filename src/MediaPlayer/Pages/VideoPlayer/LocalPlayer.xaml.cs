@@ -120,7 +120,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
                 else if (!localPlayer.IsUserInfoOpen)
                 {
                     localPlayer.IsUserInfoOpen = true;
-                    if (localPlayer._player.CurrentUrl.Any() && localPlayer._player.CurrentUrl.FastIndexOfString(StringResolver.Decode(1224110878)) == -1)
+                    if (localPlayer._player.CurrentUrl.Any() && localPlayer._player.CurrentUrl.FastIndexOfString("play_token=") == -1)
                     {
                         awaiter = PortalClient.GetInstance().LoadUserPassInfoAsync(localPlayer._player.CurrentUrl, default(CancellationToken)).GetAwaiter();
                         if (!awaiter.IsCompleted)
@@ -152,14 +152,14 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
                             }
                             else
                             {
-                                result.exp_date = ((localPlayer.AccountInfo != null && localPlayer.AccountInfo.exp_date.Any()) ? localPlayer.AccountInfo.exp_date : StringResolver.Decode(1224104058));
+                                result.exp_date = ((localPlayer.AccountInfo != null && localPlayer.AccountInfo.exp_date.Any()) ? localPlayer.AccountInfo.exp_date : "Unlimited");
                             }
                         }
                         else
                         {
-                            result.exp_date = StringResolver.Decode(1224104058);
+                            result.exp_date = "Unlimited";
                         }
-                        localPlayer.NotificationMessage = StringResolver.Decode(1224110817) + result.status + StringResolver.Decode(1224110832) + result.exp_date + StringResolver.Decode(1224110797) + result.max_connections + StringResolver.Decode(1224110758) + result.active_cons;
+                        localPlayer.NotificationMessage = "Status: " + result.status + "\nExpires: " + result.exp_date + "\nMax connections: " + result.max_connections + "\nActive connections: " + result.active_cons;
                     }
                     else
                     {
@@ -182,7 +182,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         {
             if (localPlayer.AccountInfo != null && localPlayer.AccountInfo.exp_date.Any())
             {
-                string notificationMessage = ((localPlayer.ReloadAccountButton.Visibility != Visibility.Visible) ? (StringResolver.Decode(1224110817) + localPlayer.AccountInfo.status + StringResolver.Decode(1224110832) + localPlayer.AccountInfo.exp_date + StringResolver.Decode(1224110797) + localPlayer.AccountInfo.max_connections + StringResolver.Decode(1224110758) + localPlayer.AccountInfo.active_cons) : (StringResolver.Decode(1224110778) + localPlayer.AccountInfo.exp_date));
+                string notificationMessage = ((localPlayer.ReloadAccountButton.Visibility != Visibility.Visible) ? ("Status: " + localPlayer.AccountInfo.status + "\nExpires: " + localPlayer.AccountInfo.exp_date + "\nMax connections: " + localPlayer.AccountInfo.max_connections + "\nActive connections: " + localPlayer.AccountInfo.active_cons) : ("Expires: " + localPlayer.AccountInfo.exp_date));
                 localPlayer.NotificationMessage = notificationMessage;
             }
         }
@@ -510,7 +510,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         {
             if (c.description.TryGetFromBase64String(out var result))
             {
-                int num = result.FastIndexOfString(StringResolver.Decode(1224111268));
+                int num = result.FastIndexOfString("\n");
                 if (num != -1)
                 {
                     result = result.UnsafeSubstring(0, num);

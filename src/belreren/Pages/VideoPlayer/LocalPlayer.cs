@@ -35,19 +35,19 @@ namespace belreren.Pages.VideoPlayer
             }
             if (global::libmpv.Extensions.StringExtensions.IsNullOrEmpty(context.ChannelKey))
             {
-                context.ChannelKey = StringResolver.Decode(1224111339);
+                context.ChannelKey = "*";
             }
             if (global::libmpv.Extensions.StringExtensions.Any(this.FilterText))
             {
                 this.SearchBoxClear();
             }
             string pin = MainWindow.ConfigMng.Instance.Pin;
-            if (global::libmpv.Extensions.StringExtensions.Any(pin) && (context.ChannelKey == StringResolver.Decode(1224111339) || global::libmpv.Extensions.StringExtensions.IndexOfAnyArrayInsensitive(genreName, new string[]
+            if (global::libmpv.Extensions.StringExtensions.Any(pin) && (context.ChannelKey == "*" || global::libmpv.Extensions.StringExtensions.IndexOfAnyArrayInsensitive(genreName, new string[]
             {
-                StringResolver.Decode(1224111240),
-                StringResolver.Decode(1224111250),
-                StringResolver.Decode(1224111204),
-                StringResolver.Decode(1224111208)
+                "adult",
+                "xxx",
+                "porn",
+                "18+"
             }) != -1))
             {
                 MsgBoxResult msgBoxResult = await PinDialog.Show(pin, this);
@@ -65,7 +65,7 @@ namespace belreren.Pages.VideoPlayer
                 this.NotificationMessage = global::libmpv.Extensions.StringExtensions.StringConcat(new string[]
                 {
                     this._playerGenreString,
-                    StringResolver.Decode(1224088479),
+                    " ",
                     genreName
                 });
             }
@@ -92,7 +92,7 @@ namespace belreren.Pages.VideoPlayer
             PleaseWait pleaseWait = new PleaseWait();
             pleaseWait.CancelButton.Visibility = Visibility.Collapsed;
             this.AddPage(pleaseWait);
-            Storyboard storyboardResource = this.GetStoryboardResource<Storyboard>(StringResolver.Decode(1224110912));
+            Storyboard storyboardResource = this.GetStoryboardResource<Storyboard>("ReloadAnimate");
             if (storyboardResource != null)
             {
                 storyboardResource.Clone().Begin(this.ReloadPathAcc);

@@ -83,7 +83,7 @@ namespace belreren.Pages.VideoPlayer
 								localPlayer.NotificationMessage = StringExtensions.StringConcat(new string[]
 								{
 									localPlayer._playerCategoryString,
-									StringResolver.Decode(1224088479),
+									" ",
 									this.Args.contentPath
 								});
 							}
@@ -719,7 +719,7 @@ namespace belreren.Pages.VideoPlayer
 						int nextState;
 						if (context.Player.AccountType == PortalType.Mac)
 						{
-							if (context.ChannelKey == StringResolver.Decode(1224111339))
+							if (context.ChannelKey == "*")
 							{
 								playlistAwaiter = PortalClient.GetInstance().LoadHostPlaylistAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
 								nextState = 1;
@@ -730,7 +730,7 @@ namespace belreren.Pages.VideoPlayer
 								nextState = 2;
 							}
 						}
-						else if (context.ChannelKey == StringResolver.Decode(1224111339))
+						else if (context.ChannelKey == "*")
 						{
 							playlistAwaiter = XtreamPortalClient.GetInstance().GetEpgListingsAsync(null, context.Player._magCancelToken.Token).GetAwaiter();
 							nextState = 3;

@@ -191,7 +191,7 @@ namespace belreren.Pages.VideoPlayer
 
                     if (source.loadMode != 1)
                     {
-                        subtitle.SubtitlePath = Path.Combine(MainWindow.BaseDirectory, StringResolver.Decode(1224111280) + source.name);
+                        subtitle.SubtitlePath = Path.Combine(MainWindow.BaseDirectory, "sub_" + source.name);
                         File.WriteAllText(subtitle.SubtitlePath, content);
                     }
                     else if (File.Exists(content))
@@ -333,13 +333,13 @@ namespace belreren.Pages.VideoPlayer
                         page.MediaLoadedVisibility = Visibility.Collapsed;
                         page.MenuRecording.IsEnabled = false;
                         page.RecStart.IsChecked = false;
-                        page.DurationTime = StringResolver.Decode(1224110933);
-                        page.PositionTime = StringResolver.Decode(1224110933);
+                        page.DurationTime = "--:--:--";
+                        page.PositionTime = "--:--:--";
                         page.RepeatMode = default(RepeatModeKind);
                         page.CurrentEntry = null;
 
                         MainWindow.ConfigMng.SaveConfig();
-                        MainWindow.Log.Write(StringResolver.Decode(1224110884));
+                        MainWindow.Log.Write("exiting player.");
 
                         if (page.Videoview != null)
                         {

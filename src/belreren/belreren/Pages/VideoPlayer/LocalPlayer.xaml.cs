@@ -106,7 +106,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
         {
             Owner.source.player._player.RemoveSubtitle();
             Owner.source.player._player.AddSubtitle(SubtitlePath);
-            Owner.source.player.NotificationMessage = Owner.source.player._playerContextMenuSubtitle + StringResolver.Decode(1224111239) + StringExtensions.SafeFileName(Owner.source.url);
+            Owner.source.player.NotificationMessage = Owner.source.player._playerContextMenuSubtitle + ": " + StringExtensions.SafeFileName(Owner.source.url);
             Owner.source.player.LoadAllTracks();
         }
     }
