@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Ink;
 using belreren.Classes;
-using belreren.ColorClass;
-using belreren.Languages;
 using libmpv;
 using belreren.Config;
 using System.Windows.Threading;
