@@ -10,11 +10,11 @@ using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using ConfigMng = belreren.MainWindow.ConfigMng;
+using static belreren.MainWindow;
 
 public sealed partial class XtreamPortalClient : IPlaylistPortal
 {
-    private static IPlaylistPortal m_Current;
+    private static XtreamPortalClient m_Current;
 
     private string m_Url;
 
@@ -26,11 +26,11 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
 
     private string Host;
 
-    private HttpRequestMethods m_HttpRequestMethod = HttpRequestMethods.POST;
+    private HttpRequestMethods m_HttpRequestMethod = HttpRequestMethods.Post;
 
     private string m_UserAgent = @"Dalvik/2.1.0 (Linux; U; Android 7.1.2; AFTMM Build/NS6292; wv) AppleWebKit/537.36 (KHTML, like Gecko) Version/4.0 Chrome/79.0.3945.102 Safari/537.36";
 
-    public static IPlaylistPortal GetInstance() => m_Current ?? (m_Current = new XtreamPortalClient());
+    public static XtreamPortalClient GetInstance() => m_Current ?? (m_Current = new XtreamPortalClient());
 
     public HttpRequestMethods RequestMethod => m_HttpRequestMethod;
 
@@ -91,7 +91,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
     {
         if (player_api.IsNullOrEmpty())
             return new(null, null, null, null, null, PortalType.UserPass, null);
-        PlaylistData playlistData = null;
+        PlaylistData playlistData = new(null, null, null, null, null, PortalType.UserPass, null);
         try
         {
             Url = player_api;
@@ -124,7 +124,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                 var vodCategories = await FetchVodCategoriesAsync(cancellationToken);
                 var categories = await FetchCategoriesAsync(cancellationToken);
                 var seriesCategories = await FetchSeriesCategoriesAsync(cancellationToken);
-                playlistData = new(null, vodCategories, categories, seriesCategories, null, PortalType.UserPass, userInfo);
+                playlistData = new(null, categories, vodCategories, seriesCategories, null, PortalType.UserPass, userInfo);
             }
         }
         catch
@@ -157,14 +157,12 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                 liveChannelList.ForEachEnumerable(new Action<XtreamChannels, int>((channel, index) =>
                 {
                     var liveChannel = new M3UEntry();
-                    liveChannel.TrackIcon = channel.GetIcon(logoSize);
-                    liveChannel.TrackIconVisibility = logoVisibility;
+                    liveChannel.Logo = channel.GetIcon(logoSize);
+                    liveChannel.LogoVisible = logoVisibility;
                     liveChannel.UrlType = UrlTypeEnum.Live;
-                    liveChannel.TrackTitle = channel.name;
-                    liveChannel.TrackId = channel.channel_id;
-                    liveChannel.TrackUrl = channel.GetStreamUrl(this, channel.channel_id);
-                    liveChannel.EpgChannelId = channel.epg_channel_id;
-                    liveChannel.btn1content = channel.name;
+                    liveChannel.Title = channel.name;
+                    liveChannel.Id = channel.channel_id;
+                    liveChannel.Url = channel.GetStreamUrl(this, channel.channel_id);
                     liveEntries.Add(liveChannel);
                 }), 1, cancellationToken);
             }
@@ -199,13 +197,13 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                     (channel, index) =>
                     {
                         var liveChannel = new M3UEntry();
-                        liveChannel.TrackIcon = channel.GetIcon(logoSize);
-                        liveChannel.TrackIconVisibility = logoVisibility;
-                        liveChannel.UrlType = UrlTypeEnum.Live;
-                        liveChannel.TrackTitle = channel.name;
-                        liveChannel.TrackId = channel.channel_id;
-                        liveChannel.TrackUrl = channel.GetStreamUrl(this, channel.channel_id);
-                        liveChannel.EpgChannelId = channel.epg_channel_id;
+                        liveChannel.Logo = channel.GetIcon(logoSize);
+                        liveChannel.LogoVisible = logoVisibility;
+                        liveChannel.UrlType = UrlTypeEnum.Vod;
+                        liveChannel.Title = channel.name;
+                        liveChannel.Id = channel.channel_id;
+                        liveChannel.Url = channel.GetStreamUrl(this, channel.channel_id);
+                        liveChannel.StreamType = channel.stream_type;
                         liveEntries.Add(liveChannel);
                     }), 1, cancellationToken);
             }
@@ -237,11 +235,11 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                     (series0) =>
                     {
                         var seriesEntry = new M3UEntry();
-                        seriesEntry.TrackIcon = series0.GetIcon(logoSize);
-                        seriesEntry.TrackIconVisibility = logoVisibility;
+                        seriesEntry.Logo = series0.GetIcon(logoSize);
+                        seriesEntry.LogoVisible = logoVisibility;
                         seriesEntry.UrlType = UrlTypeEnum.Series;
-                        seriesEntry.TrackTitle = series0.name;
-                        seriesEntry.TrackId = series0.series_id;
+                        seriesEntry.Title = series0.name;
+                        seriesEntry.Id = series0.series_id;
                         series.Add(seriesEntry);
                     }), cancellationToken);
             }
@@ -279,15 +277,13 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                             (seriesEpisode) =>
                             {
                                 var seriesEntry = new M3UEntry();
-                                seriesEntry.TrackIcon = seriesEpisode.GetIcon(logoSize);
-                                seriesEntry.TrackIconVisibility = logoVisibility;
-                                seriesEntry.UrlType = UrlTypeEnum.Video;
-                                seriesEntry.TrackTitle = seriesEpisode.title;
-                                seriesEntry.TrackId = seriesEpisode.id;
-                                seriesEntry.TrackUrl = seriesEpisode.GetStreamUrl(this, string.Empty);
-                                seriesEntry.btn1content = "Episode: " + seriesEpisode.episode_num;
-                                seriesEntry.btn2content = "S" + seriesEpisode.season;
-                                seriesEntry.btn3content = seriesEpisode?.info?.duration;
+                                seriesEntry.Logo = seriesEpisode.GetIcon(logoSize);
+                                seriesEntry.LogoVisible = logoVisibility;
+                                seriesEntry.UrlType = UrlTypeEnum.Vod;
+                                seriesEntry.Title = seriesEpisode.title;
+                                seriesEntry.Id = seriesEpisode.id;
+                                seriesEntry.Url = seriesEpisode.GetStreamUrl(this, string.Empty);
+                                seriesEntry.StreamType = @"series";
                                 series.Add(seriesEntry);
                             }));
                     }), cancellationToken);
@@ -327,22 +323,21 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                 (channel) =>
                 {
                     var liveEntry = new M3UEntry();
-                    liveEntry.TrackIcon = channel.GetIcon(logoSize);
-                    liveEntry.TrackIconVisibility = logoVisibility;
+                    liveEntry.Logo = channel.GetIcon(logoSize);
+                    liveEntry.LogoVisible = logoVisibility;
                     liveEntry.UrlType = UrlTypeEnum.Live;
                     var title = channel.category_name;
                     if (liveEntriesDictionary.TryGetValue(title, out var list)
                         && liveEntriesCount.TryGetValue(title, out var count))
                     {
-                        liveEntry.TrackTitle = channel.name;
-                        liveEntry.TrackId = channel.channel_id;
-                        liveEntry.TrackUrl = channel.GetStreamUrl(this, channel.channel_id);
-                        liveEntry.EpgChannelId = channel.epg_channel_id;
+                        liveEntry.Title = channel.name;
+                        liveEntry.Id = channel.channel_id;
+                        liveEntry.Url = channel.GetStreamUrl(this, channel.channel_id);
                         list.Add(liveEntry);
                         return;
                     }
-                    liveEntry.TrackTitle = title;
-                    liveEntry.TrackId = channel.category_id;
+                    liveEntry.Title = title;
+                    liveEntry.Id = channel.category_id;
                     liveEntriesDictionary[title] = [liveEntry];
                     liveEntriesCount[title] = 1;
                 }), cancellationToken);
@@ -369,12 +364,13 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                 (channel) =>
                 {
                     var vodEntry = new M3UEntry();
-                    vodEntry.TrackIcon = channel.GetIcon(logoSize);
-                    vodEntry.TrackIconVisibility = logoVisibility;
-                    vodEntry.UrlType = UrlTypeEnum.Video;
-                    vodEntry.TrackTitle = channel.name;
-                    vodEntry.TrackId = channel.channel_id;
-                    vodEntry.TrackUrl = channel.GetStreamUrl(this, channel.channel_id);
+                    vodEntry.Logo = channel.GetIcon(logoSize);
+                    vodEntry.LogoVisible = logoVisibility;
+                    vodEntry.UrlType = UrlTypeEnum.Vod;
+                    vodEntry.Title = channel.name;
+                    vodEntry.Id = channel.channel_id;
+                    vodEntry.Url = channel.GetStreamUrl(this, channel.channel_id);
+                    vodEntry.StreamType = channel.stream_type;
                     var title = channel.category_name;
                     if (vodEntriesDictionary.TryGetValue(title, out var list)
                         && vodEntriesCount.TryGetValue(title, out var count))
@@ -433,7 +429,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         if (epgList is not null
             && epgList.epg_listings.Count > 0)
         {
-            var nowTS = UnixtimeExtensions.UnixTimestamp();
+            var nowTS = new DateTimeOffset(UnixtimeExtensions.UnixTimestamp()).ToUnixTimeSeconds();
             epgList.epg_listings.RemoveAll(
                 (epg) =>
                 {
@@ -477,7 +473,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                 | DecompressionMethods.Deflate;
             httpClient.HttpProxy = HttpProxy;
             var hasBody = !body.IsNullOrEmpty();
-            if (RequestMethod != HttpRequestMethods.GET
+            if (RequestMethod != HttpRequestMethods.Get
                 && hasBody)
             {
                 return await httpClient.PostStringAsync(url, body, cancellationToken);
