@@ -160,6 +160,12 @@ namespace belreren.Pages.VideoPlayer
         #endregion Methods
 
         #region Click Events
+        private sealed class LoadContext
+        {
+            public LocalPlayer Player;
+            public string Value;
+        }
+
         private sealed class CancelLoadHandler
         {
             public PleaseWait WaitPage;

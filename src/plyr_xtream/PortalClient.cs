@@ -12,7 +12,7 @@ using libmpv.Json;
 using belreren.M3U;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
-using belreren.MainWindow;
+using static belreren.MainWindow;
 
 public sealed partial class PortalClient : IStreamPortal
 {

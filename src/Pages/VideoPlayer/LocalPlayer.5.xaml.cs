@@ -398,6 +398,13 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
+        private sealed class CategoryLoader
+        {
+            public LocalPlayer Player;
+            public double ItemSize;
+            public Visibility PanelVisibility;
+        }
+
         private sealed class MagChannelAddContext
         {
             public int Index;

@@ -787,5 +787,46 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         public object Sender;
 
         private TaskAwaiter awaiter;
+
+        void IAsyncStateMachine.MoveNext()
+        {
+            try
+            {
+                TaskAwaiter taskAwaiter;
+                if (State != 0)
+                {
+                    taskAwaiter = Task.Delay(1).GetAwaiter();
+                    if (!taskAwaiter.IsCompleted)
+                    {
+                        State = 0;
+                        awaiter = taskAwaiter;
+                        Builder.AwaitUnsafeOnCompleted(ref taskAwaiter, ref this);
+                        return;
+                    }
+                }
+                else
+                {
+                    taskAwaiter = awaiter;
+                    awaiter = default(TaskAwaiter);
+                    State = -1;
+                }
+                taskAwaiter.GetResult();
+                Player.PlayerPage_PreviewKeyDown(Sender, KeyArgs);
+            }
+            catch (Exception exception)
+            {
+                State = -2;
+                Builder.SetException(exception);
+                return;
+            }
+            State = -2;
+            Builder.SetResult();
+        }
+
+        [DebuggerHidden]
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+        {
+            Builder.SetStateMachine(stateMachine);
+        }
     }
 }
