@@ -39,6 +39,7 @@ namespace BifElevator.Tests
             mng.LoadConfig();
 
             Assert.Equal(70, mng.Instance.Volume);
+            Assert.Equal("English", mng.Instance.Language);
             Assert.True(File.Exists(Path.Combine(mng.RoamingDir, Constants.ConfigName)));
         }
 
@@ -53,6 +54,7 @@ namespace BifElevator.Tests
             mng.LoadConfig();
 
             Assert.Equal("Dark", mng.Instance.Theme);
+            Assert.Equal("English", mng.Instance.Language);
             Assert.Equal(750, mng.Instance.Width);
             Assert.Equal(200, mng.Instance.MaxVolume);
             Assert.Equal(70, mng.Instance.Volume);

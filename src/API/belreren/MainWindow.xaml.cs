@@ -47,6 +47,7 @@ namespace belreren
         public static SettingsMng ConfigMng;
         public static LogWriter Log;
         public static string BaseDirectory;
+        public static string DefaultLanguage = "English";
         public static bool IsMissingMpvDllFile = false;
         private WindowSnapshot _dimensions;
         private bool _rightSideVisible;
@@ -886,7 +887,7 @@ namespace belreren
 
         public static void EnableScreenSaver()
         {
-            SysCommands.ToogleScreenSaver( false );
+            SysCommands.ToogleScreenSaver( true );
         }
 
         internal sealed class WindowSnapshot

@@ -15,6 +15,7 @@ namespace belreren.Config
         {
             SettingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), Constants.ConfigLocationFile);
             _myDocumentsDir = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            LocalDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Constants.ProductName);
 
             try
             { //read settings location from config file
@@ -39,6 +40,7 @@ namespace belreren.Config
 
         public SettingsItem Instance { get; private set; }
         public string RoamingDir { get; set; }
+        public string LocalDir { get; private set; }
         public string SettingsPath { get; private set; }
 
         public void LoadConfig()
@@ -69,7 +71,7 @@ namespace belreren.Config
                                     Instance.IsBackgroundImage = false;
                                 }
                             }
-                            if (Instance.Language.IsNullOrEmpty()) { Instance.Language = "en"; }
+                            if (Instance.Language.IsNullOrEmpty()) { Instance.Language = "English"; }
                             if (Instance.AccountSize < 70) { Instance.AccountSize = 135; }
                             if (Instance.NetworkTimeout <= 0) { Instance.NetworkTimeout = 60; }
                             if (Instance.MaxVolume < 100 || Instance.MaxVolume > 1000) { Instance.MaxVolume = 100; }
@@ -100,7 +102,7 @@ namespace belreren.Config
 
             Instance = new SettingsItem
             { //could not load the last used settings, so create with default settings
-                Theme = "Umber", Width = 750, Height = 450, BackgroundImage = string.Empty, IsBackgroundImage = false, Language = "en",
+                Theme = "Umber", Width = 750, Height = 450, BackgroundImage = string.Empty, IsBackgroundImage = false, Language = "English",
                 IsMaximized = false, IsAlwaysOnTop = false, AutoUpdate = true, IsLogging = false, SortType = 0, AccountSize = 135, AccountView = false,
                 IsLogo = false, LogoSize = 30, IsOsd = true, AutohidePlaylist = true, Volume = 70, MaxVolume = 130, Contrast = 0, Brightness = 0, Saturation = 0, Hue = 0,
                 RepeatMode = 0, IsDigitalClock = false, DigitalClockFontSize = 26.667, DigitalClockAlignment = 0, PipWidth = 640, PipHeight = 360, PipTop = 0, PipLeft = 0,
