@@ -2,5 +2,6 @@ namespace belreren.Controls.MessageBox;
 
 public enum MsgBoxButtons
 {
-    YesNoCancel
+    YesNoCancel,
+    OK
 }
