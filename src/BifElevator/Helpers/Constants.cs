@@ -16,6 +16,17 @@ namespace belreren.Classes
 
         #endregion
 
+        #region Update check
+
+        // The update check (UpdateApplication) asks no server: with no address it finds no version and ends quietly.
+        public static readonly string ProductUpdateJson = string.Empty;
+
+        public static readonly string ProductUpdateWebsite = string.Empty;
+
+        public static readonly string ProductWebsite = "https://project.example/";
+
+        #endregion
+
         #region Extensions
 
         public static readonly string OfdFormats = "(*.txt, *.json, *.m3u, *.m3u8, *.tpp)|*.txt;*.json;*.m3u;*.m3u8;*.tpp";

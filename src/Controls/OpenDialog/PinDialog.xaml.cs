@@ -28,6 +28,7 @@ namespace belreren.Controls.OpenDialog
 
         public static async Task<MsgBoxResult> Show(string password, LocalPlayer localPlayer)
         {
+            _result = null;
             DispatcherHelper.CheckInvokeOnUI(() =>
             {
                 if (MainWindow.Instance == null) return;
@@ -35,16 +36,25 @@ namespace belreren.Controls.OpenDialog
                 MainWindow.Instance.HalfShowGrid.Visibility = Visibility.Visible;
                 MainWindow.Instance.PinDialog.Visibility = Visibility.Visible;
                 MainWindow.Instance.PinDialog.Content = new PinDialog(password);
-                EventManager.RegisterClassHandler(typeof(Window), UIElement.PreviewKeyUpEvent,
+                MainWindow.Instance.AddHandler(UIElement.PreviewKeyUpEvent,
                     new KeyEventHandler(Global.Instance.EscCancel1), true);
                 MainWindow.Instance.PinDialog.Focus();
             });
-            return await Task.Run(() =>
+            var result = await Task.Run(() =>
             {
                 while (_result == null)
                     Task.Delay(10).Wait();
                 return _result ?? MsgBoxResult.Cancel;
             });
+            DispatcherHelper.CheckInvokeOnUI(() =>
+            {
+                MainWindow.Instance.RemoveHandler(UIElement.PreviewKeyUpEvent, new KeyEventHandler(Global.Instance.EscCancel1));
+                MainWindow.Instance.PinDialog.Content = null;
+                MainWindow.Instance.PinDialog.Visibility = Visibility.Collapsed;
+                MainWindow.Instance.HalfShowGrid.Visibility = Visibility.Collapsed;
+                MainWindow.Instance.Blur.Radius = 0;
+            });
+            return result;
         }
 
         private void Unlock_OnClick(object sender, RoutedEventArgs e)
@@ -56,7 +66,7 @@ namespace belreren.Controls.OpenDialog
                 _result = MsgBoxResult.No;
         }
 
-        private void Cancel_OnClick(object sender, RoutedEventArgs e)
+        internal void Cancel_OnClick(object sender, RoutedEventArgs e)
         {
             _result = MsgBoxResult.Cancel;
         }

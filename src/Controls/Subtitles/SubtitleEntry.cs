@@ -41,7 +41,7 @@ namespace belreren.Controls.Subtitles
 
 		public async void Download()
 		{
-			var location = global::MainWindow.ConfigMng.Instance.SubtitleLocation;
+			var location = MainWindow.ConfigMng.Instance.SubtitleLocation;
 			DownloadState = "Downloading";
 
 			var downloadedPath =

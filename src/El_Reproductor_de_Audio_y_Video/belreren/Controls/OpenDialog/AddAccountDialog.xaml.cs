@@ -111,7 +111,7 @@ namespace belreren.Controls.OpenDialog
         }
         public void MacUnmaskClear()
         {
-            this.tbAddress.Text = string.Empty;
+            this.MacUnmask.Text = string.Empty;
         }
         public void SnBoxClear()
         {
