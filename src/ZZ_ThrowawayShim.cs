@@ -1,6 +1,5 @@
-namespace belreren.Pages.Other {
-public class PleaseWait : System.Windows.Controls.Page { public System.Windows.Controls.Button CancelButton; public bool IsArcsActive {get;set;} public event System.Windows.RoutedEventHandler CancelClick; }
-public class LibraryPage : System.Windows.Controls.Page { public LibraryPage(bool a, bool b){} public static void RefreshCurrentPage(){} }
-public class SettingsPage : System.Windows.Controls.Page { public string ThemeSelectedItem {get;set;} }
-public class AboutView : System.Windows.Controls.Page { public AboutView(string v){} }
+// THROWAWAY (branch lpbase only, never merged to main): stands in for PortalClient until the portal branch lands.
+public sealed partial class PortalClient
+{
+    public static IStreamPortal GetInstance() => null;
 }
