@@ -135,7 +135,7 @@ namespace belreren.Pages.VideoPlayer
 									}
 									else
 									{
-										await PortalClient.GetInstance().ReauthorizeAsync(mp._playCancelToken.Token);
+										await PortalClient.GetInstance().ResetSessionAsync(mp._playCancelToken.Token);
 										playEntry = await PortalClient.GetInstance().LoadStreamEntryAsync(UrlTypeEnum.Live, m3uEntry.Url, "HTTP_TMP_LINK", m3uEntry.Id, mp._playCancelToken.Token);
 										item = ((playEntry != null) ? playEntry.Link : LocalPlayer.FixUrl(m3uEntry.Url));
 									}
@@ -160,7 +160,7 @@ namespace belreren.Pages.VideoPlayer
 								}
 								else
 								{
-									await PortalClient.GetInstance().ReauthorizeAsync(mp._playCancelToken.Token);
+									await PortalClient.GetInstance().ResetSessionAsync(mp._playCancelToken.Token);
 									playEntry = await PortalClient.GetInstance().LoadStreamEntryAsync(UrlTypeEnum.Vod, m3uEntry.Url, "HTTP_TMP_LINK", m3uEntry.Id, mp._playCancelToken.Token);
 									if (playEntry != null)
 									{
@@ -177,7 +177,7 @@ namespace belreren.Pages.VideoPlayer
 								}
 								else
 								{
-									await PortalClient.GetInstance().ReauthorizeAsync(mp._playCancelToken.Token);
+									await PortalClient.GetInstance().ResetSessionAsync(mp._playCancelToken.Token);
 									playEntry = await PortalClient.GetInstance().LoadStreamEntryAsync(UrlTypeEnum.Series, m3uEntry.Url, m3uEntry.Id, m3uEntry.Id, mp._playCancelToken.Token);
 									if (playEntry != null)
 									{

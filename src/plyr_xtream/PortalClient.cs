@@ -12,7 +12,7 @@ using libmpv.Json;
 using belreren.M3U;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
-using belreren.MainWindow;
+using static belreren.MainWindow;
 
 public sealed partial class PortalClient : IStreamPortal
 {
@@ -20,42 +20,42 @@ public sealed partial class PortalClient : IStreamPortal
 	private int pageSize;
 	private readonly string[] portalPaths = new string[]
 	{
-		StringResolver.Decode(1224106130),
-		StringResolver.Decode(1224106089),
-		StringResolver.Decode(1224106104),
-		StringResolver.Decode(1224106058),
-		StringResolver.Decode(1224106073),
-		StringResolver.Decode(1224106024),
-		StringResolver.Decode(1224106034),
-		StringResolver.Decode(1224105989),
-		StringResolver.Decode(1224105993),
-		StringResolver.Decode(1224106008)
+		"/ministra/",
+		"/portalstb/",
+		"/magportal/",
+		"/magaccess/",
+		"/portal.php",
+		"/magLoad.php",
+		"/stb/",
+		"/tek/",
+		"/stalker_portal/",
+		"/mag/"
 	};
 	private string baseUrl = string.Empty;
 	private string host = string.Empty;
-	private string username = StringResolver.Decode(1224106473);
-	private string password = StringResolver.Decode(1224110060);
-	private string model = StringResolver.Decode(1224110065);
-	private string portalVersion = StringResolver.Decode(1224104012);
+	private string username = "";
+	private string password = "MAG250";
+	private string model = "250";
+	private string portalVersion = "5.3.0";
 	private string macAddress = string.Empty;
 	private string token = string.Empty;
 	private string expiryDate = string.Empty;
 	private string serialNumber = string.Empty;
 	private string timezone = string.Empty;
 	private string language = string.Empty;
-	private string referrer = StringResolver.Decode(1224110075);
+	private string referrer = "Europe%2FLondon";
 	private string origin = string.Empty;
 	private string cookie = string.Empty;
 	private string contentType = string.Empty;
 	private string cookieDomain = string.Empty;
 	private string authorization = string.Empty;
 	private HttpRequestMethods httpMethod = HttpRequestMethods.Post;
-	private string acceptHeader = StringResolver.Decode(1224110032);
+	private string acceptHeader = "Mozilla/5.0 (QtEmbedded; U; Linux; C) AppleWebKit/533.3 (KHTML, like Gecko) MAG200 stbapp ver: 2 rev: 250 Safari/533.3";
 	private bool cacheEnabled;
-	private readonly Regex linkRegex = new Regex(StringResolver.Decode(1224109909), RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled);
-	private readonly Regex tokenRegex = new Regex(StringResolver.Decode(1224109802), RegexOptions.Compiled);
+	private readonly Regex linkRegex = new Regex("ajax_loader\\s*=.*?['\"]([^'\"]*?\\.php)['\"]", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled);
+	private readonly Regex tokenRegex = new Regex("var\\s+ver\\s*=\\s*['\"]([^'\"]+)['\"]", RegexOptions.Compiled);
 
-	public static IStreamPortal GetInstance()
+	public static PortalClient GetInstance()
 	{
 		return PortalClient.instance ?? (PortalClient.instance = new PortalClient());
 	}
@@ -132,12 +132,12 @@ public sealed partial class PortalClient : IStreamPortal
 		if (flag)
 		{
 			this.password = text;
-			this.model = (text.StartsWithIgnoreCase(StringResolver.Decode(1224109774)) ? text.UnsafeSubstring(3) : StringResolver.Decode(1224110065));
+			this.model = (text.StartsWithIgnoreCase("MAG") ? text.UnsafeSubstring(3) : "250");
 		}
 		else
 		{
-			this.password = StringResolver.Decode(1224110060);
-			this.model = StringResolver.Decode(1224110065);
+			this.password = "MAG250";
+			this.model = "250";
 		}
 	}
 
@@ -209,7 +209,7 @@ public sealed partial class PortalClient : IStreamPortal
 	public void SetReferrer(string c)
 	{
 		string text = c.TrimFast();
-		this.referrer = ((!text.IsNullOrEmpty()) ? text.Replace(StringResolver.Decode(1224101918), StringResolver.Decode(1224109776)) : StringResolver.Decode(1224110075));
+		this.referrer = ((!text.IsNullOrEmpty()) ? text.Replace("/", "%2F") : "Europe%2FLondon");
 	}
 
 	public string GetOrigin()
@@ -240,7 +240,7 @@ public sealed partial class PortalClient : IStreamPortal
 	public void SetAcceptHeader(string c)
 	{
 		string text = c.TrimFast();
-		this.acceptHeader = ((!text.IsNullOrEmpty()) ? text.Replace(StringResolver.Decode(1224105889), StringResolver.Decode(1224101918)).Replace(StringResolver.Decode(1224105898), StringResolver.Decode(1224101918)) : StringResolver.Decode(1224110032));
+		this.acceptHeader = ((!text.IsNullOrEmpty()) ? text.Replace("\\/", "/").Replace("%2F", "/") : "Mozilla/5.0 (QtEmbedded; U; Linux; C) AppleWebKit/533.3 (KHTML, like Gecko) MAG200 stbapp ver: 2 rev: 250 Safari/533.3");
 	}
 
 	public string GetContentType()
@@ -258,7 +258,7 @@ public sealed partial class PortalClient : IStreamPortal
 		bool flag = this.authorization.IsNullOrEmpty();
 		if (flag)
 		{
-			this.authorization = StringResolver.Decode(1224109786) + this.model + StringResolver.Decode(1224109698) + this.portalVersion + StringResolver.Decode(1224109613);
+			this.authorization = "ImageDescription: 0.2.18-r14-pub-" + this.model + "; ImageDate: Fri Jan 15 15:20:44 EET 2016; PORTAL version: " + this.portalVersion + "; API Version: JS API version: 328; STB API version: 134; Player Engine version: 0x566";
 		}
 		return this.authorization;
 	}
@@ -289,7 +289,7 @@ public sealed partial class PortalClient : IStreamPortal
 			{
 			}
 		}
-		return StringResolver.Decode(1224104012);
+		return "5.3.0";
 	}
 
 	public async Task<string> ResolvePortalUrl(string url, string suffix, CancellationToken ct)
@@ -301,11 +301,11 @@ public sealed partial class PortalClient : IStreamPortal
 		}
 		Uri uri = new Uri(url);
 		this.cookieDomain = uri.Host;
-		string root = uri.Scheme + StringResolver.Decode(1224101900) + this.cookieDomain + StringResolver.Decode(1224101910) + uri.Port.ToString() + StringResolver.Decode(1224101918);
+		string root = uri.Scheme + "://" + this.cookieDomain + ":" + uri.Port.ToString() + "/";
 		int pathIndex = url.IndexOfAnyArray(this.portalPaths);
-		if (url.EndWithIgnoreCase(StringResolver.Decode(1224105726)))
+		if (url.EndWithIgnoreCase(".php"))
 		{
-			if (url.EndWithIgnoreCase(StringResolver.Decode(1224105665)))
+			if (url.EndWithIgnoreCase("load.php"))
 			{
 				this.streamKind = StreamKind.Extended;
 			}
@@ -314,45 +314,45 @@ public sealed partial class PortalClient : IStreamPortal
 			switch (pathIndex)
 			{
 			case 0:
-				originPath = StringResolver.Decode(1224105683);
-				versionPath = StringResolver.Decode(1224105661);
+				originPath = "ministra/c/";
+				versionPath = "ministra/c/version.js";
 				break;
 			case 1:
-				originPath = StringResolver.Decode(1224105631);
-				versionPath = StringResolver.Decode(1224105585);
+				originPath = "portalstb/c/";
+				versionPath = "portalstb/c/version.js";
 				break;
 			case 2:
-				originPath = StringResolver.Decode(1224105547);
-				versionPath = StringResolver.Decode(1224105512);
+				originPath = "magportal/c/";
+				versionPath = "magportal/c/version.js";
 				break;
 			case 3:
-				originPath = StringResolver.Decode(1224105485);
-				versionPath = StringResolver.Decode(1224105447);
+				originPath = "magaccess/c/";
+				versionPath = "magaccess/c/version.js";
 				break;
 			case 6:
-				originPath = StringResolver.Decode(1224105465);
-				versionPath = StringResolver.Decode(1224105429);
+				originPath = "stb/";
+				versionPath = "stb/version.js";
 				break;
 			case 7:
-				originPath = StringResolver.Decode(1224105377);
-				versionPath = StringResolver.Decode(1224105406);
+				originPath = "tek/c/";
+				versionPath = "tek/c/version.js";
 				break;
 			case 8:
-				originPath = StringResolver.Decode(1224105355);
-				versionPath = StringResolver.Decode(1224105315);
+				originPath = "stalker_portal/c/";
+				versionPath = "stalker_portal/c/version.js";
 				break;
 			case 9:
-				originPath = StringResolver.Decode(1224105339);
-				versionPath = StringResolver.Decode(1224105296);
+				originPath = "mag/";
+				versionPath = "mag/version.js";
 				break;
 			default:
-				originPath = StringResolver.Decode(1224105261);
-				versionPath = StringResolver.Decode(1224105272);
+				originPath = "c/";
+				versionPath = "c/version.js";
 				break;
 			}
 			this.SetOrigin(root + originPath);
 			this.portalVersion = await this.ExtractTokenAsync(root + versionPath, ct);
-			return url + StringResolver.Decode(1224105882);
+			return url + "?";
 		}
 		string link = null;
 		try
@@ -363,69 +363,69 @@ public sealed partial class PortalClient : IStreamPortal
 				switch (pathIndex)
 				{
 				case 0:
-					prefix = StringResolver.Decode(1224105227);
-					link = root + StringResolver.Decode(1224105235);
-					this.SetOrigin(root + StringResolver.Decode(1224105683));
+					prefix = "c";
+					link = root + "ministra/";
+					this.SetOrigin(root + "ministra/c/");
 					break;
 				case 1:
-					prefix = StringResolver.Decode(1224105227);
-					link = root + StringResolver.Decode(1224105193);
-					this.SetOrigin(root + StringResolver.Decode(1224105631));
+					prefix = "c";
+					link = root + "portalstb/";
+					this.SetOrigin(root + "portalstb/c/");
 					break;
 				case 2:
-					prefix = StringResolver.Decode(1224105227);
-					link = root + StringResolver.Decode(1224105215);
-					this.SetOrigin(root + StringResolver.Decode(1224105547));
+					prefix = "c";
+					link = root + "magportal/";
+					this.SetOrigin(root + "magportal/c/");
 					break;
 				case 3:
-					prefix = StringResolver.Decode(1224105227);
-					link = root + StringResolver.Decode(1224105160);
-					this.SetOrigin(root + StringResolver.Decode(1224105485));
+					prefix = "c";
+					link = root + "magaccess/";
+					this.SetOrigin(root + "magaccess/c/");
 					break;
 				case 6:
-					prefix = StringResolver.Decode(1224105182);
+					prefix = "stb";
 					link = root;
-					this.SetOrigin(root + StringResolver.Decode(1224105465));
+					this.SetOrigin(root + "stb/");
 					break;
 				case 7:
-					prefix = StringResolver.Decode(1224105227);
-					link = root + StringResolver.Decode(1224105127);
-					this.SetOrigin(root + StringResolver.Decode(1224105377));
+					prefix = "c";
+					link = root + "tek/";
+					this.SetOrigin(root + "tek/c/");
 					break;
 				case 8:
-					prefix = StringResolver.Decode(1224105227);
-					link = root + StringResolver.Decode(1224105876);
-					this.SetOrigin(root + StringResolver.Decode(1224105355));
+					prefix = "c";
+					link = root + "stalker_portal/";
+					this.SetOrigin(root + "stalker_portal/c/");
 					break;
 				case 9:
-					prefix = StringResolver.Decode(1224105130);
+					prefix = "mag";
 					link = root;
-					this.SetOrigin(root + StringResolver.Decode(1224105339));
+					this.SetOrigin(root + "mag/");
 					break;
 				default:
-					prefix = StringResolver.Decode(1224105227);
+					prefix = "c";
 					link = root;
-					this.SetOrigin(root + StringResolver.Decode(1224105261));
+					this.SetOrigin(root + "c/");
 					break;
 				}
-				this.portalVersion = await this.ExtractTokenAsync(link + prefix + StringResolver.Decode(1224105148), ct);
-				link = await this.FindLinkAsync(link, prefix + StringResolver.Decode(1224105102), suffix, ct);
+				this.portalVersion = await this.ExtractTokenAsync(link + prefix + "/version.js", ct);
+				link = await this.FindLinkAsync(link, prefix + "/xpcom.common.js", suffix, ct);
 			}
 			else
 			{
 				string[][] attempts = new string[][]
 				{
-					new string[] { root + StringResolver.Decode(1224105227), root, root + StringResolver.Decode(1224105261), StringResolver.Decode(1224105061) },
-					new string[] { root + StringResolver.Decode(1224105085), root + StringResolver.Decode(1224105235), root + StringResolver.Decode(1224105683), StringResolver.Decode(1224105061) },
-					new string[] { root + StringResolver.Decode(1224105044), root + StringResolver.Decode(1224105193), root + StringResolver.Decode(1224105631), StringResolver.Decode(1224105061) },
-					new string[] { root + StringResolver.Decode(1224105130), root, root + StringResolver.Decode(1224105339), StringResolver.Decode(1224105051) },
-					new string[] { root.TrimFast('/'), root, root + StringResolver.Decode(1224105021), StringResolver.Decode(1224104974) },
-					new string[] { root + StringResolver.Decode(1224104932), root + StringResolver.Decode(1224105160), root + StringResolver.Decode(1224105485), StringResolver.Decode(1224105061) },
-					new string[] { root + StringResolver.Decode(1224104939), root, root + StringResolver.Decode(1224105355), StringResolver.Decode(1224104952) },
-					new string[] { root + StringResolver.Decode(1224105182), root, root + StringResolver.Decode(1224105465), StringResolver.Decode(1224104925) },
-					new string[] { root + StringResolver.Decode(1224104886), root + StringResolver.Decode(1224105235), root + StringResolver.Decode(1224104846), StringResolver.Decode(1224104925) },
-					new string[] { root + StringResolver.Decode(1224104809), root + StringResolver.Decode(1224105235), root + StringResolver.Decode(1224104770), StringResolver.Decode(1224104750) },
-					new string[] { root + StringResolver.Decode(1224104704), root + StringResolver.Decode(1224105215), root + StringResolver.Decode(1224105547), StringResolver.Decode(1224105061) }
+					new string[] { root + "c", root, root + "c/", "c/xpcom.common.js" },
+					new string[] { root + "ministra/c", root + "ministra/", root + "ministra/c/", "c/xpcom.common.js" },
+					new string[] { root + "portalstb/c", root + "portalstb/", root + "portalstb/c/", "c/xpcom.common.js" },
+					new string[] { root + "mag", root, root + "mag/", "mag/xpcom.common.js" },
+					new string[] { root.TrimFast('/'), root, root + "index.html", "xpcom.common.js" },
+					new string[] { root + "magaccess/c", root + "magaccess/", root + "magaccess/c/", "c/xpcom.common.js" },
+					new string[] { root + "stalker_portal/c", root, root + "stalker_portal/c/", "stalker_portal/c/xpcom.common.js" },
+					new string[] { root + "stb", root, root + "stb/", "stb/xpcom.common.js" },
+					new string[] { root + "ministra/stb", root + "ministra/", root + "ministra/stb/", "stb/xpcom.common.js" },
+					new string[] { root + "ministra/portal", root + "ministra/", root + "ministra/portal/", "portal/xpcom.common.js" },
+					new string[] { root + "magportal/c", root + "magportal/", root + "magportal/c/", "c/xpcom.common.js" }
 				};
 				prefix = null;
 				foreach (string[] attempt in attempts)
@@ -441,7 +441,7 @@ public sealed partial class PortalClient : IStreamPortal
 				}
 				if (!link.IsNullOrEmpty())
 				{
-					this.portalVersion = await this.ExtractTokenAsync(prefix + StringResolver.Decode(1224105148), ct);
+					this.portalVersion = await this.ExtractTokenAsync(prefix + "/version.js", ct);
 				}
 			}
 			if (link.IsNullOrEmpty())
@@ -449,53 +449,53 @@ public sealed partial class PortalClient : IStreamPortal
 				switch (pathIndex)
 				{
 				case 0:
-					prefix = root + StringResolver.Decode(1224105085);
-					link = root + StringResolver.Decode(1224104722);
-					this.SetOrigin(root + StringResolver.Decode(1224105683));
+					prefix = root + "ministra/c";
+					link = root + "ministra/portal.php?";
+					this.SetOrigin(root + "ministra/c/");
 					break;
 				case 1:
-					prefix = root + StringResolver.Decode(1224105044);
-					link = root + StringResolver.Decode(1224104696);
-					this.SetOrigin(root + StringResolver.Decode(1224105631));
+					prefix = root + "portalstb/c";
+					link = root + "portalstb/portal.php?";
+					this.SetOrigin(root + "portalstb/c/");
 					break;
 				case 2:
-					prefix = root + StringResolver.Decode(1224104704);
-					link = root + StringResolver.Decode(1224104670);
-					this.SetOrigin(root + StringResolver.Decode(1224105547));
+					prefix = root + "magportal/c";
+					link = root + "magportal/portal.php?";
+					this.SetOrigin(root + "magportal/c/");
 					break;
 				case 3:
-					prefix = root + StringResolver.Decode(1224104932);
-					link = root + StringResolver.Decode(1224104639);
-					this.SetOrigin(root + StringResolver.Decode(1224105485));
+					prefix = root + "magaccess/c";
+					link = root + "magaccess/portal.php?";
+					this.SetOrigin(root + "magaccess/c/");
 					break;
 				case 6:
-					prefix = root + StringResolver.Decode(1224105182);
-					link = root + StringResolver.Decode(1224104605);
-					this.SetOrigin(root + StringResolver.Decode(1224105465));
+					prefix = root + "stb";
+					link = root + "portal.php?";
+					this.SetOrigin(root + "stb/");
 					break;
 				case 7:
-					prefix = root + StringResolver.Decode(1224104559);
-					link = root + StringResolver.Decode(1224104561);
-					this.SetOrigin(root + StringResolver.Decode(1224105377));
+					prefix = root + "tek/c";
+					link = root + "tek/server/load.php?";
+					this.SetOrigin(root + "tek/c/");
 					break;
 				case 8:
-					prefix = root + StringResolver.Decode(1224104939);
+					prefix = root + "stalker_portal/c";
 					this.streamKind = StreamKind.Extended;
-					link = root + StringResolver.Decode(1224104527);
-					this.SetOrigin(root + StringResolver.Decode(1224105355));
+					link = root + "stalker_portal/server/load.php?";
+					this.SetOrigin(root + "stalker_portal/c/");
 					break;
 				case 9:
-					prefix = root + StringResolver.Decode(1224105130);
-					link = root + StringResolver.Decode(1224104538);
-					this.SetOrigin(root + StringResolver.Decode(1224105339));
+					prefix = root + "mag";
+					link = root + "server/load.php?";
+					this.SetOrigin(root + "mag/");
 					break;
 				default:
-					prefix = root + StringResolver.Decode(1224105227);
-					link = root + StringResolver.Decode(1224104605);
-					this.SetOrigin(root + StringResolver.Decode(1224105261));
+					prefix = root + "c";
+					link = root + "portal.php?";
+					this.SetOrigin(root + "c/");
 					break;
 				}
-				this.portalVersion = await this.ExtractTokenAsync(prefix + StringResolver.Decode(1224105148), ct);
+				this.portalVersion = await this.ExtractTokenAsync(prefix + "/version.js", ct);
 			}
 		}
 		catch
@@ -525,15 +525,15 @@ public sealed partial class PortalClient : IStreamPortal
 						bool flag4 = text.Any();
 						if (flag4)
 						{
-							bool flag5 = path.StartsWithQuick(StringResolver.Decode(1224105876));
+							bool flag5 = path.StartsWithQuick("stalker_portal/");
 							if (flag5)
 							{
 								this.streamKind = StreamKind.Extended;
-								link = baseUrl + text + StringResolver.Decode(1224105882);
+								link = baseUrl + text + "?";
 							}
 							else
 							{
-								link = (extra.IsNullOrEmpty() ? (baseUrl + text + StringResolver.Decode(1224105882)) : (baseUrl + extra + text + StringResolver.Decode(1224105882)));
+								link = (extra.IsNullOrEmpty() ? (baseUrl + text + "?") : (baseUrl + extra + text + "?"));
 							}
 						}
 					}
@@ -562,14 +562,14 @@ public sealed partial class PortalClient : IStreamPortal
 		MagToken magToken = await this.LoadTokenAsync(ct);
 		if (magToken == null)
 		{
-			this.SetCookie(await this.ResolvePortalUrl(url, StringResolver.Decode(1224104047), ct));
+			this.SetCookie(await this.ResolvePortalUrl(url, "", ct));
 			if (this.GetCookie().IsHttp())
 			{
 				magToken = await this.LoadTokenAsync(ct);
 			}
 			else
 			{
-				this.SetCookie(await this.ResolvePortalUrl(url, StringResolver.Decode(1224104048), ct));
+				this.SetCookie(await this.ResolvePortalUrl(url, "stalker_portal/", ct));
 				if (this.GetCookie().IsHttp())
 				{
 					magToken = await this.LoadTokenAsync(ct);
@@ -592,7 +592,7 @@ public sealed partial class PortalClient : IStreamPortal
 					liveCategories = await this.LoadLiveCategoriesAsync(ct);
 					vodCategories = await this.LoadVodCategoriesAsync(ct);
 				}
-				else if (message == StringResolver.Decode(1224104058))
+				else if (message == "Unlimited")
 				{
 					message = null;
 				}
@@ -773,11 +773,11 @@ public sealed partial class PortalClient : IStreamPortal
 			}
 			if (this.GetHost().Any())
 			{
-				string text = url.Replace(StringResolver.Decode(1224088479), StringResolver.Decode(1224105858));
+				string text = url.Replace(" ", "%20");
 				streamUrl = await this.LoadStreamLinkAsync(urlType, text, streamId, ct);
 				if (urlType != UrlTypeEnum.Vod)
 				{
-					epgItems = await this.LoadEpgAsync(categoryId, ct);
+					epgItems = await this.LoadShortEpgAsync(categoryId, ct);
 				}
 			}
 		}
@@ -835,13 +835,13 @@ public sealed partial class PortalClient : IStreamPortal
 			switch (categoryKind)
 			{
 			case 3:
-				entries = await this.LoadSeriesByCategoryAsync(host, category.Replace(StringResolver.Decode(1224101910), StringResolver.Decode(1224104016)), category, ct);
+				entries = await this.LoadSeriesByCategoryAsync(host, category.Replace(":", "%3A"), category, ct);
 				break;
 			case 2:
 				entries = await this.LoadSeriesEntriesAsync(category, url, ct);
 				break;
 			case 1:
-				entries = await this.LoadSeriesEntriesAsync(StringResolver.Decode(1224082490), url, ct);
+				entries = await this.LoadSeriesEntriesAsync("0", url, ct);
 				break;
 			}
 		}
@@ -895,7 +895,7 @@ public sealed partial class PortalClient : IStreamPortal
 		string result;
 		if (flag)
 		{
-			result = StringResolver.Decode(1224109786) + this.model + StringResolver.Decode(1224109698) + this.portalVersion + StringResolver.Decode(1224109613);
+			result = "ImageDescription: 0.2.18-r14-pub-" + this.model + "; ImageDate: Fri Jan 15 15:20:44 EET 2016; PORTAL version: " + this.portalVersion + "; API Version: JS API version: 328; STB API version: 134; Player Engine version: 0x566";
 		}
 		else
 		{
@@ -909,16 +909,16 @@ public sealed partial class PortalClient : IStreamPortal
 					switch (c)
 					{
 					case ' ':
-						stringBuilder.Append(StringResolver.Decode(1224105858));
+						stringBuilder.Append("%20");
 						break;
 					case ':':
-						stringBuilder.Append(StringResolver.Decode(1224104016));
+						stringBuilder.Append("%3A");
 						break;
 					case ';':
-						stringBuilder.Append(StringResolver.Decode(1224109492));
+						stringBuilder.Append("%3B");
 						break;
 					case '+':
-						stringBuilder.Append(StringResolver.Decode(1224109502));
+						stringBuilder.Append("%2B");
 						break;
 					default:
 						stringBuilder.Append(c);
@@ -929,7 +929,7 @@ public sealed partial class PortalClient : IStreamPortal
 			catch
 			{
 				stringBuilder.Length = 0;
-				stringBuilder.Append(StringResolver.Decode(1224109786) + this.model + StringResolver.Decode(1224109698) + this.portalVersion + StringResolver.Decode(1224109613));
+				stringBuilder.Append("ImageDescription: 0.2.18-r14-pub-" + this.model + "; ImageDate: Fri Jan 15 15:20:44 EET 2016; PORTAL version: " + this.portalVersion + "; API Version: JS API version: 328; STB API version: 134; Player Engine version: 0x566");
 			}
 			result = stringBuilder.ToString();
 		}
@@ -959,23 +959,23 @@ public sealed partial class PortalClient : IStreamPortal
 				client.Timeout = 6000;
 				client.UserAgent = this.GetAcceptHeader();
 				client.Referer = this.GetOrigin();
-				client.Accept = StringResolver.Decode(1224106843);
+				client.Accept = "*/*";
 				client.AutomaticDecompression = (DecompressionMethods.GZip | DecompressionMethods.Deflate);
 				client.HttpProxy = this.GetContentType();
 				bool flag = this.GetHost().Any();
 				if (flag)
 				{
 					client.PreAuthenticate = true;
-					client.AddHeader(StringResolver.Decode(1224106797), StringResolver.Decode(1224106809) + this.GetHost());
+					client.AddHeader("Authorization", "Bearer " + this.GetHost());
 				}
-				client.AddHeader(StringResolver.Decode(1224106767), StringResolver.Decode(1224106780));
-				client.AddHeader(StringResolver.Decode(1224106723), StringResolver.Decode(1224106750) + this.GetPassword() + StringResolver.Decode(1224106700));
+				client.AddHeader("Connection", "Keep-Alive");
+				client.AddHeader("X-User-Agent", "Model: " + this.GetPassword() + "; Link: WiFi");
 				bool flag2 = this.GetBaseUrl().Any();
 				if (flag2)
 				{
-					client.AddCookie(StringResolver.Decode(1224089380), this.GetBaseUrl().Replace(StringResolver.Decode(1224101910), StringResolver.Decode(1224104016)), this.cookieDomain);
-					client.AddCookie(StringResolver.Decode(1224106719), StringResolver.Decode(1224106670), this.cookieDomain);
-					client.AddCookie(StringResolver.Decode(1224106679), this.GetReferrer(), this.cookieDomain);
+					client.AddCookie("mac", this.GetBaseUrl().Replace(":", "%3A"), this.cookieDomain);
+					client.AddCookie("stb_lang", "en", this.cookieDomain);
+					client.AddCookie("timezone", this.GetReferrer(), this.cookieDomain);
 				}
 				bool noBody = body.IsNullOrEmpty();
 				if (this.GetHttpMethod() != HttpRequestMethods.Get && !noBody)
@@ -1003,10 +1003,10 @@ public sealed partial class PortalClient : IStreamPortal
 			using (HttpClientEx client = new HttpClientEx())
 			{
 				client.Referer = this.GetOrigin();
-				client.Accept = StringResolver.Decode(1224106843);
+				client.Accept = "*/*";
 				client.AutomaticDecompression = (DecompressionMethods.GZip | DecompressionMethods.Deflate);
 				client.HttpProxy = this.GetContentType();
-				client.AddHeader(StringResolver.Decode(1224106767), StringResolver.Decode(1224106780));
+				client.AddHeader("Connection", "Keep-Alive");
 				string response = await client.GetStringAsync(url, ct);
 				result = (response.IsNullOrEmpty() ? default(T) : JsonSerializer.DeserializeObject<T>(response));
 			}
@@ -1017,5 +1017,5 @@ public sealed partial class PortalClient : IStreamPortal
 		return result;
 	}
 
-	private static IStreamPortal instance;
+	private static PortalClient instance;
 }

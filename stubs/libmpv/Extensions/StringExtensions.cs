@@ -39,15 +39,14 @@ namespace libmpv.Extensions
         public static bool StartsWithQuick(this string value, string prefix) =>
             value != null && prefix != null && value.StartsWith(prefix, StringComparison.Ordinal);
 
-        /// <summary>Index of the first element of <paramref name="values"/> found in the string, or -1.</summary>
+        /// <summary>Index in <paramref name="values"/> of the first element found in the string, or -1.</summary>
         public static int IndexOfAnyArray(this string value, string[] values)
         {
             if (value == null || values == null) return -1;
-            foreach (var item in values)
+            for (var i = 0; i < values.Length; i++)
             {
-                if (item.IsNullOrEmpty()) continue;
-                var index = value.IndexOf(item, StringComparison.Ordinal);
-                if (index != -1) return index;
+                if (values[i].IsNullOrEmpty()) continue;
+                if (value.IndexOf(values[i], StringComparison.Ordinal) != -1) return i;
             }
             return -1;
         }

@@ -97,7 +97,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 storyboardResource.Clone().Begin(this.ReloadPathAcc);
             }
-            await PortalClient.GetInstance().LoadVodCategorySerieListStream(default(CancellationToken));
+            await PortalClient.GetInstance().ResetSessionAsync(default(CancellationToken));
             pleaseWait.IsArcsActive = false;
             this.RemovePage();
         }
