@@ -1,7 +1,5 @@
-using belreren.Helpers.Else;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
-using belreren.ModernControls;
 using libmpv.HttpWeb;
 using libmpv.Extensions;
 using libmpv.Json;
