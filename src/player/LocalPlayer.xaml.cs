@@ -129,7 +129,7 @@ namespace belreren.Pages.VideoPlayer
 									}
 									else
 									{
-										await PortalClient.GetInstance().ReauthorizeAsync(mp._playCancelToken.Token);
+										await PortalClient.GetInstance().ResetSessionAsync(mp._playCancelToken.Token);
 										playEntry = await PortalClient.GetInstance().LoadStreamEntryAsync(UrlTypeEnum.Live, m3uEntry.Url, "HTTP_TMP_LINK", m3uEntry.Id, mp._playCancelToken.Token);
 										item = ((playEntry != null) ? playEntry.Link : LocalPlayer.FixUrl(m3uEntry.Url));
 									}
@@ -154,7 +154,7 @@ namespace belreren.Pages.VideoPlayer
 								}
 								else
 								{
-									await PortalClient.GetInstance().ReauthorizeAsync(mp._playCancelToken.Token);
+									await PortalClient.GetInstance().ResetSessionAsync(mp._playCancelToken.Token);
 									playEntry = await PortalClient.GetInstance().LoadStreamEntryAsync(UrlTypeEnum.Vod, m3uEntry.Url, "HTTP_TMP_LINK", m3uEntry.Id, mp._playCancelToken.Token);
 									if (playEntry != null)
 									{
@@ -171,7 +171,7 @@ namespace belreren.Pages.VideoPlayer
 								}
 								else
 								{
-									await PortalClient.GetInstance().ReauthorizeAsync(mp._playCancelToken.Token);
+									await PortalClient.GetInstance().ResetSessionAsync(mp._playCancelToken.Token);
 									playEntry = await PortalClient.GetInstance().LoadStreamEntryAsync(UrlTypeEnum.Series, m3uEntry.Url, m3uEntry.Id, m3uEntry.Id, mp._playCancelToken.Token);
 									if (playEntry != null)
 									{
