@@ -229,6 +229,11 @@ namespace belreren
             }
         }
 
+        private void SetDefaultBackground()
+        {
+            BaseGrid.Background = (Brush) FindResource("BackgroundBrush");
+        }
+
         private void StartAnimation( string resourceName, FrameworkElement fe )
         {
             var sb = FindResource( resourceName ) as Storyboard;

@@ -9,6 +9,6 @@ namespace belreren.Classes
 
         public TextChangedEventHandler SearchBarEvent { set; get; }
 
-        public UIElement Buttons { set; get; }
+        public FrameworkElement Buttons { set; get; }
     }
 }
