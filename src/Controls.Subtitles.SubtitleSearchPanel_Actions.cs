@@ -71,6 +71,7 @@ namespace Player.Ui
             IList<Subtitle> subtitles;
             using (var osdb = new OsdbClient())
             {
+                osdb.SubtitleFolder = belreren.MainWindow.ConfigMng.Instance.SubtitleLocation;
                 subtitles = await osdb.SearchSubtitlesFromQueryAsync(currentLanguage, videoFilePathOrUrl);
             }
 
