@@ -64,6 +64,19 @@ namespace libmpv.Extensions
             catch { return Empty; }
         }
 
+        /// <summary>The string with each character a file name may not hold replaced by <paramref name="replacement"/>.</summary>
+        public static string GetSafeFileName(this string value, char replacement)
+        {
+            if (value.IsNullOrEmpty()) return Empty;
+            var chars = value.ToCharArray();
+            var invalid = Path.GetInvalidFileNameChars();
+            for (int i = 0; i < chars.Length; i++)
+            {
+                if (Array.IndexOf(invalid, chars[i]) != -1) chars[i] = replacement;
+            }
+            return new string(chars);
+        }
+
         /// <summary>The proxy address if it is an http(s) URL, else empty.</summary>
         public static string GetSafeProxy(this string value) => value.IsHttp() ? value.Trim() : Empty;
 
