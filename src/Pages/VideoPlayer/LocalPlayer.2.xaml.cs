@@ -2,7 +2,9 @@
 
     using System;
     using System.Collections.Generic;
+    using System.Runtime.CompilerServices;
     using System.Threading;
+    using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
@@ -30,6 +32,10 @@ namespace belreren.Pages.VideoPlayer;
 /// </summary>
 public partial class LocalPlayer
 {
+    private readonly string _playerOnString = LanguageManager.GetLanguageValue("PlayerOnString");
+
+    private readonly string _playerOffString = LanguageManager.GetLanguageValue("PlayerOffString");
+
     private void SubTrack_Click(object sender, RoutedEventArgs e)
     {
         if (!(sender is MenuItem { IsChecked: false } item)) return;
@@ -39,9 +45,10 @@ public partial class LocalPlayer
             if (mnu is MenuItem { IsChecked: true } menuItem && !((string)menuItem.Header).Equals(header, StringComparison.Ordinal)) menuItem.IsChecked = false;
         });
 
+        item.IsChecked = true;
         DispatcherHelper.CheckBeginInvokeOnUI(() =>
         {
-            _player.SubtitlesId = header;
+            _player.SubtitleTrack = item.Uid;
         });
     }
 
@@ -54,6 +61,7 @@ public partial class LocalPlayer
             if (it is MenuItem { IsChecked: true } menuItem && !menuItem.Uid.Equals(uid, StringComparison.Ordinal)) menuItem.IsChecked = false;
         });
 
+        item.IsChecked = true;
         ConfigMng.Instance.AudioDevice = uid;
         DispatcherHelper.CheckBeginInvokeOnUI(() =>
         {
@@ -173,12 +181,21 @@ public partial class LocalPlayer
 
     private void PlayerOnMediaLoaded(object sender, EventArgs e)
     {
-        TitleBar.IsCanResize = IsCanResize = false;
         _player.ShowText($"{CurrentEntry?.Title}\n{_player.Duration.ConvertSecToTime()}", Convert.ToInt64(ConfigMng.Instance.InfoDuration));
+        var machine = default(MediaLoadedState);
+        machine.builder = AsyncVoidMethodBuilder.Create();
+        machine.player = this;
+        machine.state = -1;
+        machine.builder.Start(ref machine);
         if (CurrentEntry is null) return;
-        CurrentEntry.Duration = _player.Duration.ConvertSecToTime();
         var playerVideoDuration = _player.Duration;
         DumpTrackInfo(playerVideoDuration);
+    }
+
+    private void DumpTrackInfo(double duration)
+    {
+        Log.Write($"Loaded: {_player.MediaTitle} {duration.ConvertSecToTime()} {_player.CurrentUrl}");
+        _player.TrackList?.ForEachEnumerable(tracks => tracks.Value.ForEachEnumerable(track => Log.Write($"{tracks.Key} {track.Key}: {track.Value}")));
     }
 
     private void PositionUpdateOnTick(object sender, EventArgs e)
@@ -249,26 +266,16 @@ public partial class LocalPlayer
 
     public void SearchBoxClear() => FilterText = string.Empty;
 
-    private async void UpdateEpgTimeTable(M3UEntry entry, CancellationToken token)
+    [AsyncStateMachine(typeof(EpgLoadStateMachine2))]
+    private void UpdateEpgTimeTable(M3UEntry entry, CancellationToken token)
     {
-        if (entry.IsTvArchive)
-        {
-            if (EpgTimeTableView.IsAttachedEpgData)
-            {
-                EpgTimeTableView.NowPlayingTable = EpgTimeTableView.SetNowPlayingTable(entry);
-                EpgTimeTableView.CheckedAll(CurrentEntry?.LastPlayed);
-            }
-            else
-            {
-                EpgTimeTableView.SetEpgData = await EpgTimeTableView.GetEpg_Lazuli(entry);
-                EpgTimeTableView.NowPlayingTable = EpgTimeTableView.SetNowPlayingTable(entry);
-                EpgTimeTableView.CheckedAll(CurrentEntry?.LastPlayed);
-            }
-        }
-        else
-        {
-            EpgTimeTableView.ClearInfo();
-        }
+        var machine = default(EpgLoadStateMachine2);
+        machine.MethodBuilder = AsyncVoidMethodBuilder.Create();
+        machine.Owner = this;
+        machine.Entry = entry;
+        machine.CancelToken = token;
+        machine.State = -1;
+        machine.MethodBuilder.Start(ref machine);
     }
 
     private async void PlayAsync(M3UEntry entry)
@@ -276,20 +283,19 @@ public partial class LocalPlayer
         var collectionEntry = entry.Clone();
         var url = entry.UrlType switch
         {
-            UrlTypeEnum.TvArchive or UrlTypeEnum.Live => collectionEntry.UrlStreamSuffix.GetStringUrlType(collectionEntry.UrlType).WebPrefix(collectionEntry.UrlStreamSuffix).FixUrl(),
-            UrlTypeEnum.Vod or UrlTypeEnum.Series => collectionEntry.UrlStreamSuffix.GetStringUrlType(collectionEntry.UrlType).WebPrefix(collectionEntry.UrlStreamSuffix).FixUrl(),
-            UrlTypeEnum.Favorite => collectionEntry.UrlStreamSuffix.PopularModeLink(collectionEntry.CacheTime.FormatDate("M", null)).WebPrefix(collectionEntry.UrlStreamSuffix).FixUrl(),
-            _ => null
+            UrlTypeEnum.TvArchive or UrlTypeEnum.Live => FixUrl(collectionEntry.Url),
+            UrlTypeEnum.Vod or UrlTypeEnum.Series => FixUrl(collectionEntry.Url),
+            UrlTypeEnum.Favorite => FixUrl(collectionEntry.Url),
+            _ => collectionEntry.Url?.TrimFast()
         };
-        if (url is null || url.IsNullOrEmpty() || (url.IsHttp() && !url.IsValidUrl()) || url.IsLocal()) return;
+        if (url is null || url.IsNullOrEmpty() || (url.IsHttp() && !url.IsValidUrl())) return;
 
-        var play = FavoriteManager.IsExist(collectionEntry);
+        var play = !IsOpeneningUrl;
         switch (collectionEntry.UrlType)
         {
             case UrlTypeEnum.Favorite:
                 if (play && !Equals(CurrentEntry, collectionEntry))
                 {
-                    CurrentEntry = collectionEntry;
                     GetSetMethodPlayAsync(url, entry);
                 }
 
@@ -300,13 +306,7 @@ public partial class LocalPlayer
                 {
                     if (!Equals(CurrentEntry, collectionEntry))
                     {
-                        CurrentEntry = collectionEntry;
                         GetSetMethodPlayAsync(url, entry);
-                    }
-                    else
-                    {
-                        collectionEntry.LastPlayed = MediaSourceType.Movie;
-                        await AddOrReplaceRecentEntry(collectionEntry, MediaSourceType.Movie);
                     }
                 }
 
@@ -314,7 +314,6 @@ public partial class LocalPlayer
             case UrlTypeEnum.Vod:
                 if (play && !Equals(CurrentEntry, collectionEntry))
                 {
-                    CurrentEntry = collectionEntry;
                     GetSetMethodPlayAsync(url, entry);
                 }
 
@@ -322,17 +321,18 @@ public partial class LocalPlayer
             case UrlTypeEnum.Series:
                 if (play && !Equals(CurrentEntry, collectionEntry))
                 {
-                    CurrentEntry = collectionEntry;
                     GetSetMethodPlayAsync(url, entry);
                 }
 
                 break;
             default:
-                CurrentEntry = collectionEntry;
                 GetSetMethodPlayAsync(url, entry);
                 break;
         }
     }
+
+    /// <summary>Opens the entry (the play path: OpenUrlAsync); <paramref name="url"/> is the entry's checked address.</summary>
+    private void GetSetMethodPlayAsync(string url, M3UEntry entry) => OpenUrlAsync(entry, this);
 
     private void VideoSlider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
     {
@@ -704,10 +704,10 @@ public partial class LocalPlayer
         {
             int currentIndex = _liveCollectionEntry.Count + 1;
             var tableTitle = tableItem.name.IsNullOrEmpty() ? CurrentEntry?.Title ?? string.Empty : tableItem.name;
-            var logoUrl = CurrentEntry?.Title ?? string.Empty;
+            var logoUrl = CurrentEntry?.LogoUrl ?? string.Empty;
             var logoSize = ConfigMng.Instance.LogoSize;
             var logoVisible = IsLogoEnabled == false ? Visibility.Collapsed : Visibility.Visible;
-            var liveUrl = $"http://{PortalInfo.SchemeProtocol}/streaming/timeshift.php?username={PortalInfo.UserName}&password={PortalInfo.UserPassword}&stream={tableItem.id}&start=117-03-26:15-00&duration=120";
+            var liveUrl = $"auto /media/{tableItem.real_id}.mpg";
             var entry = new M3UEntry
             {
                 Index = currentIndex,
@@ -791,56 +791,15 @@ public partial class LocalPlayer
     {
         if (FavoriteDataGrid.ItemsSource is not null)
         {
-            FavoriteSourceCollectionInfo = FavoriteSourceCollection is not null ? $"{FavoriteSourceCollection.Count} entries" : "Empty entries";
-            if ((FavoriteSourceCollection?.Count == 0))
+            var buildContext = new FavoriteBuildContext { FavoritesPath = FavoriteName.GetSafeFileName('_') };
+            for (var i = 0; i < _favoriteCollectionEntry.Count; i++) _favoriteCollectionEntry[i].Index = i + 1;
+            FavoriteSourceCollectionView.Refresh();
+            if (!buildContext.FavoritesPath.IsNullOrEmpty() && _favoriteCollectionEntry.Count > 0)
             {
-                FavoriteSourceCollectionView.MoveCurrentToFirst();
-                CurrentEntry = FavoriteSourceCollectionView.CurrentItem as M3UEntry;
-                if (CurrentEntry is not null)
-                {
-                    RecallEntry = CurrentEntry;
-                    CurrentEntry.UrlType = UrlTypeEnum.Live;
-                }
+                buildContext.Favorites = new List<MagChannel>(_favoriteCollectionEntry.Count);
+                _favoriteCollectionEntry.ForEachEnumerable(buildContext.AddChannel);
+                await Task.Run(buildContext.SaveFavoritesAsync);
             }
-
-            MediaAllClear(FavoriteDataGrid, FavoriteSourceCollection);
-        }
-
-        if (LiveDataGrid.ItemsSource is not null)
-        {
-            LiveSourceCollectionInfo = LiveSourceCollection is not null ? LiveSourceCollection.Count + " entries" : "Empty entries";
-
-            if ((LiveSourceCollection?.Count ?? 0) > 0) LiveSourceCollectionView.MoveCurrentToPosition(LiveSourceCollectionView.CurrentPosition);
-
-            MediaAllClear(LiveDataGrid, LiveSourceCollection);
-
-            if (VodSourceCollection is not null)
-            {
-                await AddOrReplaceEntries(StoreMediaType.Vod, VodSourceCollection, (int)FilesId.VodId);
-                VodSourceCollection.Clear();
-            }
-
-            if (SeriesSourceCollection is not null)
-            {
-                await AddOrReplaceEntries(StoreMediaType.Series, SeriesSourceCollection, (int)FilesId.SeriesId);
-                SeriesSourceCollection.Clear();
-            }
-
-            if (FavoriteSourceCollection is not null)
-            {
-                await AddOrReplaceEntries(StoreMediaType.Favorite, FavoriteSourceCollection, (int)FilesId.FavoriteId);
-                FavoriteSourceCollection.Clear();
-            }
-
-            if (LiveSourceCollection is not null && LiveSourceCollection.Count > 0)
-            {
-                await AddOrReplaceEntries(StoreMediaType.Live, LiveSourceCollection, (int)FilesId.LiveId);
-                string title = AccountType == belreren.M3U.Models.PortalType.UserPass ? $"xc.live.{PlaylistInfo.PlaylistName}" :
-                    $"stb.live.{PlaylistInfo.PlaylistName}";
-                LiveCollection.GetStackBackPaths().Instance.StackBackPathFirst = new FilePath($"{AccountType.ToString()}://{title}", $"{AccountType.ToString()}://{title}");
-            }
-
-            await UpdateAdditionalPlaylistInformation();
         }
     }
 
@@ -855,7 +814,7 @@ public partial class LocalPlayer
                     if (!entry.GenreId.IsNullOrEmpty() && _liveDict.Count > 0 && _liveDict.TryGetValue(entry.GenreId, out List<M3UEntry>? entries) && entries is { Count: > 0 })
                     {
                         string title = entry.Title;
-                        M3UEntry? filteredFavorite = entries.Find(item => item.Title.Equals(title, StringComparison.Ordinal) || item.RequestedTitle is not null && title.Equals(item.RequestedTitle, StringComparison.Ordinal));
+                        M3UEntry? filteredFavorite = entries.Find(item => item.Title.Equals(title, StringComparison.Ordinal));
                         if (filteredFavorite is not null) entry = filteredFavorite.Clone();
                     }
 

@@ -46,12 +46,12 @@ public partial class LocalPlayer : INotifyPropertyChanged
 
         if (IsUserInfoOpen)
         {
-            this.GetStoryboardResource<Storyboard>(ResourceResolver.FadeTransformYRight)
+            this.GetStoryboardResource<Storyboard>("FadeTransformYRight")
                 .Begin(NotificationPlayerInfo);
         }
         else
         {
-            this.GetStoryboardResource<Storyboard>(ResourceResolver.FadeTransformYDown)
+            this.GetStoryboardResource<Storyboard>("FadeTransformYDown")
                 .Begin(NotificationPlayerInfo);
         }
 
@@ -68,7 +68,7 @@ public partial class LocalPlayer : INotifyPropertyChanged
             return;
         }
 
-        if (trackDictionary.TryGetValue(TrackType.Video, out var videoTrack) && videoTrack != null && videoTrack.Count > 1)
+        if (trackDictionary.TryGetValue(MediaType.Video, out var videoTrack) && videoTrack != null && videoTrack.Count > 1)
         {
             var currentVideoTrack = _player.VideoTrack;
             videoTrack.ForEachEnumerable(kvp =>
@@ -88,7 +88,7 @@ public partial class LocalPlayer : INotifyPropertyChanged
             VideoTrackMenu.IsEnabled = true;
         }
 
-        if (trackDictionary.TryGetValue(TrackType.Audio, out var audioTrack) && audioTrack != null && audioTrack.Count > 1)
+        if (trackDictionary.TryGetValue(MediaType.Audio, out var audioTrack) && audioTrack != null && audioTrack.Count > 1)
         {
             var currentAudioTrack = _player.AudioTrack;
             audioTrack.ForEachEnumerable(kvp =>
@@ -108,14 +108,15 @@ public partial class LocalPlayer : INotifyPropertyChanged
             AudioTrackMenu.IsEnabled = true;
         }
 
-        if (trackDictionary.TryGetValue(TrackType.Subtitle, out var subTrack) && subTrack != null && subTrack.Count > 1)
+        if (trackDictionary.TryGetValue(MediaType.Subtitle, out var subTrack) && subTrack != null && subTrack.Count > 1)
         {
             var currentSubTrack = _player.SubtitleTrack;
             subTrack.ForEachEnumerable(kvp =>
             {
                 var menuItemTrack = new MenuItem
                 {
-                    Header = kvp.Value
+                    Header = kvp.Value,
+                    Uid = kvp.Key
                 };
                 if (kvp.Key == currentSubTrack)
                 {
@@ -196,12 +197,12 @@ public partial class LocalPlayer : INotifyPropertyChanged
         
         RecStart.IsChecked = true;
         _player.StartRecording(ConfigMng.Instance.RecordingLocation
-            .GetCaptureFilePath(LocalPlayerConstants.Base, MediaFormats.Ts));
-        NotificationMessage = LanguageManager.GetLanguageValue(LanguageKeys.RecordingStarted);
+            .GetCaptureFilePath("Record", "ts"));
+        NotificationMessage = LanguageManager.GetLanguageValue("RecordingStarted");
         
         try
         {
-            RecPath.Fill = this.GetStoryboardResource<Brush>(ResourceResolver.CaptureOn);
+            RecPath.Fill = this.GetStoryboardResource<Brush>("CaptureOn");
         }
         catch
         {

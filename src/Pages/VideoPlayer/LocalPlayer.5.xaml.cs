@@ -26,6 +26,13 @@ namespace belreren.Pages.VideoPlayer
     {
         private partial struct MediaErrorState : IAsyncStateMachine
         {
+            public int State;
+            public AsyncVoidMethodBuilder Builder;
+            public LocalPlayer Owner;
+            public MpvErrorEventArgs ErrorArgs;
+            private ErrorFlowState Actions;
+            private TaskAwaiter Awaiter;
+
             void IAsyncStateMachine.MoveNext()
             {
                 int num = State;
@@ -398,6 +405,57 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
+        private sealed partial class ChannelClosure
+        {
+            /// <summary>Adds the portal channel to the live list (run on the UI thread).</summary>
+            internal void cac()
+            {
+                holder.Context.Player._liveCollectionEntry.Add(new M3UEntry
+                {
+                    Index = state,
+                    Title = channel.name,
+                    Url = channel.cmd,
+                    LogoUrl = channel.logo,
+                    LogoSize = holder.Ratio,
+                    Logo = holder.Context.Player._fileFolderBitmapLogo,
+                    LogoVisible = holder.VisibleState,
+                    Id = channel.id,
+                    Series = null,
+                    StreamType = null,
+                    Description = null,
+                    GenreId = channel.tv_genre_id,
+                    UseHttpTmpLink = channel.use_http_tmp_link,
+                    UrlType = UrlTypeEnum.Live
+                });
+            }
+        }
+
+        private sealed class FavoriteBuildContext
+        {
+            public string FavoritesPath;
+            public List<MagChannel> Favorites;
+
+            internal void AddChannel(M3UEntry entry)
+            {
+                Favorites.Add(new MagChannel
+                {
+                    name = entry.Title,
+                    cmd = entry.Url,
+                    logo = entry.LogoUrl,
+                    id = entry.Id,
+                    tv_genre_id = entry.GenreId,
+                    use_http_tmp_link = entry.UseHttpTmpLink
+                });
+            }
+
+            /// <summary>Writes the favourites to RoamingDir/Favorites/{FavoritesPath}.json (the file the removal deletes).</summary>
+            internal Task SaveFavoritesAsync()
+            {
+                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(MainWindow.ConfigMng.RoamingDir, "Favorites"));
+                return belreren.Classes.Database.WriteFavoritesToFileAsync(System.IO.Path.Combine("Favorites", FavoritesPath + ".json"), Favorites);
+            }
+        }
+
         private sealed class CategoryLoader
         {
             public LocalPlayer Player;
@@ -441,10 +499,10 @@ namespace belreren.Pages.VideoPlayer
             {
                 MenuItem menuItem = new MenuItem
                 {
-                    Header = c.description,
-                    Uid = c.name.TrimFast()
+                    Header = c.Description,
+                    Uid = c.Name.TrimFast()
                 };
-                if (DeviceName.EqualsFast(c.name))
+                if (DeviceName.EqualsFast(c.Name))
                 {
                     menuItem.IsChecked = true;
                 }

@@ -78,5 +78,8 @@ namespace belreren.Config
         public string SubtitleLocation { get; set; }
 
         public string Pin { get; set; }
+
+        /// <summary>How long the player's on-screen title shows, in milliseconds.</summary>
+        public double InfoDuration { get; set; }
     }
 }

@@ -88,6 +88,7 @@ namespace belreren.Config
                             if (Instance.DigitalClockFontSize < 8) { Instance.DigitalClockFontSize = 26.667; }
                             if (Instance.AudioDevice.IsNullOrEmpty()) { Instance.AudioDevice = string.Empty; }
                             if (Instance.Pin == null) { Instance.Pin = string.Empty; }
+                            if (Instance.InfoDuration <= 0) { Instance.InfoDuration = 3000; }
 
                             //fix save paths
                             Instance.RecordingLocation = Instance.RecordingLocation.IsNullOrEmpty() ? Path.Combine(_myDocumentsDir, Constants.ProductName, "Recordings") : Instance.RecordingLocation.Replace("%TEMP%", Path.GetTempPath());
@@ -107,7 +108,7 @@ namespace belreren.Config
                 IsLogo = false, LogoSize = 30, IsOsd = true, AutohidePlaylist = true, Volume = 70, MaxVolume = 130, Contrast = 0, Brightness = 0, Saturation = 0, Hue = 0,
                 RepeatMode = 0, IsDigitalClock = false, DigitalClockFontSize = 26.667, DigitalClockAlignment = 0, PipWidth = 640, PipHeight = 360, PipTop = 0, PipLeft = 0,
                 PlaylistWidth = 250, PlayerFontSize = 14.667, AudioDevice = string.Empty, NetworkTimeout = 60,
-                RecordingLocation = Path.Combine(_myDocumentsDir, Constants.ProductName, "Recordings"), SnapshotsLocation = Path.Combine(_myDocumentsDir, Constants.ProductName, "Snapshots"), SubtitleLocation = Path.Combine(_myDocumentsDir, Constants.ProductName, "Subtitles"), Pin = string.Empty
+                RecordingLocation = Path.Combine(_myDocumentsDir, Constants.ProductName, "Recordings"), SnapshotsLocation = Path.Combine(_myDocumentsDir, Constants.ProductName, "Snapshots"), SubtitleLocation = Path.Combine(_myDocumentsDir, Constants.ProductName, "Subtitles"), Pin = string.Empty, InfoDuration = 3000
             };
             SaveConfig();
         }

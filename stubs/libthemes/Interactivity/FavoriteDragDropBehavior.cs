@@ -3,6 +3,7 @@
 // (LocalPlayer's FavoriteDragDropBehavior_OnDropInitiated).
 using System;
 using System.Collections;
+using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -79,7 +80,8 @@ namespace libthemes.Interactivity
             object item = e.Data.GetData(Format);
             object target = ItemAt(e.OriginalSource);
             ItemsControl items = AssociatedObject as ItemsControl;
-            IList list = items == null ? null : items.ItemsSource as IList;
+            // A list bound through a collection view is reordered in the view's source.
+            IList list = items == null ? null : (items.ItemsSource as ICollectionView)?.SourceCollection as IList ?? items.ItemsSource as IList;
             if (list == null || target == null || ReferenceEquals(item, target) || !list.Contains(item))
                 return;
             int index = list.IndexOf(target);

@@ -194,7 +194,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
     }
 
-    private sealed class ChannelClosure
+    private sealed partial class ChannelClosure
     {
         public int state;
 

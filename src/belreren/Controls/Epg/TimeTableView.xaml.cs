@@ -267,6 +267,17 @@ namespace belreren.Controls.Epg
         }
         #endregion
 
+        /// <summary>Empties the table: no days, no rows, no selection.</summary>
+        public void ClearInfo()
+        {
+            EpgData?.Clear();
+            TimeTableSource?.Clear();
+            _selectedEpgData = string.Empty;
+            YesterdayVisibility = Visibility.Collapsed;
+            AfterYesterdayVisibility = Visibility.Collapsed;
+            OldYesterdayVisibility = Visibility.Collapsed;
+        }
+
         private void lbTimeTable_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var source = SelectedMagEpgItem;
