@@ -61,6 +61,7 @@ namespace BifElevator.Tests
             Assert.Equal(0, mng.Instance.Contrast);
             Assert.Equal(60, mng.Instance.NetworkTimeout);
             Assert.Equal(14.667, mng.Instance.PlayerFontSize);
+            Assert.Equal(3000, mng.Instance.InfoDuration);
         }
 
         [Fact]
