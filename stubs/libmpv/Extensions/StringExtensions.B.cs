@@ -22,17 +22,5 @@ namespace libmpv.Extensions
             return time.TotalHours >= 1 ? $"{(int)time.TotalHours}:{time.Minutes:00}:{time.Seconds:00}" : $"{time.Minutes:00}:{time.Seconds:00}";
         }
 
-        /// <summary>The text with every character a file name cannot hold replaced by <paramref name="replacement"/>.</summary>
-        public static string GetSafeFileName(this string value, char replacement)
-        {
-            if (value.IsNullOrEmpty()) return Empty;
-            var chars = value.TrimFast().ToCharArray();
-            var invalid = Path.GetInvalidFileNameChars();
-            for (var i = 0; i < chars.Length; i++)
-            {
-                if (Array.IndexOf(invalid, chars[i]) != -1) chars[i] = replacement;
-            }
-            return new string(chars);
-        }
     }
 }
