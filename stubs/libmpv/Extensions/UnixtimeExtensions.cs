@@ -3,7 +3,7 @@ using System;
 
 namespace libmpv.Extensions
 {
-    public static class UnixtimeExtensions
+    public static partial class UnixtimeExtensions
     {
         public static DateTime UtcNow => DateTime.UtcNow;
 

@@ -96,7 +96,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         public int state;
 
-        public AsyncVoidMethodBuilder builder;
+        public AsyncTaskMethodBuilder builder;
 
         public LocalPlayer player;
 
@@ -531,8 +531,8 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
                 descr = c.description,
                 start_timestamp = c.start_timestamp,
                 stop_timestamp = c.stop_timestamp,
-                t_time = c.start,
-                t_time_to = c.end,
+                t_time = c.start_timestamp.FromUnixTimestamp(),
+                t_time_to = c.stop_timestamp.FromUnixTimestamp(),
                 time = c.start,
                 time_to = c.end
             });

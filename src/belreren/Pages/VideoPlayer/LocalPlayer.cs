@@ -104,6 +104,30 @@ namespace belreren.Pages.VideoPlayer
 
         private sealed partial class CategoryLoadContext
         {
+            public LocalPlayer Owner;
+
+            public System.Collections.IList Items;
+
+            public double Position;
+
+            public Visibility TargetVisibility;
+
+            internal Task LoadAsync(XtreamCategory category, int index)
+            {
+                return this.AddXtreamCategoryAsync(index, category);
+            }
+
+            internal Task LoadAsync(MagGenre genre, int index)
+            {
+                return this.AddMagGenreAsync(index, genre);
+            }
+
+            internal void ApplyLiveCategory()
+            {
+                this.Owner._liveCategory = ((this.Owner._liveCollectionEntry.Count > 0) ? new List<M3UEntry>(this.Owner._liveCollectionEntry) : new List<M3UEntry>());
+                this.Owner.BackLiveCategory.IsEnabled = true;
+            }
+
             internal async Task LoadAsync()
             {
                 if (this.Owner.AccountType == PortalType.UserPass)
@@ -212,7 +236,7 @@ namespace belreren.Pages.VideoPlayer
                 PlaylistData playlist;
                 if (this.Player.AccountType == PortalType.UserPass)
                 {
-                    playlist = await XtreamPortalClient.GetInstance().GetSortedEpgListingsAsync(this.Key, this.Player._magCancelToken.Token);
+                    playlist = await XtreamPortalClient.GetInstance().LoadChannelPlaylistAsync(this.Key, this.Player._magCancelToken.Token);
                 }
                 else
                 {

@@ -414,8 +414,9 @@ namespace belreren.Pages.VideoPlayer
         public LocalPlayer(Account account, PlaylistData data,
             Dictionary<string, List<M3UEntry>> liveData)
         {
-            InitializeComponent();
             FavoriteClickCommand = new RelayCommand<M3UEntry>(FavoriteClick);
+            SearchBoxClearCommand = new RelayCommand(SearchBoxClear);
+            InitializeComponent();
             IsLogoEnabled = MainWindow.ConfigMng.Instance.IsLogo;
             if (IsLogoEnabled)
             {
@@ -614,7 +615,6 @@ namespace belreren.Pages.VideoPlayer
             }
 
             _screenState = 2;
-            SearchBoxClearCommand = new RelayCommand(SearchBoxClear);
             VideoTrackMenu.IsEnabled = false;
             AudioTrackMenu.IsEnabled = false;
             SubTrackMenu.IsEnabled = false;
@@ -636,7 +636,7 @@ namespace belreren.Pages.VideoPlayer
             }
             _player = new MpvPlayer
             {
-                Loop = false,
+                Loop = 0,
                 MaxVolume = _maxVolume,
                 Volume = _volumePlayer,
                 AutoPlay = true,
