@@ -87,7 +87,7 @@ namespace belreren.Pages.VideoPlayer
             await Task.Run(new Func<Task>(context.LoadPlaylistAsync), this._magCancelToken.Token);
         }
 
-        private async void ReloadAccount()
+        private async Task ReloadAccount()
         {
             PleaseWait pleaseWait = new PleaseWait();
             pleaseWait.CancelButton.Visibility = Visibility.Collapsed;
