@@ -58,21 +58,5 @@ namespace libmpv.Extensions
                 return false;
             }
         }
-
-        /// <summary>The string with every character not allowed in a file name replaced by <paramref name="replacement"/>.</summary>
-        public static string GetSafeFileName(this string value, char replacement)
-        {
-            if (value.IsNullOrEmpty()) return Empty;
-            var invalid = Path.GetInvalidFileNameChars();
-            var chars = value.ToCharArray();
-            for (var i = 0; i < chars.Length; i++)
-            {
-                if (chars[i] < ' ' || Array.IndexOf(invalid, chars[i]) != -1 || Array.IndexOf(WindowsInvalidFileNameChars, chars[i]) != -1)
-                {
-                    chars[i] = replacement;
-                }
-            }
-            return new string(chars).Trim();
-        }
     }
 }
