@@ -1,6 +1,6 @@
 namespace belreren
 {
-    public static class Strings
+    public static partial class Strings
     {
         public static readonly string Time = "Start: ";
 

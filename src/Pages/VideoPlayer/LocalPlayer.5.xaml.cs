@@ -325,7 +325,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed class ChannelHolder
+        private sealed partial class ChannelHolder
         {
             public double Ratio;
             public Visibility VisibleState;

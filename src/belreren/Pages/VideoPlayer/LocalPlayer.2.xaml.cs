@@ -185,7 +185,7 @@ namespace belreren.Pages.VideoPlayer
                         e.Handled = true;
                         break;
                     case Key.Escape:
-                        if (this._screenState != (int)ContentStateKind.Standard)
+                        if (this._screenState != (int)MainWindow.ContentStateKind.Standard)
                         {
                             this.ToggleFullscreen();
                         }
@@ -232,7 +232,7 @@ namespace belreren.Pages.VideoPlayer
                         e.Handled = true;
                         break;
                     case Key.S:
-                        if (this._screenState != (int)ContentStateKind.Standard)
+                        if (this._screenState != (int)MainWindow.ContentStateKind.Standard)
                         {
                             this.ToggleFullscreen();
                         }
@@ -441,7 +441,7 @@ namespace belreren.Pages.VideoPlayer
 
                                     this._player.TakeSnapshot(
                                         MainWindow.ConfigMng.Instance.SnapshotsLocation.GetCaptureFilePath(Strings.CaptureMedia, Strings.Png));
-                                    this.NotificationMessage = LanguageManager.GetLanguageValue(Strings.AutoSubsOn);
+                                    this.NotificationMessage = LanguageManager.GetLanguageValue("CaptureSuccessNotify");
                                 }
                                 catch (Exception ex)
                                 {
@@ -546,6 +546,18 @@ namespace belreren.Pages.VideoPlayer
             this.AddPage(context.PleaseWait);
             this._vodCollectionEntry.Clear();
             await Task.Run(() => context.LoadAndRefreshAsync(), this._magCancelToken.Token);
+        }
+
+        private sealed class ErrorNotifier
+        {
+            public LocalPlayer Player;
+
+            public Exception Error;
+
+            internal void ShowLoadError()
+            {
+                this.Player.NotificationMessage = LanguageManager.GetLanguageValue("CaptureErrorNotify") + Strings.DoubleDot + this.Error.Message;
+            }
         }
     }
 }

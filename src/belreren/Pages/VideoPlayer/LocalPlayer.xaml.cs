@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -129,6 +130,24 @@ namespace belreren.Pages.VideoPlayer
 			{
 				this.Builder.SetStateMachine(c);
 			}
+
+			public int State;
+
+			public AsyncTaskMethodBuilder Builder;
+
+			public LocalPlayer Player;
+
+			public int Flags;
+
+			public string CategoryName;
+
+			public string Host;
+
+			public string Path;
+
+			private LocalPlayer.CancelLoadScope Args;
+
+			private TaskAwaiter DelayAwaiter;
 		}
 
 		private sealed partial class ChannelLoadContext
@@ -140,6 +159,39 @@ namespace belreren.Pages.VideoPlayer
 			public LocalPlayer Player;
 
 			public IList Channels;
+
+			internal void ClearSearchAndFocus()
+			{
+				if (this.Player.FilterText.Any())
+				{
+					this.Player.SearchBoxClear();
+				}
+				this.Player.PlayerPage.Focus();
+			}
+
+			[AsyncStateMachine(typeof(LocalPlayer.ChannelLoadContext.FavoriteRefreshStateMachine))]
+			internal Task UpdateLogosAsync()
+			{
+				LocalPlayer.ChannelLoadContext.FavoriteRefreshStateMachine machine = default(LocalPlayer.ChannelLoadContext.FavoriteRefreshStateMachine);
+				machine.Builder = AsyncTaskMethodBuilder.Create();
+				machine.Context = this;
+				machine.State = -1;
+				machine.Builder.Start<LocalPlayer.ChannelLoadContext.FavoriteRefreshStateMachine>(ref machine);
+				return machine.Builder.Task;
+			}
+
+			[AsyncStateMachine(typeof(LocalPlayer.ChannelLoadContext.LogoDownloadStateMachine))]
+			internal Task DownloadLogoAsync(M3UEntry entry, CancellationToken token)
+			{
+				LocalPlayer.ChannelLoadContext.LogoDownloadStateMachine machine = default(LocalPlayer.ChannelLoadContext.LogoDownloadStateMachine);
+				machine.Builder = AsyncTaskMethodBuilder.Create();
+				machine.Context = this;
+				machine.Entry = entry;
+				machine.CancelToken = token;
+				machine.State = -1;
+				machine.Builder.Start<LocalPlayer.ChannelLoadContext.LogoDownloadStateMachine>(ref machine);
+				return machine.Builder.Task;
+			}
 
 			[StructLayout(LayoutKind.Auto)]
 			internal struct ChannelLoadStateMachine : IAsyncStateMachine
@@ -352,6 +404,22 @@ namespace belreren.Pages.VideoPlayer
 			}
 		}
 
+		private sealed partial class ChannelHolder
+		{
+			[AsyncStateMachine(typeof(LocalPlayer.ChannelHolder.ChannelDispatchStateMachine))]
+			internal Task AddChannelAsync(MagChannel channel, int index)
+			{
+				LocalPlayer.ChannelHolder.ChannelDispatchStateMachine machine = default(LocalPlayer.ChannelHolder.ChannelDispatchStateMachine);
+				machine.MethodBuilder = AsyncTaskMethodBuilder.Create();
+				machine.Owner = this;
+				machine.Channel = channel;
+				machine.ChannelIndex = index;
+				machine.State = -1;
+				machine.MethodBuilder.Start<LocalPlayer.ChannelHolder.ChannelDispatchStateMachine>(ref machine);
+				return machine.MethodBuilder.Task;
+			}
+		}
+
 		private sealed class CategoryEntryContext
 		{
 			public CategoryEntryContext()
@@ -393,7 +461,7 @@ namespace belreren.Pages.VideoPlayer
 
 			internal void HandleMouseDown(object c, MouseStateEventArgs e)
 			{
-				if (e.Button == MouseInput.MouseBtn0)
+				if (e.Button == MouseButton.Left)
 				{
 					if (e.ClickCount == 2)
 					{
@@ -406,7 +474,7 @@ namespace belreren.Pages.VideoPlayer
 					}
 					if (this.Player._screenState != 1)
 					{
-						this.Player._lastMousePosition = this.Player.PointToScreen(e.Location);
+						this.Player._lastMousePosition = this.Player.PointToScreen(e.Position);
 						SysCommands.CaptionDragMove((Window)MainWindow.Instance, this.Player._lastMousePosition);
 					}
 				}
@@ -419,7 +487,7 @@ namespace belreren.Pages.VideoPlayer
 
 			internal void HandleRightClick(object c, MouseStateEventArgs e)
 			{
-				if (e.Button == MouseInput.MouseBtn1)
+				if (e.Button == MouseButton.Right)
 				{
 					DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.OpenLocalPlayerMenu));
 				}
@@ -435,7 +503,7 @@ namespace belreren.Pages.VideoPlayer
 
 			internal void HandleMouseMove(object c, MouseStateEventArgs e)
 			{
-				Point point = this.Player.PointToScreen(e.Location);
+				Point point = this.Player.PointToScreen(e.Position);
 				if (!point.X.AboutEquals(this.Player._lastMousePosition.X) || !point.Y.AboutEquals(this.Player._lastMousePosition.Y))
 				{
 					this.Player._lastMouseMoveTime = UnixtimeExtensions.UtcNow;
@@ -732,12 +800,12 @@ namespace belreren.Pages.VideoPlayer
 						}
 						else if (context.ChannelKey == "*")
 						{
-							playlistAwaiter = XtreamPortalClient.GetInstance().GetEpgListingsAsync(null, context.Player._magCancelToken.Token).GetAwaiter();
+							playlistAwaiter = XtreamPortalClient.GetInstance().LoadLivePlaylistAsync(null, context.Player._magCancelToken.Token).GetAwaiter();
 							nextState = 3;
 						}
 						else
 						{
-							playlistAwaiter = XtreamPortalClient.GetInstance().GetEpgListingsAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
+							playlistAwaiter = XtreamPortalClient.GetInstance().LoadLivePlaylistAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
 							nextState = 4;
 						}
 						if (!playlistAwaiter.IsCompleted)

@@ -27,6 +27,13 @@ namespace belreren.Pages.VideoPlayer
         {
             internal partial struct PlaylistLoadStateMachine : IAsyncStateMachine
             {
+                public int State;
+                public AsyncTaskMethodBuilder Builder;
+                public CancelPleaseWaitContext Owner;
+                private LiveListUpdateScope Context;
+                private TaskAwaiter<List<M3UEntry>> ListAwaiter;
+                private TaskAwaiter Awaiter;
+
                 void IAsyncStateMachine.MoveNext()
                 {
                     var scope = Owner;
@@ -405,6 +412,20 @@ namespace belreren.Pages.VideoPlayer
             public Visibility startVisibility;
             public Visibility endVisibility;
             public bool isForced;
+
+            internal void cfd()
+            {
+                if (isForced)
+                    owner._liveCollectionEntry.Clear();
+
+                foreach (M3UEntry entry in items)
+                {
+                    entry.LogoVisible = owner.IsLogoEnabled ? startVisibility : endVisibility;
+                    owner._liveCollectionEntry.Add(entry);
+                }
+
+                owner.LiveSourceCollectionView.Refresh();
+            }
 
             [StructLayout(LayoutKind.Auto)]
             internal struct VisibilityStateMachine : IAsyncStateMachine

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Controls;
@@ -62,6 +63,37 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
         {
             entry.Logo = owner._fileFolderBitmapLogo;
             await Task.Delay(1, token);
+        }
+    }
+
+    private sealed class PlaylistContext
+    {
+        public CancelLoadScope Context;
+
+        public PlaylistData Playlist;
+
+        internal async Task RunSeriesRefreshAsync()
+        {
+            LocalPlayer owner = Context.owner;
+            if (Playlist?.Entry != null && Playlist.Entry.Count > 0 && Playlist.Entry is List<M3UEntry> entries)
+            {
+                owner._seriesCollectionEntry.ReplaceRange(entries, owner._magCancelToken.Token);
+                if (owner.SeriesTabItem.IsSelected)
+                    owner.AnimationTabItem(owner.SeriesDataGrid);
+                owner.SeriesSourceCollectionView.Refresh();
+                owner.SeriesDataGrid.ScrollIntoView(entries[0]);
+            }
+            else
+            {
+                owner._modeSeries = 1;
+            }
+
+            await Task.Delay(5);
+
+            Context.waitDialog.IsArcsActive = false;
+            owner.RemovePage();
+            if (owner.RightPanel.Visibility != System.Windows.Visibility.Visible)
+                owner.ClickTogglePlaylist();
         }
     }
 
