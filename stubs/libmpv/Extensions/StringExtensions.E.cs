@@ -9,19 +9,6 @@ namespace libmpv.Extensions
         public static bool FastEqualsIgnoreCase(this string value, string other) =>
             string.Equals(value, other, StringComparison.OrdinalIgnoreCase);
 
-        /// <summary>Index of the first element of <paramref name="values"/> found in the string ignoring case, or -1.</summary>
-        public static int IndexOfAnyArrayInsensitive(this string value, string[] values)
-        {
-            if (value == null || values == null) return -1;
-            foreach (var item in values)
-            {
-                if (item.IsNullOrEmpty()) continue;
-                var index = value.IndexOf(item, StringComparison.OrdinalIgnoreCase);
-                if (index != -1) return index;
-            }
-            return -1;
-        }
-
         /// <summary>The file name of a path or URL (query and fragment dropped), or empty.</summary>
         public static string SafeFileName(this string value)
         {
