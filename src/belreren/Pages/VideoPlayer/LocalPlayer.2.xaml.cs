@@ -295,7 +295,7 @@ namespace belreren.Pages.VideoPlayer
                             this._player.Contrast -= 1;
                             MainWindow.ConfigMng.Instance.Contrast = this._player.Contrast;
                             this.NotificationMessage =
-                                this._equalizerContrastString + Strings.Slash + @$"⊕ {MainWindow.ConfigMng.Instance.Contrast}";
+                                this._equalizerContrastString + Strings.Slash + @$"⊖ {MainWindow.ConfigMng.Instance.Contrast}";
                         }
 
                         e.Handled = true;
@@ -319,7 +319,7 @@ namespace belreren.Pages.VideoPlayer
                             MainWindow.ConfigMng.Instance.Brightness = this._player.Brightness;
 
                             this.NotificationMessage =
-                                this._equalizerBrightnessString + Strings.Slash + @$"⊕ {MainWindow.ConfigMng.Instance.Brightness}";
+                                this._equalizerBrightnessString + Strings.Slash + @$"⊖ {MainWindow.ConfigMng.Instance.Brightness}";
                         }
 
                         e.Handled = true;
@@ -341,7 +341,7 @@ namespace belreren.Pages.VideoPlayer
                             this._player.Saturation -= 1;
                             MainWindow.ConfigMng.Instance.Saturation = this._player.Saturation;
                             this.NotificationMessage =
-                                this._equalizerSaturationString + Strings.Slash + @$"⊕ {MainWindow.ConfigMng.Instance.Saturation}";
+                                this._equalizerSaturationString + Strings.Slash + @$"⊖ {MainWindow.ConfigMng.Instance.Saturation}";
                         }
 
                         e.Handled = true;
@@ -363,7 +363,7 @@ namespace belreren.Pages.VideoPlayer
                             this._player.Hue -= 1;
                             MainWindow.ConfigMng.Instance.Hue = this._player.Hue;
                             this.NotificationMessage =
-                                this._equalizerHueString + Strings.Slash + @$"⊕ {MainWindow.ConfigMng.Instance.Hue}";
+                                this._equalizerHueString + Strings.Slash + @$"⊖ {MainWindow.ConfigMng.Instance.Hue}";
                         }
 
                         e.Handled = true;
