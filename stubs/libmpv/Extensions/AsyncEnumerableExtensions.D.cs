@@ -10,19 +10,37 @@ namespace libmpv.Extensions
 {
     public static partial class AsyncEnumerableExtensions
     {
-        /// <summary>Runs <paramref name="body"/> over a snapshot of the items, at most <paramref name="degree"/> at a time;
-        /// a cancellation ends the loop quietly.</summary>
+        /// <summary>Runs <paramref name="body"/> over a snapshot of the items, at most <paramref name="degree"/> at a time,
+        /// on the caller's context (logos are made where they are shown); a cancellation ends the loop quietly.</summary>
         public static async Task ParallelForEachAsync<T>(this IEnumerable<T> source, Func<T, CancellationToken, Task> body, int degree, CancellationToken ct)
         {
             if (source == null) return;
-            var items = new List<T>(source);
-            var options = new ParallelOptions { MaxDegreeOfParallelism = Math.Max(1, degree), CancellationToken = ct };
+            var gate = new SemaphoreSlim(Math.Max(1, degree));
+            var running = new List<Task>();
             try
             {
-                await Parallel.ForEachAsync(items, options, (item, token) => new ValueTask(body(item, token))).ConfigureAwait(false);
+                foreach (var item in new List<T>(source))
+                {
+                    await gate.WaitAsync(ct);
+                    running.Add(RunReleasingAsync(body, item, gate, ct));
+                }
+                await Task.WhenAll(running);
             }
             catch (OperationCanceledException)
             {
+                try { await Task.WhenAll(running); } catch (OperationCanceledException) { }
+            }
+        }
+
+        private static async Task RunReleasingAsync<T>(Func<T, CancellationToken, Task> body, T item, SemaphoreSlim gate, CancellationToken ct)
+        {
+            try
+            {
+                await body(item, ct);
+            }
+            finally
+            {
+                gate.Release();
             }
         }
 
@@ -34,7 +52,7 @@ namespace libmpv.Extensions
             foreach (var item in source)
             {
                 if (ct.IsCancellationRequested) return;
-                await func((T)item, index++).ConfigureAwait(false);
+                await func((T)item, index++);
             }
         }
     }
