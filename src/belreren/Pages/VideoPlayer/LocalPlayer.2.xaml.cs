@@ -185,7 +185,7 @@ namespace belreren.Pages.VideoPlayer
                         e.Handled = true;
                         break;
                     case Key.Escape:
-                        if (this._screenState != (int)ContentStateKind.Standard)
+                        if (this._screenState != (int)MainWindow.ContentStateKind.Standard)
                         {
                             this.ToggleFullscreen();
                         }
@@ -232,7 +232,7 @@ namespace belreren.Pages.VideoPlayer
                         e.Handled = true;
                         break;
                     case Key.S:
-                        if (this._screenState != (int)ContentStateKind.Standard)
+                        if (this._screenState != (int)MainWindow.ContentStateKind.Standard)
                         {
                             this.ToggleFullscreen();
                         }
@@ -295,7 +295,7 @@ namespace belreren.Pages.VideoPlayer
                             this._player.Contrast -= 1;
                             MainWindow.ConfigMng.Instance.Contrast = this._player.Contrast;
                             this.NotificationMessage =
-                                this._equalizerContrastString + Strings.Slash + @$"⊕ {MainWindow.ConfigMng.Instance.Contrast}";
+                                this._equalizerContrastString + Strings.Slash + @$"⊖ {MainWindow.ConfigMng.Instance.Contrast}";
                         }
 
                         e.Handled = true;
@@ -319,7 +319,7 @@ namespace belreren.Pages.VideoPlayer
                             MainWindow.ConfigMng.Instance.Brightness = this._player.Brightness;
 
                             this.NotificationMessage =
-                                this._equalizerBrightnessString + Strings.Slash + @$"⊕ {MainWindow.ConfigMng.Instance.Brightness}";
+                                this._equalizerBrightnessString + Strings.Slash + @$"⊖ {MainWindow.ConfigMng.Instance.Brightness}";
                         }
 
                         e.Handled = true;
@@ -341,7 +341,7 @@ namespace belreren.Pages.VideoPlayer
                             this._player.Saturation -= 1;
                             MainWindow.ConfigMng.Instance.Saturation = this._player.Saturation;
                             this.NotificationMessage =
-                                this._equalizerSaturationString + Strings.Slash + @$"⊕ {MainWindow.ConfigMng.Instance.Saturation}";
+                                this._equalizerSaturationString + Strings.Slash + @$"⊖ {MainWindow.ConfigMng.Instance.Saturation}";
                         }
 
                         e.Handled = true;
@@ -363,7 +363,7 @@ namespace belreren.Pages.VideoPlayer
                             this._player.Hue -= 1;
                             MainWindow.ConfigMng.Instance.Hue = this._player.Hue;
                             this.NotificationMessage =
-                                this._equalizerHueString + Strings.Slash + @$"⊕ {MainWindow.ConfigMng.Instance.Hue}";
+                                this._equalizerHueString + Strings.Slash + @$"⊖ {MainWindow.ConfigMng.Instance.Hue}";
                         }
 
                         e.Handled = true;
@@ -441,7 +441,7 @@ namespace belreren.Pages.VideoPlayer
 
                                     this._player.TakeSnapshot(
                                         MainWindow.ConfigMng.Instance.SnapshotsLocation.GetCaptureFilePath(Strings.CaptureMedia, Strings.Png));
-                                    this.NotificationMessage = LanguageManager.GetLanguageValue(Strings.AutoSubsOn);
+                                    this.NotificationMessage = LanguageManager.GetLanguageValue("CaptureSuccessNotify");
                                 }
                                 catch (Exception ex)
                                 {
@@ -546,6 +546,18 @@ namespace belreren.Pages.VideoPlayer
             this.AddPage(context.PleaseWait);
             this._vodCollectionEntry.Clear();
             await Task.Run(() => context.LoadAndRefreshAsync(), this._magCancelToken.Token);
+        }
+
+        private sealed class ErrorNotifier
+        {
+            public LocalPlayer Player;
+
+            public Exception Error;
+
+            internal void ShowLoadError()
+            {
+                this.Player.NotificationMessage = LanguageManager.GetLanguageValue("CaptureErrorNotify") + Strings.DoubleDot + this.Error.Message;
+            }
         }
     }
 }
