@@ -284,8 +284,7 @@ namespace belreren.Pages.VideoPlayer
 								bool hasPlayEpg = playEntry?.Epg != null && playEntry.Epg.Count > 0;
 								if (hasPlayEpg)
 								{
-									bool hasArchiveEpg = isTvArchive && mp._epgDictionary.TryGetValue(m3uEntry.Id, out var keyValuePair);
-									if (hasArchiveEpg)
+									if (isTvArchive && mp._epgDictionary.TryGetValue(m3uEntry.Id, out var keyValuePair))
 									{
 										List<MagEpgDataTableItem> list = keyValuePair.Value["TMP"];
 										MagEpgDataTableItem epg = list?.FirstOrDefaultEnumerable((MagEpgDataTableItem x) => x.name == mp.FullChannelName.Text);
@@ -295,8 +294,8 @@ namespace belreren.Pages.VideoPlayer
 											{
 												name = epg.name,
 												descr = epg.descr,
-												t_time = epg.t_time,
-												t_time_to = epg.t_time_to,
+												t_time = epg.start_timestamp.FromUnixTimestamp(),
+												t_time_to = epg.stop_timestamp.FromUnixTimestamp(),
 												time = epg.time,
 												time_to = epg.time_to
 											};
@@ -331,9 +330,9 @@ namespace belreren.Pages.VideoPlayer
 												name = listing.title,
 												descr = listing.description,
 												t_time_to = date2,
-												time_to = date2.Format("dd.MM.yyyy HH:mm"),
+												time_to = date2.ToString("dd.MM.yyyy HH:mm"),
 												t_time = date,
-												time = date.Format("dd.MM.yyyy HH:mm")
+												time = date.ToString("dd.MM.yyyy HH:mm")
 											}, default(CancellationToken));
 										}, mp._playCancelToken.Token);
 										bool hasListingItems = mp.EpgListItems.Count > 0;

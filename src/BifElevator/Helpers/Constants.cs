@@ -1,6 +1,6 @@
 namespace belreren.Classes
 {
-    public sealed class Constants
+    public sealed partial class Constants
     {
         public static readonly string TrackInformation = "localhost API ffff";
 

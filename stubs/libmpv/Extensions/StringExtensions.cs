@@ -5,7 +5,7 @@ using System.IO;
 
 namespace libmpv.Extensions
 {
-    public static class StringExtensions
+    public static partial class StringExtensions
     {
         public static readonly string Empty = string.Empty;
         public static readonly string NewLine = Environment.NewLine;

@@ -96,7 +96,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         public int state;
 
-        public AsyncVoidMethodBuilder builder;
+        public AsyncTaskMethodBuilder builder;
 
         public LocalPlayer player;
 

@@ -105,9 +105,9 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private async void ReloadAccountButton_Click(object sender, RoutedEventArgs e)
+        private void ReloadAccountButton_Click(object sender, RoutedEventArgs e)
         {
-            await ReloadData();
+            ReloadAccount();
         }
 
         private void HidePlaylist_Click(object sender, RoutedEventArgs e)

@@ -19,6 +19,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
@@ -80,7 +81,7 @@ namespace belreren.Pages.VideoPlayer
 #pragma warning restore 8601
                         {
                             _magCancelToken?.Cancel();
-                            Return();
+                            RemovePage();
                         };
                         AddPage(pleaseWait);
 #pragma warning disable CS4014, EA4005
@@ -88,34 +89,34 @@ namespace belreren.Pages.VideoPlayer
 #pragma warning restore EA4005, CS4014
                         {
                             await LoadRemoteM3U(file, _magCancelToken.Token);
-                            await LoadEpg(_magCancelToken.Token);
+                            await CheckEpgSource(_magCancelToken.Token);
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
                                 if (_magCancelToken.IsCancellationRequested)
                                 {
-                                    Return();
+                                    RemovePage();
                                     return;
                                 }
-                                if (LiveCategoryView.CurrentItem is M3UGroup group)
+                                if (LiveCategoryView.CurrentItem is M3UEntry group)
                                 {
                                     LiveSourceCollectionView.Filter = new Predicate<object>(item =>
                                     {
 
                                         if (item is M3UEntry entry)
                                         {
-                                            if (group.GroupTitle.Equals(Constants.AllGroupTitle, StringComparison.OrdinalIgnoreCase))
+                                            if (group.Title.Equals(Constants.AllGroupTitle, StringComparison.OrdinalIgnoreCase))
                                                 return true;
-                                            if (group.GroupTitle.Equals(Constants.NoneGroupTitle, StringComparison.OrdinalIgnoreCase))
+                                            if (group.Title.Equals(Constants.NoneGroupTitle, StringComparison.OrdinalIgnoreCase))
                                             {
-                                                return String.IsNullOrEmpty(entry.GroupTitle);
+                                                return String.IsNullOrEmpty(entry.GenreId);
                                             }
 
-                                            return entry.GroupTitle?.FastIndexOfIgnoreCase(group.GroupTitle, StringComparison.OrdinalIgnoreCase) != -1;
+                                            return entry.GenreId?.FastIndexOfIgnoreCase(group.Title, StringComparison.OrdinalIgnoreCase) != -1;
                                         }
                                         return false;
                                     });
                                 }
-                                Return();
+                                RemovePage();
                             });
                         }, _magCancelToken.Token);
 
@@ -166,6 +167,35 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
+        // Loads a playlist from a file or a link into the live list (all its channels, no categories), as the
+        // playlist accounts do.
+        private async Task LoadRemoteM3U(string source, CancellationToken token)
+        {
+            var entries = source.IsHttp()
+                ? await M3UFile.Instance.LoadFromUrlAsync(source, _stbUserAgent, token)
+                : await M3UFile.Instance.LoadFromFileAsync(source, token);
+            if (entries != null && entries.Count > 0)
+            {
+                await DispatcherHelper.RunAsyncOnUI(() =>
+                {
+                    _liveCollectionEntry.ReplaceRange(entries, token);
+                    VodTabItem.IsEnabled = false;
+                    BackLiveCategory.Visibility = Visibility.Collapsed;
+                });
+            }
+        }
+
+        // The live categories; the current one is the category last opened (LastEntry), none in a stand-alone player.
+        private ICollectionView LiveCategoryView
+        {
+            get
+            {
+                var view = new ListCollectionView(new List<M3UEntry>(_liveCategory ?? new List<M3UEntry>()));
+                view.MoveCurrentTo(LastEntry?[UrlTypeEnum.Live]);
+                return view;
+            }
+        }
+
         private void OpenClipboard_Click(object sender, RoutedEventArgs e)
         {
             if (Clipboard.ContainsText(TextDataFormat.Text))
@@ -188,7 +218,7 @@ namespace belreren.Pages.VideoPlayer
 #pragma warning restore 8601
                             {
                                 _magCancelToken?.Cancel();
-                                Return();
+                                RemovePage();
                             };
                             AddPage(pleaseWait);
 #pragma warning disable CS4014
@@ -196,34 +226,34 @@ namespace belreren.Pages.VideoPlayer
 #pragma warning restore CS4014
                             {
                                 await LoadRemoteM3U(text, _magCancelToken.Token);
-                                await LoadEpg(_magCancelToken.Token);
+                                await CheckEpgSource(_magCancelToken.Token);
                                 DispatcherHelper.CheckBeginInvokeOnUI(delegate
                                 {
                                     if (_magCancelToken.IsCancellationRequested)
                                     {
-                                        Return();
+                                        RemovePage();
                                         return;
                                     }
-                                    if (LiveCategoryView.CurrentItem is M3UGroup group)
+                                    if (LiveCategoryView.CurrentItem is M3UEntry group)
                                     {
                                         LiveSourceCollectionView.Filter = new Predicate<object>(item =>
                                         {
 
                                             if (item is M3UEntry entry)
                                             {
-                                                if (group.GroupTitle.Equals(Constants.AllGroupTitle, StringComparison.OrdinalIgnoreCase))
+                                                if (group.Title.Equals(Constants.AllGroupTitle, StringComparison.OrdinalIgnoreCase))
                                                     return true;
-                                                if (group.GroupTitle.Equals(Constants.NoneGroupTitle, StringComparison.OrdinalIgnoreCase))
+                                                if (group.Title.Equals(Constants.NoneGroupTitle, StringComparison.OrdinalIgnoreCase))
                                                 {
-                                                    return String.IsNullOrEmpty(entry.GroupTitle);
+                                                    return String.IsNullOrEmpty(entry.GenreId);
                                                 }
 
-                                                return entry.GroupTitle?.FastIndexOfIgnoreCase(group.GroupTitle, StringComparison.OrdinalIgnoreCase) != -1;
+                                                return entry.GenreId?.FastIndexOfIgnoreCase(group.Title, StringComparison.OrdinalIgnoreCase) != -1;
                                             }
                                             return false;
                                         });
                                     }
-                                    Return();
+                                    RemovePage();
                                 });
                             }, _magCancelToken.Token);
                             break;
@@ -242,8 +272,8 @@ namespace belreren.Pages.VideoPlayer
                                     {
                                         _player.RemoveSubtitle();
                                         _player.AddSubtitle(text);
+                                        RemovePage();
                                     });
-                                    Return();
                                 });
                             }
                             break;
@@ -484,40 +514,57 @@ namespace belreren.Pages.VideoPlayer
         }
 
 
-        private async void Return()
+        // Leaves the player for the library: TeardownStateMachine is its body (stops playback, unhooks the events,
+        // saves the settings, removes this page and refreshes the library).
+        private void Return()
         {
-            await this.Dispatcher.InvokeAsync(() =>
-            {
-                if (WindowModel.FullScreen)
-                {
-                    WindowModel.FullScreen = MenuFullScreen.IsChecked;
-                    MediaControllerFader.Begin();
-                }
-                ChannelInfoPopup.IsOpen = ChannelListButton.IsChecked = MenuChannelInfoVisibility;
-            });
-            ResetPlayer();
-
-            if (PageStack.Count > 2)
-            {
-                PageStack.Pop();
-                if (PageStack.Pop() is ILoader loader)
-                {
-                    switch (loader.Next)
-                    {
-                        case PageList.Home:
-                        case PageList.Logout:
-                        case PageList.Settings:
-                            break;
-                        default:
-                            await this.NavigateToPageAsync(loader, false);
-                            break;
-                    }
-                    return;
-                }
-            }
-            await this.NavigateToPageAsync(PageList.Home);
+            var machine = default(TeardownStateMachine);
+            machine.builder = AsyncVoidMethodBuilder.Create();
+            machine.owner = this;
+            machine.state = -1;
+            machine.builder.Start(ref machine);
         }
 
+
+        // The account information (UserInfoStateMachine is its body).
+        private Task LoadUserInfo(CancellationToken token)
+        {
+            var machine = default(UserInfoStateMachine);
+            machine.builder = AsyncTaskMethodBuilder.Create();
+            machine.player = this;
+            machine.state = -1;
+            machine.builder.Start(ref machine);
+            return machine.builder.Task;
+        }
+
+        // True while a wait page (loading) covers the player.
+        private bool IsWindowLoading => LoadingOnTop.Visibility == Visibility.Visible;
+
+        // Fades the control bar out (F9: minimal controller).
+        private Storyboard MediaControllerFader => GetStoryboardResource<Storyboard>("OpacityDownStoryboard").Clone();
+
+        // Aspect ratio chosen with F1..F7: its index and its menu number (shown in the aspect button's tooltip).
+        private int _playAspectCount;
+
+        private int MenuAspectCount { get; set; }
+
+        // Whether P shows the current programme.
+        private bool CurrentProgramEnabled { get; set; }
+
+        // Remembers the series entry playing as the series list's last entry.
+        private void SaveSerieDetail(M3UEntry entry)
+        {
+            if (LastEntry != null && entry != null)
+            {
+                LastEntry[UrlTypeEnum.Series] = entry;
+            }
+        }
+
+        // Saves the settings as they are now (volume, picture, playlist width...).
+        private Task SavePosition()
+        {
+            return Task.Run(() => MainWindow.ConfigMng.SaveConfig());
+        }
 
         private void UIElement_OnPreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -532,10 +579,13 @@ namespace belreren.Pages.VideoPlayer
             pleaseWait.CancelClick += delegate(object o, RoutedEventArgs args)
             {
                 _magCancelToken?.Cancel();
-                Return();
+                RemovePage();
             };
             AddPage(pleaseWait);
-            await LoadUserInfo(_magCancelToken.Token);
+            var token = _magCancelToken.Token;
+            await LoadUserInfo(token);
+            if (!token.IsCancellationRequested)
+                RemovePage();
         }
 
         private async void PlayerPage_PreviewKeyDown(object sender, KeyEventArgs e)
@@ -548,13 +598,13 @@ namespace belreren.Pages.VideoPlayer
                     break;
                 case Key.OemPeriod:
                 case Key.Delete:
-                    Control_Stop();
+                    StopButton_Click(null, new RoutedEventArgs());
                     break;
                 case Key.L:
-                    if (!IsLoadingEpisodes)
+                    if (!IsWindowLoading)
                     {
                         PlayListButton.IsChecked = !PlayListButton.IsChecked;
-                        if (CurrentStreaming == PageList.PlaylistSeries)
+                        if (CurrentEntry?.UrlType == UrlTypeEnum.Series)
                             SaveSerieDetail(CurrentEntry);
                         await SavePosition();
                     }
@@ -587,13 +637,13 @@ namespace belreren.Pages.VideoPlayer
                 case Key.F9:
                     if (_player.IsPlaying && MediaLoadedVisibility == Visibility.Visible)
                     {
-                        MediaControllerFader.Begin();
+                        MediaControllerFader.Begin(BottomBar);
                         MainWindow.Log.Write("Load player Minimal Controller Visibility command.");
                     }
 
                     break;
                 case Key.Space:
-                    Control_Play();
+                    TogglePlay_Click(null, new RoutedEventArgs());
                     break;
 
                 case Key.F1:
@@ -714,11 +764,11 @@ namespace belreren.Pages.VideoPlayer
                     break;
                 case Key.Add when _player.IsMediaLoaded:
                     _player.Volume += 5;
-                    MainWindow.Instance.VolumeSlider.Value = _player.Volume;
+                    VolumeSlider.Value = _player.Volume;
                     break;
                 case Key.Subtract when _player.IsMediaLoaded:
                     _player.Volume -= 5;
-                    MainWindow.Instance.VolumeSlider.Value = _player.Volume;
+                    VolumeSlider.Value = _player.Volume;
                     break;
                 case Key.O when _player.IsMediaLoaded:
                     OnOpenSubtitleClick(null, e);
@@ -727,17 +777,17 @@ namespace belreren.Pages.VideoPlayer
                     MenuFullScreen.IsChecked = !MenuFullScreen.IsChecked;
                     break;
                 case Key.P:
-                    if (TempRemote is LocalPlayerStates.RemoteFile)
+                    if (CurrentEntry != null)
                     {
+                        CurrentProgramEnabled = !CurrentProgramEnabled;
                         if (CurrentProgramEnabled)
                         {
-                            CurrentProgram = MainWindow.ConfigMng.Instance.GetPlaylistEpg(CurrentData, CurrentEntry.TvgId,
-                                true, false);
+                            EpgNotification = _epgItemTemp;
                             MenuCurrentEpg.IsChecked = CurrentProgramEnabled;
                         }
                         else
                         {
-                            CurrentProgram = null;
+                            EpgNotification = null;
                             MenuCurrentEpg.IsChecked = CurrentProgramEnabled;
                         }
                     }
@@ -746,7 +796,7 @@ namespace belreren.Pages.VideoPlayer
                     MainWindow.Instance.Close();
                     break;
                 case Key.W:
-                    if (CurrentStreaming != PageList.Local)
+                    if (AccountInfo != null)
                     {
 #pragma warning disable 8602
                         UserInfoButton.Focus();
@@ -789,7 +839,7 @@ namespace belreren.Pages.VideoPlayer
                     MainWindow.ConfigMng.Instance.SnapshotsLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Snapshots", "webp");
                 }
 
-                _player.TakeSnapshot(MainWindow.ConfigMng.Instance.SnapshotsLocation.GetCaptureFilePath());
+                _player.TakeSnapshot(MainWindow.ConfigMng.Instance.SnapshotsLocation.GetCaptureFilePath("Snapshot", "png"));
                 NotificationMessage = LanguageManager.GetLanguageValue("CaptureSuccessNotify");
             }
             catch (Exception exception)
@@ -846,8 +896,7 @@ namespace belreren.Pages.VideoPlayer
                     DispatcherHelper.CheckInvokeOnUI(() =>
                     {
                         RecRemaining.Visibility = Visibility.Hidden;
-                        OnRecTimerStartExecuted(); 
-                        _player.StartRecord();
+                        StartRecording();
                         RecordingPulse.IsActive = RecStart.IsChecked = true;
                         RecordingPulse.ToolTip = LanguageManager.GetLanguageValue("RecordTooltipStop");
                     });
@@ -856,7 +905,7 @@ namespace belreren.Pages.VideoPlayer
                     DispatcherHelper.CheckInvokeOnUI(() =>
                     {
                         RecRemaining.Visibility = Visibility.Hidden;
-                        OnRecTimerStopExecuted();
+                        FinishRecording();
                         _recTimer.Stop();
                     });
                     break;
