@@ -251,7 +251,7 @@ namespace belreren.Pages.VideoPlayer
 
         ~LocalPlayer()
         {
-            Return();
+            Dispatcher.BeginInvoke(new Action(Return));
         }
 
         #region Grid resize grip
