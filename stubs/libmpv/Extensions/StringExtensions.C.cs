@@ -23,14 +23,6 @@ namespace libmpv.Extensions
             }
         }
 
-        // File name with its extension, from a path or a link (the part after the last '/' or '\').
-        public static string SafeFileName(this string value)
-        {
-            if (value.IsNullOrEmpty()) return Empty;
-            var index = value.LastIndexOfAny(new[] { '/', '\\' });
-            return index == -1 ? value : value.Substring(index + 1);
-        }
-
         public static string FastToUpper(this string value) => value?.ToUpperInvariant();
 
         public static int FastIndexOfIgnoreCase(this string value, string part, StringComparison comparison = StringComparison.OrdinalIgnoreCase) =>
@@ -39,9 +31,6 @@ namespace libmpv.Extensions
         // Integer value of the text (as menu Uids "0".."4"); 0 when it is not a number.
         public static int ParseInt(this string value) =>
             int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out var result) ? result : 0;
-
-        public static int IndexOfQuick(this string value, char c, int startIndex = 0) =>
-            value == null || startIndex >= value.Length ? -1 : value.IndexOf(c, startIndex);
 
         // Base64 (UTF-8) text decoded; text that is not Base64 comes back as it is.
         public static string FromBase64(this string value)
@@ -57,8 +46,5 @@ namespace libmpv.Extensions
             }
         }
 
-        // Unix time in seconds as local time (compared with UnixtimeExtensions.UnixTimestamp(), which is local).
-        public static DateTime FromUnixTimestamp(this long value) =>
-            DateTimeOffset.FromUnixTimeSeconds(value).LocalDateTime;
     }
 }

@@ -12,10 +12,6 @@ namespace libmpv.Extensions
 
         public static int FastIndexOfString(this string value, string part) =>
             value == null || part == null ? -1 : value.IndexOf(part, StringComparison.Ordinal);
-
-        public static int FastIndexOfIgnoreCase(this string value, string part) =>
-            value == null || part == null ? -1 : value.IndexOf(part, StringComparison.OrdinalIgnoreCase);
-
         /// <summary>Index of the first element of <paramref name="values"/> found in the string, ignoring case, or -1.</summary>
         public static int IndexOfAnyArrayInsensitive(this string value, string[] values)
         {
