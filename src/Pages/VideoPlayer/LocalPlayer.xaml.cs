@@ -28,6 +28,8 @@ using belreren.M3U;
 using belreren.Classes;
 using belreren.Pages.Other;
 using belreren.Helpers;
+using belreren.Extensions;
+using System.Runtime.CompilerServices;
 
 namespace belreren.Pages.VideoPlayer
 {
@@ -204,25 +206,25 @@ namespace belreren.Pages.VideoPlayer
                 {
                     try
                     {
-                        if (!value.Empty)
+                        if (value != null)
                         {
-                            if (!string.IsNullOrEmpty(value.Title) &&
-                                !string.IsNullOrEmpty(value.StartTime) &&
-                                !string.IsNullOrEmpty(value.EndTime))
+                            if (!string.IsNullOrEmpty(value.name) &&
+                                !string.IsNullOrEmpty(value.time) &&
+                                !string.IsNullOrEmpty(value.time_to))
                             {
-                                byte[] data1 = Convert.FromBase64String(value.Title);
+                                byte[] data1 = Convert.FromBase64String(value.name);
                                 string title = Encoding.UTF8.GetString(data1);
 
-                                byte[] data2 = Convert.FromBase64String(value.Description);
+                                byte[] data2 = Convert.FromBase64String(value.descr);
                                 string description = Encoding.UTF8.GetString(data2);
 
                                 _epgNotification = new MagEpgItem
                                 {
-                                    Title = title,
-                                    StartTime = value.StartTime.Split('.')[0],
-                                    EndTime = value.EndTime.Split('.')[0],
-                                    Description = description,
-                                    EndTime_Hour = value.EndTime_Hour,
+                                    name = title,
+                                    time = value.time.Split('.')[0],
+                                    time_to = value.time_to.Split('.')[0],
+                                    descr = description,
+                                    t_time_to = value.t_time_to,
                                 };
                             }
                             else
@@ -235,9 +237,9 @@ namespace belreren.Pages.VideoPlayer
                             _epgNotification = value;
                         }
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
-                        _log4.Error(e);
+                        // ignored
                     }
                 });
             }
@@ -286,9 +288,9 @@ namespace belreren.Pages.VideoPlayer
 
                 await Task.Delay(100);
 
-                var collection = belreren.Helpers.CollectionsConverter.LiveToEntry(data);
+                var collection = data?.OfType<M3UEntry>().ToList();
 
-                if (!collection.HasValue())
+                if (!(collection?.Count > 0))
                 {
                     LoadingOnTopVisibility = Visibility.Collapsed;
                     return;
@@ -323,9 +325,9 @@ namespace belreren.Pages.VideoPlayer
 
             Task.Run(() =>
             {
-                var items = belreren.Helpers.CollectionsConverter.LiveToEntry(favorite);
+                var items = favorite?.OfType<M3UEntry>().ToList();
 
-                if (!items.HasValue())
+                if (!(items?.Count > 0))
                 {
                     return;
                 }
@@ -358,29 +360,13 @@ namespace belreren.Pages.VideoPlayer
 
                 await Task.Delay(100);
 
-                var collection = belreren.Helpers.CollectionsConverter.LiveToEntry(genres);
-
-                if (!collection.HasValue())
+                if (!(genres?.Count > 0))
                 {
                     LoadingOnTopVisibility = Visibility.Collapsed;
                     return;
                 }
 
-                var logoHandle = new XtreamGenre();
-                foreach (var me in collection)
-                {
-                    if (me != null)
-                    {
-                        if (!me.CheckState)
-                        {
-                            me.IconVisibility = visibility;
-                            me.IconThumb = _dtMngLoader.DefaultLiveLogo(logoSize);
-                            me.IconSource = logoHandle;
-                        }
-                    }
-                }
-
-                _liveCollectionEntry.AddRange(collection);
+                await new CategoryLoadContext { Owner = this, Items = genres, Position = logoSize, TargetVisibility = visibility }.LoadAsync();
 
                 await Task.Delay(100);
 
@@ -404,29 +390,31 @@ namespace belreren.Pages.VideoPlayer
 
                 await Task.Delay(100);
 
-                var collection = belreren.Helpers.CollectionsConverter.VodToEntry(categories);
-
-                if (!collection.HasValue())
+                if (!(categories?.Count > 0))
                 {
                     LoadingOnTopVisibility = Visibility.Collapsed;
                     return;
                 }
 
-                var logoHandle = new XtreamGenre();
-                foreach (var me in collection)
+                var loader = new CategoryLoader { Player = this, ItemSize = logoSize, PanelVisibility = visibility };
+                var index = 1;
+                foreach (var category in categories)
                 {
-                    if (me != null)
+                    if (category is XtreamCategory xtreamCategory)
                     {
-                        if (!me.CheckState)
-                        {
-                            me.IconVisibility = visibility;
-                            me.IconThumb = _dtMngLoader.DefaultVodLogo(logoSize);
-                            me.IconSource = logoHandle;
-                        }
+                        await Helpers.DispatcherHelper.RunAsyncOnUI(new CategoryEntryContext { Owner = loader, Index = index++, Category = xtreamCategory }.AddCategoryEntry, DispatcherPriority.Send);
+                    }
+                    else if (category is MagCategory magCategory)
+                    {
+                        await Helpers.DispatcherHelper.RunAsyncOnUI(new MagChannelAddContext { Owner = loader, Index = index++, Category = magCategory }.AddVodEntry, DispatcherPriority.Send);
                     }
                 }
 
-                _vodCollectionEntry.AddRange(collection);
+                Helpers.DispatcherHelper.InvokeOnUI(() =>
+                {
+                    _vodCategory = new List<M3UEntry>(_vodCollectionEntry);
+                    BackVodCategory.IsEnabled = true;
+                });
 
                 await Task.Delay(100);
 
@@ -450,29 +438,13 @@ namespace belreren.Pages.VideoPlayer
 
                 await Task.Delay(100);
 
-                var collection = belreren.Helpers.CollectionsConverter.SeriesToEntry(categories);
-
-                if (!collection.HasValue())
+                if (!(categories?.Count > 0))
                 {
                     LoadingOnTopVisibility = Visibility.Collapsed;
                     return;
                 }
 
-                var logoHandle = new XtreamGenre();
-                foreach (var me in collection)
-                {
-                    if (me != null)
-                    {
-                        if (!me.CheckState)
-                        {
-                            me.IconVisibility = visibility;
-                            me.IconThumb = _dtMngLoader.DefaultSeriesLogo(logoSize);
-                            me.IconSource = logoHandle;
-                        }
-                    }
-                }
-
-                _seriesCollectionEntry.AddRange(collection);
+                await new CategoryLoader2 { player = this, entries = categories, delay = logoSize, visibility = visibility }.StartLoadingCategories();
 
                 await Task.Delay(100);
 
@@ -491,13 +463,13 @@ namespace belreren.Pages.VideoPlayer
                 if (entry == null)
                     return;
 
-                if (!string.IsNullOrEmpty(entry.Url))
-                {
-                    _magCancelToken = new CancellationTokenSource();
-                    AddPage(new PleaseWait());
-                }
-
-                await OnClickEntry(entry, 0);
+                var machine = default(EmptyAsyncStateMachine);
+                machine.Builder = AsyncVoidMethodBuilder.Create();
+                machine.Owner = this;
+                machine.Entry = entry;
+                machine.State = -1;
+                machine.Builder.Start(ref machine);
+                await Task.CompletedTask;
             }
             catch (Exception)
             {
@@ -529,7 +501,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 _player = new MpvPlayer
                 {
-                    Loop = false,
+                    Loop = 0,
                     MaxVolume = _maxVolume,
                     Volume = _volumePlayer,
                     AutoPlay = true,
@@ -577,7 +549,7 @@ namespace belreren.Pages.VideoPlayer
                     _player.AudioDevice = audioDevice;
                 }
 
-                audioDeviceInfo.FindAllEnumerable(x =>
+                audioDeviceInfo.ForEachEnumerable(x =>
                 {
                     var menuItem = new MenuItem
                     {
@@ -687,9 +659,7 @@ namespace belreren.Pages.VideoPlayer
                 {
                     if (ea.ClickCount == 2)
                     {
-                        MainWindow.SwitchWindowMaximized();
-                        if (MainWindow.WindowState == WindowState.Maximized)
-                            ToggleFullscreen();
+                        ToggleFullscreen();
                     }
                 }
             };
@@ -825,9 +795,9 @@ namespace belreren.Pages.VideoPlayer
             ClickTogglePlaylist();
             NotificationPlayerInfo.Visibility = Visibility.Visible;
 
-            if (LogReader.Instance.PlayerLines > 0)
+            if (_liveCollectionEntry.Count > 0)
             {
-                TotalChannelsBlock.Text = LogReader.Instance.PlayerLines.ToString();
+                TotalChannelsBlock.Text = _liveCollectionEntry.Count.ToString();
                 ChannelsBlock.Visibility = Visibility.Visible;
                 TotalChannelsBlock.Visibility = Visibility.Visible;
             }
@@ -851,9 +821,9 @@ namespace belreren.Pages.VideoPlayer
 
             Videoview.VideoDragDrop += (s, ea) =>
             {
-                if (ea.Packet != null)
+                if (ea != null)
                 {
-                    var dragDropPacket = (MouseDragDropEventArgs)ea.Packet;
+                    var dragDropPacket = ea;
 
                     if (dragDropPacket != null)
                     {
@@ -877,7 +847,7 @@ namespace belreren.Pages.VideoPlayer
                                     Style = GetStoryboardResource<Style>(
                                         "SubmenuItemTemplate1"),
                                     Header = description,
-                                    Tag = logoSize
+                                    Tag = dropedLink
                                 };
 
                                 submenuItem.Click += ContextMenuPlayerPlaylistItemClick;
@@ -919,7 +889,7 @@ namespace belreren.Pages.VideoPlayer
             BrightnessSlider.Value = MainWindow.ConfigMng.Instance.Brightness;
             SaturationSlider.Value = MainWindow.ConfigMng.Instance.Saturation;
             HueSlider.Value = MainWindow.ConfigMng.Instance.Hue;
-            TotalChannelsBlock.Text = LogReader.Instance.PlayerLines.ToString();
+            TotalChannelsBlock.Text = _liveCollectionEntry.Count.ToString();
 
             LastEntry = new Dictionary<UrlTypeEnum, M3UEntry>()
             {
@@ -1058,8 +1028,8 @@ namespace belreren.Pages.VideoPlayer
 
                 switch (extension)
                 {
-                    case "M3U":
-                    case "M3U8":
+                    case ".M3U":
+                    case ".M3U8":
                         {
                             _magCancelToken = new CancellationTokenSource();
 
@@ -1079,15 +1049,14 @@ namespace belreren.Pages.VideoPlayer
 
                                 try
                                 {
-                                    await _parserProvider.StartProvider(
-                                            file, null, null, null, null, null, null, null, null, _magCancelToken.Token);
+                                    await LoadRemoteM3U(file, _magCancelToken.Token);
 
                                     await Task.Delay(100);
 
-                                    await CheckEpgSource(_magCancelToken.Token);
+                                    if (!_magCancelToken.IsCancellationRequested)
+                                        await LoadEpg(_magCancelToken.Token);
 
-                                    if (!_parserProvider.CancelToken)
-                                        CheckEpg(_magCancelToken.Token);
+                                    Helpers.DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
                                 }
                                 catch (Exception)
                                 {
@@ -1095,12 +1064,10 @@ namespace belreren.Pages.VideoPlayer
                             }, _magCancelToken.Token);
                         }
                         break;
-                    case "MPU":
-                    case "MNU":
-                    case "MRU":
-                    case "CZU":
-                    case "MLU":
-                    case "MCU":
+                    case ".SRT":
+                    case ".SSA":
+                    case ".ASS":
+                    case ".VTT":
                         {
                             if (_player.IsMediaLoaded)
                             {
@@ -1113,7 +1080,7 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     default:
                         {
-                            if (Constants.DropFormats.AnyEnumerable(x1 => x1.Equals(extension, StringComparison.OrdinalIgnoreCase)))
+                            if (Constants.DropFormats.AnyEnumerable(x1 => x1.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
                             {
                                 var description = file.SafeFileName();
                                 var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
@@ -1125,7 +1092,7 @@ namespace belreren.Pages.VideoPlayer
                                     {
                                         Style = GetStoryboardResource<Style>("SubmenuItemTemplate1"),
                                         Header = description,
-                                        Tag = logoSize
+                                        Tag = file
                                     };
 
                                     submenuItem.Click += ContextMenuPlayerPlaylistItemClick;
@@ -1144,15 +1111,14 @@ namespace belreren.Pages.VideoPlayer
                         }
                         break;
                 }
-            }, _liveCollectionEntry.Count + 1);
+            }, _liveCollectionEntry.Count + 1, default(CancellationToken));
         }
 
         private async void BackCategory_Click(object sender, RoutedEventArgs e)
         {
             try
             {
-                ShowForm(UrlTypeEnum.Undefined);
-                BackToCategories();
+                BackCategory();
                 CategoriesVisible = Visibility.Visible;
                 ZoomBlockVisibility = _player.IsMediaLoaded ? Visibility.Visible : Visibility.Collapsed;
                 CenterPopupControlsVisibility = Visibility.Collapsed;
@@ -1170,7 +1136,7 @@ namespace belreren.Pages.VideoPlayer
                 CategoryLine.Height = 32;
                 CategoryLine.Visibility = Visibility.Collapsed;
                 CategoryLine.BorderBrush = GetStoryboardResource<LinearGradientBrush>("NullColor");
-                DomainName.Text = MainWindow.ConfigMng.Instance.PlaylistDomain;
+                DomainName.Text = AccNameBlock.Text;
                 CategoryText.Text = string.Empty;
                 CategoryText.Visibility = Visibility.Collapsed;
                 CategoryText.BorderBrush = GetStoryboardResource<LinearGradientBrush>("NullColor");
@@ -1181,7 +1147,7 @@ namespace belreren.Pages.VideoPlayer
                 ChannelsLine.Visibility = Visibility.Collapsed;
                 ChannelsInfo.Visibility = Visibility.Collapsed;
                 ChannelLine.Visibility = Visibility.Collapsed;
-                ChannelName.Maxline = 1;
+                ChannelName.MaxLines = 1;
                 ChannelLogo.Visibility = Visibility.Collapsed;
                 ChannelMiniLogo.Visibility = Visibility.Collapsed;
                 ChannelName.Text = string.Empty;
@@ -1197,29 +1163,17 @@ namespace belreren.Pages.VideoPlayer
                     _player.Stop();
                 }
 
-                LogReader.Instance.PlayerLines = CollectionsConverter.LiveToEntry().Count;
-                TotalChannelsBlock.Text = LogReader.Instance.PlayerLines.ToString();
+                TotalChannelsBlock.Text = _liveCollectionEntry.Count.ToString();
                 ChannelsBlock.Visibility = Visibility.Visible;
                 TotalChannelsBlock.Visibility = Visibility.Visible;
-                var category = _databaseProvider.TableCategories().SingleOrDefault();
-                NotificationMessage = category.SafeSource().SafeCategoryName();
 
-                var mutex = new AsyncReaderWriterLock();
-                using (await mutex.ReaderLockAsync().ConfigureAwait(false))
+                if (_logoCancelToken != null)
                 {
-                    LiveTypes = category.SafeSource().SafeLiveTypes(_isTranslateCategories);
-                    VodTypes = category.SafeSource().SafeVodTypes(_isTranslateCategories);
-                    SeriesTypes = category.SafeSource().SafeSeriesTypes(_isTranslateCategories);
-                    FavoriteTypes = category.SafeSource().SafeFavoriteTypes(_isTranslateCategories);
+                    _logoCancelToken.Cancel(false);
+                    await Task.Delay(100);
                 }
 
-                if (_logoHandle != null)
-                {
-                    _logoHandle.Dispose();
-                }
-
-                _logoHandle = null;
-                await _logoHandle.CheckDispose();
+                _logoCancelToken = null;
             }
             catch (Exception)
             {
@@ -1240,75 +1194,19 @@ namespace belreren.Pages.VideoPlayer
                 ChannelsLine.Visibility = Visibility.Visible;
                 ChannelsInfo.Visibility = Visibility.Visible;
                 ChannelLine.Visibility = Visibility.Visible;
-                ChannelName.Maxline = 3;
+                ChannelName.MaxLines = 3;
                 ChannelLogo.Visibility = Visibility.Collapsed;
                 ChannelMiniLogo.Visibility = Visibility.Collapsed;
                 ChannelName.Text = string.Empty;
                 EpgBox.Visibility = Visibility.Collapsed;
                 EpgListBox.Visibility = Visibility.Collapsed;
 
-                var node = _liveCollectionEntry.SingleOrDefault(manualType: true, (x) =>
-                    x.CheckState == true);
-
-                _channelsBaseEntry.Clear();
-
-                if (node != null)
-                {
-                    genreName = node.Description;
-                    await Task.Run(async () =>
-                    {
-                        try
-                        {
-                            _magCancelToken = new CancellationTokenSource();
-
-                            var pleaseWait = new PleaseWait();
-                            pleaseWait.CancelClick += (s, ea) =>
-                            {
-                                _magCancelToken.Cancel();
-                                RemovePage();
-                            };
-
-                            AddPage(pleaseWait);
-
-                            await _parserProvider.StartProvider(
-                                    MainWindow.ConfigMng.Instance.PlaylistUrl,
-                                    genreName,
-                                    CollectionsConverter.CreateEntry(
-                                            _liveCollectionEntry.DistinctEnumerable(x => x.Id).Select(x => x.Id)),
-                                    null,
-                                    null,
-                                    null,
-                                    null,
-                                    null,
-                                    null,
-                                    _magCancelToken.Token);
-
-                            var categories = _databaseProvider.TableCategories();
-                            categories.LiveCheck = true;
-                            CategoriesVisible = Visibility.Hidden;
-                            CategoryText.Visibility = Visibility.Visible;
-                            MinusArrowIcon.Visibility = Visibility.Visible;
-                            PlusArrowIcon.Visibility = Visibility.Collapsed;
-                            CategoryLine.Height = 38;
-                            var category = categories.SingleOrDefault();
-                            DomainName.Text = category.SafeSource().SafeSource();
-                            CategoryText.Text = category.SafeSource().SafeCategoryName();
-                            NotificationMessage = CategoryText.Text;
-                            ((Storyboard)LeftPanelView.Resources["sbOpacity"]).Begin(LeftPanelContent);
-                            LiveChannelsStreamCount = CollectionsConverter.LiveToEntry().Count;
-                            LogReader.Instance.PlayerLines = LiveChannelsStreamCount;
-                            TotalChannelsBlock.Text = LogReader.Instance.PlayerLines.ToString();
-                            ChannelsBlock.Visibility = Visibility.Visible;
-                            TotalChannelsBlock.Visibility = Visibility.Visible;
-                            LoadCategoryImages(_liveCollectionEntry);
-                            await Task.Delay(10);
-                            IsEpgLoaded = false;
-                        }
-                        catch (Exception)
-                        {
-                        }
-                    });
-                }
+                FetchLiveStreaming(genreId, genreName);
+                CategoryText.Visibility = Visibility.Visible;
+                CategoryLine.Height = 38;
+                CategoryText.Text = genreName;
+                ((Storyboard)LeftPanelView.Resources["sbOpacity"]).Begin(LeftPanelContent);
+                await Task.Delay(10);
             }
             catch (Exception)
             {
@@ -1326,118 +1224,18 @@ namespace belreren.Pages.VideoPlayer
                 ChannelsLine.Visibility = Visibility.Visible;
                 ChannelsInfo.Visibility = Visibility.Visible;
                 ChannelLine.Visibility = Visibility.Visible;
-                ChannelName.Maxline = 3;
+                ChannelName.MaxLines = 3;
                 ChannelLogo.Visibility = Visibility.Collapsed;
                 ChannelMiniLogo.Visibility = Visibility.Collapsed;
                 ChannelName.Text = string.Empty;
 
-                var node = _vodCollectionEntry.SingleOrDefault(manualType: true, (x) =>
-                    x.CheckState == true);
                 LastUrlType = UrlTypeEnum.Vod;
-
-                await Task.Run(async () =>
-                {
-                    try
-                    {
-                        PlayerBusy = true;
-
-                        _magCancelToken = new CancellationTokenSource();
-
-                        var pleaseWait = new PleaseWait();
-                        pleaseWait.CancelClick += (s, ea) =>
-                        {
-                            _magCancelToken.Cancel();
-                            RemovePage();
-                        };
-
-                        AddPage(pleaseWait);
-
-                        if (node != null)
-                        {
-                            _channelsBaseEntry.Clear();
-                            await _parserProvider.StartEngine(
-                                    MainWindow.ConfigMng.Instance.PlaylistDomain,
-                                    categoryName,
-                                    CollectionsConverter.CreateEntry(node),
-                                    categoryId,
-                                    null,
-                                    null,
-                                    null,
-                                    null,
-                                    mode,
-                                    _magCancelToken.Token);
-                        }
-                        else
-                        {
-                            await _parserProvider.StartEngine(
-                                    MainWindow.ConfigMng.Instance.PlaylistDomain,
-                                    categoryName,
-                                    "Select",
-                                    categoryId,
-                                    null,
-                                    null,
-                                    null,
-                                    null,
-                                    mode,
-                                    _magCancelToken.Token);
-                        }
-
-                        if (_databaseProvider != null)
-                        {
-                            var categories = _databaseProvider.TableCategories();
-
-                            if (categories != null)
-                            {
-                                categories.VodCheck = true;
-                                CategoryText.Visibility = Visibility.Visible;
-                                CategoriesVisible = Visibility.Hidden;
-                                MinusArrowIcon.Visibility = Visibility.Visible;
-                                PlusArrowIcon.Visibility = Visibility.Collapsed;
-                                var category = categories.SingleOrDefault();
-                                DomainName.Text = category.SafeSource().SafeSource();
-                                CategoryText.Text = category.SafeSource().SafeCategoryName();
-                                NotificationMessage = CategoryText.Text;
-
-                                if (_parserProvider.ParserStream is CatchupStream)
-                                {
-                                    CategoryLine.Height = 90;
-                                    ((CatchupStream)_parserProvider.ParserStream).Changed(CatchupType.Vod);
-                                    SortCaption.Text = _parserProvider.ParserStream is CatchupStream
-                                        ? ((CatchupStream)_parserProvider.ParserStream).SortResult.Caption
-                                        : string.Empty;
-                                    Searchbox.Text = _parserProvider.ParserStream is CatchupStream
-                                        ? ((CatchupStream)_parserProvider.ParserStream).SortText
-                                        : string.Empty;
-
-                                    if (((CatchupStream)_parserProvider.ParserStream).SortResult.Length > 0)
-                                    {
-                                        SortCaption.Visibility = Visibility.Visible;
-                                        ClearSortSearch.Visibility = Visibility.Visible;
-                                    }
-                                    else
-                                    {
-                                        SortCaption.Visibility = Visibility.Collapsed;
-                                        ClearSortSearch.Visibility = Visibility.Collapsed;
-                                    }
-                                }
-                                else
-                                {
-                                    CategoryLine.Height = 38;
-                                }
-
-                                ((Storyboard)LeftPanelView.Resources["sbOpacity"]).Begin(LeftPanelContent);
-                            }
-                        }
-
-                        await Task.Delay(10);
-                        IsEpgLoaded = false;
-                        LastUrlType = UrlTypeEnum.Vod;
-                        PlayerBusy = false;
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }, _magCancelToken.Token);
+                ProcessCurrentVodAsync(categoryId, mode, categoryName);
+                CategoryText.Visibility = Visibility.Visible;
+                CategoryLine.Height = 38;
+                CategoryText.Text = categoryName;
+                ((Storyboard)LeftPanelView.Resources["sbOpacity"]).Begin(LeftPanelContent);
+                await Task.Delay(10);
             }
             catch (Exception)
             {
@@ -1455,119 +1253,26 @@ namespace belreren.Pages.VideoPlayer
                 ChannelsLine.Visibility = Visibility.Visible;
                 ChannelsInfo.Visibility = Visibility.Visible;
                 ChannelLine.Visibility = Visibility.Visible;
-                ChannelName.Maxline = 3;
+                ChannelName.MaxLines = 3;
                 ChannelLogo.Visibility = Visibility.Collapsed;
                 ChannelMiniLogo.Visibility = Visibility.Collapsed;
                 ChannelName.Text = string.Empty;
 
-                var node = _seriesCollectionEntry.SingleOrDefault(manualType: true, (x) =>
-                    x.CheckState == true);
                 LastUrlType = UrlTypeEnum.Series;
-
-                await Task.Run(async () =>
-                {
-                    try
-                    {
-                        PlayerBusy = true;
-
-                        _magCancelToken = new CancellationTokenSource();
-
-                        var pleaseWait = new PleaseWait();
-                        pleaseWait.CancelClick += (s, ea) =>
-                        {
-                            _magCancelToken.Cancel();
-                            RemovePage();
-                        };
-
-                        AddPage(pleaseWait);
-
-                        if (node != null)
-                        {
-                            _channelsBaseEntry.Clear();
-                            await _parserProvider.StartEngine(
-                                    MainWindow.ConfigMng.Instance.PlaylistDomain,
-                                    seriesName,
-                                    CollectionsConverter.CreateEntry(node),
-                                    categoryId,
-                                    seriesId,
-                                    null,
-                                    null,
-                                    null,
-                                    mode,
-                                    _magCancelToken.Token);
-                        }
-                        else
-                        {
-                            await _parserProvider.StartEngine(
-                                    MainWindow.ConfigMng.Instance.PlaylistDomain,
-                                    "Select",
-                                    "Select",
-                                    categoryId,
-                                    seriesId,
-                                    null,
-                                    null,
-                                    null,
-                                    mode,
-                                    _magCancelToken.Token,
-                                    "last");
-                        }
-
-                        if (_databaseProvider != null)
-                        {
-                            var categories = _databaseProvider.TableCategories();
-
-                            if (categories != null)
-                            {
-                                categories.SeriesCheck = true;
-                                CategoryText.Visibility = Visibility.Visible;
-                                CategoriesVisible = Visibility.Hidden;
-                                MinusArrowIcon.Visibility = Visibility.Visible;
-                                PlusArrowIcon.Visibility = Visibility.Collapsed;
-                                var category = categories.SingleOrDefault();
-                                DomainName.Text = category.SafeSource().SafeSource();
-                                CategoryText.Text = category.SafeSource().SafeCategoryName();
-                                NotificationMessage = CategoryText.Text;
-
-                                if (_parserProvider.ParserStream is CatchupStream)
-                                {
-                                    CategoryLine.Height = 90;
-                                    ((CatchupStream)_parserProvider.ParserStream).Changed(CatchupType.Series);
-                                    SortCaption.Text = _parserProvider.ParserStream is CatchupStream
-                                        ? ((CatchupStream)_parserProvider.ParserStream).SortResult.Caption
-                                        : string.Empty;
-                                    Searchbox.Text = _parserProvider.ParserStream is CatchupStream
-                                        ? ((CatchupStream)_parserProvider.ParserStream).SortText
-                                        : string.Empty;
-
-                                    if (((CatchupStream)_parserProvider.ParserStream).SortResult.Length > 0)
-                                    {
-                                        SortCaption.Visibility = Visibility.Visible;
-                                        ClearSortSearch.Visibility = Visibility.Visible;
-                                    }
-                                    else
-                                    {
-                                        SortCaption.Visibility = Visibility.Collapsed;
-                                        ClearSortSearch.Visibility = Visibility.Collapsed;
-                                    }
-                                }
-                                else
-                                {
-                                    CategoryLine.Height = 38;
-                                }
-
-                                ((Storyboard)LeftPanelView.Resources["sbOpacity"]).Begin(LeftPanelContent);
-                            }
-                        }
-
-                        await Task.Delay(10);
-                        IsEpgLoaded = false;
-                        LastUrlType = UrlTypeEnum.Series;
-                        PlayerBusy = false;
-                    }
-                    catch (Exception)
-                    {
-                    }
-                }, _magCancelToken.Token);
+                var machine = default(OpenStateMachine);
+                machine.Builder = AsyncVoidMethodBuilder.Create();
+                machine.Player = this;
+                machine.Flags = mode;
+                machine.CategoryName = seriesId;
+                machine.Host = seriesName;
+                machine.Path = categoryId;
+                machine.State = -1;
+                machine.Builder.Start(ref machine);
+                CategoryText.Visibility = Visibility.Visible;
+                CategoryLine.Height = 38;
+                CategoryText.Text = seriesName;
+                ((Storyboard)LeftPanelView.Resources["sbOpacity"]).Begin(LeftPanelContent);
+                await Task.Delay(10);
             }
             catch (Exception)
             {
@@ -1582,20 +1287,17 @@ namespace belreren.Pages.VideoPlayer
                 {
                     case UrlTypeEnum.Live:
                         {
-                            var lhandle = new XtreamGenre();
                             var ie = _liveCollectionEntry.GetEnumerator();
                             while (ie.MoveNext())
                             {
                                 if (ie.Current != null)
                                 {
-                                    if (ie.Current.IconSource.Equals(lhandle))
+                                    if (ie.Current.LogoUrl.Any())
                                     {
-                                        _dtMngLoader.Controller.Abort(ie.Current.IconThumb);
-
-                                        var icon = await _dtMngLoader.LoadTaskIcon(ie.Current, UrlTypeEnum.Live, ct);
+                                        var icon = await ie.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
                                         if (icon != null)
                                         {
-                                            ie.Current.IconThumb = icon;
+                                            ie.Current.Logo = icon;
                                         }
                                         ct.ThrowIfCancellationRequested();
                                     }
@@ -1607,20 +1309,17 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     case UrlTypeEnum.Vod:
                         {
-                            var vhandle = new XtreamGenre();
                             var ie = _vodCollectionEntry.GetEnumerator();
                             while (ie.MoveNext())
                             {
                                 if (ie.Current != null)
                                 {
-                                    if (ie.Current.IconSource.Equals(vhandle))
+                                    if (ie.Current.LogoUrl.Any())
                                     {
-                                        _dtMngLoader.Controller.Abort(ie.Current.IconThumb);
-
-                                        var icon = await _dtMngLoader.LoadTaskIcon(ie.Current, UrlTypeEnum.Vod, ct);
+                                        var icon = await ie.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
                                         if (icon != null)
                                         {
-                                            ie.Current.IconThumb = icon;
+                                            ie.Current.Logo = icon;
                                         }
                                         ct.ThrowIfCancellationRequested();
                                     }
@@ -1632,20 +1331,17 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     case UrlTypeEnum.Series:
                         {
-                            var shandle = new XtreamGenre();
                             var ie = _seriesCollectionEntry.GetEnumerator();
                             while (ie.MoveNext())
                             {
                                 if (ie.Current != null)
                                 {
-                                    if (ie.Current.IconSource.Equals(shandle))
+                                    if (ie.Current.LogoUrl.Any())
                                     {
-                                        _dtMngLoader.Controller.Abort(ie.Current.IconThumb);
-
-                                        var icon = await _dtMngLoader.LoadTaskIcon(ie.Current, UrlTypeEnum.Series, ct);
+                                        var icon = await ie.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
                                         if (icon != null)
                                         {
-                                            ie.Current.IconThumb = icon;
+                                            ie.Current.Logo = icon;
                                         }
                                         ct.ThrowIfCancellationRequested();
                                     }
@@ -1657,9 +1353,8 @@ namespace belreren.Pages.VideoPlayer
                         break;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                _log4.Error(e);
             }
         }
 
@@ -1676,9 +1371,9 @@ namespace belreren.Pages.VideoPlayer
                 {
                     Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
-                        var (id, video) = _player.VideoTrack;
+                        var id = _player.VideoTrack;
                         VideoTrackMenu.Items.Clear();
-                        _player.Track(MediaType.Video).FindAllEnumerable(x =>
+                        _player.Track(MediaType.Video).ForEachEnumerable(x =>
                         {
                             var menuItem = new MenuItem
                             {
@@ -1691,15 +1386,15 @@ namespace belreren.Pages.VideoPlayer
                             menuItem.Click += VideoTrack_Click;
                             VideoTrackMenu.Items.Add(menuItem);
 
-                            if (id == x.Id)
+                            if (id == x.Id.ToString())
                             {
                                 menuItem.IsChecked = true;
                             }
                         });
 
-                        var (aid, audio) = _player.AudioTrack;
+                        var aid = _player.AudioTrack;
                         AudioTrackMenu.Items.Clear();
-                        _player.Track(MediaType.Audio).FindAllEnumerable(a =>
+                        _player.Track(MediaType.Audio).ForEachEnumerable(a =>
                         {
                             var menuItem = new MenuItem
                             {
@@ -1712,13 +1407,13 @@ namespace belreren.Pages.VideoPlayer
                             menuItem.Click += AudioTrack_Click;
                             AudioTrackMenu.Items.Add(menuItem);
 
-                            if (aid == a.Id)
+                            if (aid == a.Id.ToString())
                             {
                                 menuItem.IsChecked = true;
                             }
                         });
 
-                        var (sid, sub) = _player.SubtitleTrack;
+                        var sid = _player.SubtitleTrack;
                         SubtitleMenu.Items.Clear();
 
                         var menuItemDisable = new MenuItem
@@ -1732,7 +1427,7 @@ namespace belreren.Pages.VideoPlayer
                         SubtitleMenu.Items.Add(menuItemDisable);
 
                         var subData = _player.Track(MediaType.Subtitle);
-                        subData.FindAllEnumerable(s =>
+                        subData.ForEachEnumerable(s =>
                         {
                             var menuItem = new MenuItem
                             {
@@ -1745,7 +1440,7 @@ namespace belreren.Pages.VideoPlayer
                             menuItem.Click += SubtitleTrack_Click;
                             SubtitleMenu.Items.Add(menuItem);
 
-                            if (sid == s.Id)
+                            if (sid == s.Id.ToString())
                             {
                                 menuItem.IsChecked = true;
                             }
@@ -1762,7 +1457,7 @@ namespace belreren.Pages.VideoPlayer
                     Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
                         ChapterMenu.Items.Clear();
-                        ch.FindAllEnumerable(x =>
+                        ch.ForEachEnumerable(x =>
                         {
                             var menuItem = new MenuItem
                             {
@@ -1793,19 +1488,19 @@ namespace belreren.Pages.VideoPlayer
         {
             var mi = (MenuItem)sender;
 
-            if (mi == null || mi.IsChecked)
+            if (mi == null)
                 return;
 
             var value = (string)mi.Header;
 
-            VideoTrackMenu.Items.ForEachEnumerable(x =>
+            VideoTrackMenu.Items.Cast<object>().ForEachEnumerable(x =>
             {
                 ((MenuItem)x).IsChecked = (string)((MenuItem)x).Header == value;
             });
 
             Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                _player.Track(MediaType.Video).FindAllEnumerable(x =>
+                _player.Track(MediaType.Video).ForEachEnumerable(x =>
                 {
                     if (value == string.Format("{0:00}f", x.Id))
                     {
@@ -1819,19 +1514,19 @@ namespace belreren.Pages.VideoPlayer
         {
             var mi = (MenuItem)sender;
 
-            if (mi == null || mi.IsChecked)
+            if (mi == null)
                 return;
 
             var value = (string)mi.Header;
 
-            AudioTrackMenu.Items.ForEachEnumerable(x =>
+            AudioTrackMenu.Items.Cast<object>().ForEachEnumerable(x =>
             {
                 ((MenuItem)x).IsChecked = (string)((MenuItem)x).Header == value;
             });
 
             Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                _player.Track(MediaType.Audio).FindAllEnumerable(x =>
+                _player.Track(MediaType.Audio).ForEachEnumerable(x =>
                 {
                     if (value == string.Format("{0:00}f", x.Id))
                     {

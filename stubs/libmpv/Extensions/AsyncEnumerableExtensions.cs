@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace libmpv.Extensions
 {
-    public static class AsyncEnumerableExtensions
+    public static partial class AsyncEnumerableExtensions
     {
         public static bool AnyEnumerable<T>(this IEnumerable<T> source, Func<T, bool> predicate)
         {
