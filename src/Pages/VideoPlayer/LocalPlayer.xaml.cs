@@ -212,17 +212,15 @@ namespace belreren.Pages.VideoPlayer
                                 !string.IsNullOrEmpty(value.time) &&
                                 !string.IsNullOrEmpty(value.time_to))
                             {
-                                byte[] data1 = Convert.FromBase64String(value.name);
-                                string title = Encoding.UTF8.GetString(data1);
+                                string title = value.name;
 
-                                byte[] data2 = Convert.FromBase64String(value.descr);
-                                string description = Encoding.UTF8.GetString(data2);
+                                string description = value.descr;
 
                                 _epgNotification = new MagEpgItem
                                 {
                                     name = title,
-                                    time = value.time.Split('.')[0],
-                                    time_to = value.time_to.Split('.')[0],
+                                    time = value.time,
+                                    time_to = value.time_to,
                                     descr = description,
                                     t_time_to = value.t_time_to,
                                 };
@@ -236,6 +234,8 @@ namespace belreren.Pages.VideoPlayer
                         {
                             _epgNotification = value;
                         }
+
+                        RaisePropertyChanged("EpgNotification");
                     }
                     catch (Exception)
                     {
