@@ -469,7 +469,6 @@ namespace belreren.Pages.VideoPlayer
                 machine.Entry = entry;
                 machine.State = -1;
                 machine.Builder.Start(ref machine);
-                await Task.CompletedTask;
             }
             catch (Exception)
             {
@@ -1054,9 +1053,10 @@ namespace belreren.Pages.VideoPlayer
                                     await Task.Delay(100);
 
                                     if (!_magCancelToken.IsCancellationRequested)
+                                    {
                                         await LoadEpg(_magCancelToken.Token);
-
-                                    Helpers.DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
+                                        Helpers.DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
+                                    }
                                 }
                                 catch (Exception)
                                 {
