@@ -1260,7 +1260,7 @@ namespace belreren.Pages.VideoPlayer
 
                 LastUrlType = UrlTypeEnum.Series;
                 var machine = default(OpenStateMachine);
-                machine.Builder = AsyncVoidMethodBuilder.Create();
+                machine.Builder = AsyncTaskMethodBuilder.Create();
                 machine.Player = this;
                 machine.Flags = mode;
                 machine.CategoryName = seriesId;

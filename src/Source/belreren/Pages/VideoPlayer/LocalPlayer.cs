@@ -89,7 +89,7 @@ namespace belreren.Pages.VideoPlayer
 #pragma warning restore EA4005, CS4014
                         {
                             await LoadRemoteM3U(file, _magCancelToken.Token);
-                            await CheckEpgSource(_magCancelToken.Token);
+                            await LoadEpg(_magCancelToken.Token);
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
                                 if (_magCancelToken.IsCancellationRequested)
@@ -171,6 +171,7 @@ namespace belreren.Pages.VideoPlayer
         // playlist accounts do.
         private async Task LoadRemoteM3U(string source, CancellationToken token)
         {
+            _remoteM3USource = source;
             var entries = source.IsHttp()
                 ? await M3UFile.Instance.LoadFromUrlAsync(source, _stbUserAgent, token)
                 : await M3UFile.Instance.LoadFromFileAsync(source, token);
@@ -182,6 +183,22 @@ namespace belreren.Pages.VideoPlayer
                     VodTabItem.IsEnabled = false;
                     BackLiveCategory.Visibility = Visibility.Collapsed;
                 });
+            }
+        }
+
+        private string _remoteM3USource;
+
+        // The EPG source of a playlist link from an Xtream server (get.php?username=..&password=..) is that server:
+        // its player_api.php gives the account (status, expiry, connections) the account button shows.
+        private async Task LoadEpg(CancellationToken token)
+        {
+            var source = _remoteM3USource;
+            var index = source.IsHttp() ? source.FastIndexOfIgnoreCase("get.php?") : -1;
+            if (index == -1 || source.FastIndexOfIgnoreCase("username=") == -1) return;
+            var userInfo = await M3UFile.Instance.GetUserInfoAsync(source.UnsafeSubstring(0, index) + "player_api.php?" + source.UnsafeSubstring(index + 8), _stbUserAgent, token);
+            if (userInfo != null && !token.IsCancellationRequested)
+            {
+                AccountInfo = userInfo;
             }
         }
 
@@ -226,7 +243,7 @@ namespace belreren.Pages.VideoPlayer
 #pragma warning restore CS4014
                             {
                                 await LoadRemoteM3U(text, _magCancelToken.Token);
-                                await CheckEpgSource(_magCancelToken.Token);
+                                await LoadEpg(_magCancelToken.Token);
                                 DispatcherHelper.CheckBeginInvokeOnUI(delegate
                                 {
                                     if (_magCancelToken.IsCancellationRequested)
