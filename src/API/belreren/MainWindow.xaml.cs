@@ -190,7 +190,7 @@ namespace belreren
 
             ConfigMng.Instance.IsMaximized     = isMaximized;
 
-            ConfigMng.Instance.IsAlwaysOnTop = AppWindow.Topmost;
+            ConfigMng.Instance.IsAlwaysOnTop = AppWindow.IsAlwaysOnTop;
 
             ConfigMng.SaveConfig();
 
@@ -224,7 +224,7 @@ namespace belreren
             }
             else
             {
-                BaseGrid.Background = (Brush) FindResource("BackgroundBrush");
+                BaseGrid.SetResourceReference( Panel.BackgroundProperty, "BackgroundBrush" );
 
                 ConfigMng.Instance.IsBackgroundImage = false;
             }
@@ -232,7 +232,7 @@ namespace belreren
 
         private void SetDefaultBackground()
         {
-            BaseGrid.Background = (Brush) FindResource("BackgroundBrush");
+            BaseGrid.SetResourceReference( Panel.BackgroundProperty, "BackgroundBrush" );
         }
 
         private void StartAnimation( string resourceName, FrameworkElement fe )
