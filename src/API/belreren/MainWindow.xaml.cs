@@ -244,7 +244,7 @@ namespace belreren
 
         private void HiderGrid_MouseUp( object sender, MouseButtonEventArgs e )
         {
-            if ( SideMenu.Margin.Left > -200 ) HideSideBar();
+            if ( SideMenu.Margin.Left > -200 && SideMenu.IsHitTestVisible ) HideSideBar();
         }
 
         private void SideButton_OnMouseLeftButtonUp( object sender, MouseButtonEventArgs e )
@@ -316,7 +316,7 @@ namespace belreren
             {
                 double margin;
 
-                if ( CustomContent.Children.Count == 1 && int.TryParse( CustomContent.Children[0].GetValue( ActualWidthProperty ).ToString(), out int tmp ) )
+                if ( CustomContent.Children.Count == 1 && double.TryParse( CustomContent.Children[0].GetValue( ActualWidthProperty ).ToString(), out double tmp ) )
                     margin = tmp + 40;
                 else
                     margin = 40;
