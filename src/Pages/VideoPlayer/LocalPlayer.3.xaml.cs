@@ -213,6 +213,7 @@ public partial class LocalPlayer : INotifyPropertyChanged
         if (RecSchedule.IsEnd && nextItem != null)
         {
             RecRemaining.Text = nextItem.ToString();
+            RecRemaining.Visibility = Visibility.Visible;
         }
         else
         {

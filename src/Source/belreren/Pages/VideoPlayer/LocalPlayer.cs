@@ -927,11 +927,6 @@ namespace belreren.Pages.VideoPlayer
                     });
                     break;
                 default:
-                    DispatcherHelper.CheckInvokeOnUI(() =>
-                    {
-                        RecRemaining.Visibility = Visibility.Hidden;
-                        _recTimer.Stop();
-                    });
                     break;
             }
             
@@ -1021,7 +1016,7 @@ namespace belreren.Pages.VideoPlayer
             DateTime? endTime = null;
             if (RecSchedule.IsEnd)
             {
-                if (RecSchedule.EndHour > now.Hour || RecSchedule.EndMinute > now.Minute)
+                if (end.Date > now.Date || RecSchedule.EndHour > now.Hour || RecSchedule.EndMinute > now.Minute)
                 {
                     endTime = new DateTime(end.Year, end.Month, end.Day, RecSchedule.EndHour, RecSchedule.EndMinute, 0);
                 }
@@ -1029,11 +1024,11 @@ namespace belreren.Pages.VideoPlayer
 
             if (RecSchedule.IsStart)
             {
-                if (RecSchedule.StartHour >= now.Hour || RecSchedule.StartMinute >= now.Minute)
+                if (start.Date > now.Date || RecSchedule.StartHour >= now.Hour || RecSchedule.StartMinute >= now.Minute)
                 {
                     var startTime = new DateTime(start.Year, start.Month, start.Day, RecSchedule.StartHour, RecSchedule.StartMinute, 0);
                     SchedulerService.ScheduleRecording(startTime,endTime);
-                    RecRemaining.Text = $"RecordScheduleString{startTime.ToString(CultureInfo.InvariantCulture)}";
+                    RecRemaining.Text = $"{Strings.Time}{startTime.ToString(CultureInfo.InvariantCulture)}";
                     _recTimer.Start();
                     RecRemaining.Visibility = Visibility.Visible;
                 }
