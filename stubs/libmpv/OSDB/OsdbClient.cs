@@ -21,6 +21,9 @@ namespace libmpv.OSDB
             "geo kat", "ell gre", "isl ice", "mac mkd", "per fas", "rum ron", "slk slo"
         };
 
+        // A bare file name as query (mpv's media title of a file without a title tag) is searched without its extension.
+        private static readonly string[] MediaExtensions = { ".mkv", ".mp4", ".avi", ".ts", ".m2ts", ".m4v", ".mov", ".wmv", ".webm", ".flv", ".mpg", ".mpeg" };
+
         private static readonly char[] Separators = " ._-()[]{},;+'\"!?&".ToCharArray();
 
         /// <summary>The folder searched (with its subfolders).</summary>
@@ -59,7 +62,8 @@ namespace libmpv.OSDB
 
         private static string QueryName(string query)
         {
-            if (query.IndexOfAny(new[] { '/', '\\' }) == -1) return query;
+            if (query.IndexOfAny(new[] { '/', '\\' }) == -1)
+                return MediaExtensions.Contains(Path.GetExtension(query).ToLowerInvariant()) ? Path.GetFileNameWithoutExtension(query) : query;
             var name = query.Split('?', '#')[0].TrimEnd('/', '\\');
             return Path.GetFileNameWithoutExtension(Uri.UnescapeDataString(name.Substring(name.LastIndexOfAny(new[] { '/', '\\' }) + 1)));
         }
