@@ -296,6 +296,14 @@ namespace belreren.Pages.VideoPlayer
             }
 
             NotificationMessage = mi.Tag?.ToString();
+            _player.ChapterTrack(out var chapters);
+            chapters.ForEachEnumerable(x =>
+            {
+                if ((string)mi.Header == string.Format("{0:00}c", x.Id))
+                {
+                    _player.Api.SetPropertyString("chapter", x.Id.ToString());
+                }
+            });
         }
 
         #endregion // Methods

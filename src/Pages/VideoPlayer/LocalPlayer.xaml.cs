@@ -747,6 +747,7 @@ namespace belreren.Pages.VideoPlayer
 
                 var digClockBeginOpacity = GetStoryboardResource<Storyboard>("DigClockBeginOpacity");
                 digClockBeginOpacity.Clone().Begin(DigClock);
+                MenuDigitalClock.IsChecked = true;
                 _clockTtimer.Start();
             }
 
@@ -1391,6 +1392,7 @@ namespace belreren.Pages.VideoPlayer
                                 menuItem.IsChecked = true;
                             }
                         });
+                        VideoTrackMenu.IsEnabled = VideoTrackMenu.Items.Count > 0;
 
                         var aid = _player.AudioTrack;
                         AudioTrackMenu.Items.Clear();
