@@ -1414,6 +1414,7 @@ namespace belreren.Pages.VideoPlayer
                                 menuItem.IsChecked = true;
                             }
                         });
+                        AudioTrackMenu.IsEnabled = AudioTrackMenu.Items.Count > 0;
 
                         var sid = _player.SubtitleTrack;
                         SubtitleMenu.Items.Clear();

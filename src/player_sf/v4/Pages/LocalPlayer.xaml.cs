@@ -74,6 +74,7 @@ namespace belreren.Pages.VideoPlayer
         private void DigitalClockButton_Click(object sender, RoutedEventArgs e)
         {
             ConfigMng.Instance.IsDigitalClock = !ConfigMng.Instance.IsDigitalClock;
+            MenuDigitalClock.IsChecked = ConfigMng.Instance.IsDigitalClock;
             if (ConfigMng.Instance.IsDigitalClock)
             {
                 if (RecStart.IsChecked)

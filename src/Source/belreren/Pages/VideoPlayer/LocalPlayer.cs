@@ -453,7 +453,7 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     case 4:
                         DigitalClockButton_Click(null, new RoutedEventArgs());
-                        break;
+                        return;
                 }
 
                 var current = MainWindow.ConfigMng.Instance.DigitalClockAlignment;
