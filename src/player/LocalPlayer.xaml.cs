@@ -233,10 +233,10 @@ namespace belreren.Pages.VideoPlayer
 								mp.ItemCopyToClipboard.IsEnabled = true;
 							}
 							mp._player.Volume = mp.VolumePlayer;
-							mp._player.Contrast = (long)mp.ContrastSlider.Value;
-							mp._player.Brightness = (long)mp.BrightnessSlider.Value;
-							mp._player.Saturation = (long)mp.SaturationSlider.Value;
-							mp._player.Hue = (long)mp.HueSlider.Value;
+							mp._player.Contrast = (long)MainWindow.ConfigMng.Instance.Contrast;
+							mp._player.Brightness = (long)MainWindow.ConfigMng.Instance.Brightness;
+							mp._player.Saturation = (long)MainWindow.ConfigMng.Instance.Saturation;
+							mp._player.Hue = (long)MainWindow.ConfigMng.Instance.Hue;
 							try
 							{
 								switch (MainWindow.ConfigMng.Instance.RepeatMode)
