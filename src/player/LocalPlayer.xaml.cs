@@ -241,11 +241,11 @@ namespace belreren.Pages.VideoPlayer
 							{
 								switch (MainWindow.ConfigMng.Instance.RepeatMode)
 								{
-								case 0:
+								case 1:
 									mp.RepeatMode = RepeatModeKind.RepeatOne;
 									mp.RepeatPath.Data = mp.GetStoryboardResource<Geometry>("GeometryRepeatOne");
 									break;
-								case 1:
+								case 2:
 									mp.RepeatMode = RepeatModeKind.RepeatAll;
 									mp.RepeatPath.Data = mp.GetStoryboardResource<Geometry>("GeometryRepeatAll");
 									break;
@@ -254,6 +254,7 @@ namespace belreren.Pages.VideoPlayer
 									mp.RepeatPath.Data = mp.GetStoryboardResource<Geometry>("GeometryRepeatOff");
 									break;
 								}
+								mp._player.Loop = mp.RepeatMode == RepeatModeKind.RepeatOne ? int.MaxValue : 0;
 							}
 							catch
 							{

@@ -114,6 +114,9 @@ public partial class LocalPlayer
 
                 break;
             }
+            case RepeatModeKind.RepeatAll:
+                HandleRepeatAll();
+                break;
             case RepeatModeKind.RepeatOff:
             {
                 if (_player.Loop > 0) _player.Loop = 0;
@@ -126,7 +129,7 @@ public partial class LocalPlayer
                         if (LiveDataGrid.Items.Count > 0)
                         {
                             LiveSourceCollectionView.MoveCurrentToNext();
-                            if (LiveSourceCollectionView.CurrentItem is M3UEntry item && item.Id?.IsNullOrEmpty() == false) PlayAsync(item);
+                            if (LiveSourceCollectionView.CurrentItem is M3UEntry item && item.Url.Any()) PlayAsync(item);
                         }
 
                         break;
@@ -136,7 +139,7 @@ public partial class LocalPlayer
                         if (VodDataGrid.Items.Count > 0)
                         {
                             VodSourceCollectionView.MoveCurrentToNext();
-                            if (VodSourceCollectionView.CurrentItem is M3UEntry item && item.Id?.IsNullOrEmpty() == false) PlayAsync(item);
+                            if (VodSourceCollectionView.CurrentItem is M3UEntry item && item.Url.Any()) PlayAsync(item);
                         }
 
                         break;
@@ -147,7 +150,7 @@ public partial class LocalPlayer
                         {
                             SeriesSourceCollectionView.MoveCurrentToNext();
 
-                            if (SeriesSourceCollectionView.CurrentItem is M3UEntry item && item.Id?.IsNullOrEmpty() == false) PlayAsync(item);
+                            if (SeriesSourceCollectionView.CurrentItem is M3UEntry item && item.Url.Any()) PlayAsync(item);
                         }
 
                         break;
@@ -158,7 +161,7 @@ public partial class LocalPlayer
                         {
                             FavoriteSourceCollectionView.MoveCurrentToNext();
 
-                            if (FavoriteSourceCollectionView.CurrentItem is M3UEntry item && item.Id?.IsNullOrEmpty() == false) PlayAsync(item);
+                            if (FavoriteSourceCollectionView.CurrentItem is M3UEntry item && item.Url.Any()) PlayAsync(item);
                         }
 
                         break;

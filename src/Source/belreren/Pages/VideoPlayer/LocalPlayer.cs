@@ -965,6 +965,7 @@ namespace belreren.Pages.VideoPlayer
                         MainWindow.Log.Write("Repeat Clicked Repeat Off.");
                         break;
                 }
+                _player.Loop = RepeatMode == RepeatModeKind.RepeatOne ? int.MaxValue : 0;
             }
             catch
             {
