@@ -72,6 +72,7 @@ namespace belreren.Pages.VideoPlayer
                 switch (fileExt)
                 {
                     case ".M3U":
+                    case ".M3U8":
                     case ".TXT":
                         _liveCollectionEntry.Clear();
                         _magCancelToken = new CancellationTokenSource();
@@ -135,7 +136,7 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     default:
                         {
-                            if (Constants.DropFormats.AnyEnumerable(file.EndsWith))
+                            if (Constants.DropFormats.AnyEnumerable(x1 => x1.EndsWith(fileExt, StringComparison.OrdinalIgnoreCase)))
                             {
                                 var filename = file.SafeFileName();
                                 _liveCollectionEntry.Clear();
