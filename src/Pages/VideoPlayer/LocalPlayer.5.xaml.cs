@@ -448,11 +448,10 @@ namespace belreren.Pages.VideoPlayer
                 });
             }
 
-            /// <summary>Writes the favourites to RoamingDir/Favorites/{FavoritesPath}.json (the file the removal deletes).</summary>
+            /// <summary>Writes the favourites to RoamingDir/{FavoritesPath} (the file LibraryPage reads and the removal deletes).</summary>
             internal Task SaveFavoritesAsync()
             {
-                System.IO.Directory.CreateDirectory(System.IO.Path.Combine(MainWindow.ConfigMng.RoamingDir, "Favorites"));
-                return belreren.Classes.Database.WriteFavoritesToFileAsync(System.IO.Path.Combine("Favorites", FavoritesPath + ".json"), Favorites);
+                return belreren.Classes.Database.WriteFavoritesToFileAsync(FavoritesPath, Favorites);
             }
         }
 
@@ -766,7 +765,7 @@ namespace belreren.Pages.VideoPlayer
                             {
                                 localPlayer.FavoriteTabItem.Visibility = Visibility.Collapsed;
                                 localPlayer.LiveTabItem.IsSelected = true;
-                                System.IO.Path.Combine(MainWindow.ConfigMng.RoamingDir, "Favorites", buildContext.FavoritesPath + ".json").FileDelete();
+                                System.IO.Path.Combine(MainWindow.ConfigMng.RoamingDir, buildContext.FavoritesPath).FileDelete();
                             }
                         }
                     }

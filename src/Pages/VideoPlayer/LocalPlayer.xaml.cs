@@ -325,7 +325,22 @@ namespace belreren.Pages.VideoPlayer
 
             Task.Run(() =>
             {
-                var items = favorite?.OfType<M3UEntry>().ToList();
+                // The favourites come as the channels Database.ReadFavoritesFromFileAsync read back (FavoriteBuildContext.AddChannel's fields).
+                var items = favorite?.OfType<MagChannel>().Select((channel, index) => new M3UEntry
+                {
+                    Index = index + 1,
+                    Title = channel.name,
+                    Url = channel.cmd,
+                    LogoUrl = channel.logo,
+                    LogoSize = MainWindow.ConfigMng.Instance.LogoSize,
+                    Logo = _fileFolderBitmapLogo,
+                    LogoVisible = IsLogoEnabled ? Visibility.Visible : Visibility.Collapsed,
+                    Id = channel.id,
+                    GenreId = channel.tv_genre_id,
+                    UseHttpTmpLink = channel.use_http_tmp_link,
+                    IsFavorite = true,
+                    UrlType = UrlTypeEnum.Live
+                }).ToList();
 
                 if (!(items?.Count > 0))
                 {
