@@ -211,7 +211,7 @@ namespace belreren.Pages.VideoPlayer
             var width = e.NewSize.Width;
             PlayStackPanel.Margin = width < 770 ? new Thickness(0, 0, width / 10, 10) : new Thickness(0, 0, 0, 10);
 
-            TimeTableButton.Visibility = width < 700 || AccountType != PortalType.UserPass ? Visibility.Collapsed : Visibility.Visible;
+            TimeTableButton.Visibility = width < 700 || AccountType != PortalType.Mac ? Visibility.Collapsed : Visibility.Visible;
 
             RepeatButton.Visibility = width < 640 ? Visibility.Collapsed : Visibility.Visible;
             RecButton.Visibility = width < 555 ? Visibility.Collapsed : Visibility.Visible;

@@ -556,11 +556,11 @@ namespace belreren.Pages.VideoPlayer
                                 _stbUserAgent = Constants.VLC_USER_AGENT;
                             }
                             ReloadAccountButton.Visibility = Visibility.Collapsed;
+                            TimeTableButton.Visibility = Visibility.Visible;
                         }
                         else
                         {
                             ReloadAccountButton.Visibility = Visibility.Visible;
-                            TimeTableButton.Visibility = Visibility.Visible;
                         }
                         break;
                     }
