@@ -549,18 +549,18 @@ namespace belreren.Pages.VideoPlayer
                             FavoriteTabItem.Visibility = Visibility.Collapsed;
                         }
 
-                        if (AccountType != PortalType.UserPass)
+                        if (AccountType != PortalType.Mac)
                         {
                             if (userAgent.IsNullOrEmpty())
                             {
                                 _stbUserAgent = Constants.VLC_USER_AGENT;
                             }
                             ReloadAccountButton.Visibility = Visibility.Collapsed;
-                            TimeTableButton.Visibility = Visibility.Visible;
                         }
                         else
                         {
                             ReloadAccountButton.Visibility = Visibility.Visible;
+                            TimeTableButton.Visibility = Visibility.Visible;
                         }
                         break;
                     }
