@@ -663,6 +663,7 @@ public partial class LocalPlayer
     private void AlwaysTopIcon_Click(object sender, RoutedEventArgs e)
     {
         _screenState = (int)SwitchState(ContentStateKind.PiP);
+        ToggleFullscreenState = _screenState == (int)ContentStateKind.Fullscreen;
         GridResizeGrip.Visibility = _screenState == (int)ContentStateKind.PiP ? Visibility.Visible : Visibility.Collapsed;
         string styleState = _screenState == (int)ContentStateKind.PiP ? _playerOnString : _playerOffString;
         NotificationMessage = $"{_playerPiPString} {styleState}";

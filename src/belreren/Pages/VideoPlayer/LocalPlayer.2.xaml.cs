@@ -185,7 +185,7 @@ namespace belreren.Pages.VideoPlayer
                         e.Handled = true;
                         break;
                     case Key.Escape:
-                        if (this._screenState != (int)MainWindow.ContentStateKind.Standard)
+                        if (this._screenState == (int)MainWindow.ContentStateKind.Fullscreen)
                         {
                             this.ToggleFullscreen();
                         }
@@ -232,7 +232,7 @@ namespace belreren.Pages.VideoPlayer
                         e.Handled = true;
                         break;
                     case Key.S:
-                        if (this._screenState != (int)MainWindow.ContentStateKind.Standard)
+                        if (this._screenState == (int)MainWindow.ContentStateKind.Fullscreen)
                         {
                             this.ToggleFullscreen();
                         }
