@@ -549,7 +549,7 @@ namespace belreren.Pages.VideoPlayer
                             FavoriteTabItem.Visibility = Visibility.Collapsed;
                         }
 
-                        if (AccountType != PortalType.UserPass)
+                        if (AccountType != PortalType.Mac)
                         {
                             if (userAgent.IsNullOrEmpty())
                             {
