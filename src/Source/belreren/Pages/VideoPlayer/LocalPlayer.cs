@@ -821,7 +821,11 @@ namespace belreren.Pages.VideoPlayer
 #pragma warning restore 8602
                     }
                     break;
+                default:
+                    return;
             }
+            // A key handled here does not reach the page's OnKeyDown as well.
+            e.Handled = true;
         }
 
 
