@@ -122,7 +122,12 @@ public partial class LocalPlayer
                 if (_player.Loop > 0) _player.Loop = 0;
 
                 var currentEntry = CurrentEntry;
-                switch (currentEntry?.UrlType)
+                // The list the entry was played from (an Xtream episode is a Vod entry in the series list, an M3U film one in the live list).
+                switch (currentEntry == null ? (UrlTypeEnum?)null
+                        : _liveCollectionEntry.Contains(currentEntry) ? UrlTypeEnum.Live
+                        : _vodCollectionEntry.Contains(currentEntry) ? UrlTypeEnum.Vod
+                        : _seriesCollectionEntry.Contains(currentEntry) ? UrlTypeEnum.Series
+                        : _favoriteCollectionEntry.Contains(currentEntry) ? UrlTypeEnum.Favorite : currentEntry.UrlType)
                 {
                     case UrlTypeEnum.Live:
                     {

@@ -557,6 +557,9 @@ namespace belreren.Pages.VideoPlayer
                                     }
 
                                     ctx.Owner.Player.LiveSourceCollectionView.Refresh();
+                                    ctx.Owner.Player.TotalChannelsBlock.Text = list.Count.ToString();
+                                    ctx.Owner.Player.ChannelsBlock.Visibility = Visibility.Visible;
+                                    ctx.Owner.Player.TotalChannelsBlock.Visibility = Visibility.Visible;
                                     ctx.Owner.Player.LiveDataGrid.ScrollIntoView(list[0]);
                                 }
                             }

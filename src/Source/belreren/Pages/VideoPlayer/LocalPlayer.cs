@@ -183,6 +183,9 @@ namespace belreren.Pages.VideoPlayer
                     _liveCollectionEntry.ReplaceRange(entries, token);
                     VodTabItem.IsEnabled = false;
                     BackLiveCategory.Visibility = Visibility.Collapsed;
+                    TotalChannelsBlock.Text = entries.Count.ToString();
+                    ChannelsBlock.Visibility = Visibility.Visible;
+                    TotalChannelsBlock.Visibility = Visibility.Visible;
                 });
             }
         }
