@@ -287,7 +287,7 @@ namespace belreren.Pages.VideoPlayer
 								{
 									if (isTvArchive && mp._epgDictionary.TryGetValue(m3uEntry.Id, out var keyValuePair))
 									{
-										List<MagEpgDataTableItem> list = keyValuePair.Value.GetValueOrDefault(mp.EpgTimeTableView.SelectedEpgData);
+										List<MagEpgDataTableItem> list = mp.EpgTimeTableView.SelectedEpgData == null ? null : keyValuePair.Value.GetValueOrDefault(mp.EpgTimeTableView.SelectedEpgData);
 										MagEpgDataTableItem epg = list?.FirstOrDefaultEnumerable((MagEpgDataTableItem x) => x.name == mp.FullChannelName.Text);
 										if (epg != null)
 										{

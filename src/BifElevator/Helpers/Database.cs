@@ -152,6 +152,8 @@ namespace belreren.Classes
             await Task.Run(() =>
             {
                 var storageFolder = MainWindow.ConfigMng.RoamingDir;
+                var filePath = Path.Combine(storageFolder, fileName);
+                storageFolder = Path.GetDirectoryName(filePath);
 
                 if (!Directory.Exists(storageFolder))
                 {
@@ -160,7 +162,7 @@ namespace belreren.Classes
 
                 try
                 {
-                    using var stream = File.Create(Path.Combine(storageFolder, fileName));
+                    using var stream = File.Create(filePath);
                     JsonSerializer.SerializeObject(stream, list);
                 }
                 catch { }

@@ -317,8 +317,8 @@ namespace belreren.Pages.Other
                     }
                 }
 
-                // The player writes an account's favourites under its name (Database.WriteFavoritesToFileAsync).
-                data.FavoriteEntry = await Database.ReadFavoritesFromFileAsync(account.Name.GetSafeFileName('_'));
+                // The player writes an account's favourites to Favorites/{name}.json (Database.WriteFavoritesToFileAsync).
+                data.FavoriteEntry = await Database.ReadFavoritesFromFileAsync(System.IO.Path.Combine("Favorites", account.Name.GetSafeFileName('_') + ".json"));
             }
             catch
             {

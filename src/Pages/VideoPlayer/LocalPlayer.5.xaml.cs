@@ -448,10 +448,10 @@ namespace belreren.Pages.VideoPlayer
                 });
             }
 
-            /// <summary>Writes the favourites to RoamingDir/{FavoritesPath} (the file LibraryPage reads and the removal deletes).</summary>
+            /// <summary>Writes the favourites to RoamingDir/Favorites/{FavoritesPath}.json (the file LibraryPage reads and the removal deletes).</summary>
             internal Task SaveFavoritesAsync()
             {
-                return belreren.Classes.Database.WriteFavoritesToFileAsync(FavoritesPath, Favorites);
+                return belreren.Classes.Database.WriteFavoritesToFileAsync(System.IO.Path.Combine("Favorites", FavoritesPath + ".json"), Favorites);
             }
         }
 
@@ -768,7 +768,7 @@ namespace belreren.Pages.VideoPlayer
                             {
                                 localPlayer.FavoriteTabItem.Visibility = Visibility.Collapsed;
                                 localPlayer.LiveTabItem.IsSelected = true;
-                                System.IO.Path.Combine(MainWindow.ConfigMng.RoamingDir, buildContext.FavoritesPath).FileDelete();
+                                System.IO.Path.Combine(MainWindow.ConfigMng.RoamingDir, "Favorites", buildContext.FavoritesPath + ".json").FileDelete();
                             }
                         }
                     }

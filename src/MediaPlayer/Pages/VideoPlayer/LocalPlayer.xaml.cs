@@ -744,7 +744,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
                         FavoritesExportContext exportContext = new FavoritesExportContext();
                         exportContext.channels = new List<MagChannel>(localPlayer._favoriteCollectionEntry.Count);
                         localPlayer._favoriteCollectionEntry.ForEachEnumerable(exportContext.AddChannel, 1, default(CancellationToken));
-                        TaskAwaiter writeAwaiter = Database.WriteFavoritesToFileAsync(safeFileName, exportContext.channels).GetAwaiter();
+                        TaskAwaiter writeAwaiter = Database.WriteFavoritesToFileAsync(Path.Combine("Favorites", safeFileName + ".json"), exportContext.channels).GetAwaiter();
                         if (!writeAwaiter.IsCompleted)
                         {
                             state = 0;

@@ -864,7 +864,7 @@ namespace belreren.Pages.VideoPlayer
                     MainWindow.ConfigMng.Instance.SnapshotsLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Snapshots", "webp");
                 }
 
-                _player.TakeSnapshot(MainWindow.ConfigMng.Instance.SnapshotsLocation.GetCaptureFilePath("Snapshot", "png"));
+                _player.TakeSnapshot(MainWindow.ConfigMng.Instance.SnapshotsLocation.GetCaptureFilePath(Strings.CaptureMedia, Strings.Png));
                 NotificationMessage = LanguageManager.GetLanguageValue("CaptureSuccessNotify");
             }
             catch (Exception exception)
