@@ -8,10 +8,9 @@ namespace libmpv.Extensions
 {
     public static partial class StringExtensions
     {
-        private static readonly char[] WindowsInvalidFileNameChars = "<>:\"/\\|?*".ToCharArray();
-
         public static int FastIndexOfString(this string value, string part) =>
             value == null || part == null ? -1 : value.IndexOf(part, StringComparison.Ordinal);
+
         /// <summary>Index of the first element of <paramref name="values"/> found in the string, ignoring case, or -1.</summary>
         public static int IndexOfAnyArrayInsensitive(this string value, string[] values)
         {
