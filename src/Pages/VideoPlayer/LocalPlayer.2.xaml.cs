@@ -796,19 +796,16 @@ public partial class LocalPlayer
         if (HttpProxy is not null && HttpProxy.IsHttp()) _player.HttpProxy = HttpProxy;
     }
 
-    private async void FavoriteDragDropBehavior_OnDropInitiated(object sender, EventArgs e)
+    private void FavoriteDragDropBehavior_OnDropInitiated(object sender, EventArgs e)
     {
         if (FavoriteDataGrid.ItemsSource is not null)
         {
-            var buildContext = new FavoriteBuildContext { FavoritesPath = FavoriteName.GetSafeFileName('_') };
-            for (var i = 0; i < _favoriteCollectionEntry.Count; i++) _favoriteCollectionEntry[i].Index = i + 1;
-            FavoriteSourceCollectionView.Refresh();
-            if (!buildContext.FavoritesPath.IsNullOrEmpty() && _favoriteCollectionEntry.Count > 0)
-            {
-                buildContext.Favorites = new List<MagChannel>(_favoriteCollectionEntry.Count);
-                _favoriteCollectionEntry.ForEachEnumerable(buildContext.AddChannel);
-                await Task.Run(buildContext.SaveFavoritesAsync);
-            }
+            // DropInitiatedState renumbers the reordered favourites and saves them.
+            var machine = default(DropInitiatedState);
+            machine.builder = AsyncVoidMethodBuilder.Create();
+            machine.player = this;
+            machine.state = -1;
+            machine.builder.Start(ref machine);
         }
     }
 
