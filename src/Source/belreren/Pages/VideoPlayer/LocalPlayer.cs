@@ -751,7 +751,7 @@ namespace belreren.Pages.VideoPlayer
 
                         CheckedAspectMenu(_contextMenuAspectDefault);
                         AspectPath.ToolTip = $"{_playerAspectRatioString} {MenuAspectCount}";
-                        NotificationMessage = $"{Resources["Player_AspectRatioString"] as String} : {_contextMenuAspectDefault}";
+                        NotificationMessage = $"{_playerAspectRatioString} : {_contextMenuAspectDefault}";
                         MainWindow.Log.Write("Load player Autofit aspect ratio command.");
                     }
                     break;
