@@ -37,11 +37,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 var s = _sbOpacityDown.Clone();
                 s.Begin(BorderShowList);
-                s.Completed += (c, e) =>
-                  {
-                      BorderShowList.Visibility = Visibility.Hidden;
-                      PlayerPage.Focus();
-                  };
+                s.Completed += HideShowListAndFocus;
 
                 var move = (double)40;
                 var animation = new ThicknessAnimation(new Thickness(0, 0, -move, 0), _thicknessDuration);
