@@ -194,39 +194,25 @@ namespace belreren.Pages.VideoPlayer
         }
 
         /// <summary>
-        /// Shows the mouse over the video again and starts the wait to hide it.
+        /// Notes the mouse move and starts the wait that fades the controls and the cursor (AudioMenuOwner).
         /// </summary>
         private void ShowHideMouse()
         {
             _lastMouseMoveTime = UnixtimeExtensions.UtcNow;
 
-            if (Videoview.Cursor == Cursors.None)
+            if (!_mouseMoveTimer.IsEnabled)
             {
-                Videoview.Cursor = Cursors.Arrow;
+                _mouseMoveTimer.Start();
             }
-
-            _mouseMoveTimer?.Stop();
-            _mouseMoveTimer?.Start();
         }
 
         /// <summary>
-        /// Hides the mouse over the video in fullscreen once it has not moved for three seconds.
+        /// Fades the bars and the cursor out once the mouse has rested for two seconds, and back in when it moved.
         /// </summary>
         private void AutoHideMouse()
         {
-            if (!ToggleFullscreenState)
-                return;
-
-            if ((UnixtimeExtensions.UtcNow - _lastMouseMoveTime).TotalSeconds < 3)
-            {
-                _mouseMoveTimer.Start();
-                return;
-            }
-
-            if (Videoview.IsMouseOver)
-            {
-                Videoview.Cursor = Cursors.None;
-            }
+            _mouseMoveTimer.Start();
+            new AudioMenuOwner { Player = this }.UpdateControlsVisibility(this, EventArgs.Empty);
         }
 
         /// <summary>

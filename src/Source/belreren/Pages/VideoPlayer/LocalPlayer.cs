@@ -624,7 +624,7 @@ namespace belreren.Pages.VideoPlayer
                 case Key.L:
                     if (!IsWindowLoading)
                     {
-                        PlayListButton.IsChecked = !PlayListButton.IsChecked;
+                        ClickTogglePlaylist();
                         if (CurrentEntry?.UrlType == UrlTypeEnum.Series)
                             SaveSerieDetail(CurrentEntry);
                         await SavePosition();
