@@ -15,16 +15,7 @@ namespace libmpv.Extensions
         }
 
         /// <summary>Index of the first item <paramref name="predicate"/> accepts, or -1.</summary>
-        public static int IndexOfEnumerable<T>(this IEnumerable<T> source, Func<T, bool> predicate)
-        {
-            if (source == null) return -1;
-            var index = 0;
-            foreach (var item in source)
-            {
-                if (predicate(item)) return index;
-                index++;
-            }
-            return -1;
-        }
+        public static int IndexOfEnumerable<T>(this IEnumerable<T> source, Func<T, bool> predicate) =>
+            ((IEnumerable)source).IndexOfEnumerable(item => predicate((T)item));
     }
 }
