@@ -681,7 +681,7 @@ namespace belreren
 
             var showAnimation = FindResource( "FadeAnimate" ) as Storyboard;
 
-            ( FindResource( "BlurAnimate" ) as Storyboard )?.Begin();
+            ( FindResource( "BlurAnimate" ) as Storyboard )?.Begin( BaseGrid );
 
             HiderGrid.Visibility = Visibility.Visible;
 
@@ -694,7 +694,7 @@ namespace belreren
 
         private void PageBlurEffect()
         {
-            ( FindResource( "BlurAnimate" ) as Storyboard )?.Begin();
+            ( FindResource( "BlurAnimate" ) as Storyboard )?.Begin( BaseGrid );
 
             HiderGrid.Visibility = Visibility.Visible;
 
@@ -733,7 +733,7 @@ namespace belreren
 
                         var closingAnimation = floatingAnimation.Clone();
 
-                        ( (Storyboard) FindResource( "NoBlurAnimate" ) ).Begin();
+                        ( (Storyboard) FindResource( "NoBlurAnimate" ) ).Begin( BaseGrid );
 
                         closingAnimation.Completed += ( x, y ) =>
                                                       {
