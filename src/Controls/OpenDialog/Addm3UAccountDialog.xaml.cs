@@ -238,7 +238,7 @@ namespace belreren.Controls.OpenDialog
             var openFileDialog = new VistaOpenFileDialog { Multiselect = false };
             openFileDialog.Title = "browse_account_logo";
             openFileDialog.RestoreDirectory = true;
-            openFileDialog.Filter = "filter_image_files";
+            openFileDialog.Filter = "Image Files (.jpg;.png;)|*.jpg;*.png;*.jpeg;*.bmp;*.wmf;*.emf|All files (*.*)|*.*";
             var result = openFileDialog.ShowDialog(MainWindow.Instance);
 
             if (result.Value)

@@ -117,6 +117,11 @@ namespace belreren.M3U
                 }
                 else if (!quoted)
                 {
+                    if (key != null && (c == ',' || c == ' '))
+                    {
+                        attributes[key.ToLowerInvariant()] = line.Substring(valueStart, i - valueStart);
+                        key = null;
+                    }
                     if (c == ',')
                     {
                         title = line.UnsafeSubstring(i + 1).TrimFast();
@@ -126,6 +131,7 @@ namespace belreren.M3U
                     {
                         key = line.Substring(keyStart, i - keyStart).TrimFast();
                         keyStart = -1;
+                        valueStart = i + 1;
                     }
                     else if (c == ' ')
                     {
