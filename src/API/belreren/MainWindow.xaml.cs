@@ -517,6 +517,11 @@ namespace belreren
             return Instance.SearchBox.Text;
         }
 
+        public static void SwitchWindowMaximized()
+        {
+            Instance.WindowState = Instance.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
+        }
+
         public static void AddPage( Page page )
         {
             Instance.PageCreator( page );

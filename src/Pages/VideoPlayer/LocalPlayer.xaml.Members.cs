@@ -161,6 +161,9 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
+        // The window the page is shown in; MainWindow.ConfigMng and the other statics still read through the type.
+        private MainWindow MainWindow => MainWindow.Instance;
+
         #endregion // Propertys
 
         #region Methods

@@ -673,7 +673,9 @@ namespace belreren.Pages.VideoPlayer
                 {
                     if (ea.ClickCount == 2)
                     {
-                        ToggleFullscreen();
+                        MainWindow.SwitchWindowMaximized();
+                        if (MainWindow.WindowState == WindowState.Maximized)
+                            ToggleFullscreen();
                     }
                 }
             };
