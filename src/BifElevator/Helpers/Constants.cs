@@ -1,6 +1,6 @@
 namespace belreren.Classes
 {
-    public sealed partial class Constants
+    public sealed class Constants
     {
         public static readonly string TrackInformation = "localhost API ffff";
 
@@ -13,6 +13,21 @@ namespace belreren.Classes
         public static readonly string ProductName = "BifElevator";
 
         public static readonly string ConfigLocationFile = "BifElevator.location.json";
+
+        /// <summary>User-Agent sent for plain playlists and logos when the account gives none (a VLC player's).</summary>
+        public static readonly string VLC_USER_AGENT = "VLC/3.0.20 LibVLC/3.0.20";
+
+        // The player's aspect ratio with no override (mpv: "-1").
+        public static readonly string AspectDefault = "-1";
+
+        #endregion
+
+        #region Playlist groups
+
+        // Category titles the live list filter treats specially: every channel, and channels with no group.
+        public static readonly string AllGroupTitle = "All";
+
+        public static readonly string NoneGroupTitle = "None";
 
         #endregion
 
