@@ -15,7 +15,7 @@ using belreren.Helpers;
 namespace belreren.Pages.VideoPlayer
 {
     /// <summary>
-    /// The own members fragment LocalPlayer.xaml.cs calls: its view-state properties, the temporary mute,
+    /// The page's view-state properties, the temporary mute,
     /// the mouse auto-hide, the list filling and the track menu handlers.
     /// </summary>
     public partial class LocalPlayer : Page, INotifyPropertyChanged

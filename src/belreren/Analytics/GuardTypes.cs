@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-// The obfuscator's helper types that StringResolver and EnumerableHolder name (DESIGN.md, "Encrypted strings").
+// The obfuscator's helper types that StringResolver and EnumerableHolder name.
 [Flags]
 enum GuardFlags {
     None = 0,

@@ -1,4 +1,4 @@
-// The members MessageBox.Designer.cs calls (DESIGN.md, "Encrypted strings").
+// The members MessageBox.Designer.cs calls: the dialog's icon and its button sets.
 internal sealed partial class MessageDialog
 {
     static System.Drawing.Bitmap LoadIcon(string name) {
