@@ -9,14 +9,6 @@ namespace libmpv.Collections
 {
     public class ObservableCollectionEx<T> : ObservableCollection<T>
     {
-        public ObservableCollectionEx()
-        {
-        }
-
-        public ObservableCollectionEx(IEnumerable<T> collection) : base(collection)
-        {
-        }
-
         public void Add(T item, CancellationToken ct)
         {
             if (!ct.IsCancellationRequested) Add(item);

@@ -57,9 +57,6 @@ namespace libmpv.Extensions
             }
         }
 
-        public static void ForEachEnumerable<T>(this IEnumerable<T> source, Action<T, int> action, CancellationToken ct) =>
-            ForEachEnumerable(source, action, 0, ct);
-
         /// <summary>Calls <paramref name="action"/> with each item of an untyped collection (e.g. a menu's Items).</summary>
         public static void ForEachEnumerable(this IEnumerable source, Action<object> action)
         {

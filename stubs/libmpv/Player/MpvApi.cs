@@ -1,15 +1,10 @@
-// Stand-in for libmpv's raw property access on the player: keeps the properties set, no renderer behind them.
-using System.Collections.Generic;
-
+// Stand-in for libmpv's raw property access on the player: there is no renderer behind it, so a property set changes nothing.
 namespace libmpv.Player
 {
     public sealed class MpvApi
     {
-        private readonly Dictionary<string, string> _properties = new Dictionary<string, string>();
-
         public void SetPropertyString(string name, string value)
         {
-            _properties[name] = value;
         }
     }
 }

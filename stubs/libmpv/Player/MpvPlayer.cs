@@ -16,12 +16,12 @@ namespace libmpv.Player
             { MediaType.Subtitle, new List<TrackInfo>() }
         };
 
-        private readonly List<TrackInfo> _chapters = new List<TrackInfo>();
         private double _position;
         private double _volume = 100;
 
         public event EventHandler MediaLoaded;
-        public event EventHandler MediaFinished;
+        /// <summary>Nothing plays to its end without media, so this is never raised.</summary>
+        public event EventHandler MediaFinished { add { } remove { } }
         public event EventHandler<MpvErrorEventArgs> MediaError;
         public event EventHandler MediaPaused;
         public event EventHandler MediaResumed;
@@ -46,12 +46,11 @@ namespace libmpv.Player
             {
                 if (!IsMediaLoaded) return;
                 _position = Math.Max(0, value);
-                if (Duration > 0 && _position >= Duration) EndOfFile();
             }
         }
 
-        /// <summary>Nothing decodes the media, so the length is 0 unless the host sets it.</summary>
-        public double Duration { get; set; }
+        /// <summary>Nothing decodes the media, so the length is 0.</summary>
+        public double Duration => 0;
         public long Width => 0;
         public long Height => 0;
 
@@ -113,10 +112,6 @@ namespace libmpv.Player
         public string OsdBorderColor { get; set; }
 
         public bool IsRecording { get; private set; }
-
-        /// <summary>Where the recording goes and the last snapshot was asked for (no file is written).</summary>
-        public string RecordingPath { get; private set; }
-        public string SnapshotPath { get; private set; }
 
         // mpv's configuration and scripts drive the renderer; there is none here.
         public void LoadConfig(string folder)
@@ -182,12 +177,10 @@ namespace libmpv.Player
             CurrentUrl = string.Empty;
             MediaTitle = string.Empty;
             _position = 0;
-            Duration = 0;
             foreach (var tracks in _tracks.Values)
             {
                 tracks.Clear();
             }
-            _chapters.Clear();
             VideoTrack = AudioTrack = SubtitleTrack = string.Empty;
         }
 
@@ -230,10 +223,10 @@ namespace libmpv.Player
             }
         }
 
-        /// <summary>The chapters of the media, and the current one's id (-1: none).</summary>
+        /// <summary>The chapters of the media, and the current one's id (-1: none); no media is decoded, so there are none.</summary>
         public long ChapterTrack(out List<TrackInfo> chapters)
         {
-            chapters = new List<TrackInfo>(_chapters);
+            chapters = new List<TrackInfo>();
             return -1;
         }
 
@@ -258,12 +251,10 @@ namespace libmpv.Player
             SubtitleTrack = string.Empty;
         }
 
-        /// <summary>Starts recording the stream to the path; without a path, to the last one given.</summary>
+        /// <summary>Starts recording the stream (no file is written).</summary>
         public void StartRecording(string path = null)
         {
-            if (!IsMediaLoaded) return;
-            if (path != null) RecordingPath = path;
-            IsRecording = true;
+            if (IsMediaLoaded) IsRecording = true;
         }
 
         public void StopRecording()
@@ -271,12 +262,11 @@ namespace libmpv.Player
             IsRecording = false;
         }
 
+        // The snapshot and the on-screen display are the renderer's; there is none here.
         public void TakeSnapshot(string path)
         {
-            if (IsMediaLoaded) SnapshotPath = path;
         }
 
-        // The on-screen display is drawn by the renderer; there is none here.
         public void ShowInfo()
         {
         }
@@ -287,29 +277,6 @@ namespace libmpv.Player
 
         public void ShowText(string text, string tag)
         {
-        }
-
-        private void EndOfFile()
-        {
-            if (Loop > 0)
-            {
-                if (Loop != int.MaxValue) Loop--;
-                _position = 0;
-                return;
-            }
-
-            _position = Duration;
-            IsRecording = false;
-            if (KeepOpen == KeepOpen.No)
-            {
-                Stop();
-            }
-            else
-            {
-                IsPlaying = false;
-                IsPaused = true;
-            }
-            MediaFinished?.Invoke(this, EventArgs.Empty);
         }
     }
 }

@@ -63,11 +63,6 @@ namespace libthemes.Controls
                     WindowStyle = WindowStyle.None;
                     ResizeMode = ResizeMode.CanResizeWithGrip;
                     Topmost = true;
-                    Width = 320d;
-                    Height = 180d;
-                    Rect area = SystemParameters.WorkArea;
-                    Left = area.Right - Width - 20d;
-                    Top = area.Bottom - Height - 20d;
                 }
                 else
                 {
