@@ -1,4 +1,3 @@
-using System;
 using System.Text.RegularExpressions;
 using libmpv.Extensions;
 
@@ -14,12 +13,7 @@ namespace belreren.Extensions
 		/// <summary>An absolute http or https address with a host (the portal clients only speak http).</summary>
 		public static bool IsValidPortal(this string value)
 		{
-			if (value.IsNullOrEmpty())
-				return false;
-
-			return Uri.TryCreate(value, UriKind.Absolute, out var uri)
-				&& (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
-				&& uri.Host.Any();
+			return value.IsValidUrl();
 		}
 
 		/// <summary>A MAC address as MAG portals take it: six hex pairs joined by ':' (00:1A:79:XX:XX:XX).</summary>

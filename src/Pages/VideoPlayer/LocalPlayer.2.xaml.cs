@@ -32,9 +32,9 @@ namespace belreren.Pages.VideoPlayer;
 /// </summary>
 public partial class LocalPlayer
 {
-    private readonly string _playerOnString = LanguageManager.GetLanguageValue("PlayerOnString");
+    private readonly string _playerOnString = LanguageManager.GetLanguageValue(Strings.PlayerOn);
 
-    private readonly string _playerOffString = LanguageManager.GetLanguageValue("PlayerOffString");
+    private readonly string _playerOffString = LanguageManager.GetLanguageValue(Strings.PlayerOff);
 
     private void SubTrack_Click(object sender, RoutedEventArgs e)
     {

@@ -110,18 +110,7 @@ namespace libmpv.Extensions
         public static long ParseLong(this string value) => long.TryParse(value, out var result) ? result : 0L;
 
         // Base64 (UTF-8) text decoded; text that is not Base64 comes back as it is.
-        public static string FromBase64(this string value)
-        {
-            if (value.IsNullOrEmpty()) return value;
-            try
-            {
-                return Encoding.UTF8.GetString(Convert.FromBase64String(value));
-            }
-            catch (FormatException)
-            {
-                return value;
-            }
-        }
+        public static string FromBase64(this string value) => value.TryGetFromBase64String(out var result) ? result : value;
 
         /// <summary>Decodes a base64 UTF-8 text; false (and the input back) when it is not base64.</summary>
         public static bool TryGetFromBase64String(this string value, out string result)
