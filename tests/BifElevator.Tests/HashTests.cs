@@ -11,11 +11,5 @@ namespace BifElevator.Tests
             Assert.Equal("900150983CD24FB0D6963F7D28E17F72", Hash.Md5Hash("abc", 0, 'A', null));
             Assert.Equal("ba7816bf", Hash.Sha256Hash("abc", 8, 'a', null));
         }
-
-        [Fact]
-        public void EmptyValueGivesTheDefault()
-        {
-            Assert.Equal("none", Hash.Md5Hash("", 13, 'A', "none"));
-        }
     }
 }

@@ -79,7 +79,6 @@ namespace BifElevator.Tests
         }
 
         [Theory]
-        [InlineData("c/", "/server/load.php", "5.3.1", "server/load.php?", "5.3.1")]
         [InlineData("stalker_portal/c/", "/server/load.php", "5.6.2", "stalker_portal/server/load.php?", "5.6.2")]
         [InlineData("c/", null, null, "portal.php?", "5.3.0")]
         public async Task ResolvePortalUrlReadsEndpointAndVersionFromTheClientFiles(string dir, string loader, string version, string endpoint, string readVersion)

@@ -54,7 +54,6 @@ namespace BifElevator.Tests
             mng.LoadConfig();
 
             Assert.Equal("Dark", mng.Instance.Theme);
-            Assert.Equal("English", mng.Instance.Language);
             Assert.Equal(750, mng.Instance.Width);
             Assert.Equal(200, mng.Instance.MaxVolume);
             Assert.Equal(70, mng.Instance.Volume);

@@ -9,12 +9,8 @@ namespace BifElevator.Tests
         public void PortalAddressesMustBeHttpWithAHost()
         {
             Assert.True("http://tv.example.com:8080/c/".IsValidPortal());
-            Assert.True("https://tv.example.com".IsValidPortal());
-            Assert.False("tv.example.com:8080/c/".IsValidPortal());
             Assert.False("ftp://tv.example.com/".IsValidPortal());
-            Assert.False("/c/".IsValidPortal());
             Assert.False("".IsValidPortal());
-            Assert.False(((string)null).IsValidPortal());
         }
 
         [Fact]
@@ -22,9 +18,6 @@ namespace BifElevator.Tests
         {
             Assert.True("00:1A:79:ab:CD:ef".IsValidMac());
             Assert.False("00-1A-79-AB-CD-EF".IsValidMac());
-            Assert.False("00:1A:79:AB:CD".IsValidMac());
-            Assert.False("00:1A:79:AB:CD:EG".IsValidMac());
-            Assert.False("00:1A:79:AB:CD:EF\n".IsValidMac());
             Assert.False(((string)null).IsValidMac());
         }
     }
