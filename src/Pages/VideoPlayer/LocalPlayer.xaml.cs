@@ -691,6 +691,8 @@ namespace belreren.Pages.VideoPlayer
                 }
             };
 
+            Videoview.VideoMouseUp += new AudioMenuOwner { Player = this }.HandleRightClick;
+
             _lastMouseMoveTime = UnixtimeExtensions.UtcNow;
 
             Videoview.VideoMouseMove += (s, ea) =>

@@ -495,6 +495,7 @@ namespace belreren.Pages.VideoPlayer
 
 			internal void OpenLocalPlayerMenu()
 			{
+				this.Player.LocalPlayerMenu.PlacementTarget = this.Player.Videoview;
 				this.Player.LocalPlayerMenu.Placement = PlacementMode.MousePoint;
 				this.Player.LocalPlayerMenu.HorizontalOffset = 0.0;
 				this.Player.LocalPlayerMenu.VerticalOffset = 0.0;
