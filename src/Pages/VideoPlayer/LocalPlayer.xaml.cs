@@ -189,6 +189,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 _notificationMessage = value;
                 RaisePropertyChanged("NotificationMessage");
+                Helpers.DispatcherHelper.CheckBeginInvokeOnUI(UpdateNotificationDisplay);
             }
         }
 
