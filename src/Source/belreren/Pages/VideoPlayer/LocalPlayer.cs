@@ -612,6 +612,9 @@ namespace belreren.Pages.VideoPlayer
         private async void PlayerPage_PreviewKeyDown(object sender, KeyEventArgs e)
         {
             var ctrl = (Keyboard.Modifiers & ModifierKeys.Control) == ModifierKeys.Control;
+            // Keys the page's OnKeyDown has (its Ctrl combinations too) go on to it unhandled: one job each, as with the page focused.
+            if (ctrl ? e.Key != Key.Q : e.Key is Key.Escape or Key.OemPeriod or Key.R or Key.X or Key.M or Key.I or Key.S or Key.A or Key.D or Key.Add or Key.Subtract or Key.F or Key.P)
+                return;
             switch (e.Key)
             {
                 case Key.Escape:
@@ -627,6 +630,8 @@ namespace belreren.Pages.VideoPlayer
                         ClickTogglePlaylist();
                         if (CurrentEntry?.UrlType == UrlTypeEnum.Series)
                             SaveSerieDetail(CurrentEntry);
+                        // Handled before the await returns to the event route, or OnKeyDown toggles the list back.
+                        e.Handled = true;
                         await SavePosition();
                     }
 
