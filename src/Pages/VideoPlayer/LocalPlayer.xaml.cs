@@ -1282,9 +1282,9 @@ namespace belreren.Pages.VideoPlayer
                 machine.Builder = AsyncTaskMethodBuilder.Create();
                 machine.Player = this;
                 machine.Flags = mode;
-                machine.CategoryName = seriesId;
+                machine.CategoryName = categoryId;
                 machine.Host = seriesName;
-                machine.Path = categoryId;
+                machine.Path = seriesId;
                 machine.State = -1;
                 machine.Builder.Start(ref machine);
                 CategoryText.Visibility = Visibility.Visible;
