@@ -311,6 +311,13 @@ namespace belreren.Pages.VideoPlayer
 
                 await Task.Delay(100);
 
+                Helpers.DispatcherHelper.InvokeOnUI(() =>
+                {
+                    TotalChannelsBlock.Text = _liveCollectionEntry.Count.ToString();
+                    ChannelsBlock.Visibility = Visibility.Visible;
+                    TotalChannelsBlock.Visibility = Visibility.Visible;
+                });
+
                 FavoriteVisibility = hasFavorites ? Visibility.Visible : Visibility.Collapsed;
                 LoadingOnTopVisibility = Visibility.Collapsed;
             });
