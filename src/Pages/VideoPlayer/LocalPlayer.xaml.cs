@@ -313,6 +313,8 @@ namespace belreren.Pages.VideoPlayer
 
                 Helpers.DispatcherHelper.InvokeOnUI(() =>
                 {
+                    // Each row's favourite checkbox, ticked for the favourites read back, as the MAC/Xtream channel loader gives them.
+                    _liveCollectionEntry.ForEachEnumerable(new LiveRefreshContext { Player = this, FavoriteVisibility = Visibility.Visible, FavoriteChecked = _favoriteCollectionEntry.Count > 0 }.UpdateFavoriteFlag);
                     TotalChannelsBlock.Text = _liveCollectionEntry.Count.ToString();
                     ChannelsBlock.Visibility = Visibility.Visible;
                     TotalChannelsBlock.Visibility = Visibility.Visible;
@@ -346,6 +348,7 @@ namespace belreren.Pages.VideoPlayer
                     Id = channel.id,
                     GenreId = channel.tv_genre_id,
                     UseHttpTmpLink = channel.use_http_tmp_link,
+                    FavoriteVisibility = Visibility.Visible,
                     IsFavorite = true,
                     UrlType = UrlTypeEnum.Live
                 }).ToList();
