@@ -1109,7 +1109,7 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     default:
                         {
-                            if (Constants.DropFormats.AnyEnumerable(x1 => x1.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
+                            if (extension.Any() && Constants.DropFormats.AnyEnumerable(x1 => x1.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
                             {
                                 var description = file.SafeFileName();
                                 var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
