@@ -189,6 +189,7 @@ namespace belreren.Pages.VideoPlayer
             {
                 _notificationMessage = value;
                 RaisePropertyChanged("NotificationMessage");
+                Helpers.DispatcherHelper.CheckBeginInvokeOnUI(UpdateNotificationDisplay);
             }
         }
 
@@ -310,6 +311,15 @@ namespace belreren.Pages.VideoPlayer
 
                 await Task.Delay(100);
 
+                Helpers.DispatcherHelper.InvokeOnUI(() =>
+                {
+                    // Each row's favourite checkbox, ticked for the favourites read back, as the MAC/Xtream channel loader gives them.
+                    _liveCollectionEntry.ForEachEnumerable(new LiveRefreshContext { Player = this, FavoriteVisibility = Visibility.Visible, FavoriteChecked = _favoriteCollectionEntry.Count > 0 }.UpdateFavoriteFlag);
+                    TotalChannelsBlock.Text = _liveCollectionEntry.Count.ToString();
+                    ChannelsBlock.Visibility = Visibility.Visible;
+                    TotalChannelsBlock.Visibility = Visibility.Visible;
+                });
+
                 FavoriteVisibility = hasFavorites ? Visibility.Visible : Visibility.Collapsed;
                 LoadingOnTopVisibility = Visibility.Collapsed;
             });
@@ -338,6 +348,7 @@ namespace belreren.Pages.VideoPlayer
                     Id = channel.id,
                     GenreId = channel.tv_genre_id,
                     UseHttpTmpLink = channel.use_http_tmp_link,
+                    FavoriteVisibility = Visibility.Visible,
                     IsFavorite = true,
                     UrlType = UrlTypeEnum.Live
                 }).ToList();
@@ -692,6 +703,8 @@ namespace belreren.Pages.VideoPlayer
                     }
                 }
             };
+
+            Videoview.VideoMouseUp += new AudioMenuOwner { Player = this }.HandleRightClick;
 
             _lastMouseMoveTime = UnixtimeExtensions.UtcNow;
 
@@ -1098,7 +1111,7 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     default:
                         {
-                            if (Constants.DropFormats.AnyEnumerable(x1 => x1.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
+                            if (extension.Any() && Constants.DropFormats.AnyEnumerable(x1 => x1.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
                             {
                                 var description = file.SafeFileName();
                                 var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
@@ -1281,9 +1294,9 @@ namespace belreren.Pages.VideoPlayer
                 machine.Builder = AsyncTaskMethodBuilder.Create();
                 machine.Player = this;
                 machine.Flags = mode;
-                machine.CategoryName = seriesId;
+                machine.CategoryName = categoryId;
                 machine.Host = seriesName;
-                machine.Path = categoryId;
+                machine.Path = seriesId;
                 machine.State = -1;
                 machine.Builder.Start(ref machine);
                 CategoryText.Visibility = Visibility.Visible;
