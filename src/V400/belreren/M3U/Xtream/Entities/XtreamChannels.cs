@@ -1,7 +1,9 @@
 using System;
 using System.Windows.Media;
+using System.Windows.Threading;
 using System.Windows.Media.Imaging;
 using libmpv.Extensions;
+using belreren.Helpers;
 
 namespace belreren.M3U.Xtream.Entities
 {
@@ -36,26 +38,30 @@ namespace belreren.M3U.Xtream.Entities
         }
 
         /// <summary>
-        /// The icon at the given height; it is downloaded when the list first shows it.
+        /// The icon at the given height, made on the UI thread so a list row can bind it;
+        /// it is downloaded when the list first shows it.
         /// </summary>
         internal static ImageSource GetIcon(string url, double size)
         {
             if (!url.IsHttp())
                 return null;
-            try
+            return DispatcherHelper.InvokeSynchronouslyOnUI<ImageSource>(() =>
             {
-                var icon = new BitmapImage();
-                icon.BeginInit();
-                icon.CreateOptions = BitmapCreateOptions.DelayCreation;
-                icon.UriSource = new Uri(url);
-                icon.DecodePixelHeight = (int)size;
-                icon.EndInit();
-                return icon;
-            }
-            catch
-            {
-            }
-            return null;
+                try
+                {
+                    var icon = new BitmapImage();
+                    icon.BeginInit();
+                    icon.CreateOptions = BitmapCreateOptions.DelayCreation;
+                    icon.UriSource = new Uri(url);
+                    icon.DecodePixelHeight = (int)size;
+                    icon.EndInit();
+                    return icon;
+                }
+                catch
+                {
+                }
+                return null;
+            }, DispatcherPriority.Send);
         }
     }
 }
