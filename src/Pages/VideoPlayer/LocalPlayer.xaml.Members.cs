@@ -237,7 +237,7 @@ namespace belreren.Pages.VideoPlayer
                 LogoSize = MainWindow.ConfigMng.Instance.LogoSize,
                 Logo = _fileFolderBitmapLogo,
                 LogoVisible = IsLogoEnabled ? Visibility.Visible : Visibility.Collapsed,
-                UrlType = UrlTypeEnum.Live
+                UrlType = UrlTypeEnum.Clipboard
             };
 
             PlayAsync(playItem);

@@ -36,8 +36,8 @@ namespace belreren.Pages.VideoPlayer
             if (RightPanel.Visibility != Visibility.Visible)
             {
                 var s = _sbOpacityDown.Clone();
-                s.Begin(BorderShowList);
                 s.Completed += HideShowListAndFocus;
+                s.Begin(BorderShowList);
 
                 var move = (double)40;
                 var animation = new ThicknessAnimation(new Thickness(0, 0, -move, 0), _thicknessDuration);

@@ -301,6 +301,7 @@ namespace belreren.Pages.VideoPlayer
                         page.EpgNotification = null;
                         page.LogoImg.Visibility = Visibility.Collapsed;
                         page.LogoImg.Source = null;
+                        page.ChannelListButton.IsChecked = false;
 
                         page._playCancelToken?.Dispose();
                         page._playCancelToken = null;
