@@ -36,10 +36,11 @@ namespace belreren.Controls.MessageBox
             return messageBox._result.Task;
         }
 
+        /// <summary>Hands the result back once the page has left ContentOnTop, so a caller's next RemovePage takes the page below.</summary>
         private void Close(MsgBoxResult result)
         {
+            Unloaded += (s, e) => _result.TrySetResult(result);
             MainWindow.RemovePage();
-            _result.TrySetResult(result);
         }
 
         private void OkButton_OnClick(object sender, RoutedEventArgs e) => Close(MsgBoxResult.Yes);

@@ -706,6 +706,16 @@ namespace belreren.Pages.VideoPlayer
 
             Videoview.VideoMouseUp += new AudioMenuOwner { Player = this }.HandleRightClick;
 
+            var mouseDownOwner = new AudioMenuOwner { Player = this, Sender = sender };
+
+            Videoview.VideoMouseDown += (s, ea) =>
+            {
+                if (ea.ClickCount == 1)
+                {
+                    mouseDownOwner.HandleMouseDown(s, ea);
+                }
+            };
+
             _lastMouseMoveTime = UnixtimeExtensions.UtcNow;
 
             Videoview.VideoMouseMove += (s, ea) =>

@@ -156,7 +156,7 @@ namespace belreren.Pages.VideoPlayer
                                     Description = null,
                                     GenreId = null,
                                     UseHttpTmpLink = 0,
-                                    UrlType = UrlTypeEnum.Live
+                                    UrlType = UrlTypeEnum.Clipboard
                                 };
                                 _liveCollectionEntry.Add(playItem);
                                 PlayAsync(playItem);
@@ -178,6 +178,12 @@ namespace belreren.Pages.VideoPlayer
                 : await M3UFile.Instance.LoadFromFileAsync(source, token);
             if (entries != null && entries.Count > 0)
             {
+                // Channels from outside an Xtream account play at their own address, as a pasted link does.
+                if (AccountType == PortalType.UserPass)
+                {
+                    foreach (var entry in entries)
+                        entry.UrlType = UrlTypeEnum.Clipboard;
+                }
                 await DispatcherHelper.RunAsyncOnUI(() =>
                 {
                     _liveCollectionEntry.ReplaceRange(entries, token);
