@@ -178,7 +178,12 @@ public partial class AddPlaylistAccountDialog
             _ = Task.Run(async () =>
             {
                 var ms = await PosterPath.LoadImage();
-                DispatcherHelper.InvokeOnUI(() => { PosterImage.Source = ms; });
+                DispatcherHelper.InvokeOnUI(() =>
+                {
+                    PosterImage.Source = ms;
+                    PosterImage.Visibility = Visibility.Visible;
+                    ViewboxPoster.Visibility = Visibility.Hidden;
+                });
             });
         }
     }
