@@ -28,7 +28,7 @@ namespace Player.Ui
         {
             _allLanguages = new ObservableCollectionEx<SubtitleLanguage>
             {
-                new SubtitleLanguage("AAA", "Albanian"),
+                new SubtitleLanguage("ALB", "Albanian"),
                 new SubtitleLanguage("ARA", "Arabic"),
                 new SubtitleLanguage("ARM", "Armenian"),
                 new SubtitleLanguage("BAQ", "Basque"),
@@ -67,7 +67,7 @@ namespace Player.Ui
                 new SubtitleLanguage("LAV", "Latvian"),
                 new SubtitleLanguage("LIT", "Lithuanian"),
                 new SubtitleLanguage("MAC", "Macedonian"),
-                new SubtitleLanguage("MAL", "Malay"),
+                new SubtitleLanguage("MAY", "Malay"),
                 new SubtitleLanguage("MAL", "Malayalam"),
                 new SubtitleLanguage("MNG", "Mongolian"),
                 new SubtitleLanguage("NOR", "Norwegian"),

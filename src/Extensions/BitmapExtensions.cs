@@ -73,8 +73,9 @@ namespace belreren.Extensions
 				BitmapFrame bitmap = BitmapFrame.Create(
 					new Uri(filePath),
 					BitmapCreateOptions.IgnoreColorProfile,
-					BitmapCacheOption.OnDemand
+					BitmapCacheOption.OnLoad
 				);
+				bitmap.Freeze();
 				return bitmap;
 			});
 		}

@@ -395,7 +395,7 @@ namespace belreren.Pages.VideoPlayer
 					bool isLongMessage = text.Length > 70;
 					if (isLongMessage)
 					{
-						int spaceIndex = text.UnsafeSubstring(0, 70).IndexOfQuick(' ', 0);
+						int spaceIndex = text.UnsafeSubstring(0, 70).LastIndexOf(' ');
 						bool hasSpace = spaceIndex != -1;
 						if (hasSpace)
 						{

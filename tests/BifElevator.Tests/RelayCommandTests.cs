@@ -13,6 +13,7 @@ namespace BifElevator.Tests
             Assert.True(command.CanExecute("a"));
             Assert.False(command.CanExecute("b"));
             Assert.False(command.CanExecute(new object()));
+            Assert.False(new RelayCommand<int>(_ => { }, i => true).CanExecute((object)null));
         }
     }
 }

@@ -116,8 +116,8 @@ namespace belreren
             {
                 _dimensions = new WindowSnapshot
                 {
-                    Width  = 750d,
-                    Height = 450d,
+                    Width  = AppWindow.Width,
+                    Height = AppWindow.Height,
 
                     Left = AppWindow.Left,
                     Top  = AppWindow.Top

@@ -68,11 +68,10 @@ namespace belreren.Classes
                             if (Database._dataAccount[i].Name.EqualsFast(name))
                             {
                                 Database._dataAccount.RemoveAt(i);
-                                break;
+                                Database.WriteAccountsToFile(Database._dataAccount);
+                                return true;
                             }
                         }
-                        Database.WriteAccountsToFile(Database._dataAccount);
-                        return true;
                     }
                 }
                 catch { }
@@ -175,7 +174,7 @@ namespace belreren.Classes
             {
                 try
                 {
-                    File.Copy(Path.Combine(MainWindow.ConfigMng.RoamingDir, destFileName), Path.Combine(MainWindow.ConfigMng.LocalDir, destFileName), true);
+                    File.Copy(Path.Combine(MainWindow.ConfigMng.LocalDir, destFileName), Path.Combine(MainWindow.ConfigMng.RoamingDir, destFileName), true);
                 }
                 catch { }
             });
@@ -187,14 +186,14 @@ namespace belreren.Classes
             {
                 try
                 {
-                    var sourceFolder = Path.Combine(MainWindow.ConfigMng.LocalDir, destFileName);
-                    var destFolder = MainWindow.ConfigMng.RoamingDir;
+                    var sourceFolder = Path.Combine(MainWindow.ConfigMng.RoamingDir, destFileName);
+                    var destFolder = MainWindow.ConfigMng.LocalDir;
 
                     if (!Directory.Exists(destFolder))
                     {
                         Directory.CreateDirectory(destFolder);
                     }
-                    else if (File.Exists(sourceFolder))
+                    if (File.Exists(sourceFolder))
                     {
                         File.Copy(sourceFolder, Path.Combine(destFolder, destFileName), true);
                     }

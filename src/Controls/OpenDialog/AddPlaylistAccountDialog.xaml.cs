@@ -90,7 +90,7 @@ public partial class AddPlaylistAccountDialog
     {
         var openFileDialog = new VistaOpenFileDialog
         {
-            Title = nameof(belreren_Strings.SelectFile),
+            Title = LanguageManager.GetLanguageValue(nameof(belreren_Strings.SelectFile)),
             Multiselect = false,
             RestoreDirectory = true,
             Filter = $@"{LanguageManager.GetLanguageValue(nameof(belreren_Strings.All))} Files|*.*"
@@ -121,7 +121,7 @@ public partial class AddPlaylistAccountDialog
         {
             DispatcherHelper.InvokeOnUI(async () =>
             {
-                await MessageBox.MessageBox.ShowAsync(null, message, nameof(belreren_Strings.Prompt));
+                await MessageBox.MessageBox.ShowAsync(null, message, LanguageManager.GetLanguageValue(nameof(belreren_Strings.Prompt)));
                 MainWindow.SetBlurEffect();
             }, DispatcherPriority.Send);
             return;
@@ -166,7 +166,7 @@ public partial class AddPlaylistAccountDialog
     {
         var openFileDialog = new VistaOpenFileDialog
         {
-            Title = nameof(belreren_Strings.SelectFile),
+            Title = LanguageManager.GetLanguageValue(nameof(belreren_Strings.SelectFile)),
             Multiselect = false,
             RestoreDirectory = true,
             Filter =

@@ -236,7 +236,7 @@ namespace belreren.Controls.OpenDialog
         private void PosterButton_OnClick(object sender, RoutedEventArgs args)
         {
             var openFileDialog = new VistaOpenFileDialog { Multiselect = false };
-            openFileDialog.Title = "browse_account_logo";
+            openFileDialog.Title = LanguageManager.GetLanguageValue("browse_account_logo");
             openFileDialog.RestoreDirectory = true;
             openFileDialog.Filter = "Image Files (.jpg;.png;)|*.jpg;*.png;*.jpeg;*.bmp;*.wmf;*.emf|All files (*.*)|*.*";
             var result = openFileDialog.ShowDialog(MainWindow.Instance);

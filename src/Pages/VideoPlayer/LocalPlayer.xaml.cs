@@ -1071,12 +1071,12 @@ namespace belreren.Pages.VideoPlayer
                     case ".M3U":
                     case ".M3U8":
                         {
-                            _magCancelToken = new CancellationTokenSource();
+                            var cancelToken = _magCancelToken = new CancellationTokenSource();
 
                             var pleaseWait = new PleaseWait();
                             pleaseWait.CancelClick += (obj, ea) =>
                             {
-                                _magCancelToken.Cancel();
+                                cancelToken.Cancel();
                                 RemovePage();
                             };
 
@@ -1089,20 +1089,22 @@ namespace belreren.Pages.VideoPlayer
 
                                 try
                                 {
-                                    await LoadRemoteM3U(file, _magCancelToken.Token);
+                                    await LoadRemoteM3U(file, cancelToken.Token);
 
                                     await Task.Delay(100);
 
-                                    if (!_magCancelToken.IsCancellationRequested)
+                                    if (!cancelToken.IsCancellationRequested)
                                     {
-                                        await LoadEpg(_magCancelToken.Token);
+                                        await LoadEpg(cancelToken.Token);
                                         Helpers.DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
                                     }
                                 }
                                 catch (Exception)
                                 {
+                                    if (!cancelToken.IsCancellationRequested)
+                                        Helpers.DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
                                 }
-                            }, _magCancelToken.Token);
+                            }, cancelToken.Token);
                         }
                         break;
                     case ".SRT":

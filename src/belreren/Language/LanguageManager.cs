@@ -55,7 +55,7 @@ public static class LanguageManager
                 ResourceDictionary langDictResource = new ResourceDictionary() { Source = langDictUri };
                 isChangeOk = ChangeLanguage(oldLang, langDictResource);
             }
-            else
+            else if (!Languages.Contains(MainWindow.DefaultLanguage))
             {
                 Languages.Add(MainWindow.DefaultLanguage);
             }
@@ -78,7 +78,7 @@ public static class LanguageManager
         {
             foreach (ResourceDictionary res in resource.MergedDictionaries)
             {
-                string path = res?.Source.AbsolutePath;
+                string path = res?.Source?.AbsolutePath;
                 if (path != null && path.FastContains(oldResourceString))
                 {
                     resourceDictionary = res;

@@ -66,7 +66,7 @@ namespace belreren.Classes
 
         /// <inheritdoc/>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public bool CanExecute(object parameter) => (parameter == null || parameter is T) && CanExecute((T)parameter);
+        public bool CanExecute(object parameter) => (parameter == null ? default(T) == null : parameter is T) && CanExecute((T)parameter);
 
         /// <inheritdoc/>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

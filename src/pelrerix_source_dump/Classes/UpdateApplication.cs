@@ -79,7 +79,7 @@ namespace belreren.Classes
         {
             MainWindow.Log.Write($"Update available:  {latestVersion} -> {downloadUrl}");
 
-            var msgResult = await MessageBox.ShowAsync(null, $"Update available\n{downloadUrl} has been released\n\nWould you like to update to the latest version now?", "Auto-Updater", MsgBoxButtons.YesNoCancel);
+            var msgResult = await MessageBox.ShowAsync(null, $"Update available\n{latestVersion} has been released\n\nWould you like to update to the latest version now?", "Auto-Updater", MsgBoxButtons.YesNoCancel);
             return msgResult == MsgBoxResult.Yes;
         }
     }

@@ -326,18 +326,16 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                     liveEntry.Logo = channel.GetIcon(logoSize);
                     liveEntry.LogoVisible = logoVisibility;
                     liveEntry.UrlType = UrlTypeEnum.Live;
+                    liveEntry.Title = channel.name;
+                    liveEntry.Id = channel.channel_id;
+                    liveEntry.Url = channel.GetStreamUrl(this, channel.channel_id);
                     var title = channel.category_name;
                     if (liveEntriesDictionary.TryGetValue(title, out var list)
                         && liveEntriesCount.TryGetValue(title, out var count))
                     {
-                        liveEntry.Title = channel.name;
-                        liveEntry.Id = channel.channel_id;
-                        liveEntry.Url = channel.GetStreamUrl(this, channel.channel_id);
                         list.Add(liveEntry);
                         return;
                     }
-                    liveEntry.Title = title;
-                    liveEntry.Id = channel.category_id;
                     liveEntriesDictionary[title] = [liveEntry];
                     liveEntriesCount[title] = 1;
                 }), cancellationToken);

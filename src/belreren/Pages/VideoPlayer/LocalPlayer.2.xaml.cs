@@ -403,22 +403,22 @@ namespace belreren.Pages.VideoPlayer
                         e.Handled = true;
                         break;
                     case Key.Right:
+                        e.Handled = true;
                         if (this._player.IsMediaLoaded)
                         {
                             await this._player.SeekAsync(5, false);
                             this.NotificationMessage = this._playerJumpForwardString;
                         }
 
-                        e.Handled = true;
                         break;
                     case Key.Left:
+                        e.Handled = true;
                         if (this._player.IsMediaLoaded)
                         {
                             await this._player.SeekAsync(5, true);
                             this.NotificationMessage = this._playerJumpBackwardString;
                         }
 
-                        e.Handled = true;
                         break;
                     case Key.Back:
                         this.BackCategory_Click(sender, new RoutedEventArgs());

@@ -333,7 +333,8 @@ namespace belreren.Pages.VideoPlayer
                                     UseHttpTmpLink = 0,
                                     UrlType = UrlTypeEnum.Clipboard
                                 };
-                                 PlayAsync(entry);
+                                _liveCollectionEntry.Add(entry);
+                                PlayAsync(entry);
                                 break;
                             }
                     }
@@ -542,9 +543,10 @@ namespace belreren.Pages.VideoPlayer
 
 
         // Leaves the player for the library: TeardownStateMachine is its body (stops playback, unhooks the events,
-        // saves the settings, removes this page and refreshes the library).
+        // saves the settings, removes this page and refreshes the library). A page left this way is not finalized.
         private void Return()
         {
+            GC.SuppressFinalize(this);
             var machine = default(TeardownStateMachine);
             machine.builder = AsyncVoidMethodBuilder.Create();
             machine.owner = this;
@@ -1036,7 +1038,7 @@ namespace belreren.Pages.VideoPlayer
             DateTime? endTime = null;
             if (RecSchedule.IsEnd)
             {
-                if (end.Date > now.Date || RecSchedule.EndHour > now.Hour || RecSchedule.EndMinute > now.Minute)
+                if (end.Date > now.Date || end.Date == now.Date && (RecSchedule.EndHour > now.Hour || RecSchedule.EndHour == now.Hour && RecSchedule.EndMinute > now.Minute))
                 {
                     endTime = new DateTime(end.Year, end.Month, end.Day, RecSchedule.EndHour, RecSchedule.EndMinute, 0);
                 }
@@ -1044,7 +1046,7 @@ namespace belreren.Pages.VideoPlayer
 
             if (RecSchedule.IsStart)
             {
-                if (start.Date > now.Date || RecSchedule.StartHour >= now.Hour || RecSchedule.StartMinute >= now.Minute)
+                if (start.Date > now.Date || start.Date == now.Date && (RecSchedule.StartHour > now.Hour || RecSchedule.StartHour == now.Hour && RecSchedule.StartMinute >= now.Minute))
                 {
                     var startTime = new DateTime(start.Year, start.Month, start.Day, RecSchedule.StartHour, RecSchedule.StartMinute, 0);
                     SchedulerService.ScheduleRecording(startTime,endTime);

@@ -303,10 +303,13 @@ namespace belreren.Pages.VideoPlayer
                         page.LogoImg.Source = null;
                         page.ChannelListButton.IsChecked = false;
 
+                        page._playCancelToken?.Cancel();
                         page._playCancelToken?.Dispose();
                         page._playCancelToken = null;
+                        page._magCancelToken?.Cancel();
                         page._magCancelToken?.Dispose();
                         page._magCancelToken = null;
+                        page._logoCancelToken?.Cancel();
                         page._logoCancelToken?.Dispose();
                         page._logoCancelToken = null;
 
