@@ -1,1585 +1,666 @@
 using System;
-using System.Collections;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
 using System.Linq;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
+using System.Windows.Data;
+using System.Windows.Documents;
+using System.Windows.Forms;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
+using System.Windows.Shapes;
 using System.Windows.Threading;
-using libthemes;
-using libthemes.Interactivity;
-using libmpv;
 using libmpv.Collections;
 using libmpv.Extensions;
-using libmpv.Host.Types;
 using libmpv.Player;
-using libmpv.Player.AudioDevice;
-using belreren.M3U.Xtream.Entities;
-using belreren.M3U.Models;
-using belreren.M3U;
+using libthemes.Controls;
 using belreren.Classes;
-using belreren.Pages.Other;
-using belreren.Helpers;
-using belreren.Extensions;
-using System.Runtime.CompilerServices;
+using belreren.Controls;
+using belreren.Language;
+using belreren.M3U;
+using belreren.M3U.Models;
+using belreren.M3U.Xtream.Entities;
+using UserControl = System.Windows.Controls.UserControl;
+using Path = System.Windows.Shapes.Path;
 
 namespace belreren.Pages.VideoPlayer
 {
     /// <summary>
-    /// Логика взаимодействия для LocalPlayer.xaml
+    /// Local Player for M3U usage.
     /// </summary>
     public partial class LocalPlayer : Page, INotifyPropertyChanged
-    { 
-        #region Propertys
+    {
+        #region Private&Public fields
 
-        public bool ToggleFullscreenState
-        {
-            get { return _toggleFullscreenState; }
-            set
-            {
-                _toggleFullscreenState = value;
-                RaisePropertyChanged("ToggleFullscreenState");
-            }
-        }
+        private readonly string _contextMenuAspectDefault;
 
-        public bool TogglePlaylist
-        {
-            get { return _togglePlaylist; }
-            set
-            {
-                _togglePlaylist = value;
-                RaisePropertyChanged("TogglePlaylist");
-            }
-        }
+        private readonly string _playerVolumeString;
 
-        public bool ToggleIsPlaying
-        {
-            get { return _toggleIsPlaying; }
-            set
-            {
-                _toggleIsPlaying = value;
-                RaisePropertyChanged("ToggleIsPlaying");
-            }
-        }
+        private readonly string _playerGenreString;
 
-        public Visibility MediaLoadedVisibility
-        {
-            get { return _mediaLoadedVisibility; }
-            set
-            {
-                _mediaLoadedVisibility = value;
-                RaisePropertyChanged("MediaLoadedVisibility");
-            }
-        }
+        private readonly string _playerCategoryString;
 
-        public bool ToggleIsMuted
-        {
-            get { return _toggleIsMuted; }
-            set
-            {
-                _toggleIsMuted = value;
-                RaisePropertyChanged("ToggleIsMuted");
-            }
-        }
+        private readonly string _playbackFinishedString;
 
-        public double PositionPlayer
-        {
-            get { return _positionPlayer; }
-            set
-            {
-                _positionPlayer = value;
-                RaisePropertyChanged("PositionPlayer");
-            }
-        }
+        private readonly string _repeatOneString;
 
-        public double DurationPlayer
-        {
-            get { return _durationPlayer; }
-            set
-            {
-                _durationPlayer = value;
-                RaisePropertyChanged("DurationPlayer");
-            }
-        }
+        private readonly string _repeatAllString;
 
-        public string PositionTime
-        {
-            get { return _positionTime; }
-            set
-            {
-                _positionTime = value;
-                RaisePropertyChanged("PositionTime");
-            }
-        }
+        private readonly string _repeatOffString;
 
-        public string DurationTime
-        {
-            get { return _durationTime; }
-            set
-            {
-                _durationTime = value;
-                RaisePropertyChanged("DurationTime");
-            }
-        }
+        private readonly string _playerPlayingString;
 
-        public double MaxVolume
+        private readonly string _playerPlaybackResumedString;
+
+        private readonly string _playerPlaybackPausedString;
+
+        private readonly string _playerFullscreenString;
+
+        private readonly string _playerRestoreScreenString;
+
+        private readonly string _progressBarLoadingString;
+
+        private readonly string _playerUnmutedString;
+
+        private readonly string _playerMutedString;
+
+        private readonly string _playerPlaybackStoppedString;
+
+        private readonly string _playerPiPString;
+
+        private readonly string _playerSubtitleFontSizeString;
+
+        private readonly string _playerSubtitlePositionString;
+
+        private readonly string _playerSubtitleDelayString;
+
+        private readonly string _playerResetVideoFiltersString;
+
+        private readonly string _equalizerContrastString;
+
+        private readonly string _equalizerBrightnessString;
+
+        private readonly string _equalizerSaturationString;
+
+        private readonly string _equalizerHueString;
+
+        private readonly string _playerJumpForwardString;
+
+        private readonly string _playerJumpBackwardString;
+
+        private readonly string _playerPlaylistOnString;
+
+        private readonly string _playerPlaylistOffString;
+
+        private readonly string _playerPinErrorMessage;
+
+        private readonly string _playerAspectRatioString;
+
+        private readonly string _addedFavoriteString;
+
+        private readonly string _removedFavoriteString;
+
+        private readonly string _playerCropVideo;
+
+        private readonly string _playerVideoZoom;
+
+        private readonly string _playerDeinterlace;
+
+        private readonly string _playerContextMenuSubtitle;
+
+        private Duration _thicknessDuration = new Duration(TimeSpan.FromMilliseconds(300));
+
+        private int _modeSeries = 1;
+
+        private int _modeVod = 1;
+
+        #endregion
+
+        #region Public properties
+
+        
+        private string FavoriteName { get; set; }
+
+        private PortalType AccountType { get; set; }
+
+        private RepeatModeKind RepeatMode { get; set; }
+
+        private MagUserInfo AccountInfo { get; set; }
+
+        private M3UEntry CurrentEntry { get; set; }
+
+        private M3UEntry RecallEntry { get; set; }
+
+        private Dictionary<UrlTypeEnum, M3UEntry> LastEntry { get; set; }
+
+        private bool IsLogoEnabled { get; set; }
+
+        private bool IsInstallEvent { get; set; }
+
+        public string HttpProxy { get; set; }
+
+        public IRelayCommand FavoriteClickCommand { get; }
+
+        public IRelayCommand SearchBoxClearCommand { get; }
+
+        private bool IsCaptureInProgress
         {
-            get { return _maxVolume; }
-            set
+            get
             {
-                _maxVolume = value;
-                if (_player != null)
+                lock (_screenshotSyncLock)
                 {
-                    _player.MaxVolume = _maxVolume;
+                    return _isCaptureInProgress;
                 }
-                RaisePropertyChanged("MaxVolume");
             }
-        }
-
-        public double VolumePlayer
-        {
-            get { return _volumePlayer; }
-
             set
             {
-                _volumePlayer = value;
-
-                if (_volumePlayer < 0)
-                    _volumePlayer = 0;
-                else if (_volumePlayer > _maxVolume)
-                    _volumePlayer = _maxVolume;
-
-                if (_player != null)
+                lock (_screenshotSyncLock)
                 {
-                    _player.Volume = _volumePlayer;
-                }
-
-                NotificationMessage = _playerVolumeString + ": " + (int)_volumePlayer + "%";
-                MainWindow.ConfigMng.Instance.Volume = _volumePlayer;
-                RaisePropertyChanged("VolumePlayer");
-            }
-        }
-
-        public double PlayerFont
-        {
-            get { return _playerFont; }
-            set
-            {
-                _playerFont = value;
-                if (_playerFont < 8)
-                {
-                    _playerFont = 12.667d;
-                }
-                RaisePropertyChanged("PlayerFont");
-            }
-        }
-
-        public string NotificationMessage
-        {
-            get { return _notificationMessage; }
-            set
-            {
-                _notificationMessage = value;
-                RaisePropertyChanged("NotificationMessage");
-                Helpers.DispatcherHelper.CheckBeginInvokeOnUI(UpdateNotificationDisplay);
-            }
-        }
-
-        public MagEpgItem EpgNotification
-        {
-            get { return _epgNotification; }
-            set
-            {
-                if (!MainWindow.ConfigMng.Instance.IsOsd)
-                {
-                    return;
-                }
-
-                Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
-                {
-                    try
-                    {
-                        if (value != null)
-                        {
-                            if (!string.IsNullOrEmpty(value.name) &&
-                                !string.IsNullOrEmpty(value.time) &&
-                                !string.IsNullOrEmpty(value.time_to))
-                            {
-                                string title = value.name;
-
-                                string description = value.descr;
-
-                                _epgNotification = new MagEpgItem
-                                {
-                                    name = title,
-                                    time = value.time,
-                                    time_to = value.time_to,
-                                    descr = description,
-                                    t_time_to = value.t_time_to,
-                                };
-                            }
-                            else
-                            {
-                                _epgNotification = value;
-                            }
-                        }
-                        else
-                        {
-                            _epgNotification = value;
-                        }
-
-                        RaisePropertyChanged("EpgNotification");
-                    }
-                    catch (Exception)
-                    {
-                        // ignored
-                    }
-                });
-            }
-        }
-
-        public ObservableCollectionEx<MagEpgItem> EpgListItems
-        {
-            get { return _epgListItems; }
-            set
-            {
-                _epgListItems = value;
-                RaisePropertyChanged("EpgListItems");
-            }
-        }
-
-        public bool IsBuffering
-        {
-            get { return _isBuffering; }
-            set
-            {
-                if (_isBuffering != value)
-                {
-                    _isBuffering = value;
-                    RaisePropertyChanged("IsBuffering");
+                    _isCaptureInProgress = value;
                 }
             }
         }
 
-        #endregion // Propertys
-
-        #region Public
-
-        /// <summary>
-        /// Создает плейлист liveone каналов
-        /// </summary>
-        /// <param name="data">Список каналов</param>
-        public void InitializeLiveEntry(IList data)
+        private bool IsUserInfoOpen
         {
-            _liveCollectionEntry.Clear();
-            var hasFavorites = _favoriteCollectionEntry.Count > 0;
-
-            Task.Run(async () =>
+            get
             {
-                LoadingOnTopVisibility = Visibility.Visible;
-                FavoriteVisibility = Visibility.Collapsed;
-
-                await Task.Delay(100);
-
-                var collection = data?.OfType<M3UEntry>().ToList();
-
-                if (!(collection?.Count > 0))
+                lock (_userinfoSyncLock)
                 {
-                    LoadingOnTopVisibility = Visibility.Collapsed;
-                    return;
+                    return _isUserInfoOpen;
                 }
-
-                var ie = collection.PartitionEvery(500).GetEnumerator();
-
-                while (ie.MoveNext())
-                {
-                    await Task.Delay(10);
-
-                    if (ie.Current != null)
-                    {
-                        UpdateItemSource(ref _liveCollectionEntry, ie.Current);
-                    }
-                }
-
-                await Task.Delay(100);
-
-                Helpers.DispatcherHelper.InvokeOnUI(() =>
-                {
-                    // Each row's favourite checkbox, ticked for the favourites read back, as the MAC/Xtream channel loader gives them.
-                    _liveCollectionEntry.ForEachEnumerable(new LiveRefreshContext { Player = this, FavoriteVisibility = Visibility.Visible, FavoriteChecked = _favoriteCollectionEntry.Count > 0 }.UpdateFavoriteFlag);
-                    TotalChannelsBlock.Text = _liveCollectionEntry.Count.ToString();
-                    ChannelsBlock.Visibility = Visibility.Visible;
-                    TotalChannelsBlock.Visibility = Visibility.Visible;
-                });
-
-                FavoriteVisibility = hasFavorites ? Visibility.Visible : Visibility.Collapsed;
-                LoadingOnTopVisibility = Visibility.Collapsed;
-            });
-        }
-
-        /// <summary>
-        /// Создает плейлист liveone избранных
-        /// </summary>
-        /// <param name="favorite">Список каналов</param>
-        public void InitializeFavoriteEntry(IList favorite)
-        {
-            _favoriteCollectionEntry.Clear();
-
-            Task.Run(() =>
-            {
-                // The favourites come as the channels Database.ReadFavoritesFromFileAsync read back (FavoriteBuildContext.AddChannel's fields).
-                var items = favorite?.OfType<MagChannel>().Select((channel, index) => new M3UEntry
-                {
-                    Index = index + 1,
-                    Title = channel.name,
-                    Url = channel.cmd,
-                    LogoUrl = channel.logo,
-                    LogoSize = MainWindow.ConfigMng.Instance.LogoSize,
-                    Logo = _fileFolderBitmapLogo,
-                    LogoVisible = IsLogoEnabled ? Visibility.Visible : Visibility.Collapsed,
-                    Id = channel.id,
-                    GenreId = channel.tv_genre_id,
-                    UseHttpTmpLink = channel.use_http_tmp_link,
-                    FavoriteVisibility = Visibility.Visible,
-                    IsFavorite = true,
-                    UrlType = UrlTypeEnum.Live
-                }).ToList();
-
-                if (!(items?.Count > 0))
-                {
-                    return;
-                }
-
-                var ie = items.PartitionEvery(500).GetEnumerator();
-
-                while (ie.MoveNext())
-                {
-                    if (ie.Current != null)
-                    {
-                        UpdateItemSource(ref _favoriteCollectionEntry, ie.Current);
-                    }
-                }
-            });
-        }
-
-        /// <summary>
-        /// Отображает жанры liveone каналов
-        /// </summary>
-        /// <param name="genres">Список жанров</param>
-        public void InitializeLiveGenres(IList genres)
-        {
-            _liveCollectionEntry.Clear();
-
-            var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
-            var visibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
-            Task.Run(async () =>
-            {
-                LoadingOnTopVisibility = Visibility.Visible;
-
-                await Task.Delay(100);
-
-                if (!(genres?.Count > 0))
-                {
-                    LoadingOnTopVisibility = Visibility.Collapsed;
-                    return;
-                }
-
-                await new CategoryLoadContext { Owner = this, Items = genres, Position = logoSize, TargetVisibility = visibility }.LoadAsync();
-
-                await Task.Delay(100);
-
-                LoadingOnTopVisibility = Visibility.Collapsed;
-            });
-        }
-
-        /// <summary>
-        /// Отображает vod категории
-        /// </summary>
-        /// <param name="categories">Список категорий</param>
-        public void InitializeVodCategories(IList categories)
-        {
-            _vodCollectionEntry.Clear();
-
-            var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
-            var visibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
-            Task.Run(async () =>
-            {
-                LoadingOnTopVisibility = Visibility.Visible;
-
-                await Task.Delay(100);
-
-                if (!(categories?.Count > 0))
-                {
-                    LoadingOnTopVisibility = Visibility.Collapsed;
-                    return;
-                }
-
-                var loader = new CategoryLoader { Player = this, ItemSize = logoSize, PanelVisibility = visibility };
-                var index = 1;
-                foreach (var category in categories)
-                {
-                    if (category is XtreamCategory xtreamCategory)
-                    {
-                        await Helpers.DispatcherHelper.RunAsyncOnUI(new CategoryEntryContext { Owner = loader, Index = index++, Category = xtreamCategory }.AddCategoryEntry, DispatcherPriority.Send);
-                    }
-                    else if (category is MagCategory magCategory)
-                    {
-                        await Helpers.DispatcherHelper.RunAsyncOnUI(new MagChannelAddContext { Owner = loader, Index = index++, Category = magCategory }.AddVodEntry, DispatcherPriority.Send);
-                    }
-                }
-
-                Helpers.DispatcherHelper.InvokeOnUI(() =>
-                {
-                    _vodCategory = new List<M3UEntry>(_vodCollectionEntry);
-                    BackVodCategory.IsEnabled = true;
-                });
-
-                await Task.Delay(100);
-
-                LoadingOnTopVisibility = Visibility.Collapsed;
-            });
-        }
-
-        /// <summary>
-        /// Отображает сериалы категории
-        /// </summary>
-        /// <param name="categories">Список категорий</param>
-        public void InitializeSeriesCategories(IList categories)
-        {
-            _seriesCollectionEntry.Clear();
-
-            var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
-            var visibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
-            Task.Run(async () =>
-            {
-                LoadingOnTopVisibility = Visibility.Visible;
-
-                await Task.Delay(100);
-
-                if (!(categories?.Count > 0))
-                {
-                    LoadingOnTopVisibility = Visibility.Collapsed;
-                    return;
-                }
-
-                await new CategoryLoader2 { player = this, entries = categories, delay = logoSize, visibility = visibility }.StartLoadingCategories();
-
-                await Task.Delay(100);
-
-                LoadingOnTopVisibility = Visibility.Collapsed;
-            });
-        }
-
-        /// <summary>
-        /// Метод клика по блоку "Избранное".
-        /// </summary>
-        /// <param name="entry">Entry</param>
-        public async void FavoriteClick(M3UEntry entry)
-        {
-            try
-            {
-                if (entry == null)
-                    return;
-
-                var machine = default(EmptyAsyncStateMachine);
-                machine.Builder = AsyncVoidMethodBuilder.Create();
-                machine.Owner = this;
-                machine.Entry = entry;
-                machine.State = -1;
-                machine.Builder.Start(ref machine);
             }
-            catch (Exception)
+            set
             {
+                lock (_userinfoSyncLock)
+                {
+                    _isUserInfoOpen = value;
+                }
             }
         }
 
-        #endregion // Public
-
-        #region Other
-
-        private T GetStoryboardResource<T>(string resourceKey)
+        private bool IsOpeneningUrl
         {
-            return (T)FindResource(resourceKey);
+            get
+            {
+                lock (_openeningSyncLock)
+                {
+                    return _isOpeneningUrl;
+                }
+            }
+            set
+            {
+                lock (_openeningSyncLock)
+                {
+                    _isOpeneningUrl = value;
+                }
+            }
         }
 
-        private void Player_Loaded(object sender, RoutedEventArgs e)
+        public ICollectionView LiveSourceCollectionView
         {
-            ItemCopyToClipboard.IsEnabled = false;
-
-            Videoview.Visibility = Visibility.Hidden;
-            NotificationPlayerInfo.Visibility = Visibility.Collapsed;
-
-            PlayerFont = MainWindow.ConfigMng.Instance.PlayerFontSize;
-            DigClock.ClockFontSize = MainWindow.ConfigMng.Instance.DigitalClockFontSize;
-            MaxVolume = MainWindow.ConfigMng.Instance.MaxVolume;
-            VolumePlayer = MainWindow.ConfigMng.Instance.Volume;
-
-            if (_player == null)
+            get => _liveSourceCollectionView;
+            set
             {
-                _player = new MpvPlayer
-                {
-                    Loop = 0,
-                    MaxVolume = _maxVolume,
-                    Volume = _volumePlayer,
-                    AutoPlay = true,
-                    KeepOpen = KeepOpen.Yes
-                };
+                _liveSourceCollectionView = (ListCollectionView)value;
+                RaisePropertyChanged(nameof(LiveSourceCollectionView));
             }
+        }
 
-            if (_player != null)
+        public ICollectionView VodSourceCollectionView
+        {
+            get => _vodSourceCollectionView;
+            set
             {
-                _player.OsdFontSize = 25L;
-                _player.OsdColor = "#FFB8B8B8";
-                _player.OsdBorderSize = 2L;
-                _player.OsdBorderColor = "#FF333333";
-
-                var pathConfig = Path.Combine(MainWindow.BaseDirectory, "config");
-                _player.LoadConfig(pathConfig);
-
-                var pathScripts = Path.Combine(MainWindow.BaseDirectory, "scripts");
-                _player.LoadScripts(pathScripts);
-
-                Videoview.Player = _player;
+                _vodSourceCollectionView = (ListCollectionView)value;
+                RaisePropertyChanged(nameof(VodSourceCollectionView));
             }
-            
-            var audioDeviceInfo = _player.AudioDeviceList();
-            AudioDeviceMenu.IsEnabled = false;
+        }
 
-            if (audioDeviceInfo != null && audioDeviceInfo.Count > 0)
+        public ICollectionView SeriesSourceCollectionView
+        {
+            get => _seriesSourceCollectionView;
+            set
             {
-                string audioDevice;
+                _seriesSourceCollectionView = (ListCollectionView)value;
+                RaisePropertyChanged(nameof(SeriesSourceCollectionView));
+            }
+        }
 
-                if (MainWindow.ConfigMng.Instance.AudioDevice.IsNullOrEmpty())
+        public ICollectionView FavoriteSourceCollectionView
+        {
+            get => _favoriteSourceCollectionView;
+            set
+            {
+                _favoriteSourceCollectionView = (ListCollectionView)value;
+                RaisePropertyChanged(nameof(FavoriteSourceCollectionView));
+            }
+        }
+
+        public string FilterText
+        {
+            get => _filterText;
+            set
+            {
+                _filterText = value;
+                ICollectionView view;
+                if (LiveTabItem.IsSelected)
                 {
-                    audioDevice = _player.AudioDevice.TrimFast();
-
-                    if (audioDevice.IsNullOrEmpty())
-                    {
-                        audioDevice = "auto";
-                    }
-
-                    MainWindow.ConfigMng.Instance.AudioDevice = audioDevice;
+                    view = LiveSourceCollectionView;
+                }
+                else if (VodTabItem.IsSelected)
+                {
+                    view = VodSourceCollectionView;
+                }
+                else if (SeriesTabItem.IsSelected)
+                {
+                    view = SeriesSourceCollectionView;
                 }
                 else
                 {
-                    audioDevice = MainWindow.ConfigMng.Instance.AudioDevice.TrimFast();
-                    _player.AudioDevice = audioDevice;
+                    view = FavoriteSourceCollectionView;
                 }
 
-                audioDeviceInfo.ForEachEnumerable(x =>
-                {
-                    var menuItem = new MenuItem
-                    {
-                        Header = x.Name,
-                        Tag = x.Description,
-                        Style = GetStoryboardResource<Style>("TrackMenuItemTemplate")
-                    };
+                view.Filter = _filterText.IsNullOrEmpty()
+                    ? null
+                    : new Predicate<object>(item => ((M3UEntry)item).Title.FastIndexOfIgnoreCase(_filterText) != -1);
+                RaisePropertyChanged(nameof(FilterText));
+            }
+        }
 
-                    menuItem.IsCheckable = true;
-                    menuItem.Click += (menuSender, args) =>
+        #endregion
+
+        #region Private fields
+
+        private IMpvPlayer _player;
+
+        private readonly string _stbUserAgent = Defaults.StbFingerPrint;
+
+        private readonly string _playerUserAgent = Defaults.PlayerFingerPrint;
+
+        private DispatcherTimer _contentUpdate;
+
+        private DispatcherTimer _positionUpdate;
+
+        private DispatcherTimer _streamInfoTimer;
+
+        private DispatcherTimer _clockTtimer;
+
+        private readonly object _screenshotSyncLock = new object();
+
+        private DateTime _lastMouseMoveTime;
+
+        private Point _lastMousePosition;
+
+        private DispatcherTimer _mouseMoveTimer;
+
+        private readonly object _openeningSyncLock = new object();
+
+        private readonly object _userinfoSyncLock = new object();
+
+        private DispatcherTimer _recTimer;
+
+        private CancellationTokenSource _logoCancelToken;
+
+        private CancellationTokenSource _magCancelToken;
+
+        private CancellationTokenSource _playCancelToken;
+
+        private MagEpgItem _epgItemTemp;
+
+        private IList<M3UEntry> _liveCategory;
+
+        private IList<M3UEntry> _vodCategory;
+
+        private IList<M3UEntry> _seriesCategory;
+
+        private ObservableCollectionEx<M3UEntry> _liveCollectionEntry;
+
+        private ObservableCollectionEx<M3UEntry> _vodCollectionEntry;
+
+        private ObservableCollectionEx<M3UEntry> _seriesCollectionEntry;
+
+        private ObservableCollectionEx<M3UEntry> _favoriteCollectionEntry;
+
+        private Dictionary<string, KeyValuePair<string, Dictionary<string, List<MagEpgDataTableItem>>>> _epgDictionary;
+
+        private Dictionary<string, List<M3UEntry>> _liveDict;
+
+        private Storyboard _sbOpacityDown;
+
+        private Storyboard _sbOpacityUp;
+
+        private Storyboard _sbOpacityUpRightArrow;
+
+        private Visibility _mediaLoadedVisibility = Visibility.Collapsed;
+
+        private double _durationPlayer = 100D;
+
+        private string _positionTime = "0.00";
+
+        private string _durationTime = "0.00";
+
+        private string _lastAspectRatio;
+
+        private int _screenState = 2;
+
+        private double _videoZoom;
+
+        private string _cropVideo;
+
+        private volatile bool _isReturn;
+
+        private bool _isCaptureInProgress;
+
+        private bool _isUserInfoOpen;
+
+        private bool _isOpeneningUrl;
+
+        private double _playerFont = 13.667D;
+
+        private string _notificationMessage = StringExtensions.Empty;
+
+        private int _tabControlPrevIndex = -1;
+
+        private int _tabControlCurrIndex = -1;
+
+        private ListCollectionView _liveSourceCollectionView;
+
+        private ListCollectionView _vodSourceCollectionView;
+
+        private ListCollectionView _seriesSourceCollectionView;
+
+        private ListCollectionView _favoriteSourceCollectionView;
+
+        private string _filterText;
+
+        private bool _toggleFullscreenState;
+
+        private bool _togglePlaylist;
+
+        private bool _toggleIsPlaying;
+
+        private bool _toggleIsMuted;
+
+        private double _positionPlayer;
+
+        private double _maxVolume;
+
+        private double _volumePlayer;
+
+        private MagEpgItem _epgNotification;
+
+        private ObservableCollectionEx<MagEpgItem> _epgListItems;
+
+        private readonly TimeSpan _opacityDuration = new TimeSpan(6000000L);
+
+        private readonly TimeSpan _translateXDuration = new TimeSpan(3000000L);
+
+        private readonly TimeSpan _translateYDuration = new TimeSpan(10000000L);
+
+        private readonly ImageSource _fileFolderBitmapLogo;
+
+        private readonly ImageSource _notAvailableBitmapLogo;
+
+        private bool _isBuffering;
+
+        private bool _resizeInProcess;
+
+        #endregion
+
+        public LocalPlayer(Account account, PlaylistData data,
+            Dictionary<string, List<M3UEntry>> liveData)
+        {
+            FavoriteClickCommand = new RelayCommand<M3UEntry>(FavoriteClick);
+            SearchBoxClearCommand = new RelayCommand(SearchBoxClear);
+            InitializeComponent();
+            IsLogoEnabled = MainWindow.ConfigMng.Instance.IsLogo;
+            if (IsLogoEnabled)
+            {
+                _fileFolderBitmapLogo = new BitmapImage(new Uri("pack://application:,,,/Assets/Logos/FolderLogo.png", UriKind.Absolute));
+                _notAvailableBitmapLogo = new BitmapImage(new Uri("pack://application:,,,/Assets/Logos/NotAvailableLogo.png", UriKind.Absolute));
+            }
+
+            _contextMenuAspectDefault = LanguageManager.GetLanguageValue("ContextMenuAspectDefaultCaption");
+            _lastAspectRatio = _contextMenuAspectDefault;
+            _playerVolumeString = LanguageManager.GetLanguageValue("PlayerVolumeString");
+            _playerGenreString = LanguageManager.GetLanguageValue("PlayerGenreString");
+            _playerCategoryString = LanguageManager.GetLanguageValue("PlayerCategoryString");
+            _playbackFinishedString = LanguageManager.GetLanguageValue("PlaybackFinishedString");
+            _repeatOneString = LanguageManager.GetLanguageValue("RepeatOneString");
+            _repeatAllString = LanguageManager.GetLanguageValue("RepeatAllString");
+            _repeatOffString = LanguageManager.GetLanguageValue("RepeatOffString");
+            _playerPlayingString = LanguageManager.GetLanguageValue("PlayerPlayingString");
+            _playerPlaybackResumedString = LanguageManager.GetLanguageValue("PlayerPlaybackResumedString");
+            _playerPlaybackPausedString = LanguageManager.GetLanguageValue("PlayerPlaybackPausedString");
+            _playerFullscreenString = LanguageManager.GetLanguageValue("PlayerFullscreenString");
+            _playerRestoreScreenString = LanguageManager.GetLanguageValue("PlayerRestoreScreenString");
+            _progressBarLoadingString = LanguageManager.GetLanguageValue("ProgressBarLoadingString");
+            _playerUnmutedString = LanguageManager.GetLanguageValue("PlayerUnmutedString");
+            _playerMutedString = LanguageManager.GetLanguageValue("PlayerMutedString");
+            _playerPlaybackStoppedString = LanguageManager.GetLanguageValue("PlayerPlaybackStoppedString");
+            _playerPiPString = LanguageManager.GetLanguageValue("PlayerPiPString");
+            _playerSubtitleFontSizeString = LanguageManager.GetLanguageValue("PlayerSubtitleFontSizeString");
+            _playerSubtitlePositionString = LanguageManager.GetLanguageValue("PlayerSubtitlePositionString");
+            _playerSubtitleDelayString = LanguageManager.GetLanguageValue("PlayerSubtitleDelayString");
+            _playerResetVideoFiltersString = LanguageManager.GetLanguageValue("PlayerResetVideoFiltersString");
+            _equalizerContrastString = LanguageManager.GetLanguageValue("EqualizerContrastString");
+            _equalizerBrightnessString = LanguageManager.GetLanguageValue("EqualizerBrightnessString");
+            _equalizerSaturationString = LanguageManager.GetLanguageValue("EqualizerSaturationString");
+            _equalizerHueString = LanguageManager.GetLanguageValue("EqualizerHueString");
+            _playerJumpForwardString = LanguageManager.GetLanguageValue("PlayerJumpForwardString");
+            _playerJumpBackwardString = LanguageManager.GetLanguageValue("PlayerJumpBackwardString");
+            _playerPlaylistOnString = LanguageManager.GetLanguageValue("PlayerPlaylistOnString");
+            _playerPlaylistOffString = LanguageManager.GetLanguageValue("PlayerPlaylistOffString");
+            _playerPinErrorMessage = LanguageManager.GetLanguageValue("PlayerPinErrorMessage");
+            _playerAspectRatioString = LanguageManager.GetLanguageValue("PlayerAspectRatioString");
+            _addedFavoriteString = LanguageManager.GetLanguageValue("AddedFavoriteString");
+            _removedFavoriteString = LanguageManager.GetLanguageValue("RemovedFavoriteString");
+            _playerCropVideo = LanguageManager.GetLanguageValue("PlayerCropVideo");
+            _playerVideoZoom = LanguageManager.GetLanguageValue("PlayerVideoZoom");
+            _playerDeinterlace = LanguageManager.GetLanguageValue("PlayerDeinterlace");
+            _playerContextMenuSubtitle = LanguageManager.GetLanguageValue("PlayerContextMenuSubtitle");
+            TimeTableButton.Visibility = Visibility.Collapsed;
+            _sbOpacityDown = GetStoryboardResource<Storyboard>("HideEpgNotification");
+            _sbOpacityUp = GetStoryboardResource<Storyboard>("HighNotification");
+            _sbOpacityUpRightArrow = GetStoryboardResource<Storyboard>("HighNotificationRightArrow");
+            _liveCollectionEntry = new ObservableCollectionEx<M3UEntry>();
+            LiveSourceCollectionView = new ListCollectionView(_liveCollectionEntry);
+            _vodCollectionEntry = new ObservableCollectionEx<M3UEntry>();
+            VodSourceCollectionView = new ListCollectionView(_vodCollectionEntry);
+            _seriesCollectionEntry = new ObservableCollectionEx<M3UEntry>();
+            SeriesSourceCollectionView = new ListCollectionView(_seriesCollectionEntry);
+            _favoriteCollectionEntry = new ObservableCollectionEx<M3UEntry>();
+            FavoriteSourceCollectionView = new ListCollectionView(_favoriteCollectionEntry);
+            EpgListItems = new ObservableCollectionEx<MagEpgItem>();
+            _epgDictionary = new Dictionary<string, KeyValuePair<string, Dictionary<string, List<MagEpgDataTableItem>>>>();
+            _liveDict = liveData ?? new Dictionary<string, List<M3UEntry>>();
+            if (account != null)
+            {
+                HttpProxy = account.HttpProxy.TrimFast();
+                var userAgent = account.UserAgent.TrimFast();
+                if (userAgent.Any())
+                {
+                    _stbUserAgent = userAgent.Replace("\"", string.Empty).Replace("'", string.Empty);
+                }
+                var playerAgsnt = account.PlayerUserAgent.TrimFast();
+                if (playerAgsnt.Any())
+                {
+                    _playerUserAgent = playerAgsnt.Replace("\"", string.Empty).Replace("'", string.Empty);
+                }
+
+                AccountInfo = data.AccountInfo;
+                AccountType = data.EntryType;
+                if (AccountInfo != null)
+                {
+                    if (AccountInfo.exp_date.IsDigit())
                     {
-                        foreach (var item in AudioDeviceMenu.Items)
+                        var expTemp = AccountInfo.exp_date.ParseLong();
+                        if (expTemp > 0)
                         {
-                            ((MenuItem)item).IsChecked = false;
+                            AccountInfo.exp_date = expTemp.ParseUnixTimestampToString();
+                        }
+                    }
+                }
+
+                switch (AccountType)
+                {
+                    case PortalType.UserPass:
+                    case PortalType.Mac:
+                    {
+                        if (data.Entry != null && data.Entry.Count > 0)
+                        {
+                            InitializeLiveGenres(data.Entry);
+                        }
+                        else
+                        {
+                            BackLiveCategory.Visibility = Visibility.Collapsed;
                         }
 
-                        var mi = (MenuItem)menuSender;
-                        var value = mi.Header.ToString();
+                        if (data.VodCategories != null && data.VodCategories.Count > 0)
+                        {
+                            InitializeVodCategories(data.VodCategories);
+                        }
+                        else
+                        {
+                            VodTabItem.Visibility = Visibility.Collapsed;
+                            BackVodCategory.Visibility = Visibility.Collapsed;
+                        }
 
-                        _player.AudioDevice = value;
-                        audioDevice = value;
+                        if (data.SeriesCategories != null && data.SeriesCategories.Count > 0)
+                        {
+                            InitializeSeriesCategories(data.SeriesCategories);
+                        }
+                        else
+                        {
+                            SeriesTabItem.Visibility = Visibility.Collapsed;
+                            BackSeriesCategory.Visibility = Visibility.Collapsed;
+                        }
 
-                        MainWindow.ConfigMng.Instance.AudioDevice = audioDevice;
+                        if (data.FavoriteEntry != null && data.FavoriteEntry.Count > 0)
+                        {
+                            InitializeFavoriteEntry(data.FavoriteEntry);
+                        }
+                        else
+                        {
+                            FavoriteTabItem.Visibility = Visibility.Collapsed;
+                        }
 
-                        mi.IsChecked = true;
-                    };
-
-                    AudioDeviceMenu.Items.Add(menuItem);
-
-                    if (audioDevice == x.Name)
-                    {
-                        menuItem.IsChecked = true;
+                        if (AccountType != PortalType.Mac)
+                        {
+                            if (userAgent.IsNullOrEmpty())
+                            {
+                                _stbUserAgent = Constants.VLC_USER_AGENT;
+                            }
+                            ReloadAccountButton.Visibility = Visibility.Collapsed;
+                        }
+                        else
+                        {
+                            ReloadAccountButton.Visibility = Visibility.Visible;
+                            TimeTableButton.Visibility = Visibility.Visible;
+                        }
+                        break;
                     }
-                });
 
-                AudioDeviceMenu.IsEnabled = true;
-            }
-
-            var localRightPanelWidth = MainWindow.ConfigMng.Instance.PlaylistWidth;
-
-            if (localRightPanelWidth > ActualWidth - 100.0)
-            {
-                localRightPanelWidth = ActualWidth - 100.0;
-                MainWindow.ConfigMng.Instance.PlaylistWidth = localRightPanelWidth;
-            }
-
-            RightPanel.Width = localRightPanelWidth;
-            var localRightPanelMargin = localRightPanelWidth - (localRightPanelWidth * 2.0);
-            RightPanel.Margin = new Thickness(0, 0, localRightPanelMargin, 0);
-
-            try
-            {
-                var repeatMode = MainWindow.ConfigMng.Instance.RepeatMode;
-                switch (repeatMode)
-                {
-                    case (int)RepeatModeKind.RepeatOff:
-                        this.RepeatMode = RepeatModeKind.RepeatOff;
-                        RepeatPath.Data = GetStoryboardResource<Geometry>("IconStop");
-                        break;
-                    case (int)RepeatModeKind.RepeatOne:
-                        this.RepeatMode = RepeatModeKind.RepeatOne;
-                        RepeatPath.Data = GetStoryboardResource<Geometry>("IconRepeatOne");
-                        break;
                     default:
-                        this.RepeatMode = RepeatModeKind.RepeatAll;
-                        RepeatPath.Data = GetStoryboardResource<Geometry>("IconRepeatAll");
+                    {
+                        if (userAgent.IsNullOrEmpty())
+                        {
+                            _stbUserAgent = Constants.VLC_USER_AGENT;
+                        }
+                        VodTabItem.Visibility = Visibility.Collapsed;
+                        SeriesTabItem.Visibility = Visibility.Collapsed;
+                        if (data.FavoriteEntry != null && data.FavoriteEntry.Count > 0)
+                        {
+                            InitializeFavoriteEntry(data.FavoriteEntry);
+                        }
+                        else
+                        {
+                            FavoriteTabItem.Visibility = Visibility.Collapsed;
+                        }
+
+                        InitializeLiveEntry(data.Entry);
+                        BackLiveCategory.Visibility = Visibility.Collapsed;
+                        BackVodCategory.Visibility = Visibility.Collapsed;
+                        BackSeriesCategory.Visibility = Visibility.Collapsed;
+                        EpgButton.Visibility = Visibility.Collapsed;
+                        ReloadAccountButton.Visibility = Visibility.Collapsed;
+                        IsLogoEnabled = false;
                         break;
+                    }
                 }
+
+                AccNameBlock.Text = account.Name;
+                FavoriteName = account.Name;
             }
-            catch
+            else
             {
-                // ignored
+                _stbUserAgent = Constants.VLC_USER_AGENT;
+                AccountType = PortalType.None;
+                FavoriteName = StringExtensions.Empty;
+                AccBlock.Visibility = Visibility.Collapsed;
+                AccNameBlock.Visibility = Visibility.Collapsed;
+                ReloadAccountButton.Visibility = Visibility.Collapsed;
+                BackLiveCategory.Visibility = Visibility.Collapsed;
+                VodTabItem.Visibility = Visibility.Collapsed;
+                SeriesTabItem.Visibility = Visibility.Collapsed;
+                FavoriteTabItem.Visibility = Visibility.Collapsed;
+                BackSeriesCategory.Visibility = Visibility.Collapsed;
+                EpgButton.Visibility = Visibility.Collapsed;
+                BackVodCategory.Visibility = Visibility.Collapsed;
+                IsLogoEnabled = false;
             }
 
-            _lastMousePosition = new Point(0, 0);
-
-            Videoview.VideoMouseDown += (s, ea) =>
+            _screenState = 2;
+            VideoTrackMenu.IsEnabled = false;
+            AudioTrackMenu.IsEnabled = false;
+            SubTrackMenu.IsEnabled = false;
+            ItemSubDownload.IsEnabled = false;
+            AspectMenu.IsEnabled = false;
+            CropMenu.IsEnabled = false;
+            _maxVolume = MainWindow.ConfigMng.Instance.MaxVolume;
+            if (_maxVolume <= 0)
             {
-                if (!ea.Handled && ea.Button == MouseButton.Left)
-                {
-                    ea.Handled = true;
-                }
+                _maxVolume = 130;
+                MainWindow.ConfigMng.Instance.MaxVolume = _maxVolume;
+            }
+
+            _volumePlayer = MainWindow.ConfigMng.Instance.Volume;
+            if (_volumePlayer > _maxVolume)
+            {
+                MainWindow.ConfigMng.Instance.Volume = _maxVolume;
+                _volumePlayer = _maxVolume;
+            }
+            _player = new MpvPlayer
+            {
+                Loop = 0,
+                MaxVolume = _maxVolume,
+                Volume = _volumePlayer,
+                AutoPlay = true,
+                KeepOpen = KeepOpen.Yes
             };
 
-            Videoview.VideoMouseDown += (s, ea) =>
+            _positionUpdate = new DispatcherTimer(DispatcherPriority.Background)
             {
-                if (!ea.Handled && ea.Button == MouseButton.Right)
-                {
-                    ea.Handled = true;
-
-                    var point = ea.Position;
-                    var lastMousePosition = _lastMousePosition;
-
-                    if (Math.Abs(lastMousePosition.X - point.X) > 5 ||
-                            Math.Abs(lastMousePosition.Y - point.Y) > 5)
-                    {
-                        _lastMousePosition = point;
-
-                        ToggleTemporaryMute();
-                    }
-                }
-            };
-
-            Videoview.VideoMouseUp += (s, ea) =>
-            {
-                if (!ea.Handled && ea.Button == MouseButton.Left)
-                {
-                    if (ea.ClickCount == 2)
-                    {
-                        MainWindow.SwitchWindowMaximized();
-                        if (MainWindow.WindowState == WindowState.Maximized)
-                            ToggleFullscreen();
-                    }
-                }
-            };
-
-            Videoview.VideoMouseUp += (s, ea) =>
-            {
-                if (!ea.Handled && ea.Button == MouseButton.Right)
-                {
-                    ea.Handled = true;
-
-                    if (_isTemporaryMute)
-                    {
-                        ToggleTemporaryMute();
-                    }
-                }
-            };
-
-            Videoview.VideoMouseUp += new AudioMenuOwner { Player = this }.HandleRightClick;
-
-            var mouseDownOwner = new AudioMenuOwner { Player = this, Sender = sender };
-
-            Videoview.VideoMouseDown += (s, ea) =>
-            {
-                if (ea.ClickCount == 1)
-                {
-                    mouseDownOwner.HandleMouseDown(s, ea);
-                }
-            };
-
-            _lastMouseMoveTime = UnixtimeExtensions.UtcNow;
-
-            Videoview.VideoMouseMove += (s, ea) =>
-            {
-                ShowHideMouse();
-
-                if (_isTemporaryMute)
-                {
-                    var point = ea.Position;
-                    var lastMousePosition = _lastMousePosition;
-
-                    if (Math.Abs(lastMousePosition.X - point.X) > 5 ||
-                            Math.Abs(lastMousePosition.Y - point.Y) > 5)
-                    {
-                        _lastMousePosition = point;
-
-                        ToggleTemporaryMute();
-                    }
-                }
-            };
-
-            Videoview.VideoMouseLeave += (s, ea) =>
-            {
-                _lastMousePosition = new Point(0, 0);
-
-                if (_isTemporaryMute)
-                {
-                    ToggleTemporaryMute();
-                }
-            };
-
-
-
-            _mouseMoveTimer = new DispatcherTimer(DispatcherPriority.Background)
-            {
-                Interval = TimeSpan.FromMilliseconds(200),
+                Interval = TimeSpan.FromMilliseconds(500),
                 IsEnabled = false
             };
-
-            _mouseMoveTimer.Tick += (s, ea) =>
+            _positionUpdate.Tick += PositionUpdateOnTick;
+            _recTimer = new DispatcherTimer(DispatcherPriority.Background)
             {
-                _mouseMoveTimer.Stop();
-                AutoHideMouse();
+                Interval = TimeSpan.FromSeconds(2),
+                IsEnabled = false
             };
-
-            _clockTtimer = new DispatcherTimer(DispatcherPriority.Background)
+            _recTimer.Tick += OnRecTimerOnTick;
+            _streamInfoTimer = new DispatcherTimer(DispatcherPriority.Background)
             {
                 Interval = TimeSpan.FromSeconds(1),
                 IsEnabled = false
             };
-
-            _clockTtimer.Tick += (s, ea) =>
-            {
-                _clockTtimer.Stop();
-                var dt = DateTime.Now;
-                DigClock.Hours = dt.Hour;
-                DigClock.Minutes = dt.Minute;
-                DigClock.Seconds = dt.Second;
-
-                _clockTtimer.Start();
-            };
-
-            if (MainWindow.ConfigMng.Instance.IsDigitalClock)
-            {
-                var dt = DateTime.Now;
-                DigClock.Hours = dt.Hour;
-                DigClock.Minutes = dt.Minute;
-                DigClock.Seconds = dt.Second;
-
-                var digClockBeginOpacity = GetStoryboardResource<Storyboard>("DigClockBeginOpacity");
-                digClockBeginOpacity.Clone().Begin(DigClock);
-                MenuDigitalClock.IsChecked = true;
-                _clockTtimer.Start();
-            }
-
-            var clockAlignment = MainWindow.ConfigMng.Instance.DigitalClockAlignment;
-            switch (clockAlignment)
-            {
-                case 0:
-                    {
-                        DigClock.HorizontalAlignment = HorizontalAlignment.Right;
-                        DigClock.VerticalAlignment = VerticalAlignment.Top;
-                        DigClock.Margin = new Thickness(0, 50, 50, 0);
-                    }
-                    break;
-                case 1:
-                    {
-                        DigClock.HorizontalAlignment = HorizontalAlignment.Right;
-                        DigClock.VerticalAlignment = VerticalAlignment.Bottom;
-                        DigClock.Margin = new Thickness(0, 0, 50, 110);
-                    }
-                    break;
-                case 2:
-                    {
-                        DigClock.HorizontalAlignment = HorizontalAlignment.Left;
-                        DigClock.VerticalAlignment = VerticalAlignment.Top;
-                        DigClock.Margin = new Thickness(50, 50, 0, 0);
-                    }
-                    break;
-                case 3:
-                    {
-                        DigClock.HorizontalAlignment = HorizontalAlignment.Left;
-                        DigClock.VerticalAlignment = VerticalAlignment.Bottom;
-                        DigClock.Margin = new Thickness(50, 0, 0, 110);
-                    }
-                    break;
-            }
-
-            if (DigClock.ContextMenu != null && clockAlignment >= 0 && clockAlignment < 4)
-            {
-                ((MenuItem)DigClock.ContextMenu.Items[clockAlignment]).IsChecked = true;
-            }
-
-
-            Videoview.Visibility = Visibility.Visible;
-            RightPanel.Visibility = Visibility.Collapsed;
-            ClickTogglePlaylist();
-            NotificationPlayerInfo.Visibility = Visibility.Visible;
-
-            if (_liveCollectionEntry.Count > 0)
-            {
-                TotalChannelsBlock.Text = _liveCollectionEntry.Count.ToString();
-                ChannelsBlock.Visibility = Visibility.Visible;
-                TotalChannelsBlock.Visibility = Visibility.Visible;
-            }
-            else
-            {
-                TotalChannelsBlock.Text = string.Empty;
-                ChannelsBlock.Visibility = Visibility.Hidden;
-                TotalChannelsBlock.Visibility = Visibility.Hidden;
-            }
-
-            LiveDataGrid.PreviewMouseDoubleClick += LiveDataGrid_PreviewMouseDoubleClick;
-            VodDataGrid.PreviewMouseDoubleClick += VodDataGrid_PreviewMouseDoubleClick;
-            SeriesDataGrid.PreviewMouseDoubleClick += SeriesDataGrid_PreviewMouseDoubleClick;
-            FavoriteDataGrid.PreviewMouseDoubleClick += FavoriteDataGrid_PreviewMouseDoubleClick;
-
-            LiveDataGrid.PreviewKeyDown += PlayerPage_PreviewKeyDown;
-            VodDataGrid.PreviewKeyDown += PlayerPage_PreviewKeyDown;
-            SeriesDataGrid.PreviewKeyDown += PlayerPage_PreviewKeyDown;
-            FavoriteDataGrid.PreviewKeyDown += PlayerPage_PreviewKeyDown;
-            Videoview.VideoPreviewKeyDown += PlayerPage_PreviewKeyDown;
-
-            Videoview.VideoDragDrop += (s, ea) =>
-            {
-                if (ea != null)
-                {
-                    var dragDropPacket = ea;
-
-                    if (dragDropPacket != null)
-                    {
-                        if (dragDropPacket.Data.GetDataPresent(DataFormats.FileDrop))
-                        {
-                            var dropedFiles = dragDropPacket.Data.GetData(DataFormats.FileDrop) as string[];
-                            DropFiles(dropedFiles);
-                        }
-                        else if (dragDropPacket.Data.GetDataPresent(DataFormats.UnicodeText))
-                        {
-                            var dropedLink = dragDropPacket.Data.GetData(DataFormats.UnicodeText) as string;
-
-                            var description = dropedLink.SafeFileName();
-                            var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
-                            var visibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
-
-                            Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
-                            {
-                                var submenuItem = new MenuItem
-                                {
-                                    Style = GetStoryboardResource<Style>(
-                                        "SubmenuItemTemplate1"),
-                                    Header = description,
-                                    Tag = dropedLink
-                                };
-
-                                submenuItem.Click += ContextMenuPlayerPlaylistItemClick;
-
-                                var icon = new Image
-                                {
-                                    Style = GetStoryboardResource<Style>("PreviewImageStyle"),
-                                    Visibility = visibility,
-                                    Tag = logoSize
-                                };
-
-                                submenuItem.Icon = icon;
-                                PlayerContextMenu.Items.Add(submenuItem);
-                            });
-                        }
-                    }
-                }
-            };
-
-            PreviewMouseWheel += (s, ea) =>
-            {
-                if (RightPanel.IsMouseOver ||
-                        SubDownloader.IsMouseOver ||
-                        KeyboardControlInfo.IsMouseOver ||
-                        EpgViewInfo.IsMouseOver ||
-                        EpgTimeTableView.IsMouseOver)
-                    return;
-
-                if (Keyboard.Modifiers == ModifierKeys.Control)
-                {
-                    VolumePlayer = ea.Delta > 0 ? VolumePlayer + 5 : VolumePlayer - 5;
-                    ea.Handled = true;
-                }
-            };
-
-            Videoview.VideoMouseWheel += VideoviewOnVideoMouseWheel;
-
-            ContrastSlider.Value = MainWindow.ConfigMng.Instance.Contrast;
-            BrightnessSlider.Value = MainWindow.ConfigMng.Instance.Brightness;
-            SaturationSlider.Value = MainWindow.ConfigMng.Instance.Saturation;
-            HueSlider.Value = MainWindow.ConfigMng.Instance.Hue;
-            TotalChannelsBlock.Text = _liveCollectionEntry.Count.ToString();
-
-            LastEntry = new Dictionary<UrlTypeEnum, M3UEntry>()
-            {
-                { UrlTypeEnum.Live, null },
-                { UrlTypeEnum.Vod, null },
-                { UrlTypeEnum.Series, null }
-            };
-
-            try
-            {
-                var menuItem = ((MenuItem)AspectMenu.Items[0]);
-                menuItem.IsChecked = true;
-            }
-            catch
-            {
-                // ignored
-            }
-
-            MainWindow.DisableScreenSaver();
-            MainWindow.HideContent();
-
-            try
-            {
-                FocusManager.SetIsFocusScope(this, true);
-                FocusManager.SetFocusedElement(this, this);
-            }
-            catch
-            {
-                // ignored
-            }
+            _streamInfoTimer.Tick += StreamInfoTimerOnTick;
         }
-
-        private void VideoviewOnVideoMouseWheel(object sender, MouseWheelDeltaEventArgs e)
-        {
-            if (RightPanel.IsMouseOver ||
-                    SubDownloader.IsMouseOver ||
-                    KeyboardControlInfo.IsMouseOver ||
-                    EpgViewInfo.IsMouseOver ||
-                    EpgTimeTableView.IsMouseOver)
-                return;
-
-            if (Keyboard.Modifiers == ModifierKeys.Control)
-            {
-                if (_player.IsMediaLoaded && _player.IsMediaLoaded)
-                {
-                    _videoZoom = e.Delta > 0 ? _videoZoom + 0.01 : _videoZoom - 0.01;
-                    _player.VideoZoom = _videoZoom;
-                    NotificationMessage = _playerVideoZoom + ": " + $"zoom: {_videoZoom:0.00}";
-                }
-            }
-            else
-            {
-                VolumePlayer = e.Delta > 0 ? VolumePlayer + 5 : VolumePlayer - 5;
-            }
-        }
-        #endregion // Other
-
-        #region Methods
-
-        public void AddPage(Page page)
-        {
-            var frame = new Frame
-            {
-                Opacity = 0,
-                Content = page
-            };
-
-            Grid.SetRowSpan(frame, 2);
-            var sbOpacityUpStart = _sbOpacityUp.Clone();
-
-            LoadingOnTop.Visibility = Visibility.Visible;
-            LoadingOnTop.Children.Add(frame);
-            sbOpacityUpStart.Begin(frame);
-        }
-
-        public void RemovePage()
-        {
-            try
-            {
-                if (LoadingOnTop.Children.Count > 0)
-                {
-                    var ue = LoadingOnTop.Children[LoadingOnTop.Children.Count - 1];
-                    var fe = ue as FrameworkElement;
-
-                    if (fe != null)
-                    {
-                        var ac = _sbOpacityDown.Clone();
-                        ac.Completed += (o, e) =>
-                        {
-                            FinishedRemove(ue);
-                        };
-                        ac.Begin(fe);
-                    }
-                }
-
-                PlayerPage.Focus();
-            }
-            catch
-            {
-                // ignored
-            }
-        }
-
-        private void FinishedRemove(UIElement ue)
-        {
-            // ReSharper disable once PossibleNullReferenceException
-            LoadingOnTop.Children.Remove(ue);
-            LoadingOnTop.Visibility = Visibility.Collapsed;
-            PlayerPage.Focus();
-        }
-
-        private void FileDragDropBehavior_OnFilesDropped(object sender, FilesDroppedEventArgs e)
-        {
-            if (e.Files != null)
-            {
-                DropFiles(e.Files);
-            }
-        }
-
-        private void DropFiles(string[] files)
-        {
-            if (files == null)
-            {
-                return;
-            }
-
-            if (files.Length == 0)
-            {
-                return;
-            }
-
-            files.ForEachEnumerable((x, i) =>
-            {
-                var file = x;
-                var extension = file.SafeExtension().FastToUpper();
-
-                switch (extension)
-                {
-                    case ".M3U":
-                    case ".M3U8":
-                        {
-                            var cancelToken = _magCancelToken = new CancellationTokenSource();
-
-                            var pleaseWait = new PleaseWait();
-                            pleaseWait.CancelClick += (obj, ea) =>
-                            {
-                                cancelToken.Cancel();
-                                RemovePage();
-                            };
-
-                            AddPage(pleaseWait);
-
-                            _liveCollectionEntry.Clear();
-                            Task.Run(async () =>
-                            {
-                                await Task.Delay(100);
-
-                                try
-                                {
-                                    await LoadRemoteM3U(file, cancelToken.Token);
-
-                                    await Task.Delay(100);
-
-                                    if (!cancelToken.IsCancellationRequested)
-                                    {
-                                        await LoadEpg(cancelToken.Token);
-                                        Helpers.DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
-                                    }
-                                }
-                                catch (Exception)
-                                {
-                                    if (!cancelToken.IsCancellationRequested)
-                                        Helpers.DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
-                                }
-                            }, cancelToken.Token);
-                        }
-                        break;
-                    case ".SRT":
-                    case ".SSA":
-                    case ".ASS":
-                    case ".VTT":
-                        {
-                            if (_player.IsMediaLoaded)
-                            {
-                                _player.RemoveSubtitle();
-                                _player.AddSubtitle(file);
-                                NotificationMessage = _playerContextMenuSubtitle + ": " + file.SafeFileName();
-                                LoadAllTracks();
-                            }
-                        }
-                        break;
-                    default:
-                        {
-                            if (extension.Any() && Constants.DropFormats.AnyEnumerable(x1 => x1.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
-                            {
-                                var description = file.SafeFileName();
-                                var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
-                                var visibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
-
-                                Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
-                                {
-                                    var submenuItem = new MenuItem
-                                    {
-                                        Style = GetStoryboardResource<Style>("SubmenuItemTemplate1"),
-                                        Header = description,
-                                        Tag = file
-                                    };
-
-                                    submenuItem.Click += ContextMenuPlayerPlaylistItemClick;
-
-                                    var icon = new Image
-                                    {
-                                        Style = GetStoryboardResource<Style>("PreviewImageStyle"),
-                                        Visibility = visibility,
-                                        Tag = logoSize
-                                    };
-
-                                    submenuItem.Icon = icon;
-                                    PlayerContextMenu.Items.Add(submenuItem);
-                                });
-                            }
-                        }
-                        break;
-                }
-            }, _liveCollectionEntry.Count + 1, default(CancellationToken));
-        }
-
-        private async void BackCategory_Click(object sender, RoutedEventArgs e)
-        {
-            try
-            {
-                BackCategory();
-                CategoriesVisible = Visibility.Visible;
-                ZoomBlockVisibility = _player.IsMediaLoaded ? Visibility.Visible : Visibility.Collapsed;
-                CenterPopupControlsVisibility = Visibility.Collapsed;
-                VideoinfoVisibility = Visibility.Collapsed;
-                IsOffConfigVisibility = Visibility.Collapsed;
-                ChangeLanguageVisibility = Visibility.Collapsed;
-                HomeVisibility = Visibility.Collapsed;
-                PlaylistVisibility = Visibility.Collapsed;
-                ClockListVisibility = Visibility.Collapsed;
-                SettingsListVisibility = Visibility.Collapsed;
-                SubtitleRenderPopup.Visibility = Visibility.Collapsed;
-                VideoControlsPopup1.Visibility = Visibility.Collapsed;
-                VideoControlsPopup2.Visibility = Visibility.Collapsed;
-                CodecInfoPopup.Visibility = Visibility.Collapsed;
-                CategoryLine.Height = 32;
-                CategoryLine.Visibility = Visibility.Collapsed;
-                CategoryLine.BorderBrush = GetStoryboardResource<LinearGradientBrush>("NullColor");
-                DomainName.Text = AccNameBlock.Text;
-                CategoryText.Text = string.Empty;
-                CategoryText.Visibility = Visibility.Collapsed;
-                CategoryText.BorderBrush = GetStoryboardResource<LinearGradientBrush>("NullColor");
-                MinusArrowIcon.Visibility = Visibility.Collapsed;
-                PlusArrowIcon.Visibility = Visibility.Visible;
-                ((Storyboard)LeftPanelView.Resources["sbOpacity"]).Begin(LeftPanelContent);
-                LeftPanel.Visibility = Visibility.Visible;
-                ChannelsLine.Visibility = Visibility.Collapsed;
-                ChannelsInfo.Visibility = Visibility.Collapsed;
-                ChannelLine.Visibility = Visibility.Collapsed;
-                ChannelName.MaxLines = 1;
-                ChannelLogo.Visibility = Visibility.Collapsed;
-                ChannelMiniLogo.Visibility = Visibility.Collapsed;
-                ChannelName.Text = string.Empty;
-                Genresbox.Visibility = Visibility.Collapsed;
-                HomeIcon.Visibility = Visibility.Collapsed;
-                GenresIcon.Visibility = Visibility.Collapsed;
-                EpgIcon.Visibility = Visibility.Collapsed;
-                EpgBox.Visibility = Visibility.Collapsed;
-                EpgListBox.Visibility = Visibility.Collapsed;
-
-                if (_player.IsPlaying)
-                {
-                    _player.Stop();
-                }
-
-                TotalChannelsBlock.Text = _liveCollectionEntry.Count.ToString();
-                ChannelsBlock.Visibility = Visibility.Visible;
-                TotalChannelsBlock.Visibility = Visibility.Visible;
-
-                if (_logoCancelToken != null)
-                {
-                    _logoCancelToken.Cancel(false);
-                    await Task.Delay(100);
-                }
-
-                _logoCancelToken = null;
-            }
-            catch (Exception)
-            {
-            }
-        }
-
-        private async void LiveItemSelected(string genreId, string genreName)
-        {
-            try
-            {
-                EpgViewInfo.Visibility = Visibility.Collapsed;
-                EpgTimeTableView.Visibility = Visibility.Collapsed;
-                EpgEventView.Visibility = Visibility.Collapsed;
-                CategoriesVisible = Visibility.Collapsed;
-                ZoomBlockVisibility = Visibility.Collapsed;
-                MinusArrowIcon.Visibility = Visibility.Visible;
-                PlusArrowIcon.Visibility = Visibility.Collapsed;
-                ChannelsLine.Visibility = Visibility.Visible;
-                ChannelsInfo.Visibility = Visibility.Visible;
-                ChannelLine.Visibility = Visibility.Visible;
-                ChannelName.MaxLines = 3;
-                ChannelLogo.Visibility = Visibility.Collapsed;
-                ChannelMiniLogo.Visibility = Visibility.Collapsed;
-                ChannelName.Text = string.Empty;
-                EpgBox.Visibility = Visibility.Collapsed;
-                EpgListBox.Visibility = Visibility.Collapsed;
-
-                FetchLiveStreaming(genreId, genreName);
-                CategoryText.Visibility = Visibility.Visible;
-                CategoryLine.Height = 38;
-                CategoryText.Text = genreName;
-                ((Storyboard)LeftPanelView.Resources["sbOpacity"]).Begin(LeftPanelContent);
-                await Task.Delay(10);
-            }
-            catch (Exception)
-            {
-            }
-        }
-
-        private async void VodItemSelected(string categoryId, string categoryName, int mode)
-        {
-            try
-            {
-                CategoriesVisible = Visibility.Collapsed;
-                ZoomBlockVisibility = Visibility.Collapsed;
-                MinusArrowIcon.Visibility = Visibility.Visible;
-                PlusArrowIcon.Visibility = Visibility.Collapsed;
-                ChannelsLine.Visibility = Visibility.Visible;
-                ChannelsInfo.Visibility = Visibility.Visible;
-                ChannelLine.Visibility = Visibility.Visible;
-                ChannelName.MaxLines = 3;
-                ChannelLogo.Visibility = Visibility.Collapsed;
-                ChannelMiniLogo.Visibility = Visibility.Collapsed;
-                ChannelName.Text = string.Empty;
-
-                LastUrlType = UrlTypeEnum.Vod;
-                ProcessCurrentVodAsync(categoryId, mode, categoryName);
-                CategoryText.Visibility = Visibility.Visible;
-                CategoryLine.Height = 38;
-                CategoryText.Text = categoryName;
-                ((Storyboard)LeftPanelView.Resources["sbOpacity"]).Begin(LeftPanelContent);
-                await Task.Delay(10);
-            }
-            catch (Exception)
-            {
-            }
-        }
-
-        private async void SeriesItemSelected(string seriesId, string categoryId, string seriesName, int mode)
-        {
-            try
-            {
-                CategoriesVisible = Visibility.Collapsed;
-                ZoomBlockVisibility = Visibility.Collapsed;
-                MinusArrowIcon.Visibility = Visibility.Visible;
-                PlusArrowIcon.Visibility = Visibility.Collapsed;
-                ChannelsLine.Visibility = Visibility.Visible;
-                ChannelsInfo.Visibility = Visibility.Visible;
-                ChannelLine.Visibility = Visibility.Visible;
-                ChannelName.MaxLines = 3;
-                ChannelLogo.Visibility = Visibility.Collapsed;
-                ChannelMiniLogo.Visibility = Visibility.Collapsed;
-                ChannelName.Text = string.Empty;
-
-                LastUrlType = UrlTypeEnum.Series;
-                var machine = default(OpenStateMachine);
-                machine.Builder = AsyncTaskMethodBuilder.Create();
-                machine.Player = this;
-                machine.Flags = mode;
-                machine.CategoryName = categoryId;
-                machine.Host = seriesName;
-                machine.Path = seriesId;
-                machine.State = -1;
-                machine.Builder.Start(ref machine);
-                CategoryText.Visibility = Visibility.Visible;
-                CategoryLine.Height = 38;
-                CategoryText.Text = seriesName;
-                ((Storyboard)LeftPanelView.Resources["sbOpacity"]).Begin(LeftPanelContent);
-                await Task.Delay(10);
-            }
-            catch (Exception)
-            {
-            }
-        }
-
-        private async Task UpdateLogo(UrlTypeEnum type, CancellationToken ct)
-        {
-            try
-            {
-                switch (type)
-                {
-                    case UrlTypeEnum.Live:
-                        {
-                            var ie = _liveCollectionEntry.GetEnumerator();
-                            while (ie.MoveNext())
-                            {
-                                if (ie.Current != null)
-                                {
-                                    if (ie.Current.LogoUrl.Any())
-                                    {
-                                        var icon = await ie.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
-                                        if (icon != null)
-                                        {
-                                            ie.Current.Logo = icon;
-                                        }
-                                        ct.ThrowIfCancellationRequested();
-                                    }
-                                }
-                            }
-
-                            LastUrlType = UrlTypeEnum.Live;
-                        }
-                        break;
-                    case UrlTypeEnum.Vod:
-                        {
-                            var ie = _vodCollectionEntry.GetEnumerator();
-                            while (ie.MoveNext())
-                            {
-                                if (ie.Current != null)
-                                {
-                                    if (ie.Current.LogoUrl.Any())
-                                    {
-                                        var icon = await ie.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
-                                        if (icon != null)
-                                        {
-                                            ie.Current.Logo = icon;
-                                        }
-                                        ct.ThrowIfCancellationRequested();
-                                    }
-                                }
-                            }
-
-                            LastUrlType = UrlTypeEnum.Vod;
-                        }
-                        break;
-                    case UrlTypeEnum.Series:
-                        {
-                            var ie = _seriesCollectionEntry.GetEnumerator();
-                            while (ie.MoveNext())
-                            {
-                                if (ie.Current != null)
-                                {
-                                    if (ie.Current.LogoUrl.Any())
-                                    {
-                                        var icon = await ie.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
-                                        if (icon != null)
-                                        {
-                                            ie.Current.Logo = icon;
-                                        }
-                                        ct.ThrowIfCancellationRequested();
-                                    }
-                                }
-                            }
-
-                            LastUrlType = UrlTypeEnum.Series;
-                        }
-                        break;
-                }
-            }
-            catch (Exception)
-            {
-            }
-        }
-
-        private async void LoadAllTracks()
-        {
-            try
-            {
-                if (!_player.IsMediaLoaded)
-                {
-                    return;
-                }
-
-                await Task.Run(() =>
-                {
-                    Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
-                    {
-                        var id = _player.VideoTrack;
-                        VideoTrackMenu.Items.Clear();
-                        _player.Track(MediaType.Video).ForEachEnumerable(x =>
-                        {
-                            var menuItem = new MenuItem
-                            {
-                                Header = string.Format("{0:00}f", x.Id),
-                                Tag = x.Title,
-                                Style = GetStoryboardResource<Style>("TrackMenuItemTemplate")
-                            };
-
-                            menuItem.IsCheckable = true;
-                            menuItem.Click += VideoTrack_Click;
-                            VideoTrackMenu.Items.Add(menuItem);
-
-                            if (id == x.Id.ToString())
-                            {
-                                menuItem.IsChecked = true;
-                            }
-                        });
-                        VideoTrackMenu.IsEnabled = VideoTrackMenu.Items.Count > 0;
-
-                        var aid = _player.AudioTrack;
-                        AudioTrackMenu.Items.Clear();
-                        _player.Track(MediaType.Audio).ForEachEnumerable(a =>
-                        {
-                            var menuItem = new MenuItem
-                            {
-                                Header = string.Format("{0:00}f", a.Id),
-                                Tag = $"{a.Language} {a.Title}",
-                                Style = GetStoryboardResource<Style>("TrackMenuItemTemplate")
-                            };
-
-                            menuItem.IsCheckable = true;
-                            menuItem.Click += AudioTrack_Click;
-                            AudioTrackMenu.Items.Add(menuItem);
-
-                            if (aid == a.Id.ToString())
-                            {
-                                menuItem.IsChecked = true;
-                            }
-                        });
-                        AudioTrackMenu.IsEnabled = AudioTrackMenu.Items.Count > 0;
-
-                        var sid = _player.SubtitleTrack;
-                        SubtitleMenu.Items.Clear();
-
-                        var menuItemDisable = new MenuItem
-                        {
-                            Header = _playerContextMenuSubtitleHeaderDisable,
-                            Style = GetStoryboardResource<Style>("TrackMenuItemTemplate")
-                        };
-
-                        menuItemDisable.IsCheckable = true;
-                        menuItemDisable.Click += SubtitleTrack_Click;
-                        SubtitleMenu.Items.Add(menuItemDisable);
-
-                        var subData = _player.Track(MediaType.Subtitle);
-                        subData.ForEachEnumerable(s =>
-                        {
-                            var menuItem = new MenuItem
-                            {
-                                Header = string.Format("{0:00}s", s.Id),
-                                Tag = $"{s.Language} {s.Title}",
-                                Style = GetStoryboardResource<Style>("TrackMenuItemTemplate")
-                            };
-
-                            menuItem.IsCheckable = true;
-                            menuItem.Click += SubtitleTrack_Click;
-                            SubtitleMenu.Items.Add(menuItem);
-
-                            if (sid == s.Id.ToString())
-                            {
-                                menuItem.IsChecked = true;
-                            }
-                        });
-
-                        if (subData == null || subData.Count == 0)
-                        {
-                            menuItemDisable.IsChecked = true;
-                        }
-                    });
-
-                    var cid = _player.ChapterTrack(out var ch);
-
-                    Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
-                    {
-                        ChapterMenu.Items.Clear();
-                        ch.ForEachEnumerable(x =>
-                        {
-                            var menuItem = new MenuItem
-                            {
-                                Header = string.Format("{0:00}c", x.Id),
-                                Tag = x.Title,
-                                Style = GetStoryboardResource<Style>("TrackMenuItemTemplate")
-                            };
-
-                            menuItem.IsCheckable = true;
-                            menuItem.Click += ChapterTrack_Click;
-                            ChapterMenu.Items.Add(menuItem);
-
-                            if (cid == x.Id)
-                            {
-                                menuItem.IsChecked = true;
-                            }
-                        });
-                    });
-                });
-            }
-            catch
-            {
-                // ignored
-            }
-        }
-
-        private void VideoTrack_Click(object sender, RoutedEventArgs e)
-        {
-            var mi = (MenuItem)sender;
-
-            if (mi == null)
-                return;
-
-            var value = (string)mi.Header;
-
-            VideoTrackMenu.Items.Cast<object>().ForEachEnumerable(x =>
-            {
-                ((MenuItem)x).IsChecked = (string)((MenuItem)x).Header == value;
-            });
-
-            Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
-            {
-                _player.Track(MediaType.Video).ForEachEnumerable(x =>
-                {
-                    if (value == string.Format("{0:00}f", x.Id))
-                    {
-                        _player.CycleTrack(MediaType.Video, x.Id);
-                    }
-                });
-            });
-        }
-
-        private void AudioTrack_Click(object sender, RoutedEventArgs e)
-        {
-            var mi = (MenuItem)sender;
-
-            if (mi == null)
-                return;
-
-            var value = (string)mi.Header;
-
-            AudioTrackMenu.Items.Cast<object>().ForEachEnumerable(x =>
-            {
-                ((MenuItem)x).IsChecked = (string)((MenuItem)x).Header == value;
-            });
-
-            Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
-            {
-                _player.Track(MediaType.Audio).ForEachEnumerable(x =>
-                {
-                    if (value == string.Format("{0:00}f", x.Id))
-                    {
-                        _player.CycleTrack(MediaType.Audio, x.Id);
-                    }
-                });
-            });
-        }
-        #endregion // Methods
     }
 }
