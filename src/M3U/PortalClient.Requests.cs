@@ -12,7 +12,7 @@ using static belreren.MainWindow;
 // The requests of the Stalker/MAG portal protocol. An account's fields reach the client as:
 // Mac -> SetBaseUrl, StbModel -> SetPassword, SerialNumber -> SetSerialNumber, DeviceID -> SetDeviceId,
 // DeviceID2 -> SetUsername, Firmware -> SetAuthorization, TimeZone -> SetReferrer, UserAgent -> SetAcceptHeader,
-// HttpProxy -> SetContentType, RequestMethod -> SetHttpMethod. The endpoint (GetCookie) is set by LoadPortalAsync.
+// HttpProxy -> SetContentType, RequestMethod -> SetHttpMethod. The endpoint (GetEndpoint) is set by LoadPortalAsync.
 public sealed partial class PortalClient
 {
 	private string deviceId = string.Empty;
@@ -28,25 +28,25 @@ public sealed partial class PortalClient
 		return this.deviceId;
 	}
 
-	public void SetDeviceId(string c)
+	public void SetDeviceId(string value)
 	{
-		this.deviceId = c.TrimFast();
+		this.deviceId = value.TrimFast();
 	}
 
 	private async Task<MagToken> LoadTokenAsync(CancellationToken ct)
 	{
 		Uri uri;
-		if (!Uri.TryCreate(this.GetCookie(), UriKind.Absolute, out uri))
+		if (!Uri.TryCreate(this.GetEndpoint(), UriKind.Absolute, out uri))
 		{
 			return null;
 		}
 		this.cookieDomain = uri.Host;
-		MagResponse<MagToken> response = await this.RequestJsonAsync<MagResponse<MagToken>>(this.GetCookie(), "type=stb&action=handshake&token=&JsHttpRequest=1-xml", ct);
+		MagResponse<MagToken> response = await this.RequestJsonAsync<MagResponse<MagToken>>(this.GetEndpoint(), "type=stb&action=handshake&token=&JsHttpRequest=1-xml", ct);
 		if (response == null || response.js == null)
 		{
 			return null;
 		}
-		this.SetToken(response.js.random);
+		this.SetHandshakeRandom(response.js.random);
 		return response.js;
 	}
 
@@ -57,12 +57,12 @@ public sealed partial class PortalClient
 		string device = this.GetDeviceId().Any() ? this.GetDeviceId() : Hash.Sha256Hash(mac, 0, 'A', StringExtensions.Empty);
 		string device2 = this.GetUsername().Any() ? this.GetUsername() : Hash.Sha256Hash(serial, 0, 'A', StringExtensions.Empty);
 		string signature = Hash.Sha256Hash(serial + mac, 0, 'A', StringExtensions.Empty);
-		string metrics = "{\"mac\":\"" + mac + "\",\"sn\":\"" + serial + "\",\"type\":\"STB\",\"model\":\"" + this.GetPassword() + "\",\"uid\":\"" + device + "\",\"random\":\"" + this.GetToken() + "\"}";
+		string metrics = "{\"mac\":\"" + mac + "\",\"sn\":\"" + serial + "\",\"type\":\"STB\",\"model\":\"" + this.GetPassword() + "\",\"uid\":\"" + device + "\",\"random\":\"" + this.GetHandshakeRandom() + "\"}";
 		string query = "type=stb&action=get_profile&hd=1&ver=" + this.EscapeValue(this.GetAuthorization()) + "&num_banks=2&sn=" + serial + "&stb_type=" + this.GetPassword()
 			+ "&image_version=218&video_out=hdmi&device_id=" + device + "&device_id2=" + device2 + "&signature=" + signature
 			+ "&auth_second_step=1&hw_version=1.7-BD-00&not_valid_token=0&client_type=STB&hw_version_2=" + Hash.Sha1Hash(mac, 0, 'A', StringExtensions.Empty)
 			+ "&timestamp=" + DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() + "&api_signature=262&metrics=" + Uri.EscapeDataString(metrics) + "&JsHttpRequest=1-xml";
-		MagResponse<MagProfile> profile = await this.RequestJsonAsync<MagResponse<MagProfile>>(this.GetCookie(), query, ct);
+		MagResponse<MagProfile> profile = await this.RequestJsonAsync<MagResponse<MagProfile>>(this.GetEndpoint(), query, ct);
 		if (this.IsValidProfile(profile))
 		{
 			return null;
@@ -84,7 +84,7 @@ public sealed partial class PortalClient
 
 	private async Task<string> LoadAccountExpiryAsync(CancellationToken ct)
 	{
-		MagResponse<MagAccountInfo> info = await this.RequestJsonAsync<MagResponse<MagAccountInfo>>(this.GetCookie(), "type=account_info&action=get_main_info&JsHttpRequest=1-xml", ct);
+		MagResponse<MagAccountInfo> info = await this.RequestJsonAsync<MagResponse<MagAccountInfo>>(this.GetEndpoint(), "type=account_info&action=get_main_info&JsHttpRequest=1-xml", ct);
 		string expiry = null;
 		if (info != null && info.js != null)
 		{
@@ -96,27 +96,27 @@ public sealed partial class PortalClient
 
 	private async Task<List<MagGenre>> LoadGenresAsync(CancellationToken ct)
 	{
-		MagResponse<List<MagGenre>> genres = await this.RequestJsonAsync<MagResponse<List<MagGenre>>>(this.GetCookie(), "type=itv&action=get_genres&JsHttpRequest=1-xml", ct);
+		MagResponse<List<MagGenre>> genres = await this.RequestJsonAsync<MagResponse<List<MagGenre>>>(this.GetEndpoint(), "type=itv&action=get_genres&JsHttpRequest=1-xml", ct);
 		return (genres != null && genres.js != null) ? genres.js : new List<MagGenre>();
 	}
 
 	// The films' categories (LoadPortalAsync hands them on as PlaylistData.VodCategories).
-	private async Task<List<MagCategory>> LoadLiveCategoriesAsync(CancellationToken ct)
+	private async Task<List<MagCategory>> LoadVodCategoriesAsync(CancellationToken ct)
 	{
-		MagResponse<List<MagCategory>> categories = await this.RequestJsonAsync<MagResponse<List<MagCategory>>>(this.GetCookie(), "type=vod&action=get_categories&JsHttpRequest=1-xml", ct);
+		MagResponse<List<MagCategory>> categories = await this.RequestJsonAsync<MagResponse<List<MagCategory>>>(this.GetEndpoint(), "type=vod&action=get_categories&JsHttpRequest=1-xml", ct);
 		return (categories != null && categories.js != null) ? categories.js : new List<MagCategory>();
 	}
 
 	// The series' categories (LoadPortalAsync hands them on as PlaylistData.SeriesCategories).
-	private async Task<List<MagCategory>> LoadVodCategoriesAsync(CancellationToken ct)
+	private async Task<List<MagCategory>> LoadSeriesCategoriesAsync(CancellationToken ct)
 	{
-		MagResponse<List<MagCategory>> categories = await this.RequestJsonAsync<MagResponse<List<MagCategory>>>(this.GetCookie(), "type=series&action=get_categories&JsHttpRequest=1-xml", ct);
+		MagResponse<List<MagCategory>> categories = await this.RequestJsonAsync<MagResponse<List<MagCategory>>>(this.GetEndpoint(), "type=series&action=get_categories&JsHttpRequest=1-xml", ct);
 		return (categories != null && categories.js != null) ? categories.js : new List<MagCategory>();
 	}
 
 	private async Task<List<MagChannel>> LoadChannelsAsync(CancellationToken ct)
 	{
-		MagResponse<MagPage<MagChannel>> channels = await this.RequestJsonAsync<MagResponse<MagPage<MagChannel>>>(this.GetCookie(), "type=itv&action=get_all_channels&JsHttpRequest=1-xml", ct);
+		MagResponse<MagPage<MagChannel>> channels = await this.RequestJsonAsync<MagResponse<MagPage<MagChannel>>>(this.GetEndpoint(), "type=itv&action=get_all_channels&JsHttpRequest=1-xml", ct);
 		return (channels != null && channels.js != null) ? channels.js.data : null;
 	}
 
@@ -137,7 +137,7 @@ public sealed partial class PortalClient
 			break;
 		}
 		string series = urlType == UrlTypeEnum.Series ? streamId : StringExtensions.Empty;
-		MagResponse<MagChannel> link = await this.RequestJsonAsync<MagResponse<MagChannel>>(this.GetCookie(), "type=" + type + "&action=create_link&cmd=" + this.EscapeValue(cmd).Replace("&", "%26") + "&series=" + series + "&forced_storage=0&disable_ad=0&download=0&JsHttpRequest=1-xml", ct);
+		MagResponse<MagChannel> link = await this.RequestJsonAsync<MagResponse<MagChannel>>(this.GetEndpoint(), "type=" + type + "&action=create_link&cmd=" + this.EscapeValue(cmd).Replace("&", "%26") + "&series=" + series + "&forced_storage=0&disable_ad=0&download=0&JsHttpRequest=1-xml", ct);
 		if (link == null || link.js == null || link.js.cmd.IsNullOrEmpty())
 		{
 			return null;
@@ -148,18 +148,18 @@ public sealed partial class PortalClient
 
 	public async Task<List<MagEpgItem>> LoadShortEpgAsync(string channelId, CancellationToken ct)
 	{
-		if (!this.GetCookie().IsHttp() || channelId.IsNullOrEmpty())
+		if (!this.GetEndpoint().IsHttp() || channelId.IsNullOrEmpty())
 		{
 			return null;
 		}
-		MagResponse<List<MagEpgItem>> epg = await this.RequestJsonAsync<MagResponse<List<MagEpgItem>>>(this.GetCookie(), "type=itv&action=get_short_epg&ch_id=" + channelId + "&size=10&JsHttpRequest=1-xml", ct);
+		MagResponse<List<MagEpgItem>> epg = await this.RequestJsonAsync<MagResponse<List<MagEpgItem>>>(this.GetEndpoint(), "type=itv&action=get_short_epg&ch_id=" + channelId + "&size=10&JsHttpRequest=1-xml", ct);
 		return (epg != null) ? epg.js : null;
 	}
 
 	// The catch-up table of one channel for one day (date "yyyy-MM-dd").
 	public async Task<List<MagEpgDataTableItem>> GetXtreamEpgDataAsync(string channelId, string date, CancellationToken ct)
 	{
-		if (!this.GetCookie().IsHttp() || channelId.IsNullOrEmpty())
+		if (!this.GetEndpoint().IsHttp() || channelId.IsNullOrEmpty())
 		{
 			return null;
 		}
@@ -190,23 +190,23 @@ public sealed partial class PortalClient
 		double logoSize = ConfigMng.Instance.LogoSize;
 		Visibility logoVisibility = !ConfigMng.Instance.IsLogo ? Visibility.Collapsed : Visibility.Visible;
 		List<M3UEntry> entries = new List<M3UEntry>(channels.Count);
-		AsyncEnumerableExtensions.ForEachEnumerable<MagChannel>(channels, (MagChannel c, int i) =>
+		AsyncEnumerableExtensions.ForEachEnumerable<MagChannel>(channels, (MagChannel channel, int i) =>
 		{
 			entries.Add(new M3UEntry
 			{
 				Index = i,
-				Title = c.name,
-				Url = c.cmd,
-				LogoUrl = c.logo,
+				Title = channel.name,
+				Url = channel.cmd,
+				LogoUrl = channel.logo,
 				LogoSize = logoSize,
 				Logo = null,
 				LogoVisible = logoVisibility,
-				Id = c.id,
+				Id = channel.id,
 				Series = null,
 				StreamType = null,
 				Description = null,
-				GenreId = c.tv_genre_id,
-				UseHttpTmpLink = c.use_http_tmp_link,
+				GenreId = channel.tv_genre_id,
+				UseHttpTmpLink = channel.use_http_tmp_link,
 				UrlType = UrlTypeEnum.Live
 			});
 		}, 1, ct);
@@ -229,7 +229,7 @@ public sealed partial class PortalClient
 
 	// The episodes of one season (id "series:season", escaped for the request): one entry per number in the season's
 	// series list, each played through the season's cmd with that number.
-	private async Task<List<M3UEntry>> LoadSeriesByCategoryAsync(string title, string escapedSeasonId, string seasonId, CancellationToken ct)
+	private async Task<List<M3UEntry>> LoadSeasonEpisodesAsync(string title, string escapedSeasonId, string seasonId, CancellationToken ct)
 	{
 		List<MagSeries> seasons = await this.LoadPagesAsync<MagSeries>("type=series&action=get_ordered_list&movie_id=" + escapedSeasonId + "&season_id=0&episode_id=0", ct);
 		double logoSize = ConfigMng.Instance.LogoSize;
@@ -299,7 +299,7 @@ public sealed partial class PortalClient
 		int page = 1;
 		while (!ct.IsCancellationRequested)
 		{
-			MagResponse<MagPage<T>> response = await this.RequestJsonAsync<MagResponse<MagPage<T>>>(this.GetCookie(), query + "&p=" + page.ToString() + "&JsHttpRequest=1-xml", ct);
+			MagResponse<MagPage<T>> response = await this.RequestJsonAsync<MagResponse<MagPage<T>>>(this.GetEndpoint(), query + "&p=" + page.ToString() + "&JsHttpRequest=1-xml", ct);
 			if (response == null || response.js == null || response.js.data == null || response.js.data.Count == 0)
 			{
 				break;

@@ -31,29 +31,29 @@ public sealed partial class PortalClient : IStreamPortal
 		"/stalker_portal/",
 		"/mag/"
 	};
-	private string baseUrl = string.Empty;
-	private string host = string.Empty;
-	private string username = "";
-	private string password = "MAG250";
-	private string model = "250";
+	private string mac = string.Empty;
+	private string bearerToken = string.Empty;
+	private string deviceId2 = "";
+	private string stbModel = "MAG250";
+	private string modelNumber = "250";
 	private string portalVersion = "5.3.0";
 	private string macAddress = string.Empty;
-	private string token = string.Empty;
+	private string handshakeRandom = string.Empty;
 	private string expiryDate = string.Empty;
 	private string serialNumber = string.Empty;
 	private string timezone = string.Empty;
 	private string language = string.Empty;
-	private string referrer = "Europe%2FLondon";
+	private string escapedTimezone = "Europe%2FLondon";
 	private string origin = string.Empty;
-	private string cookie = string.Empty;
-	private string contentType = string.Empty;
+	private string endpoint = string.Empty;
+	private string httpProxy = string.Empty;
 	private string cookieDomain = string.Empty;
-	private string authorization = string.Empty;
+	private string firmware = string.Empty;
 	private HttpRequestMethods httpMethod = HttpRequestMethods.Post;
-	private string acceptHeader = "Mozilla/5.0 (QtEmbedded; U; Linux; C) AppleWebKit/533.3 (KHTML, like Gecko) MAG200 stbapp ver: 2 rev: 250 Safari/533.3";
+	private string userAgent = "Mozilla/5.0 (QtEmbedded; U; Linux; C) AppleWebKit/533.3 (KHTML, like Gecko) MAG200 stbapp ver: 2 rev: 250 Safari/533.3";
 	private bool cacheEnabled;
 	private readonly Regex linkRegex = new Regex("ajax_loader\\s*=.*?['\"]([^'\"]*?\\.php)['\"]", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Compiled);
-	private readonly Regex tokenRegex = new Regex("var\\s+ver\\s*=\\s*['\"]([^'\"]+)['\"]", RegexOptions.Compiled);
+	private readonly Regex versionRegex = new Regex("var\\s+ver\\s*=\\s*['\"]([^'\"]+)['\"]", RegexOptions.Compiled);
 
 	public static PortalClient GetInstance()
 	{
@@ -65,9 +65,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.pageSize;
 	}
 
-	public void SetPageSize(int c)
+	public void SetPageSize(int value)
 	{
-		this.pageSize = c;
+		this.pageSize = value;
 	}
 
 	public HttpRequestMethods GetHttpMethod()
@@ -75,9 +75,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.httpMethod;
 	}
 
-	public void SetHttpMethod(HttpRequestMethods c)
+	public void SetHttpMethod(HttpRequestMethods value)
 	{
-		this.httpMethod = c;
+		this.httpMethod = value;
 	}
 
 	public bool GetCacheEnabled()
@@ -85,59 +85,58 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.cacheEnabled;
 	}
 
-	public void SetCacheEnabled(bool c)
+	public void SetCacheEnabled(bool value)
 	{
-		this.cacheEnabled = c;
+		this.cacheEnabled = value;
 	}
 
 	public string GetBaseUrl()
 	{
-		return this.baseUrl;
+		return this.mac;
 	}
 
-	public void SetBaseUrl(string c)
+	public void SetBaseUrl(string value)
 	{
-		this.baseUrl = c.TrimFast();
+		this.mac = value.TrimFast();
 	}
 
-	public string GetHost()
+	public string GetBearerToken()
 	{
-		return this.host;
+		return this.bearerToken;
 	}
 
-	public void SetHost(string c)
+	public void SetBearerToken(string value)
 	{
-		this.host = c.TrimFast();
+		this.bearerToken = value.TrimFast();
 	}
 
 	public string GetUsername()
 	{
-		return this.username;
+		return this.deviceId2;
 	}
 
-	public void SetUsername(string c)
+	public void SetUsername(string value)
 	{
-		this.username = c.TrimFast();
+		this.deviceId2 = value.TrimFast();
 	}
 
 	public string GetPassword()
 	{
-		return this.password;
+		return this.stbModel;
 	}
 
-	public void SetPassword(string c)
+	public void SetPassword(string value)
 	{
-		string text = c.TrimFast();
-		bool flag = !text.IsNullOrEmpty();
-		if (flag)
+		string trimmed = value.TrimFast();
+		if (!trimmed.IsNullOrEmpty())
 		{
-			this.password = text;
-			this.model = (text.StartsWithIgnoreCase("MAG") ? text.UnsafeSubstring(3) : "250");
+			this.stbModel = trimmed;
+			this.modelNumber = (trimmed.StartsWithIgnoreCase("MAG") ? trimmed.UnsafeSubstring(3) : "250");
 		}
 		else
 		{
-			this.password = "MAG250";
-			this.model = "250";
+			this.stbModel = "MAG250";
+			this.modelNumber = "250";
 		}
 	}
 
@@ -146,19 +145,19 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.macAddress;
 	}
 
-	public void SetMacAddress(string c)
+	public void SetMacAddress(string value)
 	{
-		this.macAddress = c.TrimFast();
+		this.macAddress = value.TrimFast();
 	}
 
-	public string GetToken()
+	public string GetHandshakeRandom()
 	{
-		return this.token;
+		return this.handshakeRandom;
 	}
 
-	public void SetToken(string c)
+	public void SetHandshakeRandom(string value)
 	{
-		this.token = c.TrimFast();
+		this.handshakeRandom = value.TrimFast();
 	}
 
 	public string GetExpiryDate()
@@ -166,9 +165,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.expiryDate;
 	}
 
-	public void SetExpiryDate(string c)
+	public void SetExpiryDate(string value)
 	{
-		this.expiryDate = c;
+		this.expiryDate = value;
 	}
 
 	public string GetSerialNumber()
@@ -176,9 +175,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.serialNumber;
 	}
 
-	public void SetSerialNumber(string c)
+	public void SetSerialNumber(string value)
 	{
-		this.serialNumber = c;
+		this.serialNumber = value;
 	}
 
 	public string GetTimezone()
@@ -186,9 +185,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.timezone;
 	}
 
-	public void SetTimezone(string c)
+	public void SetTimezone(string value)
 	{
-		this.timezone = c;
+		this.timezone = value;
 	}
 
 	public string GetLanguage()
@@ -196,20 +195,20 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.language;
 	}
 
-	public void SetLanguage(string c)
+	public void SetLanguage(string value)
 	{
-		this.language = c;
+		this.language = value;
 	}
 
 	public string GetReferrer()
 	{
-		return this.referrer;
+		return this.escapedTimezone;
 	}
 
-	public void SetReferrer(string c)
+	public void SetReferrer(string value)
 	{
-		string text = c.TrimFast();
-		this.referrer = ((!text.IsNullOrEmpty()) ? text.Replace("/", "%2F") : "Europe%2FLondon");
+		string trimmed = value.TrimFast();
+		this.escapedTimezone = ((!trimmed.IsNullOrEmpty()) ? trimmed.Replace("/", "%2F") : "Europe%2FLondon");
 	}
 
 	public string GetOrigin()
@@ -217,59 +216,58 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.origin;
 	}
 
-	public void SetOrigin(string c)
+	public void SetOrigin(string value)
 	{
-		this.origin = c.TrimFast();
+		this.origin = value.TrimFast();
 	}
 
-	public string GetCookie()
+	public string GetEndpoint()
 	{
-		return this.cookie;
+		return this.endpoint;
 	}
 
-	public void SetCookie(string c)
+	public void SetEndpoint(string value)
 	{
-		this.cookie = c.TrimFast();
+		this.endpoint = value.TrimFast();
 	}
 
 	public string GetAcceptHeader()
 	{
-		return this.acceptHeader;
+		return this.userAgent;
 	}
 
-	public void SetAcceptHeader(string c)
+	public void SetAcceptHeader(string value)
 	{
-		string text = c.TrimFast();
-		this.acceptHeader = ((!text.IsNullOrEmpty()) ? text.Replace("\\/", "/").Replace("%2F", "/") : "Mozilla/5.0 (QtEmbedded; U; Linux; C) AppleWebKit/533.3 (KHTML, like Gecko) MAG200 stbapp ver: 2 rev: 250 Safari/533.3");
+		string trimmed = value.TrimFast();
+		this.userAgent = ((!trimmed.IsNullOrEmpty()) ? trimmed.Replace("\\/", "/").Replace("%2F", "/") : "Mozilla/5.0 (QtEmbedded; U; Linux; C) AppleWebKit/533.3 (KHTML, like Gecko) MAG200 stbapp ver: 2 rev: 250 Safari/533.3");
 	}
 
 	public string GetContentType()
 	{
-		return this.contentType;
+		return this.httpProxy;
 	}
 
-	public void SetContentType(string c)
+	public void SetContentType(string value)
 	{
-		this.contentType = c.GetSafeProxy();
+		this.httpProxy = value.GetSafeProxy();
 	}
 
 	public string GetAuthorization()
 	{
-		bool flag = this.authorization.IsNullOrEmpty();
-		if (flag)
+		if (this.firmware.IsNullOrEmpty())
 		{
-			this.authorization = "ImageDescription: 0.2.18-r14-pub-" + this.model + "; ImageDate: Fri Jan 15 15:20:44 EET 2016; PORTAL version: " + this.portalVersion + "; API Version: JS API version: 328; STB API version: 134; Player Engine version: 0x566";
+			this.firmware = "ImageDescription: 0.2.18-r14-pub-" + this.modelNumber + "; ImageDate: Fri Jan 15 15:20:44 EET 2016; PORTAL version: " + this.portalVersion + "; API Version: JS API version: 328; STB API version: 134; Player Engine version: 0x566";
 		}
-		return this.authorization;
+		return this.firmware;
 	}
 
-	public void SetAuthorization(string c)
+	public void SetAuthorization(string value)
 	{
-		string text = c.TrimFast();
-		this.authorization = ((!text.IsNullOrEmpty()) ? this.EscapeValue(text) : StringExtensions.Empty);
+		string trimmed = value.TrimFast();
+		this.firmware = ((!trimmed.IsNullOrEmpty()) ? this.EscapeValue(trimmed) : StringExtensions.Empty);
 	}
 
-	private async Task<string> ExtractTokenAsync(string url, CancellationToken ct)
+	private async Task<string> ExtractPortalVersionAsync(string url, CancellationToken ct)
 	{
 		if (url.IsHttp())
 		{
@@ -278,7 +276,7 @@ public sealed partial class PortalClient : IStreamPortal
 				string response = await this.SendRequestAsync(url, null, ct);
 				if (response.Any())
 				{
-					Match match = this.tokenRegex.Match(response);
+					Match match = this.versionRegex.Match(response);
 					if (match.Success)
 					{
 						return match.Groups[1].Value.TrimFast();
@@ -351,7 +349,7 @@ public sealed partial class PortalClient : IStreamPortal
 				break;
 			}
 			this.SetOrigin(root + originPath);
-			this.portalVersion = await this.ExtractTokenAsync(root + versionPath, ct);
+			this.portalVersion = await this.ExtractPortalVersionAsync(root + versionPath, ct);
 			return url + "?";
 		}
 		string link = null;
@@ -408,7 +406,7 @@ public sealed partial class PortalClient : IStreamPortal
 					this.SetOrigin(root + "c/");
 					break;
 				}
-				this.portalVersion = await this.ExtractTokenAsync(link + prefix + "/version.js", ct);
+				this.portalVersion = await this.ExtractPortalVersionAsync(link + prefix + "/version.js", ct);
 				link = await this.FindLinkAsync(link, prefix + "/xpcom.common.js", suffix, ct);
 			}
 			else
@@ -441,7 +439,7 @@ public sealed partial class PortalClient : IStreamPortal
 				}
 				if (!link.IsNullOrEmpty())
 				{
-					this.portalVersion = await this.ExtractTokenAsync(prefix + "/version.js", ct);
+					this.portalVersion = await this.ExtractPortalVersionAsync(prefix + "/version.js", ct);
 				}
 			}
 			if (link.IsNullOrEmpty())
@@ -495,7 +493,7 @@ public sealed partial class PortalClient : IStreamPortal
 					this.SetOrigin(root + "c/");
 					break;
 				}
-				this.portalVersion = await this.ExtractTokenAsync(prefix + "/version.js", ct);
+				this.portalVersion = await this.ExtractPortalVersionAsync(prefix + "/version.js", ct);
 			}
 		}
 		catch
@@ -510,30 +508,25 @@ public sealed partial class PortalClient : IStreamPortal
 		try
 		{
 			string response = await this.SendRequestAsync(baseUrl + path, null, ct);
-			bool flag = response.Any();
-			if (flag)
+			if (response.Any())
 			{
 				MatchCollection matchCollection = this.linkRegex.Matches(response);
-				bool flag2 = matchCollection.Count > 0;
-				if (flag2)
+				if (matchCollection.Count > 0)
 				{
 					Match match = matchCollection.FirstOrDefaultEnumerable((Match m) => m.Success);
-					bool flag3 = match != null;
-					if (flag3)
+					if (match != null)
 					{
-						string text = match.Groups[1].Value.TrimFast(' ', '/');
-						bool flag4 = text.Any();
-						if (flag4)
+						string loaderPath = match.Groups[1].Value.TrimFast(' ', '/');
+						if (loaderPath.Any())
 						{
-							bool flag5 = path.StartsWithQuick("stalker_portal/");
-							if (flag5)
+							if (path.StartsWithQuick("stalker_portal/"))
 							{
 								this.streamKind = StreamKind.Extended;
-								link = baseUrl + text + "?";
+								link = baseUrl + loaderPath + "?";
 							}
 							else
 							{
-								link = (extra.IsNullOrEmpty() ? (baseUrl + text + "?") : (baseUrl + extra + text + "?"));
+								link = (extra.IsNullOrEmpty() ? (baseUrl + loaderPath + "?") : (baseUrl + extra + loaderPath + "?"));
 							}
 						}
 					}
@@ -550,38 +543,38 @@ public sealed partial class PortalClient : IStreamPortal
 	{
 		if (!url.IsHttp())
 		{
-			this.SetCookie(StringExtensions.Empty);
+			this.SetEndpoint(StringExtensions.Empty);
 			this.cookieDomain = StringExtensions.Empty;
 			return new PlaylistData(null, null, null, null, null, PortalType.Mac, null);
 		}
-		this.SetCookie(url);
+		this.SetEndpoint(url);
 		MagUserInfo userInfo = null;
 		List<MagGenre> genres = new List<MagGenre>();
-		List<MagCategory> liveCategories = new List<MagCategory>();
 		List<MagCategory> vodCategories = new List<MagCategory>();
+		List<MagCategory> seriesCategories = new List<MagCategory>();
 		MagToken magToken = await this.LoadTokenAsync(ct);
 		if (magToken == null)
 		{
-			this.SetCookie(await this.ResolvePortalUrl(url, "", ct));
-			if (this.GetCookie().IsHttp())
+			this.SetEndpoint(await this.ResolvePortalUrl(url, "", ct));
+			if (this.GetEndpoint().IsHttp())
 			{
 				magToken = await this.LoadTokenAsync(ct);
 			}
 			else
 			{
-				this.SetCookie(await this.ResolvePortalUrl(url, "stalker_portal/", ct));
-				if (this.GetCookie().IsHttp())
+				this.SetEndpoint(await this.ResolvePortalUrl(url, "stalker_portal/", ct));
+				if (this.GetEndpoint().IsHttp())
 				{
 					magToken = await this.LoadTokenAsync(ct);
 				}
 			}
 		}
-		this.SetHost(StringExtensions.Empty);
+		this.SetBearerToken(StringExtensions.Empty);
 		string message = null;
 		if (magToken != null)
 		{
-			this.SetHost(magToken.token);
-			if (this.GetHost().Any())
+			this.SetBearerToken(magToken.token);
+			if (this.GetBearerToken().Any())
 			{
 				message = await this.LoadProfileAsync(ct);
 				if (message == null)
@@ -589,8 +582,8 @@ public sealed partial class PortalClient : IStreamPortal
 					userInfo = new MagUserInfo();
 					userInfo.exp_date = await this.LoadAccountExpiryAsync(ct);
 					genres = await this.LoadGenresAsync(ct);
-					liveCategories = await this.LoadLiveCategoriesAsync(ct);
 					vodCategories = await this.LoadVodCategoriesAsync(ct);
+					seriesCategories = await this.LoadSeriesCategoriesAsync(ct);
 				}
 				else if (message == "Unlimited")
 				{
@@ -602,23 +595,23 @@ public sealed partial class PortalClient : IStreamPortal
 				message = magToken.cut_off_msg;
 			}
 		}
-		return new PlaylistData(message, genres, liveCategories, vodCategories, null, PortalType.Mac, userInfo);
+		return new PlaylistData(message, genres, vodCategories, seriesCategories, null, PortalType.Mac, userInfo);
 	}
 
 	public async Task ResetSessionAsync(CancellationToken ct)
 	{
-		if (!this.GetCookie().IsHttp())
+		if (!this.GetEndpoint().IsHttp())
 		{
-			this.SetHost(StringExtensions.Empty);
+			this.SetBearerToken(StringExtensions.Empty);
 			return;
 		}
 		MagToken magToken = await this.LoadTokenAsync(ct);
 		if (magToken != null && magToken.token.Any())
 		{
-			this.SetHost(magToken.token);
+			this.SetBearerToken(magToken.token);
 			if (await this.LoadProfileAsync(ct) != null)
 			{
-				this.SetHost(StringExtensions.Empty);
+				this.SetBearerToken(StringExtensions.Empty);
 			}
 		}
 	}
@@ -626,20 +619,20 @@ public sealed partial class PortalClient : IStreamPortal
 	public async Task<Dictionary<string, List<M3UEntry>>> LoadGenreGroupsAsync(CancellationToken ct)
 	{
 		this.SetPageSize(0);
-		if (!this.GetCookie().IsHttp())
+		if (!this.GetEndpoint().IsHttp())
 		{
 			return null;
 		}
 		Dictionary<string, List<M3UEntry>> entriesByGenre = null;
-		if (this.GetHost().IsNullOrEmpty())
+		if (this.GetBearerToken().IsNullOrEmpty())
 		{
 			MagToken magToken = await this.LoadTokenAsync(ct);
 			if (magToken != null)
 			{
-				this.SetHost(magToken.token);
+				this.SetBearerToken(magToken.token);
 			}
 		}
-		if (this.GetHost().Any())
+		if (this.GetBearerToken().Any())
 		{
 			List<MagChannel> channels = await this.LoadChannelsAsync(ct);
 			if (channels != null && channels.Count > 0)
@@ -649,48 +642,48 @@ public sealed partial class PortalClient : IStreamPortal
 				Visibility logoVisibility = !ConfigMng.Instance.IsLogo ? Visibility.Collapsed : Visibility.Visible;
 				entriesByGenre = new Dictionary<string, List<M3UEntry>>();
 				Dictionary<string, int> genreCounts = new Dictionary<string, int>();
-				AsyncEnumerableExtensions.ForEachEnumerable<MagChannel>(channels, (MagChannel c) =>
+				AsyncEnumerableExtensions.ForEachEnumerable<MagChannel>(channels, (MagChannel channel) =>
 				{
-					string text = c.tv_genre_id;
-					if (text.IsNullOrEmpty())
+					string genreId = channel.tv_genre_id;
+					if (genreId.IsNullOrEmpty())
 					{
 						return;
 					}
-					int num;
-					if (genreCounts.ContainsKey(text))
+					int index;
+					if (genreCounts.ContainsKey(genreId))
 					{
-						num = genreCounts[text] + 1;
-						genreCounts[text] = num;
+						index = genreCounts[genreId] + 1;
+						genreCounts[genreId] = index;
 					}
 					else
 					{
-						num = 1;
-						genreCounts.Add(text, num);
+						index = 1;
+						genreCounts.Add(genreId, index);
 					}
 					M3UEntry m3UEntry = new M3UEntry
 					{
-						Index = num,
-						Title = c.name,
-						Url = c.cmd,
-						LogoUrl = c.logo,
+						Index = index,
+						Title = channel.name,
+						Url = channel.cmd,
+						LogoUrl = channel.logo,
 						LogoSize = logoSize,
 						Logo = null,
 						LogoVisible = logoVisibility,
-						Id = c.id,
+						Id = channel.id,
 						Series = null,
 						StreamType = null,
 						Description = null,
-						GenreId = text,
-						UseHttpTmpLink = c.use_http_tmp_link,
+						GenreId = genreId,
+						UseHttpTmpLink = channel.use_http_tmp_link,
 						UrlType = UrlTypeEnum.Live
 					};
-					if (entriesByGenre.ContainsKey(text))
+					if (entriesByGenre.ContainsKey(genreId))
 					{
-						entriesByGenre[text].Add(m3UEntry);
+						entriesByGenre[genreId].Add(m3UEntry);
 					}
 					else
 					{
-						entriesByGenre.Add(text, new List<M3UEntry>
+						entriesByGenre.Add(genreId, new List<M3UEntry>
 						{
 							m3UEntry
 						});
@@ -703,20 +696,20 @@ public sealed partial class PortalClient : IStreamPortal
 
 	public async Task<PlaylistData> LoadHostPlaylistAsync(string url, CancellationToken ct)
 	{
-		if (!this.GetCookie().IsHttp() || url.IsNullOrEmpty())
+		if (!this.GetEndpoint().IsHttp() || url.IsNullOrEmpty())
 		{
 			return new PlaylistData(null, null, null, null, null, PortalType.Mac, null);
 		}
 		List<M3UEntry> entries = null;
-		if (this.GetHost().IsNullOrEmpty())
+		if (this.GetBearerToken().IsNullOrEmpty())
 		{
 			MagToken magToken = await this.LoadTokenAsync(ct);
 			if (magToken != null)
 			{
-				this.SetHost(magToken.token);
+				this.SetBearerToken(magToken.token);
 			}
 		}
-		if (this.GetHost().Any() && await this.LoadProfileAsync(ct) == null)
+		if (this.GetBearerToken().Any() && await this.LoadProfileAsync(ct) == null)
 		{
 			List<MagChannel> channels = await this.LoadChannelsAsync(ct);
 			if (channels != null && channels.Count > 0)
@@ -724,23 +717,23 @@ public sealed partial class PortalClient : IStreamPortal
 				double logoSize = ConfigMng.Instance.LogoSize;
 				Visibility logoVisibility = !ConfigMng.Instance.IsLogo ? Visibility.Collapsed : Visibility.Visible;
 				entries = new List<M3UEntry>(channels.Count);
-				AsyncEnumerableExtensions.ForEachEnumerable<MagChannel>(channels, (MagChannel c, int i) =>
+				AsyncEnumerableExtensions.ForEachEnumerable<MagChannel>(channels, (MagChannel channel, int i) =>
 				{
 					entries.Add(new M3UEntry
 					{
 						Index = i,
-						Title = c.name,
-						Url = c.cmd,
-						LogoUrl = c.logo,
+						Title = channel.name,
+						Url = channel.cmd,
+						LogoUrl = channel.logo,
 						LogoSize = logoSize,
 						Logo = null,
 						LogoVisible = logoVisibility,
-						Id = c.id,
+						Id = channel.id,
 						Series = null,
 						StreamType = null,
 						Description = null,
-						GenreId = c.tv_genre_id,
-						UseHttpTmpLink = c.use_http_tmp_link,
+						GenreId = channel.tv_genre_id,
+						UseHttpTmpLink = channel.use_http_tmp_link,
 						UrlType = UrlTypeEnum.Live
 					});
 				}, 1, ct);
@@ -749,7 +742,7 @@ public sealed partial class PortalClient : IStreamPortal
 		return new PlaylistData(null, entries, null, null, null, PortalType.Mac, null);
 	}
 
-	public async Task<PlayEntry> LoadStreamEntryAsync(UrlTypeEnum urlType, string url, string streamId, string categoryId, CancellationToken ct)
+	public async Task<PlayEntry> LoadStreamEntryAsync(UrlTypeEnum urlType, string url, string streamId, string channelId, CancellationToken ct)
 	{
 		if (this.GetBaseUrl().IsNullOrEmpty() || url.IsNullOrEmpty())
 		{
@@ -759,25 +752,25 @@ public sealed partial class PortalClient : IStreamPortal
 		List<MagEpgItem> epgItems = null;
 		try
 		{
-			if (this.GetHost().IsNullOrEmpty())
+			if (this.GetBearerToken().IsNullOrEmpty())
 			{
 				MagToken magToken = await this.LoadTokenAsync(ct);
 				if (magToken != null)
 				{
-					this.SetHost(magToken.token);
+					this.SetBearerToken(magToken.token);
 				}
 				if (await this.LoadProfileAsync(ct) != null)
 				{
-					this.SetHost(null);
+					this.SetBearerToken(null);
 				}
 			}
-			if (this.GetHost().Any())
+			if (this.GetBearerToken().Any())
 			{
-				string text = url.Replace(" ", "%20");
-				streamUrl = await this.LoadStreamLinkAsync(urlType, text, streamId, ct);
+				string cmd = url.Replace(" ", "%20");
+				streamUrl = await this.LoadStreamLinkAsync(urlType, cmd, streamId, ct);
 				if (urlType != UrlTypeEnum.Vod)
 				{
-					epgItems = await this.LoadShortEpgAsync(categoryId, ct);
+					epgItems = await this.LoadShortEpgAsync(channelId, ct);
 				}
 			}
 		}
@@ -787,24 +780,24 @@ public sealed partial class PortalClient : IStreamPortal
 		return streamUrl.IsNullOrEmpty() ? null : new PlayEntry(streamUrl, epgItems);
 	}
 
-	public async Task<PlaylistData> LoadPagedPlaylistAsync(string category, int season, CancellationToken ct)
+	public async Task<PlaylistData> LoadPagedPlaylistAsync(string category, int page, CancellationToken ct)
 	{
-		if (!this.GetCookie().IsHttp() || category.IsNullOrEmpty())
+		if (!this.GetEndpoint().IsHttp() || category.IsNullOrEmpty())
 		{
 			return new PlaylistData(null, null, null, null, null, PortalType.Mac, null);
 		}
 		List<M3UEntry> entries = new List<M3UEntry>();
 		try
 		{
-			if (this.GetHost().IsNullOrEmpty())
+			if (this.GetBearerToken().IsNullOrEmpty())
 			{
 				MagToken magToken = await this.LoadTokenAsync(ct);
 				if (magToken != null)
 				{
-					this.SetHost(magToken.token);
+					this.SetBearerToken(magToken.token);
 				}
 			}
-			if (this.GetHost().Any() && await this.LoadProfileAsync(ct) == null)
+			if (this.GetBearerToken().Any() && await this.LoadProfileAsync(ct) == null)
 			{
 				entries = await this.LoadVodEntriesAsync(category, ct);
 			}
@@ -815,73 +808,71 @@ public sealed partial class PortalClient : IStreamPortal
 		return new PlaylistData(null, entries, null, null, null, PortalType.Mac, null);
 	}
 
-	public async Task<PlaylistData> LoadPlaylistWithCredentialsAsync(string host, string category, string url, int categoryKind, CancellationToken ct)
+	public async Task<PlaylistData> LoadPlaylistWithCredentialsAsync(string title, string itemId, string category, int kind, CancellationToken ct)
 	{
-		if (!this.GetCookie().IsHttp() || url.IsNullOrEmpty())
+		if (!this.GetEndpoint().IsHttp() || category.IsNullOrEmpty())
 		{
 			return new PlaylistData(null, null, null, null, null, PortalType.Mac, null);
 		}
 		List<M3UEntry> entries = new List<M3UEntry>();
-		if (this.GetHost().IsNullOrEmpty())
+		if (this.GetBearerToken().IsNullOrEmpty())
 		{
 			MagToken magToken = await this.LoadTokenAsync(ct);
 			if (magToken != null)
 			{
-				this.SetHost(magToken.token);
+				this.SetBearerToken(magToken.token);
 			}
 		}
-		if (this.GetHost().Any() && await this.LoadProfileAsync(ct) == null)
+		if (this.GetBearerToken().Any() && await this.LoadProfileAsync(ct) == null)
 		{
-			switch (categoryKind)
+			switch (kind)
 			{
 			case 3:
-				entries = await this.LoadSeriesByCategoryAsync(host, category.Replace(":", "%3A"), category, ct);
+				entries = await this.LoadSeasonEpisodesAsync(title, itemId.Replace(":", "%3A"), itemId, ct);
 				break;
 			case 2:
-				entries = await this.LoadSeriesEntriesAsync(category, url, ct);
+				entries = await this.LoadSeriesEntriesAsync(itemId, category, ct);
 				break;
 			case 1:
-				entries = await this.LoadSeriesEntriesAsync("0", url, ct);
+				entries = await this.LoadSeriesEntriesAsync("0", category, ct);
 				break;
 			}
 		}
 		return new PlaylistData(null, entries, null, null, null, PortalType.Mac, null);
 	}
 
-	public async Task<PlaylistData> LoadUserPlaylistAsync(string category, CancellationToken ct)
+	public async Task<PlaylistData> LoadUserPlaylistAsync(string genreId, CancellationToken ct)
 	{
-		if (!this.GetCookie().IsHttp() || category.IsNullOrEmpty())
+		if (!this.GetEndpoint().IsHttp() || genreId.IsNullOrEmpty())
 		{
 			return new PlaylistData(null, null, null, null, null, PortalType.Mac, null);
 		}
 		List<M3UEntry> entries = new List<M3UEntry>();
-		if (this.GetHost().IsNullOrEmpty())
+		if (this.GetBearerToken().IsNullOrEmpty())
 		{
 			MagToken magToken = await this.LoadTokenAsync(ct);
 			if (magToken != null)
 			{
-				this.SetHost(magToken.token);
+				this.SetBearerToken(magToken.token);
 			}
 		}
-		if (this.GetHost().Any() && await this.LoadProfileAsync(ct) == null)
+		if (this.GetBearerToken().Any() && await this.LoadProfileAsync(ct) == null)
 		{
-			entries = await this.LoadLiveEntriesAsync(category, ct);
+			entries = await this.LoadLiveEntriesAsync(genreId, ct);
 		}
 		return new PlaylistData(null, entries, null, null, null, PortalType.Mac, null);
 	}
 
 	private bool IsValidProfile(MagResponse<MagProfile> profile)
 	{
-		bool flag = ((profile != null) ? profile.js : null) != null;
-		if (flag)
+		if (((profile != null) ? profile.js : null) != null)
 		{
 			bool value = profile.js.id.HasValue;
 			if (!value)
 			{
 				value = (profile.js.status.HasValue && profile.js.status.Value == 0);
 			}
-			bool flag2 = value;
-			if (flag2)
+			if (value)
 			{
 				return true;
 			}
@@ -891,11 +882,10 @@ public sealed partial class PortalClient : IStreamPortal
 
 	private string EscapeValue(string value)
 	{
-		bool flag = value.IsNullOrEmpty();
 		string result;
-		if (flag)
+		if (value.IsNullOrEmpty())
 		{
-			result = "ImageDescription: 0.2.18-r14-pub-" + this.model + "; ImageDate: Fri Jan 15 15:20:44 EET 2016; PORTAL version: " + this.portalVersion + "; API Version: JS API version: 328; STB API version: 134; Player Engine version: 0x566";
+			result = "ImageDescription: 0.2.18-r14-pub-" + this.modelNumber + "; ImageDate: Fri Jan 15 15:20:44 EET 2016; PORTAL version: " + this.portalVersion + "; API Version: JS API version: 328; STB API version: 134; Player Engine version: 0x566";
 		}
 		else
 		{
@@ -929,7 +919,7 @@ public sealed partial class PortalClient : IStreamPortal
 			catch
 			{
 				stringBuilder.Length = 0;
-				stringBuilder.Append("ImageDescription: 0.2.18-r14-pub-" + this.model + "; ImageDate: Fri Jan 15 15:20:44 EET 2016; PORTAL version: " + this.portalVersion + "; API Version: JS API version: 328; STB API version: 134; Player Engine version: 0x566");
+				stringBuilder.Append("ImageDescription: 0.2.18-r14-pub-" + this.modelNumber + "; ImageDate: Fri Jan 15 15:20:44 EET 2016; PORTAL version: " + this.portalVersion + "; API Version: JS API version: 328; STB API version: 134; Player Engine version: 0x566");
 			}
 			result = stringBuilder.ToString();
 		}
@@ -962,16 +952,14 @@ public sealed partial class PortalClient : IStreamPortal
 				client.Accept = "*/*";
 				client.AutomaticDecompression = (DecompressionMethods.GZip | DecompressionMethods.Deflate);
 				client.HttpProxy = this.GetContentType();
-				bool flag = this.GetHost().Any();
-				if (flag)
+				if (this.GetBearerToken().Any())
 				{
 					client.PreAuthenticate = true;
-					client.AddHeader("Authorization", "Bearer " + this.GetHost());
+					client.AddHeader("Authorization", "Bearer " + this.GetBearerToken());
 				}
 				client.AddHeader("Connection", "Keep-Alive");
 				client.AddHeader("X-User-Agent", "Model: " + this.GetPassword() + "; Link: WiFi");
-				bool flag2 = this.GetBaseUrl().Any();
-				if (flag2)
+				if (this.GetBaseUrl().Any())
 				{
 					client.AddCookie("mac", this.GetBaseUrl().Replace(":", "%3A"), this.cookieDomain);
 					client.AddCookie("stb_lang", "en", this.cookieDomain);

@@ -47,7 +47,7 @@ namespace BifElevator.Tests
             var data = await client.LoadPortalAsync(server.Url + "c/", CancellationToken.None);
 
             Assert.Null(data.Msg);
-            Assert.Equal(server.Url + "portal.php?", client.GetCookie());
+            Assert.Equal(server.Url + "portal.php?", client.GetEndpoint());
             Assert.Equal("News", ((List<MagGenre>)data.Entry)[1].title);
             Assert.Equal("Films", ((List<MagCategory>)data.VodCategories)[0].title);
             Assert.Equal("Shows", ((List<MagCategory>)data.SeriesCategories)[0].title);
@@ -118,7 +118,7 @@ namespace BifElevator.Tests
             var client = new PortalClient();
             client.SetBaseUrl(Mac);
             client.SetHttpMethod(libmpv.HttpWeb.HttpRequestMethods.Get);
-            client.SetCookie(server.Url + "portal.php?");
+            client.SetEndpoint(server.Url + "portal.php?");
 
             var entry = await client.LoadStreamEntryAsync(urlType, cmd, streamId, "7", CancellationToken.None);
 
@@ -141,7 +141,7 @@ namespace BifElevator.Tests
                     : "{\"js\":{\"total_items\":3,\"data\":[{\"id\":\"" + (p["p"] == "2" ? "3" : "extra") + "\"}]}}";
             });
             var client = new PortalClient();
-            client.SetCookie(server.Url + "portal.php?");
+            client.SetEndpoint(server.Url + "portal.php?");
 
             var items = await client.GetXtreamEpgDataAsync("7", "2026-12-10", CancellationToken.None);
 
