@@ -8,16 +8,16 @@ using System.Threading.Tasks;
 public interface IPlaylistPortal
 {
     void SetRequestMethod(HttpRequestMethods method);
-    string GetUserAgent();
-    string GetServerUrl();
+    string GetUsername();
+    string GetPassword();
     string GetPortalUrl();
-    void SetServerUrl(string serverUrl);
+    void SetServerUrl(string userAgent);
     string GetPortalName();
-    void SetUserAgent(string userAgent);
-    Task<PlaylistData> LoadPlaylistAsync(string server, string userName, string password, string userAgent, CancellationToken ct);
+    void SetUserAgent(string httpProxy);
+    Task<PlaylistData> LoadPlaylistAsync(string address, string pathSuffix, string username, string password, CancellationToken ct);
     Task<Dictionary<string, List<M3UEntry>>> LoadGroupedEntriesAsync(CancellationToken ct);
-    Task<PlaylistData> LoadPlaylistPageAsync(string url, int page, CancellationToken ct);
-    Task<PlaylistData> LoadCategoryAsync(string category, CancellationToken ct);
-    Task<PlaylistData> LoadPortalPlaylistAsync(string portal, CancellationToken ct);
-    string BuildStreamUrl(string streamId, UrlTypeEnum urlType, string extension, string name);
+    Task<PlaylistData> LoadPlaylistPageAsync(string categoryId, int kind, CancellationToken ct);
+    Task<PlaylistData> LoadCategoryAsync(string categoryId, CancellationToken ct);
+    Task<PlaylistData> LoadPortalPlaylistAsync(string categoryId, CancellationToken ct);
+    string BuildStreamUrl(string streamPath, UrlTypeEnum urlType, string streamType, string categoryId);
 }

@@ -17,12 +17,12 @@ public sealed partial class XtreamPortalClient
 
     public string GetPortalName()
     {
-        return Host;
+        return m_Host;
     }
 
-    public Task<PlaylistData> LoadPortalPlaylistAsync(string categoryid, CancellationToken cancellationToken)
+    public Task<PlaylistData> LoadPortalPlaylistAsync(string categoryId, CancellationToken cancellationToken)
     {
-        return LoadLivePlaylistAsync(categoryid, cancellationToken);
+        return LoadLivePlaylistAsync(categoryId, cancellationToken);
     }
 
     private Task<XtreamPlayerApi> FetchPlayerApiAsync(CancellationToken cancellationToken)
@@ -38,7 +38,7 @@ public sealed partial class XtreamPortalClient
         return GetHttpResponseAsync<XtreamPlayerApi>(PlayerApiUrl + Credentials, null, cancellationToken);
     }
 
-    private Task<List<XtreamCategory>> FetchCategoriesAsync(CancellationToken cancellationToken)
+    private Task<List<XtreamCategory>> FetchLiveCategoriesAsync(CancellationToken cancellationToken)
     {
         return GetHttpResponseAsync<List<XtreamCategory>>(PlayerApiUrl, Credentials + @"&action=get_live_categories", cancellationToken);
     }
@@ -58,9 +58,9 @@ public sealed partial class XtreamPortalClient
         return GetHttpResponseAsync<List<XtreamChannels>>(PlayerApiUrl, Credentials + @"&action=get_live_streams", cancellationToken);
     }
 
-    private Task<List<XtreamChannels>> FetchLiveStreamsByCategoryAsync(string categoryid, CancellationToken cancellationToken)
+    private Task<List<XtreamChannels>> FetchLiveStreamsByCategoryAsync(string categoryId, CancellationToken cancellationToken)
     {
-        return GetHttpResponseAsync<List<XtreamChannels>>(PlayerApiUrl, Credentials + @"&action=get_live_streams&category_id=" + categoryid, cancellationToken);
+        return GetHttpResponseAsync<List<XtreamChannels>>(PlayerApiUrl, Credentials + @"&action=get_live_streams&category_id=" + categoryId, cancellationToken);
     }
 
     private Task<List<XtreamChannels>> FetchVodStreamsAsync(CancellationToken cancellationToken)
@@ -68,27 +68,27 @@ public sealed partial class XtreamPortalClient
         return GetHttpResponseAsync<List<XtreamChannels>>(PlayerApiUrl, Credentials + @"&action=get_vod_streams", cancellationToken);
     }
 
-    private Task<List<XtreamChannels>> FetchVodStreamsByCategoryAsync(string categoryid, CancellationToken cancellationToken)
+    private Task<List<XtreamChannels>> FetchVodStreamsByCategoryAsync(string categoryId, CancellationToken cancellationToken)
     {
-        return GetHttpResponseAsync<List<XtreamChannels>>(PlayerApiUrl, Credentials + @"&action=get_vod_streams&category_id=" + categoryid, cancellationToken);
+        return GetHttpResponseAsync<List<XtreamChannels>>(PlayerApiUrl, Credentials + @"&action=get_vod_streams&category_id=" + categoryId, cancellationToken);
     }
 
-    private Task<List<XtreamSeries>> FetchSeriesByCategoryAsync(string categoryid, CancellationToken cancellationToken)
+    private Task<List<XtreamSeries>> FetchSeriesByCategoryAsync(string categoryId, CancellationToken cancellationToken)
     {
-        return GetHttpResponseAsync<List<XtreamSeries>>(PlayerApiUrl, Credentials + @"&action=get_series&category_id=" + categoryid, cancellationToken);
+        return GetHttpResponseAsync<List<XtreamSeries>>(PlayerApiUrl, Credentials + @"&action=get_series&category_id=" + categoryId, cancellationToken);
     }
 
-    private Task<XtreamSeriesInfo> FetchSeriesInfoAsync(string series_id, CancellationToken cancellationToken)
+    private Task<XtreamSeriesInfo> FetchSeriesInfoAsync(string seriesId, CancellationToken cancellationToken)
     {
-        return GetHttpResponseAsync<XtreamSeriesInfo>(PlayerApiUrl, Credentials + @"&action=get_series_info&series_id=" + series_id, cancellationToken);
+        return GetHttpResponseAsync<XtreamSeriesInfo>(PlayerApiUrl, Credentials + @"&action=get_series_info&series_id=" + seriesId, cancellationToken);
     }
 
-    private Task<XtreamEpgListings> FetchEpgByStreamAsync(string streamId, CancellationToken cancellationToken)
+    private Task<XtreamEpgListings> FetchShortEpgAsync(string streamId, CancellationToken cancellationToken)
     {
         return GetHttpResponseAsync<XtreamEpgListings>(PlayerApiUrl, Credentials + @"&action=get_short_epg&stream_id=" + streamId, cancellationToken);
     }
 
-    private Task<XtreamEpgListings> FetchEpgAsync(string streamId, CancellationToken cancellationToken)
+    private Task<XtreamEpgListings> FetchEpgDataTableAsync(string streamId, CancellationToken cancellationToken)
     {
         return GetHttpResponseAsync<XtreamEpgListings>(PlayerApiUrl, Credentials + @"&action=get_simple_data_table&stream_id=" + streamId, cancellationToken);
     }

@@ -24,7 +24,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
 
     private string m_HttpProxy;
 
-    private string Host;
+    private string m_Host;
 
     private HttpRequestMethods m_HttpRequestMethod = HttpRequestMethods.Post;
 
@@ -45,7 +45,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         private set => m_Url = value;
     }
 
-    public string GetUserAgent()
+    public string GetUsername()
     {
         return m_Username;
     }
@@ -55,7 +55,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         m_Username = value;
     }
 
-    public string GetServerUrl()
+    public string GetPassword()
     {
         return m_Password;
     }
@@ -83,46 +83,46 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
     }
 
     public async Task<PlaylistData> LoadPlaylistAsync(
-        string player_api,
-        string user_info,
+        string address,
+        string pathSuffix,
         string username,
         string password,
         CancellationToken cancellationToken)
     {
-        if (player_api.IsNullOrEmpty())
+        if (address.IsNullOrEmpty())
             return new(null, null, null, null, null, PortalType.UserPass, null);
         PlaylistData playlistData = new(null, null, null, null, null, PortalType.UserPass, null);
         try
         {
-            Url = player_api;
+            Url = address;
             SetPassword(password);
             SetUsername(username);
-            var aUri = new Uri(Url);
-            Host = aUri.Scheme + @"://" + aUri.Host + @":" + aUri.Port + @"/";
-            var jsonAccount = await GetPlayerApiAsync(cancellationToken);
-            if (jsonAccount is not null)
+            var uri = new Uri(Url);
+            m_Host = uri.Scheme + @"://" + uri.Host + @":" + uri.Port + @"/";
+            var playerApi = await GetPlayerApiAsync(cancellationToken);
+            if (playerApi is not null)
             {
                 var userInfo = new MagUserInfo();
-                userInfo.status = jsonAccount.user_info.status;
-                userInfo.active_cons = jsonAccount.user_info.active_cons;
-                userInfo.max_connections = jsonAccount.user_info.max_connections;
-                userInfo.exp_date = jsonAccount.user_info.exp_date;
-                userInfo.username = jsonAccount.user_info.username;
-                userInfo.password = jsonAccount.user_info.password;
-                var server_info = jsonAccount.server_info;
-                if (server_info.url.Any())
+                userInfo.status = playerApi.user_info.status;
+                userInfo.active_cons = playerApi.user_info.active_cons;
+                userInfo.max_connections = playerApi.user_info.max_connections;
+                userInfo.exp_date = playerApi.user_info.exp_date;
+                userInfo.username = playerApi.user_info.username;
+                userInfo.password = playerApi.user_info.password;
+                var serverInfo = playerApi.server_info;
+                if (serverInfo.url.Any())
                 {
-                    if (server_info.port.Any())
-                        Url = aUri.Scheme + @"://" + server_info.url + @":" + server_info.port;
+                    if (serverInfo.port.Any())
+                        Url = uri.Scheme + @"://" + serverInfo.url + @":" + serverInfo.port;
                     else
-                        Url = aUri.Scheme + @"://" + server_info.url;
-                    if (user_info.Any())
-                        Url = Url + user_info;
-                    SetUsername(jsonAccount.user_info.username.TrimFast());
-                    SetPassword(jsonAccount.user_info.password.TrimFast());
+                        Url = uri.Scheme + @"://" + serverInfo.url;
+                    if (pathSuffix.Any())
+                        Url = Url + pathSuffix;
+                    SetUsername(playerApi.user_info.username.TrimFast());
+                    SetPassword(playerApi.user_info.password.TrimFast());
                 }
                 var vodCategories = await FetchVodCategoriesAsync(cancellationToken);
-                var categories = await FetchCategoriesAsync(cancellationToken);
+                var categories = await FetchLiveCategoriesAsync(cancellationToken);
                 var seriesCategories = await FetchSeriesCategoriesAsync(cancellationToken);
                 playlistData = new(null, categories, vodCategories, seriesCategories, null, PortalType.UserPass, userInfo);
             }
@@ -134,7 +134,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         return playlistData;
     }
 
-    public async Task<PlaylistData> LoadLivePlaylistAsync(string categoryid, CancellationToken cancellationToken)
+    public async Task<PlaylistData> LoadLivePlaylistAsync(string categoryId, CancellationToken cancellationToken)
     {
         if (Url.IsNullOrEmpty())
             return new(null, null, null, null, null, PortalType.UserPass, null);
@@ -142,8 +142,8 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         try
         {
             List<XtreamChannels> liveChannelList;
-            if (categoryid.Any())
-                liveChannelList = await FetchLiveStreamsByCategoryAsync(categoryid, cancellationToken);
+            if (categoryId.Any())
+                liveChannelList = await FetchLiveStreamsByCategoryAsync(categoryId, cancellationToken);
             else
                 liveChannelList = await FetchLiveStreamsAsync(cancellationToken);
             if (liveChannelList is not null
@@ -173,16 +173,16 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         return new(null, liveEntries, null, null, null, PortalType.UserPass, null);
     }
 
-    public async Task<PlaylistData> LoadChannelPlaylistAsync(string categoryid, CancellationToken cancellationToken)
+    public async Task<PlaylistData> LoadChannelPlaylistAsync(string categoryId, CancellationToken cancellationToken)
     {
         if (Url.IsNullOrEmpty())
             return new(null, null, null, null, null, PortalType.UserPass, null);
-        List<M3UEntry> liveEntries = null;
+        List<M3UEntry> vodEntries = null;
         try
         {
             List<XtreamChannels> vodChannels;
-            if (categoryid.Any())
-                vodChannels = await FetchVodStreamsByCategoryAsync(categoryid, cancellationToken);
+            if (categoryId.Any())
+                vodChannels = await FetchVodStreamsByCategoryAsync(categoryId, cancellationToken);
             else
                 vodChannels = await FetchVodStreamsAsync(cancellationToken);
             if (vodChannels is not null
@@ -192,37 +192,37 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                 Visibility logoVisibility = ConfigMng.Instance.IsLogo
                     ? Visibility.Visible
                     : Visibility.Collapsed;
-                liveEntries = new List<M3UEntry>(vodChannels.Count);
+                vodEntries = new List<M3UEntry>(vodChannels.Count);
                 vodChannels.ForEachEnumerable(new Action<XtreamChannels, int>(
                     (channel, index) =>
                     {
-                        var liveChannel = new M3UEntry();
-                        liveChannel.Logo = channel.GetIcon(logoSize);
-                        liveChannel.LogoVisible = logoVisibility;
-                        liveChannel.UrlType = UrlTypeEnum.Vod;
-                        liveChannel.Title = channel.name;
-                        liveChannel.Id = channel.channel_id;
-                        liveChannel.Url = channel.GetStreamUrl(this, channel.channel_id);
-                        liveChannel.StreamType = channel.stream_type;
-                        liveEntries.Add(liveChannel);
+                        var vodEntry = new M3UEntry();
+                        vodEntry.Logo = channel.GetIcon(logoSize);
+                        vodEntry.LogoVisible = logoVisibility;
+                        vodEntry.UrlType = UrlTypeEnum.Vod;
+                        vodEntry.Title = channel.name;
+                        vodEntry.Id = channel.channel_id;
+                        vodEntry.Url = channel.GetStreamUrl(this, channel.channel_id);
+                        vodEntry.StreamType = channel.stream_type;
+                        vodEntries.Add(vodEntry);
                     }), 1, cancellationToken);
             }
         }
         catch
         {
         }
-        return new(null, liveEntries, null, null, null, PortalType.UserPass, null);
+        return new(null, vodEntries, null, null, null, PortalType.UserPass, null);
     }
 
-    public async Task<PlaylistData> LoadCategoryAsync(string categoryid, CancellationToken cancellationToken)
+    public async Task<PlaylistData> LoadCategoryAsync(string categoryId, CancellationToken cancellationToken)
     {
         if (Url.IsNullOrEmpty()
-            || categoryid.IsNullOrEmpty())
+            || categoryId.IsNullOrEmpty())
             return new(null, null, null, null, null, PortalType.UserPass, null);
         List<M3UEntry> series = null;
         try
         {
-            var seriesChannels = await FetchSeriesByCategoryAsync(categoryid, cancellationToken);
+            var seriesChannels = await FetchSeriesByCategoryAsync(categoryId, cancellationToken);
             if (seriesChannels is not null
                 && seriesChannels.Count > 0)
             {
@@ -232,14 +232,14 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                     : Visibility.Collapsed;
                 series = new List<M3UEntry>(seriesChannels.Count);
                 seriesChannels.ForEachEnumerable(new Action<XtreamSeries>(
-                    (series0) =>
+                    (seriesItem) =>
                     {
                         var seriesEntry = new M3UEntry();
-                        seriesEntry.Logo = series0.GetIcon(logoSize);
+                        seriesEntry.Logo = seriesItem.GetIcon(logoSize);
                         seriesEntry.LogoVisible = logoVisibility;
                         seriesEntry.UrlType = UrlTypeEnum.Series;
-                        seriesEntry.Title = series0.name;
-                        seriesEntry.Id = series0.series_id;
+                        seriesEntry.Title = seriesItem.name;
+                        seriesEntry.Id = seriesItem.series_id;
                         series.Add(seriesEntry);
                     }), cancellationToken);
             }
@@ -250,15 +250,15 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         return new(null, series, null, null, null, PortalType.UserPass, null);
     }
 
-    public async Task<PlaylistData> LoadSeriesDetailAsync(string series_id, CancellationToken cancellationToken)
+    public async Task<PlaylistData> LoadSeriesDetailAsync(string seriesId, CancellationToken cancellationToken)
     {
         if (Url.IsNullOrEmpty()
-            || series_id.IsNullOrEmpty())
+            || seriesId.IsNullOrEmpty())
             return new(null, null, null, null, null, PortalType.UserPass, null);
         List<M3UEntry> series = null;
         try
         {
-            var seriesInfo = await FetchSeriesInfoAsync(series_id, cancellationToken);
+            var seriesInfo = await FetchSeriesInfoAsync(seriesId, cancellationToken);
             if (seriesInfo is not null
                 && seriesInfo.episodes is not null
                 && seriesInfo.episodes.Count > 0)
@@ -270,10 +270,10 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
                         : Visibility.Collapsed;
                 series = new List<M3UEntry>(seriesInfo.episodes.Count);
                 seriesInfo.episodes.ForEachEnumerable(new Action<KeyValuePair<string, List<XtreamSeriesEpisode>>>(
-                    (series0) =>
+                    (season) =>
                     {
                         ++groupIndex;
-                        series0.Value.ForEach(new Action<XtreamSeriesEpisode>(
+                        season.Value.ForEach(new Action<XtreamSeriesEpisode>(
                             (seriesEpisode) =>
                             {
                                 var seriesEntry = new M3UEntry();
@@ -343,7 +343,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         return liveEntriesDictionary;
     }
 
-    public async Task<Dictionary<string, List<M3UEntry>>> LoadChannelGroupsAsync(CancellationToken cancellationToken)
+    public async Task<Dictionary<string, List<M3UEntry>>> LoadVodGroupsAsync(CancellationToken cancellationToken)
     {
         if (Url.IsNullOrEmpty())
             return null;
@@ -384,22 +384,22 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         return vodEntriesDictionary;
     }
 
-    public string BuildStreamUrl(string title, UrlTypeEnum urlType, string user_info, string categoryid)
+    public string BuildStreamUrl(string streamPath, UrlTypeEnum urlType, string streamType, string categoryId)
     {
         if (Url.IsNullOrEmpty())
             return string.Empty;
         if (urlType == UrlTypeEnum.Live)
         {
-            if (categoryid.IsNullOrEmpty()
-                || user_info.IsNullOrEmpty())
-                return Url + "/" + m_Username + "/" + m_Password + "/" + title;
+            if (categoryId.IsNullOrEmpty()
+                || streamType.IsNullOrEmpty())
+                return Url + "/" + m_Username + "/" + m_Password + "/" + streamPath;
             else
-                return Url + "/" + user_info + "/" + m_Username + "/" + m_Password + "/" + title + @"?category_id=" + categoryid;
+                return Url + "/" + streamType + "/" + m_Username + "/" + m_Password + "/" + streamPath + @"?category_id=" + categoryId;
         }
-        if (categoryid.IsNullOrEmpty())
-            return Url + "/" + user_info + "/" + m_Username + "/" + m_Password + "/" + title;
+        if (categoryId.IsNullOrEmpty())
+            return Url + "/" + streamType + "/" + m_Username + "/" + m_Password + "/" + streamPath;
         else
-            return Url + "/" + user_info + "/" + m_Username + "/" + m_Password + "/" + title + @"?category_id=" + categoryid;
+            return Url + "/" + streamType + "/" + m_Username + "/" + m_Password + "/" + streamPath + @"?category_id=" + categoryId;
     }
 
     public async Task<XtreamPlayerApi> GetPlayerApiAsync(CancellationToken cancellationToken)
@@ -416,22 +416,22 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
     {
         if (Url.IsNullOrEmpty())
             return null;
-        return await FetchEpgByStreamAsync(streamId, cancellationToken);
+        return await FetchShortEpgAsync(streamId, cancellationToken);
     }
 
     public async Task<XtreamEpgListings> GetSortedEpgListingsAsync(string streamId, CancellationToken cancellationToken)
     {
         if (Url.IsNullOrEmpty())
             return null;
-        var epgList = await FetchEpgAsync(streamId, cancellationToken);
+        var epgList = await FetchEpgDataTableAsync(streamId, cancellationToken);
         if (epgList is not null
             && epgList.epg_listings.Count > 0)
         {
-            var nowTS = new DateTimeOffset(UnixtimeExtensions.UnixTimestamp()).ToUnixTimeSeconds();
+            var now = new DateTimeOffset(UnixtimeExtensions.UnixTimestamp()).ToUnixTimeSeconds();
             epgList.epg_listings.RemoveAll(
                 (epg) =>
                 {
-                    return epg.stop_timestamp < nowTS;
+                    return epg.stop_timestamp < now;
                 });
             epgList.epg_listings.Sort(
                 (epg1, epg2) =>
@@ -466,7 +466,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         {
             using HttpClientEx httpClient = new HttpClientEx();
             httpClient.UserAgent = UserAgent;
-            httpClient.Referer = Host;
+            httpClient.Referer = m_Host;
             httpClient.AutomaticDecompression = DecompressionMethods.GZip
                 | DecompressionMethods.Deflate;
             httpClient.HttpProxy = HttpProxy;
