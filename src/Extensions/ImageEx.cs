@@ -16,7 +16,7 @@ namespace belreren.Extensions
 					}
 				case 255:
 					{
-						return b2 == 217 || (b2 == 216 && b3 == (byte)255);
+						return b2 == 217 || (b2 == 216 && b3 == 255);
 					}
 				case 71:
 					{
@@ -28,9 +28,7 @@ namespace belreren.Extensions
 					}
 				case 77:
 					{
-						var flag = b2 == 77;
-						var flag1 = b3 == 0;
-						return flag && (flag1 || b3 == 42);
+						return b2 == 77 && (b3 == 0 || b3 == 42);
 					}
 				default:
 					{

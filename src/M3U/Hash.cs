@@ -23,11 +23,11 @@ namespace belreren.M3U
         /// <summary>
         /// Md5Hash
         /// </summary>
-        public static string Md5Hash(string value, int length, char ch, string defaultValue)
+        public static string Md5Hash(string value, int length, char hexLetter, string defaultValue)
         {
             if (!value.IsNullOrEmpty())
             {
-                string hexString = ComputeHash(value, ch, HashType.MD5);
+                string hexString = ComputeHash(value, hexLetter, HashType.MD5);
                 if (hexString != null)
                 {
                     if (length > 0)
@@ -38,11 +38,11 @@ namespace belreren.M3U
             return defaultValue;
         }
 
-        public static string Sha1Hash(string value, int length,char ch, string defaultValue)
+        public static string Sha1Hash(string value, int length,char hexLetter, string defaultValue)
         {
             if (!value.IsNullOrEmpty())
             {
-                string hexString = ComputeHash(value, ch, HashType.Sha1);
+                string hexString = ComputeHash(value, hexLetter, HashType.Sha1);
                 if (hexString != null)
                 {
                     if (length > 0)
@@ -53,11 +53,11 @@ namespace belreren.M3U
             return defaultValue;
         }
 
-        public static string Sha256Hash(string value, int length, char ch, string defaultValue)
+        public static string Sha256Hash(string value, int length, char hexLetter, string defaultValue)
         {
             if (!value.IsNullOrEmpty())
             {
-                string hexString = ComputeHash(value, ch, HashType.Sha256);
+                string hexString = ComputeHash(value, hexLetter, HashType.Sha256);
                 if (hexString != null)
                 {
                     if (length > 0)
@@ -71,45 +71,45 @@ namespace belreren.M3U
         private static byte[] GetHash(string input, HashType hash)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(input);
-            byte[] expression = null;
+            byte[] digest = null;
             switch (hash)
             {
                 case HashType.MD5:
                     using (MD5 md5 = MD5.Create())
                     {
-                        expression = md5.ComputeHash(bytes);
+                        digest = md5.ComputeHash(bytes);
                     }
 
                     break;
                 case HashType.Sha1:
                     using (SHA1 sha1 = SHA1.Create())
                     {
-                        expression = sha1.ComputeHash(bytes);
+                        digest = sha1.ComputeHash(bytes);
                     }
 
                     break;
                 case HashType.Sha256:
                     using (SHA256 sha256 = SHA256.Create())
                     {
-                        expression = sha256.ComputeHash(bytes);
+                        digest = sha256.ComputeHash(bytes);
                     }
 
                     break;
                 default:
-                    expression = bytes;
+                    digest = bytes;
                     break;
             }
 
-            return expression;
+            return digest;
 
         }
 
-        private static string ComputeHash(string input, char ch,HashType hashType)
+        private static string ComputeHash(string input, char hexLetter,HashType hashType)
         {
             try
             {
-                byte[] anyByte = GetHash(input, hashType);
-                return Hash.HexDigest(anyByte, 0, anyByte.Length, ch);
+                byte[] digest = GetHash(input, hashType);
+                return Hash.HexDigest(digest, 0, digest.Length, hexLetter);
             }
             catch
             {
@@ -117,7 +117,7 @@ namespace belreren.M3U
             }
         }
 
-        public static string HexDigest(byte[] bytes, int startIndex, int count, char ch)
+        public static string HexDigest(byte[] bytes, int startIndex, int count, char hexLetter)
         {
             int bytelength = count * 2;
             char[] chars = new char[bytelength];
@@ -125,18 +125,18 @@ namespace belreren.M3U
             int i = 0;
             for (; i < bytelength; i += 2)
             {
-                byte num = bytes[index++];
-                chars[i] = IntToHex(num >> 4 & 15, ch);
-                chars[i + 1] = IntToHex(num & 15, ch);
+                byte value = bytes[index++];
+                chars[i] = IntToHex(value >> 4 & 15, hexLetter);
+                chars[i + 1] = IntToHex(value & 15, hexLetter);
             }
             return new string(chars, 0, i);
         }
 
-        private static char IntToHex(int n, int c)
+        private static char IntToHex(int nibble, int hexLetter)
         {
-            if (n <= 9)
-                return (char)(n + 48);
-            return (char)(n - 10 + c);
+            if (nibble <= 9)
+                return (char)(nibble + 48);
+            return (char)(nibble - 10 + hexLetter);
         }
 
         private enum HashType

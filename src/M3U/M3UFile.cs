@@ -26,8 +26,7 @@ namespace belreren.M3U
         {
             try
             {
-                var entries = await LoadFromStreamAsync(FileExtensions.OpenRead(file), ct);
-                return entries;
+                return await LoadFromStreamAsync(FileExtensions.OpenRead(file), ct);
             }
             catch
             {
@@ -51,8 +50,7 @@ namespace belreren.M3U
                     {
                         if (stream != null)
                         {
-                            var entries = await LoadFromStreamAsync(stream, ct);
-                            return entries;
+                            return await LoadFromStreamAsync(stream, ct);
                         }
                     }
                 }
@@ -67,21 +65,18 @@ namespace belreren.M3U
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public async Task<List<M3UEntry>> LoadFromStreamAsync(Stream stream, CancellationToken ct)
         {
-            var entries = await Task.Run<List<M3UEntry>>(() =>
+            return await Task.Run<List<M3UEntry>>(() =>
             {
                 var parser = new M3UParser();
-                var result = parser.ParseByStream(stream);
-                return result;
+                return parser.ParseByStream(stream);
             }, ct).ConfigureAwait(false);
-
-            return entries;
         }
 
         public async Task<MagUserInfo> GetUserInfoAsync(string url, string userAgent, CancellationToken ct)
         {
             try
             {
-                var info = await GetTextFromWebAsync(url, userAgent, ct);
+                var info = await GetPlayerApiAsync(url, userAgent, ct);
                 if (info?.user_info != null) return info.user_info;
             }
             catch
@@ -92,7 +87,7 @@ namespace belreren.M3U
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private async Task<MagPlayerApi> GetTextFromWebAsync(string url, string userAgent, CancellationToken ct)
+        private async Task<MagPlayerApi> GetPlayerApiAsync(string url, string userAgent, CancellationToken ct)
         {
             try
             {
