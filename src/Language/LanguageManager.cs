@@ -24,10 +24,10 @@ public static class LanguageManager
 
         foreach (var fi in langfiles)
         {
-           var c = fi.Name.SafeNameWithoutExtension().TrimFast();
-           if (!c.IsNullOrEmpty())
+           var languageName = fi.Name.SafeNameWithoutExtension().TrimFast();
+           if (!languageName.IsNullOrEmpty())
            {
-               Languages.Add(c);
+               Languages.Add(languageName);
            }
         }
     }

@@ -9,7 +9,7 @@ namespace belreren.Scheduling
         {
         }
 
-        public Guid OperaionId { get; set; }
+        public Guid OperationId { get; set; }
 
         public ScheduledAction Action { get; set; }
 

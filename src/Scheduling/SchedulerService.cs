@@ -27,7 +27,7 @@ public static class SchedulerService
         var recordingId = Guid.NewGuid();
         Schedules.Add(new ScheduleEntry
         {
-            OperaionId = recordingId,
+            OperationId = recordingId,
             Action = ScheduledAction.StartRecording,
             ActionTime = startRecording,
             StartAt = startRecording.ToString(CultureInfo.InvariantCulture)
@@ -36,7 +36,7 @@ public static class SchedulerService
         if (endRecording != null)
             Schedules.Add(new ScheduleEntry
             {
-                OperaionId = recordingId,
+                OperationId = recordingId,
                 Action = ScheduledAction.StopRecording,
                 ActionTime = (DateTime)endRecording,
                 StopAt = endRecording.Value.ToString(CultureInfo.InvariantCulture)
@@ -45,7 +45,7 @@ public static class SchedulerService
 
     public static int RemoveOperation(Guid operationId)
     {
-        return Schedules.RemoveAll(x => x.OperaionId == operationId);
+        return Schedules.RemoveAll(x => x.OperationId == operationId);
     }
 
     public static int RemoveAction(ScheduledAction scheduledAction)
@@ -57,10 +57,10 @@ public static class SchedulerService
     {
         if (Schedules.Count > 0)
         {
-            var l = new List<ScheduleEntry>(Schedules.Count);
-            l.AddRange(Schedules);
-            l.Sort((x, y) => DateTime.Compare(x.ActionTime, y.ActionTime));
-            return l;
+            var sorted = new List<ScheduleEntry>(Schedules.Count);
+            sorted.AddRange(Schedules);
+            sorted.Sort((x, y) => DateTime.Compare(x.ActionTime, y.ActionTime));
+            return sorted;
         }
 
         return null;
@@ -73,12 +73,12 @@ public static class SchedulerService
 
     public static ScheduledAction CheckSchedules()
     {
-        var n = GetNextEntry();
+        var next = GetNextEntry();
 
-        if (n != null && n.ActionTime <= DateTime.Now)
+        if (next != null && next.ActionTime <= DateTime.Now)
         {
-            Schedules.Remove(n);
-            return n.Action;
+            Schedules.Remove(next);
+            return next.Action;
         }
 
         return ScheduledAction.None;
@@ -86,10 +86,10 @@ public static class SchedulerService
 
     public static ScheduleEntry GetNextEntry()
     {
-        var c = Schedules.Count;
-        if (c > 0)
+        var count = Schedules.Count;
+        if (count > 0)
         {
-            if (c > 1) Schedules.Sort((x, y) => DateTime.Compare(x.ActionTime, y.ActionTime));
+            if (count > 1) Schedules.Sort((x, y) => DateTime.Compare(x.ActionTime, y.ActionTime));
 
             return Schedules[0];
         }

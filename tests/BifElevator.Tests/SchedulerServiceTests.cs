@@ -40,10 +40,10 @@ namespace BifElevator.Tests
         {
             SchedulerService.ScheduleRecording(DateTime.Now.AddHours(1), DateTime.Now.AddHours(2));
             SchedulerService.ScheduleRecording(DateTime.Now.AddHours(3), DateTime.Now.AddHours(4));
-            var first = SchedulerService.GetNextEntry().OperaionId;
+            var first = SchedulerService.GetNextEntry().OperationId;
 
             Assert.Equal(2, SchedulerService.RemoveOperation(first));
-            Assert.All(SchedulerService.GetAllSchedules(), x => Assert.NotEqual(first, x.OperaionId));
+            Assert.All(SchedulerService.GetAllSchedules(), x => Assert.NotEqual(first, x.OperationId));
         }
     }
 }
