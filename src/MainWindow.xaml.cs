@@ -80,16 +80,16 @@ namespace belreren
 
             InvalidateVisual();
 
-            char tehemeSelectedFirstChar = ConfigMng.Instance.Theme.FirstOrDefault();
+            char themeFirstChar = ConfigMng.Instance.Theme.FirstOrDefault();
 
-            if ( tehemeSelectedFirstChar != 'B' && tehemeSelectedFirstChar != '\0' )
+            if ( themeFirstChar != 'B' && themeFirstChar != '\0' )
             {
 
-                Theme t = Theme.FromName( ConfigMng.Instance.Theme );
+                Theme theme = Theme.FromName( ConfigMng.Instance.Theme );
 
-                if( t != null )
+                if( theme != null )
 
-                    StyleManager.SetAppTheme( ThemedApplication.Current.Resources, t );
+                    StyleManager.SetAppTheme( ThemedApplication.Current.Resources, theme );
 
             }
 
@@ -158,13 +158,9 @@ namespace belreren
 
             try
             {
-                string baseDir = BaseDirectory;
-
-                IsMissingMpvDllFile = !MpvPlayerHelper.PossibleLibMpvPaths.AnyEnumerable(x =>
+                IsMissingMpvDllFile = !MpvPlayerHelper.PossibleLibMpvPaths.AnyEnumerable(folder =>
                 {
-                    string libFile = baseDir + x + "mpv-1.dll";
-
-                    return File.Exists(libFile);
+                    return File.Exists(BaseDirectory + folder + "mpv-1.dll");
                 });
             }
             catch
@@ -235,11 +231,11 @@ namespace belreren
             BaseGrid.SetResourceReference( Panel.BackgroundProperty, "BackgroundBrush" );
         }
 
-        private void StartAnimation( string resourceName, FrameworkElement fe )
+        private void StartAnimation( string resourceName, FrameworkElement element )
         {
-            var sb = FindResource( resourceName ) as Storyboard;
+            var storyboard = FindResource( resourceName ) as Storyboard;
 
-            sb?.Begin( fe );
+            storyboard?.Begin( element );
         }
 
         private void HiderGrid_MouseUp( object sender, MouseButtonEventArgs e )
@@ -316,8 +312,8 @@ namespace belreren
             {
                 double margin;
 
-                if ( CustomContent.Children.Count == 1 && double.TryParse( CustomContent.Children[0].GetValue( ActualWidthProperty ).ToString(), out double tmp ) )
-                    margin = tmp + 40;
+                if ( CustomContent.Children.Count == 1 && double.TryParse( CustomContent.Children[0].GetValue( ActualWidthProperty ).ToString(), out double width ) )
+                    margin = width + 40;
                 else
                     margin = 40;
 
@@ -455,9 +451,9 @@ namespace belreren
 
                     }
 
-                    var tempPipLeft = ConfigMng.Instance.PipLeft;
+                    var pipLeft = ConfigMng.Instance.PipLeft;
 
-                    var tempPipTop = ConfigMng.Instance.PipTop;
+                    var pipTop = ConfigMng.Instance.PipTop;
 
                     if ( AppWindow.IsFullscreen )
                     {
@@ -479,14 +475,14 @@ namespace belreren
                     AppWindow.MinHeight = 180d;
                     AppWindow.Height    = ConfigMng.Instance.PipHeight;
 
-                    if ( tempPipLeft <= 0 || tempPipTop <= 0 )
+                    if ( pipLeft <= 0 || pipTop <= 0 )
                     {
-                        tempPipLeft = SystemParameters.PrimaryScreenWidth - ( ConfigMng.Instance.PipWidth + 20 );
-                        tempPipTop = 20;
+                        pipLeft = SystemParameters.PrimaryScreenWidth - ( ConfigMng.Instance.PipWidth + 20 );
+                        pipTop = 20;
                     }
 
-                    AppWindow.Left = tempPipLeft;
-                    AppWindow.Top  = tempPipTop;
+                    AppWindow.Left = pipLeft;
+                    AppWindow.Top  = pipTop;
 
                     break;
 
@@ -602,18 +598,16 @@ namespace belreren
 
                 var title = LanguageManager.GetLanguageValue( "MainWindow.LibraryText" );
                 var tooltip = LanguageManager.GetLanguageValue( "PageTitle.ToolTip.LibraryText" );
-                var intToStr = count.ToString();
+                var countText = count.ToString();
 
-                PageTitle.Text = title + " " + intToStr;
-                PageTitle.ToolTip = tooltip + " " + intToStr;
+                PageTitle.Text = title + " " + countText;
+                PageTitle.ToolTip = tooltip + " " + countText;
 
                 return;
 
             }
 
-            var tmpTitle = LanguageManager.GetLanguageValue( "MainWindow.LibraryText" );
-
-            PageTitle.Text = tmpTitle;
+            PageTitle.Text = LanguageManager.GetLanguageValue( "MainWindow.LibraryText" );
             PageTitle.ToolTip = string.Empty;
         }
 
@@ -724,9 +718,7 @@ namespace belreren
 
                 StartAnimation( "FadeOutAnimate", HiderGrid );
 
-                var temp = ContentOnTop.Children.Count - 1;
-
-                var pageToClose = ContentOnTop.Children[temp] as FrameworkElement;
+                var pageToClose = ContentOnTop.Children[ContentOnTop.Children.Count - 1] as FrameworkElement;
 
                 if ( pageToClose != null )
                 {
@@ -774,17 +766,17 @@ namespace belreren
         {
             Task.Run( async () =>
             {
-                var actTheme = ConfigMng.Instance.Theme;
+                var themeName = ConfigMng.Instance.Theme;
 
-                if ( actTheme.IsNullOrEmpty() )
-                    actTheme = "Dark";
+                if ( themeName.IsNullOrEmpty() )
+                    themeName = "Dark";
 
-                var nxt = Theme.GetNextTheme( actTheme );
+                var nextTheme = Theme.GetNextTheme( themeName );
 
-                if ( nxt != null )
+                if ( nextTheme != null )
                 {
 
-                    actTheme = nxt.Name;
+                    themeName = nextTheme.Name;
 
                     await DispatcherHelper.InvokeSynchronouslyOnUI( async () =>
                     {
@@ -794,19 +786,19 @@ namespace belreren
                         if ( settings != null )
                         {
 
-                            settings.ThemeSelectedItem = actTheme;
+                            settings.ThemeSelectedItem = themeName;
 
                         }
                         else
                         {
 
-                            ConfigMng.Instance.Theme = actTheme;
+                            ConfigMng.Instance.Theme = themeName;
 
                             var pleaseWait = new PleaseWait { CancelButton = { Visibility = Visibility.Collapsed } };
 
                             AddPage( pleaseWait );
 
-                            StyleManager.SetAppTheme( ThemedApplication.Current.Resources, nxt );
+                            StyleManager.SetAppTheme( ThemedApplication.Current.Resources, nextTheme );
 
                             await Task.Delay(500);
 
