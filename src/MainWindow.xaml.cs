@@ -74,9 +74,9 @@ namespace belreren
                 SetBackgroundImage( ConfigMng.Instance.BackgroundImage );
 
             if ( ConfigMng.Instance.Language.IsNullOrEmpty() )
-                ConfigMng.Instance.Language = "English";
+                ConfigMng.Instance.Language = DefaultLanguage;
 
-            LanguageManager.SetAppLanguage("English", ConfigMng.Instance.Language );
+            LanguageManager.SetAppLanguage(DefaultLanguage, ConfigMng.Instance.Language );
 
             InvalidateVisual();
 
