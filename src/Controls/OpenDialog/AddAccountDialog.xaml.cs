@@ -25,17 +25,17 @@ namespace belreren.Controls.OpenDialog
         public AddAccountDialog(Account account, bool isEdit)
         {
             this.InitializeComponent();
-            this.NameBoxClearCommand = new RelayCommand(new Action(this.NameBoxClear));
-            this.MacUnmaskClearCommand = new RelayCommand(new Action(this.MacUnmaskClear));
-            this.SnBoxClearCommand = new RelayCommand(new Action(this.SnBoxClear));
-            this.DeviceIdBoxClearCommand = new RelayCommand(new Action(this.DeviceIdBoxClear));
-            this.DeviceId2BoxClearCommand = new RelayCommand(new Action(this.DeviceId2BoxClear));
-            this.FirmwareBoxClearCommand = new RelayCommand(new Action(this.FirmwareBoxClear));
-            this.StbModelBoxClearCommand = new RelayCommand(new Action(this.StbModelBoxClear));
-            this.TimeZoneBoxClearCommand = new RelayCommand(new Action(this.TimeZoneBoxClear));
-            this.UserAgentBoxClearCommand = new RelayCommand(new Action(this.UserAgentBoxClear));
-            this.PlayerUserAgentBoxClearCommand = new RelayCommand(new Action(this.PlayerUserAgentBoxClear));
-            this.HttpProxyBoxClearCommand = new RelayCommand(new Action(this.HttpProxyBoxClear));
+            this.NameBoxClearCommand = new RelayCommand(this.NameBoxClear);
+            this.MacUnmaskClearCommand = new RelayCommand(this.MacUnmaskClear);
+            this.SnBoxClearCommand = new RelayCommand(this.SnBoxClear);
+            this.DeviceIdBoxClearCommand = new RelayCommand(this.DeviceIdBoxClear);
+            this.DeviceId2BoxClearCommand = new RelayCommand(this.DeviceId2BoxClear);
+            this.FirmwareBoxClearCommand = new RelayCommand(this.FirmwareBoxClear);
+            this.StbModelBoxClearCommand = new RelayCommand(this.StbModelBoxClear);
+            this.TimeZoneBoxClearCommand = new RelayCommand(this.TimeZoneBoxClear);
+            this.UserAgentBoxClearCommand = new RelayCommand(this.UserAgentBoxClear);
+            this.PlayerUserAgentBoxClearCommand = new RelayCommand(this.PlayerUserAgentBoxClear);
+            this.HttpProxyBoxClearCommand = new RelayCommand(this.HttpProxyBoxClear);
             if (isEdit)
             {
                 this.TbHeader.Text = LanguageManager.GetLanguageValue("EditAccount");

@@ -127,7 +127,7 @@ public partial class AddPlaylistAccountDialog
             return;
         }
 
-        var t = new Account
+        var account = new Account
         {
             Name = tbName.Text,
             Poster = PosterPath,
@@ -146,7 +146,7 @@ public partial class AddPlaylistAccountDialog
             HttpProxy = tbHttpProxy.Text,
             RequestMethod = "get"
         };
-        OkClick?.Invoke(this, new AccountEventArgs(t, null));
+        OkClick?.Invoke(this, new AccountEventArgs(account, null));
     }
 
     private void No_Click(object sender, RoutedEventArgs e)
@@ -177,10 +177,10 @@ public partial class AddPlaylistAccountDialog
             PosterPath = openFileDialog.FileName;
             _ = Task.Run(async () =>
             {
-                var ms = await PosterPath.LoadImage();
+                var poster = await PosterPath.LoadImage();
                 DispatcherHelper.InvokeOnUI(() =>
                 {
-                    PosterImage.Source = ms;
+                    PosterImage.Source = poster;
                     PosterImage.Visibility = Visibility.Visible;
                     ViewboxPoster.Visibility = Visibility.Hidden;
                 });

@@ -58,10 +58,10 @@ namespace belreren.Controls.OpenDialog
                 if (PosterPath.Any())
                     Task.Run(async () =>
                     {
-                        var path = await PosterPath.LoadImage().ConfigureAwait(false);
+                        var poster = await PosterPath.LoadImage().ConfigureAwait(false);
                         DispatcherHelper.InvokeOnUI(() =>
                         {
-                            PosterImage.Source = path;
+                            PosterImage.Source = poster;
                             PosterImage.Visibility = Visibility.Visible;
                             ViewboxPoster.Visibility = Visibility.Hidden;
                         });
@@ -239,17 +239,15 @@ namespace belreren.Controls.OpenDialog
             openFileDialog.Title = LanguageManager.GetLanguageValue("browse_account_logo");
             openFileDialog.RestoreDirectory = true;
             openFileDialog.Filter = "Image Files (.jpg;.png;)|*.jpg;*.png;*.jpeg;*.bmp;*.wmf;*.emf|All files (*.*)|*.*";
-            var result = openFileDialog.ShowDialog(MainWindow.Instance);
-
-            if (result.Value)
+            if (openFileDialog.ShowDialog(MainWindow.Instance).Value)
             {
                 PosterPath = openFileDialog.FileName;
                 Task.Run(async () =>
                 {
-                    var path = await PosterPath.LoadImage().ConfigureAwait(false);
+                    var poster = await PosterPath.LoadImage().ConfigureAwait(false);
                     DispatcherHelper.InvokeOnUI(() =>
                     {
-                        PosterImage.Source = path;
+                        PosterImage.Source = poster;
                         PosterImage.Visibility = Visibility.Visible;
                         ViewboxPoster.Visibility = Visibility.Hidden;
                     });
