@@ -68,7 +68,7 @@ namespace belreren.Controls.Schedule
 			remove => RemoveHandler(OkRecClickEvent, value);
 		}
 
-		private void OkCancelButtonOnClick(object sender, RoutedEventArgs e)
+		private void RecOkButtonOnClick(object sender, RoutedEventArgs e)
 		{
 			if (NumUpDownStartHour.Value != null)
 			{
