@@ -5,19 +5,19 @@ namespace belreren.Controls.Subtitles
 {
 	public class SubtitleEntry : Notify.NotifyPropertyBase
 	{
-		public event EventHandler<string> DownloadCompleteAction;
+		public event EventHandler<string> DownloadCompleted;
 
-		private readonly Subtitle _subtitles;
+		private readonly Subtitle _subtitle;
 
-		public SubtitleEntry(Subtitle subtitles)
+		public SubtitleEntry(Subtitle subtitle)
 		{
-			_subtitles = subtitles;
+			_subtitle = subtitle;
 		}
 
-		public string Name => _subtitles.SubFileName;
-		public string Language => _subtitles.LanguageName;
-		public string Rating => _subtitles.SubRating;
-		public string Release => _subtitles.MovieReleaseName;
+		public string Name => _subtitle.SubFileName;
+		public string Language => _subtitle.LanguageName;
+		public string Rating => _subtitle.SubRating;
+		public string Release => _subtitle.MovieReleaseName;
 
 		private string _downloadState;
 
@@ -45,13 +45,13 @@ namespace belreren.Controls.Subtitles
 			DownloadState = "Downloading";
 
 			var downloadedPath =
-				await _subtitles.DownloadAsync(location, libmpv.Extensions.StringExtensions.Empty);
+				await _subtitle.DownloadAsync(location, libmpv.Extensions.StringExtensions.Empty);
 
 			DownloadState = downloadedPath != null ? "Downloaded" : "Failed";
 
-			DownloadCompleteAction?.Invoke(this, downloadedPath);
+			DownloadCompleted?.Invoke(this, downloadedPath);
 		}
 
-		public Subtitle Subtitle => _subtitles;
+		public Subtitle Subtitle => _subtitle;
 	}
 }

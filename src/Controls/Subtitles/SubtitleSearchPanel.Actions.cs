@@ -62,23 +62,23 @@ namespace Player.Ui
         private async Task<List<SubtitleEntry>> GetSubtitleResults(string videoFilePathOrUrl)
         {
             var subEntries = new List<SubtitleEntry>();
-            var currentLanguage = SelectedLanguage?.Code;
-            if (StringExtensions.IsNullOrEmpty(currentLanguage) || currentLanguage == "AAA")
+            var languageCode = SelectedLanguage?.Code;
+            if (StringExtensions.IsNullOrEmpty(languageCode) || languageCode == "AAA")
             {
-                currentLanguage = StringExtensions.Empty;
+                languageCode = StringExtensions.Empty;
             }
 
             IList<Subtitle> subtitles;
             using (var osdb = new OsdbClient())
             {
                 osdb.SubtitleFolder = belreren.MainWindow.ConfigMng.Instance.SubtitleLocation;
-                subtitles = await osdb.SearchSubtitlesFromQueryAsync(currentLanguage, videoFilePathOrUrl);
+                subtitles = await osdb.SearchSubtitlesFromQueryAsync(languageCode, videoFilePathOrUrl);
             }
 
             subtitles.ForEachEnumerable(sub =>
             {
                 var subResult = new SubtitleEntry(sub);
-                subResult.DownloadCompleteAction += OnDownloadComplete;
+                subResult.DownloadCompleted += OnDownloadComplete;
                 subEntries.Add(subResult);
             });
 
@@ -93,21 +93,21 @@ namespace Player.Ui
             }
         }
 
-        private void OnDownloadComplete(object sender, string e)
+        private void OnDownloadComplete(object sender, string filePath)
         {
-            RaiseEvent(new DownloadedSubEventArgs(DownloadFinishedEvent, e));
+            RaiseEvent(new DownloadedSubEventArgs(DownloadFinishedEvent, filePath));
         }
 
         private void CancelSubDownloader_Clicked(object sender, RoutedEventArgs e)
         {
-            SubtitleList.ForEachEnumerable(ClearAction);
+            SubtitleList.ForEachEnumerable(RemoveDownloadHandler);
             RaiseEvent(new RoutedEventArgs(CancelSubDownloaderClickEvent, this));
             SubtitleList.Clear();
         }
 
-        private void ClearAction(SubtitleEntry sub)
+        private void RemoveDownloadHandler(SubtitleEntry sub)
         {
-            sub.DownloadCompleteAction -= OnDownloadComplete;
+            sub.DownloadCompleted -= OnDownloadComplete;
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Player.Ui
         private string _subSearchText = string.Empty;
         private ObservableCollectionEx<SubtitleLanguage> _allLanguages;
         private ObservableCollectionEx<SubtitleEntry> _subtitleList;
-        private SubtitleLanguage _currentLanguage;
+        private SubtitleLanguage _selectedLanguage;
 
         public SubtitleSearchPanel()
         {
@@ -169,10 +169,10 @@ namespace Player.Ui
         }
         public SubtitleLanguage SelectedLanguage
         {
-            get => _currentLanguage;
+            get => _selectedLanguage;
             set
             {
-                _currentLanguage = value;
+                _selectedLanguage = value;
                 OnPropertyChanged("SelectedLanguage");
             }
         }
@@ -187,18 +187,18 @@ namespace Player.Ui
         }
 
         public IRelayCommand<string> SearchCommand => new RelayCommand<string>(SearchAsync);
-        public async void SearchAsync(string str)
+        public async void SearchAsync(string query)
         {
-            if (StringExtensions.Any(str))
+            if (StringExtensions.Any(query))
             {
-                await Task.Run(() => SearchCurrentSubs(str));
+                await Task.Run(() => SearchCurrentSubs(query));
             }
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
-        protected void OnPropertyChanged(string information)
+        protected void OnPropertyChanged(string propertyName)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(information));
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }
