@@ -8,7 +8,7 @@ internal sealed partial class MessageDialog : System.Windows.Forms.Form
         System.Windows.Forms.Label label1 = new System.Windows.Forms.Label();
         System.Windows.Forms.PictureBox pictureBox = new System.Windows.Forms.PictureBox();
         SuspendLayout();
-        pictureBox.Image = (System.Drawing.Image)LoadIcon(icon);
+        pictureBox.Image = LoadIcon(icon);
         pictureBox.Location = new System.Drawing.Point(8, 8);
         pictureBox.Size = new System.Drawing.Size(48, 48);
         pictureBox.TabStop = false;

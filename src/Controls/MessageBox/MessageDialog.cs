@@ -1,4 +1,4 @@
-// The members MessageBox.Designer.cs calls: the dialog's icon and its button sets.
+// The members MessageDialog.Designer.cs calls: the dialog's icon and its button sets.
 internal sealed partial class MessageDialog
 {
     static System.Drawing.Bitmap LoadIcon(string name) {
