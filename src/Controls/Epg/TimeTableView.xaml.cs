@@ -278,7 +278,7 @@ namespace belreren.Controls.Epg
             OldYesterdayVisibility = Visibility.Collapsed;
         }
 
-        private void lbTimeTable_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void EpgTimeTableItem_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             var source = SelectedMagEpgItem;
             if (source != null)
