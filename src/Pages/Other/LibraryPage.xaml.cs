@@ -32,7 +32,7 @@ namespace belreren.Pages.Other
         private readonly Panel _accountsPanel;
         private readonly bool _isPageCustomization;
         private bool _isLoadDatabase;
-        private CancellationTokenSource _openCancelToken;
+        private CancellationTokenSource _openCancellation;
 
         /// <param name="isLoadDatabase">Read the accounts from db.txt (at start); else show those already read.</param>
         /// <param name="isPageCustomization">Set the window's title, search handler and add buttons once loaded.</param>
@@ -258,8 +258,8 @@ namespace belreren.Pages.Other
         private async void Account_OnShowPlayerClick(object sender, AccountEventArgs e)
         {
             var account = e.Acc;
-            _openCancelToken = new CancellationTokenSource();
-            var ct = _openCancelToken.Token;
+            _openCancellation = new CancellationTokenSource();
+            var ct = _openCancellation.Token;
             var pleaseWait = new PleaseWait();
             pleaseWait.CancelClick += PleaseWait_OnCancelClick;
             MainWindow.AddPage(pleaseWait);
@@ -344,7 +344,7 @@ namespace belreren.Pages.Other
 
         private void PleaseWait_OnCancelClick(object sender, RoutedEventArgs e)
         {
-            _openCancelToken?.Cancel();
+            _openCancellation?.Cancel();
         }
     }
 }
