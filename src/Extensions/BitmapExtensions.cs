@@ -34,7 +34,7 @@ namespace belreren.Extensions
 						client.Timeout = timeout;
 					}
 					client.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
-					client.HttpProxy = PortalClient.GetInstance().GetContentType();
+					client.HttpProxy = PortalClient.GetInstance().GetHttpProxy();
 
 					var buffer = await client.GetBytesAsync(url, ct);
 

@@ -44,7 +44,7 @@ namespace belreren.M3U
                     client.UserAgent = userAgent;
                     client.AutomaticDecompression = System.Net.DecompressionMethods.GZip |
                                                     System.Net.DecompressionMethods.Deflate;
-                    client.HttpProxy = PortalClient.GetInstance().GetContentType();
+                    client.HttpProxy = PortalClient.GetInstance().GetHttpProxy();
 
                     using (var stream = await client.GetStreamAsync(url, ct))
                     {
@@ -95,7 +95,7 @@ namespace belreren.M3U
                 using (var client = new HttpClientEx())
                 {
                     client.UserAgent = userAgent;
-                    client.HttpProxy = PortalClient.GetInstance().GetContentType();
+                    client.HttpProxy = PortalClient.GetInstance().GetHttpProxy();
                     client.AutomaticDecompression = System.Net.DecompressionMethods.GZip |
                                                     System.Net.DecompressionMethods.Deflate;
                     var text = await client.GetStringAsync(url, ct);

@@ -9,10 +9,7 @@ using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
 using static belreren.MainWindow;
 
-// The requests of the Stalker/MAG portal protocol. An account's fields reach the client as:
-// Mac -> SetBaseUrl, StbModel -> SetPassword, SerialNumber -> SetSerialNumber, DeviceID -> SetDeviceId,
-// DeviceID2 -> SetUsername, Firmware -> SetAuthorization, TimeZone -> SetReferrer, UserAgent -> SetAcceptHeader,
-// HttpProxy -> SetContentType, RequestMethod -> SetHttpMethod. The endpoint (GetEndpoint) is set by LoadPortalAsync.
+// The requests of the Stalker/MAG portal protocol. The endpoint (GetEndpoint) is set by LoadPortalAsync.
 public sealed partial class PortalClient
 {
 	private string deviceId = string.Empty;
@@ -52,13 +49,13 @@ public sealed partial class PortalClient
 
 	private async Task<string> LoadProfileAsync(CancellationToken ct)
 	{
-		string mac = this.GetBaseUrl();
+		string mac = this.GetMac();
 		string serial = this.GetSerialNumber().Any() ? this.GetSerialNumber() : Hash.Md5Hash(mac, 13, 'A', StringExtensions.Empty);
 		string device = this.GetDeviceId().Any() ? this.GetDeviceId() : Hash.Sha256Hash(mac, 0, 'A', StringExtensions.Empty);
-		string device2 = this.GetUsername().Any() ? this.GetUsername() : Hash.Sha256Hash(serial, 0, 'A', StringExtensions.Empty);
+		string device2 = this.GetDeviceId2().Any() ? this.GetDeviceId2() : Hash.Sha256Hash(serial, 0, 'A', StringExtensions.Empty);
 		string signature = Hash.Sha256Hash(serial + mac, 0, 'A', StringExtensions.Empty);
-		string metrics = "{\"mac\":\"" + mac + "\",\"sn\":\"" + serial + "\",\"type\":\"STB\",\"model\":\"" + this.GetPassword() + "\",\"uid\":\"" + device + "\",\"random\":\"" + this.GetHandshakeRandom() + "\"}";
-		string query = "type=stb&action=get_profile&hd=1&ver=" + this.EscapeValue(this.GetAuthorization()) + "&num_banks=2&sn=" + serial + "&stb_type=" + this.GetPassword()
+		string metrics = "{\"mac\":\"" + mac + "\",\"sn\":\"" + serial + "\",\"type\":\"STB\",\"model\":\"" + this.GetStbModel() + "\",\"uid\":\"" + device + "\",\"random\":\"" + this.GetHandshakeRandom() + "\"}";
+		string query = "type=stb&action=get_profile&hd=1&ver=" + this.EscapeValue(this.GetFirmware()) + "&num_banks=2&sn=" + serial + "&stb_type=" + this.GetStbModel()
 			+ "&image_version=218&video_out=hdmi&device_id=" + device + "&device_id2=" + device2 + "&signature=" + signature
 			+ "&auth_second_step=1&hw_version=1.7-BD-00&not_valid_token=0&client_type=STB&hw_version_2=" + Hash.Sha1Hash(mac, 0, 'A', StringExtensions.Empty)
 			+ "&timestamp=" + DateTimeOffset.UtcNow.ToUnixTimeSeconds().ToString() + "&api_signature=262&metrics=" + Uri.EscapeDataString(metrics) + "&JsHttpRequest=1-xml";

@@ -90,12 +90,12 @@ public sealed partial class PortalClient : IStreamPortal
 		this.cacheEnabled = value;
 	}
 
-	public string GetBaseUrl()
+	public string GetMac()
 	{
 		return this.mac;
 	}
 
-	public void SetBaseUrl(string value)
+	public void SetMac(string value)
 	{
 		this.mac = value.TrimFast();
 	}
@@ -110,22 +110,22 @@ public sealed partial class PortalClient : IStreamPortal
 		this.bearerToken = value.TrimFast();
 	}
 
-	public string GetUsername()
+	public string GetDeviceId2()
 	{
 		return this.deviceId2;
 	}
 
-	public void SetUsername(string value)
+	public void SetDeviceId2(string value)
 	{
 		this.deviceId2 = value.TrimFast();
 	}
 
-	public string GetPassword()
+	public string GetStbModel()
 	{
 		return this.stbModel;
 	}
 
-	public void SetPassword(string value)
+	public void SetStbModel(string value)
 	{
 		string trimmed = value.TrimFast();
 		if (!trimmed.IsNullOrEmpty())
@@ -200,12 +200,12 @@ public sealed partial class PortalClient : IStreamPortal
 		this.language = value;
 	}
 
-	public string GetReferrer()
+	public string GetTimezoneCookie()
 	{
 		return this.escapedTimezone;
 	}
 
-	public void SetReferrer(string value)
+	public void SetTimezoneCookie(string value)
 	{
 		string trimmed = value.TrimFast();
 		this.escapedTimezone = ((!trimmed.IsNullOrEmpty()) ? trimmed.Replace("/", "%2F") : "Europe%2FLondon");
@@ -231,28 +231,28 @@ public sealed partial class PortalClient : IStreamPortal
 		this.endpoint = value.TrimFast();
 	}
 
-	public string GetAcceptHeader()
+	public string GetUserAgent()
 	{
 		return this.userAgent;
 	}
 
-	public void SetAcceptHeader(string value)
+	public void SetUserAgent(string value)
 	{
 		string trimmed = value.TrimFast();
 		this.userAgent = ((!trimmed.IsNullOrEmpty()) ? trimmed.Replace("\\/", "/").Replace("%2F", "/") : "Mozilla/5.0 (QtEmbedded; U; Linux; C) AppleWebKit/533.3 (KHTML, like Gecko) MAG200 stbapp ver: 2 rev: 250 Safari/533.3");
 	}
 
-	public string GetContentType()
+	public string GetHttpProxy()
 	{
 		return this.httpProxy;
 	}
 
-	public void SetContentType(string value)
+	public void SetHttpProxy(string value)
 	{
 		this.httpProxy = value.GetSafeProxy();
 	}
 
-	public string GetAuthorization()
+	public string GetFirmware()
 	{
 		if (this.firmware.IsNullOrEmpty())
 		{
@@ -261,7 +261,7 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.firmware;
 	}
 
-	public void SetAuthorization(string value)
+	public void SetFirmware(string value)
 	{
 		string trimmed = value.TrimFast();
 		this.firmware = ((!trimmed.IsNullOrEmpty()) ? this.EscapeValue(trimmed) : StringExtensions.Empty);
@@ -744,7 +744,7 @@ public sealed partial class PortalClient : IStreamPortal
 
 	public async Task<PlayEntry> LoadStreamEntryAsync(UrlTypeEnum urlType, string url, string streamId, string channelId, CancellationToken ct)
 	{
-		if (this.GetBaseUrl().IsNullOrEmpty() || url.IsNullOrEmpty())
+		if (this.GetMac().IsNullOrEmpty() || url.IsNullOrEmpty())
 		{
 			return null;
 		}
@@ -947,23 +947,23 @@ public sealed partial class PortalClient : IStreamPortal
 			using (HttpClientEx client = new HttpClientEx())
 			{
 				client.Timeout = 6000;
-				client.UserAgent = this.GetAcceptHeader();
+				client.UserAgent = this.GetUserAgent();
 				client.Referer = this.GetOrigin();
 				client.Accept = "*/*";
 				client.AutomaticDecompression = (DecompressionMethods.GZip | DecompressionMethods.Deflate);
-				client.HttpProxy = this.GetContentType();
+				client.HttpProxy = this.GetHttpProxy();
 				if (this.GetBearerToken().Any())
 				{
 					client.PreAuthenticate = true;
 					client.AddHeader("Authorization", "Bearer " + this.GetBearerToken());
 				}
 				client.AddHeader("Connection", "Keep-Alive");
-				client.AddHeader("X-User-Agent", "Model: " + this.GetPassword() + "; Link: WiFi");
-				if (this.GetBaseUrl().Any())
+				client.AddHeader("X-User-Agent", "Model: " + this.GetStbModel() + "; Link: WiFi");
+				if (this.GetMac().Any())
 				{
-					client.AddCookie("mac", this.GetBaseUrl().Replace(":", "%3A"), this.cookieDomain);
+					client.AddCookie("mac", this.GetMac().Replace(":", "%3A"), this.cookieDomain);
 					client.AddCookie("stb_lang", "en", this.cookieDomain);
-					client.AddCookie("timezone", this.GetReferrer(), this.cookieDomain);
+					client.AddCookie("timezone", this.GetTimezoneCookie(), this.cookieDomain);
 				}
 				bool noBody = body.IsNullOrEmpty();
 				if (this.GetHttpMethod() != HttpRequestMethods.Get && !noBody)
@@ -993,7 +993,7 @@ public sealed partial class PortalClient : IStreamPortal
 				client.Referer = this.GetOrigin();
 				client.Accept = "*/*";
 				client.AutomaticDecompression = (DecompressionMethods.GZip | DecompressionMethods.Deflate);
-				client.HttpProxy = this.GetContentType();
+				client.HttpProxy = this.GetHttpProxy();
 				client.AddHeader("Connection", "Keep-Alive");
 				string response = await client.GetStringAsync(url, ct);
 				result = (response.IsNullOrEmpty() ? default(T) : JsonSerializer.DeserializeObject<T>(response));

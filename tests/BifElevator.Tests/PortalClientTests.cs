@@ -42,7 +42,7 @@ namespace BifElevator.Tests
                 return null;
             });
             var client = new PortalClient();
-            client.SetBaseUrl(Mac);
+            client.SetMac(Mac);
 
             var data = await client.LoadPortalAsync(server.Url + "c/", CancellationToken.None);
 
@@ -70,7 +70,7 @@ namespace BifElevator.Tests
             using var server = new LocalHttpServer((path, p, request) =>
                 Call(p) == "stb/handshake" ? handshake : Call(p) == "stb/get_profile" ? profile : "{\"js\":[]}");
             var client = new PortalClient();
-            client.SetBaseUrl(Mac);
+            client.SetMac(Mac);
 
             var data = await client.LoadPortalAsync(server.Url + "portal.php", CancellationToken.None);
 
@@ -91,7 +91,7 @@ namespace BifElevator.Tests
 
             Assert.Equal(server.Url + endpoint, await client.ResolvePortalUrl(server.Url + dir, "", CancellationToken.None));
             Assert.Equal(server.Url + dir, client.GetOrigin());
-            Assert.Contains("PORTAL version: " + readVersion + ";", client.GetAuthorization());
+            Assert.Contains("PORTAL version: " + readVersion + ";", client.GetFirmware());
         }
 
         [Theory]
@@ -116,7 +116,7 @@ namespace BifElevator.Tests
                 return "{\"js\":{\"cmd\":\"ffmpeg http://127.0.0.1:1/stream.ts\"}}";
             });
             var client = new PortalClient();
-            client.SetBaseUrl(Mac);
+            client.SetMac(Mac);
             client.SetHttpMethod(libmpv.HttpWeb.HttpRequestMethods.Get);
             client.SetEndpoint(server.Url + "portal.php?");
 

@@ -270,21 +270,21 @@ namespace belreren.Pages.Other
             try
             {
                 // M3UFile and the logo downloads take their proxy from PortalClient, whatever the account's kind.
-                PortalClient.GetInstance().SetContentType(account.HttpProxy);
+                PortalClient.GetInstance().SetHttpProxy(account.HttpProxy);
                 var requestMethod = account.RequestMethod.FirstOrDefault() == 'G' ? HttpRequestMethods.Get : HttpRequestMethods.Post;
                 switch (GetAccountType(account))
                 {
                     case PortalType.Mac:
                     {
                         var portal = PortalClient.GetInstance();
-                        portal.SetBaseUrl(account.Mac);
-                        portal.SetPassword(account.StbModel);
+                        portal.SetMac(account.Mac);
+                        portal.SetStbModel(account.StbModel);
                         portal.SetSerialNumber(account.SerialNumber);
                         portal.SetDeviceId(account.DeviceID);
-                        portal.SetUsername(account.DeviceID2);
-                        portal.SetAuthorization(account.Firmware);
-                        portal.SetReferrer(account.TimeZone);
-                        portal.SetAcceptHeader(account.UserAgent);
+                        portal.SetDeviceId2(account.DeviceID2);
+                        portal.SetFirmware(account.Firmware);
+                        portal.SetTimezoneCookie(account.TimeZone);
+                        portal.SetUserAgent(account.UserAgent);
                         portal.SetHttpMethod(requestMethod);
                         data = await portal.LoadPortalAsync(account.Address, ct);
                         isLoaded = data.Msg.IsNullOrEmpty() && data.Entry != null && data.Entry.Count > 0;
