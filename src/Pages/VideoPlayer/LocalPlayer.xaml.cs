@@ -168,14 +168,14 @@ namespace belreren.Pages.VideoPlayer
         {
             get
             {
-                lock (_userinfoSyncLock)
+                lock (_userInfoSyncLock)
                 {
                     return _isUserInfoOpen;
                 }
             }
             set
             {
-                lock (_userinfoSyncLock)
+                lock (_userInfoSyncLock)
                 {
                     _isUserInfoOpen = value;
                 }
@@ -186,16 +186,16 @@ namespace belreren.Pages.VideoPlayer
         {
             get
             {
-                lock (_openeningSyncLock)
+                lock (_openingSyncLock)
                 {
-                    return _isOpeneningUrl;
+                    return _isOpeningUrl;
                 }
             }
             set
             {
-                lock (_openeningSyncLock)
+                lock (_openingSyncLock)
                 {
-                    _isOpeneningUrl = value;
+                    _isOpeningUrl = value;
                 }
             }
         }
@@ -297,9 +297,9 @@ namespace belreren.Pages.VideoPlayer
 
         private DispatcherTimer _mouseMoveTimer;
 
-        private readonly object _openeningSyncLock = new object();
+        private readonly object _openingSyncLock = new object();
 
-        private readonly object _userinfoSyncLock = new object();
+        private readonly object _userInfoSyncLock = new object();
 
         private DispatcherTimer _recTimer;
 
@@ -345,7 +345,7 @@ namespace belreren.Pages.VideoPlayer
 
         private string _lastAspectRatio;
 
-        private int _screenState = 2;
+        private int _screenState = (int)MainWindow.ContentStateKind.Standard;
 
         private double _videoZoom;
 
@@ -357,7 +357,7 @@ namespace belreren.Pages.VideoPlayer
 
         private bool _isUserInfoOpen;
 
-        private bool _isOpeneningUrl;
+        private bool _isOpeningUrl;
 
         private double _playerFont = 13.667D;
 
@@ -486,10 +486,10 @@ namespace belreren.Pages.VideoPlayer
                 {
                     _stbUserAgent = userAgent.Replace("\"", string.Empty).Replace("'", string.Empty);
                 }
-                var playerAgsnt = account.PlayerUserAgent.TrimFast();
-                if (playerAgsnt.Any())
+                var playerAgent = account.PlayerUserAgent.TrimFast();
+                if (playerAgent.Any())
                 {
-                    _playerUserAgent = playerAgsnt.Replace("\"", string.Empty).Replace("'", string.Empty);
+                    _playerUserAgent = playerAgent.Replace("\"", string.Empty).Replace("'", string.Empty);
                 }
 
                 AccountInfo = data.AccountInfo;
@@ -614,7 +614,7 @@ namespace belreren.Pages.VideoPlayer
                 IsLogoEnabled = false;
             }
 
-            _screenState = 2;
+            _screenState = (int)MainWindow.ContentStateKind.Standard;
             VideoTrackMenu.IsEnabled = false;
             AudioTrackMenu.IsEnabled = false;
             SubTrackMenu.IsEnabled = false;
