@@ -71,11 +71,10 @@ public partial class LocalPlayer
 
     private void TrackInfoClear()
     {
-        const int v = 0;
         var countVideo = VideoTrackMenu.Items.Count;
-        if (countVideo > v)
+        if (countVideo > 0)
         {
-            for (var i = v; i < countVideo; i++)
+            for (var i = 0; i < countVideo; i++)
                 if (VideoTrackMenu.Items[i] is MenuItem item)
                     item.Click -= VideoTrack_Click;
 
@@ -84,9 +83,9 @@ public partial class LocalPlayer
         }
 
         var countAudio = AudioTrackMenu.Items.Count;
-        if (countAudio > v)
+        if (countAudio > 0)
         {
-            for (var i = v; i < countAudio; i++)
+            for (var i = 0; i < countAudio; i++)
                 if (AudioTrackMenu.Items[i] is MenuItem item)
                     item.Click -= AudioTrack_Click;
 
@@ -95,8 +94,8 @@ public partial class LocalPlayer
         }
 
         var countSubtitle = SubTrackMenu.Items.Count;
-        if (countSubtitle <= v) return;
-        for (var i = v; i < countSubtitle; i++)
+        if (countSubtitle <= 0) return;
+        for (var i = 0; i < countSubtitle; i++)
             if (SubTrackMenu.Items[i] is MenuItem item)
                 item.Click -= SubTrack_Click;
 
@@ -196,8 +195,7 @@ public partial class LocalPlayer
         machine.state = -1;
         machine.builder.Start(ref machine);
         if (CurrentEntry is null) return;
-        var playerVideoDuration = _player.Duration;
-        DumpTrackInfo(playerVideoDuration);
+        DumpTrackInfo(_player.Duration);
     }
 
     private void DumpTrackInfo(double duration)
@@ -304,7 +302,7 @@ public partial class LocalPlayer
             case UrlTypeEnum.Favorite:
                 if (play && !Equals(CurrentEntry, collectionEntry))
                 {
-                    GetSetMethodPlayAsync(url, entry);
+                    OpenEntry(url, entry);
                 }
 
                 break;
@@ -314,7 +312,7 @@ public partial class LocalPlayer
                 {
                     if (!Equals(CurrentEntry, collectionEntry))
                     {
-                        GetSetMethodPlayAsync(url, entry);
+                        OpenEntry(url, entry);
                     }
                 }
 
@@ -322,25 +320,25 @@ public partial class LocalPlayer
             case UrlTypeEnum.Vod:
                 if (play && !Equals(CurrentEntry, collectionEntry))
                 {
-                    GetSetMethodPlayAsync(url, entry);
+                    OpenEntry(url, entry);
                 }
 
                 break;
             case UrlTypeEnum.Series:
                 if (play && !Equals(CurrentEntry, collectionEntry))
                 {
-                    GetSetMethodPlayAsync(url, entry);
+                    OpenEntry(url, entry);
                 }
 
                 break;
             default:
-                GetSetMethodPlayAsync(url, entry);
+                OpenEntry(url, entry);
                 break;
         }
     }
 
     /// <summary>Opens the entry (the play path: OpenUrlAsync); <paramref name="url"/> is the entry's checked address.</summary>
-    private void GetSetMethodPlayAsync(string url, M3UEntry entry) => OpenUrlAsync(entry, this);
+    private void OpenEntry(string url, M3UEntry entry) => OpenUrlAsync(entry, this);
 
     private void VideoSlider_PreviewMouseDown(object sender, MouseButtonEventArgs e)
     {
@@ -792,7 +790,7 @@ public partial class LocalPlayer
         _player.MediaError += PlayerOnMediaError;
         _player.MediaFinished += PlayerOnMediaFinished;
         _player.UserAgent = _playerUserAgent;
-        _player.NetworkTimeout = (long)ConfigMng.Instance.NetworkTimeout;
+        _player.NetworkTimeout = ConfigMng.Instance.NetworkTimeout;
         if (HttpProxy is not null && HttpProxy.IsHttp()) _player.HttpProxy = HttpProxy;
     }
 
