@@ -29,9 +29,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     private partial struct EmptyAsyncStateMachine : IAsyncStateMachine
     {
         [DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
         {
-            Builder.SetStateMachine(c);
+            Builder.SetStateMachine(stateMachine);
         }
     }
 
@@ -48,12 +48,12 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         void IAsyncStateMachine.MoveNext()
         {
-            int num = state;
+            int resumeState = state;
             LocalPlayer localPlayer = player;
             try
             {
                 TaskAwaiter startAwaiter;
-                if (num != 0)
+                if (resumeState != 0)
                 {
                     startAwaiter = DispatcherHelper.RunAsyncOnUI(localPlayer.HandlePlaybackStarted).GetAwaiter();
                     if (!startAwaiter.IsCompleted)
@@ -85,9 +85,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
 
         [DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
         {
-            builder.SetStateMachine(c);
+            builder.SetStateMachine(stateMachine);
         }
     }
 
@@ -104,13 +104,13 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         void IAsyncStateMachine.MoveNext()
         {
-            int num = state;
+            int resumeState = state;
             LocalPlayer localPlayer = player;
             try
             {
                 TaskAwaiter<MagUserInfo> awaiter = default(TaskAwaiter<MagUserInfo>);
                 bool hasUserInfo = false;
-                if (num == 0)
+                if (resumeState == 0)
                 {
                     awaiter = userInfoAwaiter;
                     userInfoAwaiter = default(TaskAwaiter<MagUserInfo>);
@@ -188,9 +188,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
 
         [DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
         {
-            builder.SetStateMachine(c);
+            builder.SetStateMachine(stateMachine);
         }
     }
 
@@ -225,26 +225,26 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
 
         [AsyncStateMachine(typeof(XtreamCategoryDispatchState))]
-        internal Task LoadXtreamCategory(XtreamCategory c, int e)
+        internal Task LoadXtreamCategory(XtreamCategory category, int index)
         {
             XtreamCategoryDispatchState stateMachine = default(XtreamCategoryDispatchState);
             stateMachine.builder = AsyncTaskMethodBuilder.Create();
             stateMachine.owner = this;
-            stateMachine.category = c;
-            stateMachine.index = e;
+            stateMachine.category = category;
+            stateMachine.index = index;
             stateMachine.state = -1;
             stateMachine.builder.Start(ref stateMachine);
             return stateMachine.builder.Task;
         }
 
         [AsyncStateMachine(typeof(MagCategoryDispatchState))]
-        internal Task LoadMagCategory(MagCategory c, int e)
+        internal Task LoadMagCategory(MagCategory category, int index)
         {
             MagCategoryDispatchState stateMachine = default(MagCategoryDispatchState);
             stateMachine.builder = AsyncTaskMethodBuilder.Create();
             stateMachine.owner = this;
-            stateMachine.category = c;
-            stateMachine.index = e;
+            stateMachine.category = category;
+            stateMachine.index = index;
             stateMachine.state = -1;
             stateMachine.builder.Start(ref stateMachine);
             return stateMachine.builder.Task;
@@ -269,12 +269,12 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             void IAsyncStateMachine.MoveNext()
             {
-                int num = state;
+                int resumeState = state;
                 CategoryLoader2 loader = owner;
                 try
                 {
                     TaskAwaiter loopAwaiter;
-                    if (num == 0 || num == 1)
+                    if (resumeState == 0 || resumeState == 1)
                     {
                         loopAwaiter = awaiter;
                         awaiter = default(TaskAwaiter);
@@ -316,9 +316,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             }
 
             [DebuggerHidden]
-            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
             {
-                builder.SetStateMachine(c);
+                builder.SetStateMachine(stateMachine);
             }
         }
 
@@ -339,12 +339,12 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             void IAsyncStateMachine.MoveNext()
             {
-                int num = state;
+                int resumeState = state;
                 CategoryLoader2 loader = owner;
                 try
                 {
                     TaskAwaiter addAwaiter;
-                    if (num != 0)
+                    if (resumeState != 0)
                     {
                         addAwaiter = DispatcherHelper.RunAsyncOnUI(new SeriesCategoryAdder
                         {
@@ -379,9 +379,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             }
 
             [DebuggerHidden]
-            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
             {
-                builder.SetStateMachine(c);
+                builder.SetStateMachine(stateMachine);
             }
         }
 
@@ -402,12 +402,12 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             void IAsyncStateMachine.MoveNext()
             {
-                int num = state;
+                int resumeState = state;
                 CategoryLoader2 loader = owner;
                 try
                 {
                     TaskAwaiter addAwaiter;
-                    if (num != 0)
+                    if (resumeState != 0)
                     {
                         addAwaiter = DispatcherHelper.RunAsyncOnUI(new MagCategoryAdder
                         {
@@ -442,9 +442,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             }
 
             [DebuggerHidden]
-            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
             {
-                builder.SetStateMachine(c);
+                builder.SetStateMachine(stateMachine);
             }
         }
     }
@@ -455,7 +455,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         public FrameworkElement element;
 
-        internal void OnFinishedRemove(object c, EventArgs e)
+        internal void OnFinishedRemove(object sender, EventArgs e)
         {
             player.FinishedRemove(element);
         }
@@ -465,9 +465,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
         public M3UEntry entry;
 
-        internal bool MatchesTitle(M3UEntry c)
+        internal bool MatchesTitle(M3UEntry candidate)
         {
-            return c.Title == entry.Title;
+            return candidate.Title == entry.Title;
         }
     }
 
@@ -477,15 +477,15 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         public LocalPlayer player;
 
-        internal void AddAudioTrackMenuItem(KeyValuePair<string, string> c)
+        internal void AddAudioTrackMenuItem(KeyValuePair<string, string> track)
         {
-            if (c.Key.Any())
+            if (track.Key.Any())
             {
                 MenuItem menuItem = new MenuItem
                 {
-                    Header = c.Key
+                    Header = track.Key
                 };
-                if (selectedTrack == c.Value)
+                if (selectedTrack == track.Value)
                 {
                     menuItem.IsChecked = true;
                 }
@@ -501,40 +501,40 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         public LocalPlayer player;
 
-        internal bool MatchesEpgName(MagEpgDataTableItem c)
+        internal bool MatchesEpgName(MagEpgDataTableItem item)
         {
-            return c.name == entry.Title;
+            return item.name == entry.Title;
         }
 
-        internal void AddEpgItem(XtreamEpgItems c)
+        internal void AddEpgItem(XtreamEpgItems epgItem)
         {
-            if (c.description.TryGetFromBase64String(out var result))
+            if (epgItem.description.TryGetFromBase64String(out var description))
             {
-                int num = result.FastIndexOfString("\n");
-                if (num != -1)
+                int lineEnd = description.FastIndexOfString("\n");
+                if (lineEnd != -1)
                 {
-                    result = result.UnsafeSubstring(0, num);
+                    description = description.UnsafeSubstring(0, lineEnd);
                 }
-                c.description = result;
+                epgItem.description = description;
             }
-            if (c.title.TryGetFromBase64String(out var result2))
+            if (epgItem.title.TryGetFromBase64String(out var title))
             {
-                c.title = result2;
+                epgItem.title = title;
             }
-            if (c.end.IsNullOrEmpty())
+            if (epgItem.end.IsNullOrEmpty())
             {
-                c.end = c.stop;
+                epgItem.end = epgItem.stop;
             }
             player.EpgListItems.Add(new MagEpgItem
             {
-                name = c.title,
-                descr = c.description,
-                start_timestamp = c.start_timestamp,
-                stop_timestamp = c.stop_timestamp,
-                t_time = c.start_timestamp.FromUnixTimestamp(),
-                t_time_to = c.stop_timestamp.FromUnixTimestamp(),
-                time = c.start,
-                time_to = c.end
+                name = epgItem.title,
+                descr = epgItem.description,
+                start_timestamp = epgItem.start_timestamp,
+                stop_timestamp = epgItem.stop_timestamp,
+                t_time = epgItem.start_timestamp.FromUnixTimestamp(),
+                t_time_to = epgItem.stop_timestamp.FromUnixTimestamp(),
+                time = epgItem.start,
+                time_to = epgItem.end
             });
         }
     }
@@ -559,7 +559,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         public Visibility logoVisible;
 
-        internal void OnCancelClicked(object c, RoutedEventArgs e)
+        internal void OnCancelClicked(object sender, RoutedEventArgs e)
         {
             if (player._magCancelToken != null && !player._magCancelToken.IsCancellationRequested)
             {
@@ -629,14 +629,14 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             void IAsyncStateMachine.MoveNext()
             {
-                int num = state;
+                int resumeState = state;
                 DownloadSource source = owner;
                 try
                 {
-                    if (num != 2)
+                    if (resumeState != 2)
                     {
                         TaskAwaiter<List<M3UEntry>> loadAwaiter;
-                        if (num == 0 || num == 1)
+                        if (resumeState == 0 || resumeState == 1)
                         {
                             loadAwaiter = listAwaiter;
                             listAwaiter = default(TaskAwaiter<List<M3UEntry>>);
@@ -705,9 +705,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             }
 
             [DebuggerHidden]
-            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
             {
-                builder.SetStateMachine(c);
+                builder.SetStateMachine(stateMachine);
             }
         }
     }
@@ -725,11 +725,11 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         void IAsyncStateMachine.MoveNext()
         {
-            int num = state;
+            int resumeState = state;
             LocalPlayer localPlayer = player;
             try
             {
-                if (num == 0)
+                if (resumeState == 0)
                 {
                     TaskAwaiter writeAwaiter = awaiter;
                     awaiter = default(TaskAwaiter);
@@ -767,9 +767,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
 
         [DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
         {
-            builder.SetStateMachine(c);
+            builder.SetStateMachine(stateMachine);
         }
     }
 
