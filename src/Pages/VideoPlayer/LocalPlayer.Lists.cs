@@ -869,14 +869,14 @@ namespace belreren.Pages.VideoPlayer
                     {
                         if (dragDropPacket.Data.GetDataPresent(DataFormats.FileDrop))
                         {
-                            var dropedFiles = dragDropPacket.Data.GetData(DataFormats.FileDrop) as string[];
-                            DropFiles(dropedFiles);
+                            var droppedFiles = dragDropPacket.Data.GetData(DataFormats.FileDrop) as string[];
+                            DropFiles(droppedFiles);
                         }
                         else if (dragDropPacket.Data.GetDataPresent(DataFormats.UnicodeText))
                         {
-                            var dropedLink = dragDropPacket.Data.GetData(DataFormats.UnicodeText) as string;
+                            var droppedLink = dragDropPacket.Data.GetData(DataFormats.UnicodeText) as string;
 
-                            var description = dropedLink.SafeFileName();
+                            var description = droppedLink.SafeFileName();
                             var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
                             var visibility = !IsLogoEnabled ? Visibility.Collapsed : Visibility.Visible;
 
@@ -887,7 +887,7 @@ namespace belreren.Pages.VideoPlayer
                                     Style = GetStoryboardResource<Style>(
                                         "SubmenuItemTemplate1"),
                                     Header = description,
-                                    Tag = dropedLink
+                                    Tag = droppedLink
                                 };
 
                                 submenuItem.Click += ContextMenuPlayerPlaylistItemClick;
@@ -940,8 +940,7 @@ namespace belreren.Pages.VideoPlayer
 
             try
             {
-                var menuItem = ((MenuItem)AspectMenu.Items[0]);
-                menuItem.IsChecked = true;
+                ((MenuItem)AspectMenu.Items[0]).IsChecked = true;
             }
             catch
             {
@@ -1011,17 +1010,17 @@ namespace belreren.Pages.VideoPlayer
             {
                 if (LoadingOnTop.Children.Count > 0)
                 {
-                    var ue = LoadingOnTop.Children[LoadingOnTop.Children.Count - 1];
-                    var fe = ue as FrameworkElement;
+                    var topChild = LoadingOnTop.Children[LoadingOnTop.Children.Count - 1];
+                    var element = topChild as FrameworkElement;
 
-                    if (fe != null)
+                    if (element != null)
                     {
-                        var ac = _sbOpacityDown.Clone();
-                        ac.Completed += (o, e) =>
+                        var fadeOut = _sbOpacityDown.Clone();
+                        fadeOut.Completed += (o, e) =>
                         {
-                            FinishedRemove(ue);
+                            FinishedRemove(topChild);
                         };
-                        ac.Begin(fe);
+                        fadeOut.Begin(element);
                     }
                 }
 
@@ -1033,10 +1032,10 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private void FinishedRemove(UIElement ue)
+        private void FinishedRemove(UIElement child)
         {
             // ReSharper disable once PossibleNullReferenceException
-            LoadingOnTop.Children.Remove(ue);
+            LoadingOnTop.Children.Remove(child);
             LoadingOnTop.Visibility = Visibility.Collapsed;
             PlayerPage.Focus();
         }
@@ -1061,9 +1060,8 @@ namespace belreren.Pages.VideoPlayer
                 return;
             }
 
-            files.ForEachEnumerable((x, i) =>
+            files.ForEachEnumerable((file, i) =>
             {
-                var file = x;
                 var extension = file.SafeExtension().FastToUpper();
 
                 switch (extension)
@@ -1123,7 +1121,7 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     default:
                         {
-                            if (extension.Any() && Constants.DropFormats.AnyEnumerable(x1 => x1.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
+                            if (extension.Any() && Constants.DropFormats.AnyEnumerable(format => format.EndsWith(extension, StringComparison.OrdinalIgnoreCase)))
                             {
                                 var description = file.SafeFileName();
                                 var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
