@@ -63,19 +63,19 @@ namespace belreren.Pages.VideoPlayer
                     case UrlTypeEnum.Live:
                         {
                             await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(
-                                new Func<Task>(loaders.RefreshLogoAsync), DispatcherPriority.Background);
+                                loaders.RefreshLogoAsync, DispatcherPriority.Background);
                             break;
                         }
                     case UrlTypeEnum.Vod:
                         {
                             await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(
-                                new Func<Task>(loaders.LoadVodLogosAsync), DispatcherPriority.Background);
+                                loaders.LoadVodLogosAsync, DispatcherPriority.Background);
                             break;
                         }
                     case UrlTypeEnum.Series:
                         {
                             await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(
-                                new Func<Task>(loaders.LoadSeriesLogosAsync), DispatcherPriority.Background);
+                                loaders.LoadSeriesLogosAsync, DispatcherPriority.Background);
                             break;
                         }
                     default:
