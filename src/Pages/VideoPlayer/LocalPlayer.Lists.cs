@@ -297,15 +297,15 @@ namespace belreren.Pages.VideoPlayer
                     return;
                 }
 
-                var ie = collection.PartitionEvery(500).GetEnumerator();
+                var chunks = collection.PartitionEvery(500).GetEnumerator();
 
-                while (ie.MoveNext())
+                while (chunks.MoveNext())
                 {
                     await Task.Delay(10);
 
-                    if (ie.Current != null)
+                    if (chunks.Current != null)
                     {
-                        UpdateItemSource(ref _liveCollectionEntry, ie.Current);
+                        UpdateItemSource(ref _liveCollectionEntry, chunks.Current);
                     }
                 }
 
@@ -358,13 +358,13 @@ namespace belreren.Pages.VideoPlayer
                     return;
                 }
 
-                var ie = items.PartitionEvery(500).GetEnumerator();
+                var chunks = items.PartitionEvery(500).GetEnumerator();
 
-                while (ie.MoveNext())
+                while (chunks.MoveNext())
                 {
-                    if (ie.Current != null)
+                    if (chunks.Current != null)
                     {
-                        UpdateItemSource(ref _favoriteCollectionEntry, ie.Current);
+                        UpdateItemSource(ref _favoriteCollectionEntry, chunks.Current);
                     }
                 }
             });
@@ -1328,17 +1328,17 @@ namespace belreren.Pages.VideoPlayer
                 {
                     case UrlTypeEnum.Live:
                         {
-                            var ie = _liveCollectionEntry.GetEnumerator();
-                            while (ie.MoveNext())
+                            var entries = _liveCollectionEntry.GetEnumerator();
+                            while (entries.MoveNext())
                             {
-                                if (ie.Current != null)
+                                if (entries.Current != null)
                                 {
-                                    if (ie.Current.LogoUrl.Any())
+                                    if (entries.Current.LogoUrl.Any())
                                     {
-                                        var icon = await ie.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
+                                        var icon = await entries.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
                                         if (icon != null)
                                         {
-                                            ie.Current.Logo = icon;
+                                            entries.Current.Logo = icon;
                                         }
                                         ct.ThrowIfCancellationRequested();
                                     }
@@ -1350,17 +1350,17 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     case UrlTypeEnum.Vod:
                         {
-                            var ie = _vodCollectionEntry.GetEnumerator();
-                            while (ie.MoveNext())
+                            var entries = _vodCollectionEntry.GetEnumerator();
+                            while (entries.MoveNext())
                             {
-                                if (ie.Current != null)
+                                if (entries.Current != null)
                                 {
-                                    if (ie.Current.LogoUrl.Any())
+                                    if (entries.Current.LogoUrl.Any())
                                     {
-                                        var icon = await ie.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
+                                        var icon = await entries.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
                                         if (icon != null)
                                         {
-                                            ie.Current.Logo = icon;
+                                            entries.Current.Logo = icon;
                                         }
                                         ct.ThrowIfCancellationRequested();
                                     }
@@ -1372,17 +1372,17 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     case UrlTypeEnum.Series:
                         {
-                            var ie = _seriesCollectionEntry.GetEnumerator();
-                            while (ie.MoveNext())
+                            var entries = _seriesCollectionEntry.GetEnumerator();
+                            while (entries.MoveNext())
                             {
-                                if (ie.Current != null)
+                                if (entries.Current != null)
                                 {
-                                    if (ie.Current.LogoUrl.Any())
+                                    if (entries.Current.LogoUrl.Any())
                                     {
-                                        var icon = await ie.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
+                                        var icon = await entries.Current.LogoUrl.DownloadRemoteImageAsync(_stbUserAgent, ct) ?? _notAvailableBitmapLogo;
                                         if (icon != null)
                                         {
-                                            ie.Current.Logo = icon;
+                                            entries.Current.Logo = icon;
                                         }
                                         ct.ThrowIfCancellationRequested();
                                     }
@@ -1495,12 +1495,12 @@ namespace belreren.Pages.VideoPlayer
                         }
                     });
 
-                    var cid = _player.ChapterTrack(out var ch);
+                    var cid = _player.ChapterTrack(out var chapters);
 
                     Helpers.DispatcherHelper.CheckBeginInvokeOnUI(() =>
                     {
                         ChapterMenu.Items.Clear();
-                        ch.ForEachEnumerable(x =>
+                        chapters.ForEachEnumerable(x =>
                         {
                             var menuItem = new MenuItem
                             {
