@@ -213,16 +213,12 @@ namespace belreren.Pages.VideoPlayer
                                 !string.IsNullOrEmpty(value.time) &&
                                 !string.IsNullOrEmpty(value.time_to))
                             {
-                                string title = value.name;
-
-                                string description = value.descr;
-
                                 _epgNotification = new MagEpgItem
                                 {
-                                    name = title,
+                                    name = value.name,
                                     time = value.time,
                                     time_to = value.time_to,
-                                    descr = description,
+                                    descr = value.descr,
                                     t_time_to = value.t_time_to,
                                 };
                             }

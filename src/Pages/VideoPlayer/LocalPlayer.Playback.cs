@@ -709,21 +709,15 @@ public partial class LocalPlayer
     {
         if (e.OriginalSource is MagEpgDataTableItem tableItem)
         {
-            int currentIndex = _liveCollectionEntry.Count + 1;
-            var tableTitle = tableItem.name.IsNullOrEmpty() ? CurrentEntry?.Title ?? string.Empty : tableItem.name;
-            var logoUrl = CurrentEntry?.LogoUrl ?? string.Empty;
-            var logoSize = ConfigMng.Instance.LogoSize;
-            var logoVisible = IsLogoEnabled == false ? Visibility.Collapsed : Visibility.Visible;
-            var liveUrl = $"auto /media/{tableItem.real_id}.mpg";
             var entry = new M3UEntry
             {
-                Index = currentIndex,
-                Title = tableTitle,
-                Url = liveUrl,
-                LogoUrl = logoUrl,
-                LogoSize = logoSize,
+                Index = _liveCollectionEntry.Count + 1,
+                Title = tableItem.name.IsNullOrEmpty() ? CurrentEntry?.Title ?? string.Empty : tableItem.name,
+                Url = $"auto /media/{tableItem.real_id}.mpg",
+                LogoUrl = CurrentEntry?.LogoUrl ?? string.Empty,
+                LogoSize = ConfigMng.Instance.LogoSize,
                 Logo = _fileFolderBitmapLogo,
-                LogoVisible = logoVisible,
+                LogoVisible = IsLogoEnabled == false ? Visibility.Collapsed : Visibility.Visible,
                 Id = tableItem.ch_id,
                 Series = null,
                 StreamType = null,
