@@ -38,7 +38,7 @@ namespace Player.Ui
         [System.Diagnostics.DebuggerNonUserCodeAttribute()]
         public static void Main()
         {
-            if (!WorkerStates.IsSingleInstance())
+            if (!SingleInstance.IsSingleInstance())
                 return;
             ThemedApplication app = new ThemedApplication();
             app.InitializeComponent();

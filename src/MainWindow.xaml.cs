@@ -890,12 +890,12 @@ namespace belreren
 
         public static void DisableScreenSaver()
         {
-            SysCommands.ToogleScreenSaver( false );
+            SysCommands.ToggleScreenSaver( false );
         }
 
         public static void EnableScreenSaver()
         {
-            SysCommands.ToogleScreenSaver( true );
+            SysCommands.ToggleScreenSaver( true );
         }
 
         internal sealed class WindowSnapshot

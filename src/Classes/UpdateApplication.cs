@@ -51,7 +51,7 @@ namespace belreren.Classes
                                     System.Windows.Threading.DispatcherPriority.Send))
                             {
                                 Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Update.exe"));
-                                DispatcherHelper.InvokeOnUI(() => CustomWindow.exitWindow());
+                                DispatcherHelper.InvokeOnUI(() => CustomWindow.ExitWindow());
                             }
                         }
                     }

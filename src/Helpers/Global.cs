@@ -11,7 +11,7 @@ namespace belreren.Helpers
 		public static Global Instance { get; } = new Global();
 
 		/// <summary>Esc answers the PIN dialog shown on MainWindow as its Cancel button does.</summary>
-		public void EscCancel1(object sender, KeyEventArgs e)
+		public void EscCancelPinDialog(object sender, KeyEventArgs e)
 		{
 			if (e.Key == Key.Escape && MainWindow.Instance.PinDialog.Content is PinDialog pinDialog)
 			{

@@ -29,7 +29,7 @@ namespace belreren.Helpers
 		/// true lets the screen saver and sleep run again; false keeps the display on (while playing).
 		/// The state belongs to the calling thread: call both from the UI thread.
 		/// </summary>
-		public static void ToogleScreenSaver(bool enable)
+		public static void ToggleScreenSaver(bool enable)
 		{
 			SetThreadExecutionState(enable ? EsContinuous : EsContinuous | EsSystemRequired | EsDisplayRequired);
 		}

@@ -11,9 +11,9 @@ public interface IPlaylistPortal
     string GetUsername();
     string GetPassword();
     string GetPortalUrl();
-    void SetServerUrl(string userAgent);
+    void SetUserAgent(string userAgent);
     string GetPortalName();
-    void SetUserAgent(string httpProxy);
+    void SetHttpProxy(string httpProxy);
     Task<PlaylistData> LoadPlaylistAsync(string address, string pathSuffix, string username, string password, CancellationToken ct);
     Task<Dictionary<string, List<M3UEntry>>> LoadGroupedEntriesAsync(CancellationToken ct);
     Task<PlaylistData> LoadPlaylistPageAsync(string categoryId, int kind, CancellationToken ct);

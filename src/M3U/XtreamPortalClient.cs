@@ -67,14 +67,14 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
 
     public string HttpProxy => m_HttpProxy;
 
-    public void SetUserAgent(string value)
+    public void SetHttpProxy(string value)
     {
         m_HttpProxy = value;
     }
 
     public string UserAgent => m_UserAgent;
 
-    public void SetServerUrl(string value)
+    public void SetUserAgent(string value)
     {
         m_UserAgent = value.Any()
                 ? value.Replace(@"(", string.Empty)

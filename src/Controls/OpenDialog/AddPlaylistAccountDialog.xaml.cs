@@ -26,9 +26,9 @@ public partial class AddPlaylistAccountDialog
         HttpProxyBoxClearCommand = new RelayCommand(HttpProxyBoxClear);
 
         if (isEdit)
-            TbHeader.Text = LanguageManager.GetLanguageValue(nameof(belreren_Strings.EditPlaylist));
+            TbHeader.Text = LanguageManager.GetLanguageValue(nameof(LanguageKeys.EditPlaylist));
         else
-            TbHeader.Text = LanguageManager.GetLanguageValue(nameof(belreren_Strings.AddPlaylist));
+            TbHeader.Text = LanguageManager.GetLanguageValue(nameof(LanguageKeys.AddPlaylist));
         if (account != null)
         {
             tbName.Text = account.Name;
@@ -90,10 +90,10 @@ public partial class AddPlaylistAccountDialog
     {
         var openFileDialog = new VistaOpenFileDialog
         {
-            Title = LanguageManager.GetLanguageValue(nameof(belreren_Strings.SelectFile)),
+            Title = LanguageManager.GetLanguageValue(nameof(LanguageKeys.SelectFile)),
             Multiselect = false,
             RestoreDirectory = true,
-            Filter = $@"{LanguageManager.GetLanguageValue(nameof(belreren_Strings.All))} Files|*.*"
+            Filter = $@"{LanguageManager.GetLanguageValue(nameof(LanguageKeys.All))} Files|*.*"
         };
         if (tbLocation.Text.Any())
             try
@@ -113,15 +113,15 @@ public partial class AddPlaylistAccountDialog
         // 名称与地址不能为空
         string message = null;
         if (tbName.Text.IsNullOrEmpty())
-            message = LanguageManager.GetLanguageValue(nameof(belreren_Strings.NameCannotBeEmpty));
+            message = LanguageManager.GetLanguageValue(nameof(LanguageKeys.NameCannotBeEmpty));
         else if (tbLocation.Text.IsNullOrEmpty())
-            message = LanguageManager.GetLanguageValue(nameof(belreren_Strings.AddressCannotBeEmpty));
+            message = LanguageManager.GetLanguageValue(nameof(LanguageKeys.AddressCannotBeEmpty));
 
         if (!message.IsNullOrEmpty())
         {
             DispatcherHelper.InvokeOnUI(async () =>
             {
-                await MessageBox.MessageBox.ShowAsync(null, message, LanguageManager.GetLanguageValue(nameof(belreren_Strings.Prompt)));
+                await MessageBox.MessageBox.ShowAsync(null, message, LanguageManager.GetLanguageValue(nameof(LanguageKeys.Prompt)));
                 MainWindow.SetBlurEffect();
             }, DispatcherPriority.Send);
             return;
@@ -166,11 +166,11 @@ public partial class AddPlaylistAccountDialog
     {
         var openFileDialog = new VistaOpenFileDialog
         {
-            Title = LanguageManager.GetLanguageValue(nameof(belreren_Strings.SelectFile)),
+            Title = LanguageManager.GetLanguageValue(nameof(LanguageKeys.SelectFile)),
             Multiselect = false,
             RestoreDirectory = true,
             Filter =
-                $@"{LanguageManager.GetLanguageValue(nameof(belreren_Strings.Images))}(*.jpg;*.jpeg;*.gif;*.png;*.bmp)|*.jpg;*.jpeg;*.gif;*.png;*.bmp"
+                $@"{LanguageManager.GetLanguageValue(nameof(LanguageKeys.Images))}(*.jpg;*.jpeg;*.gif;*.png;*.bmp)|*.jpg;*.jpeg;*.gif;*.png;*.bmp"
         };
         if (openFileDialog.ShowDialog(MainWindow.Instance).Value)
         {

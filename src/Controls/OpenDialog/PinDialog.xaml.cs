@@ -37,7 +37,7 @@ namespace belreren.Controls.OpenDialog
                 MainWindow.Instance.PinDialog.Visibility = Visibility.Visible;
                 MainWindow.Instance.PinDialog.Content = new PinDialog(password);
                 MainWindow.Instance.AddHandler(UIElement.PreviewKeyUpEvent,
-                    new KeyEventHandler(Global.Instance.EscCancel1), true);
+                    new KeyEventHandler(Global.Instance.EscCancelPinDialog), true);
                 MainWindow.Instance.PinDialog.Focus();
             });
             var result = await Task.Run(() =>
@@ -48,7 +48,7 @@ namespace belreren.Controls.OpenDialog
             });
             DispatcherHelper.CheckInvokeOnUI(() =>
             {
-                MainWindow.Instance.RemoveHandler(UIElement.PreviewKeyUpEvent, new KeyEventHandler(Global.Instance.EscCancel1));
+                MainWindow.Instance.RemoveHandler(UIElement.PreviewKeyUpEvent, new KeyEventHandler(Global.Instance.EscCancelPinDialog));
                 MainWindow.Instance.PinDialog.Content = null;
                 MainWindow.Instance.PinDialog.Visibility = Visibility.Collapsed;
                 MainWindow.Instance.HalfShowGrid.Visibility = Visibility.Collapsed;

@@ -299,8 +299,8 @@ namespace belreren.Pages.Other
                     {
                         var xtream = XtreamPortalClient.GetInstance();
                         xtream.SetRequestMethod(requestMethod);
-                        xtream.SetServerUrl(account.UserAgent); // XtreamPortalClient keeps the user agent under SetServerUrl
-                        xtream.SetUserAgent(account.HttpProxy); // and the proxy under SetUserAgent
+                        xtream.SetUserAgent(account.UserAgent);
+                        xtream.SetHttpProxy(account.HttpProxy);
                         data = await xtream.LoadPlaylistAsync(account.Address, null, account.Username, account.Password, ct);
                         isLoaded = data.Msg.IsNullOrEmpty() && data.AccountInfo != null;
                         break;

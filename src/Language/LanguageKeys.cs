@@ -3,7 +3,7 @@ namespace belreren.Language;
 /// <summary>
 /// Language keys (LanguageManager.GetLanguageValue) that callers name through nameof; Language/English.xaml holds their texts.
 /// </summary>
-public static class belreren_Strings
+public static class LanguageKeys
 {
     public const string AddPlaylist = nameof(AddPlaylist);
     public const string EditPlaylist = nameof(EditPlaylist);

@@ -2,7 +2,7 @@ using System.Threading;
 
 namespace belreren.Helpers
 {
-	public static class WorkerStates
+	public static class SingleInstance
 	{
 		private static Mutex _instanceMutex;
 
