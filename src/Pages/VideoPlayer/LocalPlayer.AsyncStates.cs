@@ -30,7 +30,7 @@ namespace belreren.Pages.VideoPlayer
             public AsyncVoidMethodBuilder Builder;
             public LocalPlayer Owner;
             public MpvErrorEventArgs ErrorArgs;
-            private ErrorFlowState Actions;
+            private MediaErrorActions Actions;
             private TaskAwaiter Awaiter;
 
             void IAsyncStateMachine.MoveNext()
@@ -43,7 +43,7 @@ namespace belreren.Pages.VideoPlayer
                     int next;
                     if (num < 0)
                     {
-                        Actions = new ErrorFlowState();
+                        Actions = new MediaErrorActions();
                         Actions.Owner = Owner;
                         Actions.ErrorArgs = ErrorArgs;
                         if (!localPlayer.IsOpeneningUrl)
@@ -364,7 +364,7 @@ namespace belreren.Pages.VideoPlayer
                                 state = ChannelIndex,
                                 channel = Channel
                             };
-                            awaiter = DispatcherHelper.RunAsyncOnUI(closure.cac, DispatcherPriority.Send).GetAwaiter();
+                            awaiter = DispatcherHelper.RunAsyncOnUI(closure.AddChannelEntry, DispatcherPriority.Send).GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 int num2 = 0;
@@ -408,7 +408,7 @@ namespace belreren.Pages.VideoPlayer
         private sealed partial class ChannelClosure
         {
             /// <summary>Adds the portal channel to the live list (run on the UI thread).</summary>
-            internal void cac()
+            internal void AddChannelEntry()
             {
                 holder.Context.Player._liveCollectionEntry.Add(new M3UEntry
                 {
@@ -489,19 +489,19 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed class AudioDeviceContext2
+        private sealed class AudioDeviceMenuBuilder
         {
             public string DeviceName;
             public AudioMenuOwner Owner;
 
-            internal void AddAudioDeviceItem(AudioDeviceInfo c)
+            internal void AddAudioDeviceItem(AudioDeviceInfo device)
             {
                 MenuItem menuItem = new MenuItem
                 {
-                    Header = c.Description,
-                    Uid = c.Name.TrimFast()
+                    Header = device.Description,
+                    Uid = device.Name.TrimFast()
                 };
-                if (DeviceName.EqualsFast(c.Name))
+                if (DeviceName.EqualsFast(device.Name))
                 {
                     menuItem.IsChecked = true;
                 }
@@ -622,20 +622,20 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed class VideoTrackContext
+        private sealed class VideoTrackMenuBuilder
         {
             public string CurrentTrackId;
             public LocalPlayer Owner;
 
-            internal void AddVideoTrackItem(KeyValuePair<string, string> c)
+            internal void AddVideoTrackItem(KeyValuePair<string, string> track)
             {
-                if (!c.Key.IsNullOrEmpty())
+                if (!track.Key.IsNullOrEmpty())
                 {
                     MenuItem menuItem = new MenuItem
                     {
-                        Header = c.Key
+                        Header = track.Key
                     };
-                    if (CurrentTrackId == c.Value)
+                    if (CurrentTrackId == track.Value)
                     {
                         menuItem.IsChecked = true;
                     }
@@ -646,7 +646,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed class ErrorFlowState
+        private sealed class MediaErrorActions
         {
             public LocalPlayer Owner;
             public MpvErrorEventArgs ErrorArgs;

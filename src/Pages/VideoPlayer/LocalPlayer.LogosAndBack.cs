@@ -77,7 +77,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed class AudioDeviceContext
+        private sealed class AudioDeviceSelectionScope
         {
             public string SelectedDevice;
             public LocalPlayer Owner;
