@@ -446,7 +446,7 @@ namespace belreren.Pages.VideoPlayer
                                 catch (Exception ex)
                                 {
                                     var notifier = new ErrorNotifier { Player = this, Error = ex };
-                                    DispatcherHelper.InvokeOnUI(notifier.ShowLoadError);
+                                    DispatcherHelper.InvokeOnUI(notifier.ShowCaptureError);
                                 }
                                 finally
                                 {
@@ -488,9 +488,9 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        public async void ProcessCurrentVodAsync(string logoPath, int pageNumber, string categoryName)
+        public async void ProcessCurrentVodAsync(string categoryId, int pageNumber, string categoryName)
         {
-            var context = new CategoryLoadContext2 { Player = this, Key = logoPath, PageNumber = pageNumber };
+            var context = new VodCategoryLoadContext { Player = this, Key = categoryId, PageNumber = pageNumber };
 
             if (this._logoCancelToken is { IsCancellationRequested: false })
             {
@@ -554,7 +554,7 @@ namespace belreren.Pages.VideoPlayer
 
             public Exception Error;
 
-            internal void ShowLoadError()
+            internal void ShowCaptureError()
             {
                 this.Player.NotificationMessage = LanguageManager.GetLanguageValue("CaptureErrorNotify") + Strings.DoubleDot + this.Error.Message;
             }

@@ -207,7 +207,7 @@ namespace belreren.Pages.VideoPlayer
             public LocalPlayer Player;
         }
 
-        private sealed class CategoryLoadContext2
+        private sealed class VodCategoryLoadContext
         {
             internal void OnCancelClick(object c, RoutedEventArgs e)
             {
@@ -232,7 +232,7 @@ namespace belreren.Pages.VideoPlayer
             internal async Task LoadAndRefreshAsync()
             {
                 LocalPlayer.PlaylistLoadContext loadContext = new LocalPlayer.PlaylistLoadContext();
-                loadContext.context = this;
+                loadContext.Loader = this;
                 PlaylistData playlist;
                 if (this.Player.AccountType == PortalType.UserPass)
                 {

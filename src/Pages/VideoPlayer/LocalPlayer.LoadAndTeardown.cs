@@ -111,7 +111,7 @@ namespace belreren.Pages.VideoPlayer
         private sealed class PlaylistLoadContext
         {
             public PlaylistData Playlist;
-            public CategoryLoadContext2 context;
+            public VodCategoryLoadContext Loader;
 
             internal async Task RefreshVodAsync()
             {
@@ -120,28 +120,28 @@ namespace belreren.Pages.VideoPlayer
                     var entries = Playlist.Entry as List<M3UEntry>;
                     if (entries != null)
                     {
-                        context.Player._vodCollectionEntry.ReplaceRange(entries, context.Player._magCancelToken.Token);
-                        if (context.Player.VodTabItem.IsSelected)
-                            context.Player.AnimationTabItem(context.Player.VodDataGrid);
-                        context.Player.VodSourceCollectionView.Refresh();
-                        context.Player.VodDataGrid.ScrollIntoView(entries[0]);
+                        Loader.Player._vodCollectionEntry.ReplaceRange(entries, Loader.Player._magCancelToken.Token);
+                        if (Loader.Player.VodTabItem.IsSelected)
+                            Loader.Player.AnimationTabItem(Loader.Player.VodDataGrid);
+                        Loader.Player.VodSourceCollectionView.Refresh();
+                        Loader.Player.VodDataGrid.ScrollIntoView(entries[0]);
                     }
                     else
                     {
-                        context.Player._modeVod = 1;
+                        Loader.Player._modeVod = 1;
                     }
                 }
                 else
                 {
-                    context.Player._modeVod = 1;
+                    Loader.Player._modeVod = 1;
                 }
 
                 await Task.Delay(5);
 
-                context.PleaseWait.IsArcsActive = false;
-                context.Player.RemovePage();
-                if (context.Player.RightPanel.Visibility != Visibility.Visible)
-                    context.Player.ClickTogglePlaylist();
+                Loader.PleaseWait.IsArcsActive = false;
+                Loader.Player.RemovePage();
+                if (Loader.Player.RightPanel.Visibility != Visibility.Visible)
+                    Loader.Player.ClickTogglePlaylist();
             }
         }
 
