@@ -112,7 +112,7 @@ namespace belreren.Pages.VideoPlayer
             try
             {
                 var sb = _sbOpacityDown.Clone();
-                sb.Completed += (c, t) =>
+                sb.Completed += (s, args) =>
                 {
                     RightPanel.Visibility = Visibility.Hidden;
                     TogglePlaylist = false;

@@ -193,9 +193,9 @@ namespace belreren.Pages.VideoPlayer
 
         private sealed class DroppedFileContext
         {
-            internal bool MatchesTrack(string c)
+            internal bool MatchesTrack(string track)
             {
-                return c == this.TargetTrack;
+                return track == this.TargetTrack;
             }
 
             public string Title;
@@ -209,7 +209,7 @@ namespace belreren.Pages.VideoPlayer
 
         private sealed class VodCategoryLoadContext
         {
-            internal void OnCancelClick(object c, RoutedEventArgs e)
+            internal void OnCancelClick(object sender, RoutedEventArgs e)
             {
                 this.Player._modeVod = 1;
                 if (this.Player._magCancelToken != null && !this.Player._magCancelToken.IsCancellationRequested)
@@ -276,15 +276,15 @@ namespace belreren.Pages.VideoPlayer
 
         private sealed class SubTrackMenuBuilder
         {
-            internal void AddSubTrackItem(KeyValuePair<string, string> c)
+            internal void AddSubTrackItem(KeyValuePair<string, string> track)
             {
-                if (StringExtensions.Any(c.Key))
+                if (StringExtensions.Any(track.Key))
                 {
                     System.Windows.Controls.MenuItem menuItem = new System.Windows.Controls.MenuItem
                     {
-                        Header = c.Key
+                        Header = track.Key
                     };
-                    if (this.SelectedValue == c.Value)
+                    if (this.SelectedValue == track.Value)
                     {
                         menuItem.IsChecked = true;
                     }
@@ -300,9 +300,9 @@ namespace belreren.Pages.VideoPlayer
 
         private sealed class EpgMatcher
         {
-            internal bool IsCurrentEpg(MagEpgItem c)
+            internal bool IsCurrentEpg(MagEpgItem item)
             {
-                return c.start_timestamp <= this.Timestamp && c.stop_timestamp > this.Timestamp;
+                return item.start_timestamp <= this.Timestamp && item.stop_timestamp > this.Timestamp;
             }
 
             public long Timestamp;
@@ -389,7 +389,7 @@ namespace belreren.Pages.VideoPlayer
 
         private sealed partial class CancelPleaseWaitContext
         {
-            internal void OnCancelClick(object c, RoutedEventArgs e)
+            internal void OnCancelClick(object sender, RoutedEventArgs e)
             {
                 if (this.Context.Player._magCancelToken != null && !this.Context.Player._magCancelToken.IsCancellationRequested)
                 {

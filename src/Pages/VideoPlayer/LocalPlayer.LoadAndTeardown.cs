@@ -413,18 +413,18 @@ namespace belreren.Pages.VideoPlayer
         {
             public LocalPlayer owner;
             public IList items;
-            public Visibility startVisibility;
-            public Visibility endVisibility;
+            public Visibility logoOnVisibility;
+            public Visibility logoOffVisibility;
             public bool isForced;
 
-            internal void cfd()
+            internal void AddLiveEntries()
             {
                 if (isForced)
                     owner._liveCollectionEntry.Clear();
 
                 foreach (M3UEntry entry in items)
                 {
-                    entry.LogoVisible = owner.IsLogoEnabled ? startVisibility : endVisibility;
+                    entry.LogoVisible = owner.IsLogoEnabled ? logoOnVisibility : logoOffVisibility;
                     owner._liveCollectionEntry.Add(entry);
                 }
 
@@ -432,7 +432,7 @@ namespace belreren.Pages.VideoPlayer
             }
 
             [StructLayout(LayoutKind.Auto)]
-            internal struct VisibilityStateMachine : IAsyncStateMachine
+            internal struct AddLiveEntriesStateMachine : IAsyncStateMachine
             {
                 public int state;
                 public AsyncTaskMethodBuilder builder;
@@ -446,7 +446,7 @@ namespace belreren.Pages.VideoPlayer
                         TaskAwaiter awaiter;
                         if (state != 0)
                         {
-                            awaiter = DispatcherHelper.RunAsyncOnUI(new Action(owner.cfd), DispatcherPriority.Send).GetAwaiter();
+                            awaiter = DispatcherHelper.RunAsyncOnUI(new Action(owner.AddLiveEntries), DispatcherPriority.Send).GetAwaiter();
                             if (!awaiter.IsCompleted)
                             {
                                 state = 0;

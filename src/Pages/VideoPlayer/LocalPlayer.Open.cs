@@ -126,9 +126,9 @@ namespace belreren.Pages.VideoPlayer
 			}
 
 			[DebuggerHidden]
-			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
 			{
-				this.Builder.SetStateMachine(c);
+				this.Builder.SetStateMachine(stateMachine);
 			}
 
 			public int State;
@@ -169,14 +169,14 @@ namespace belreren.Pages.VideoPlayer
 				this.Player.PlayerPage.Focus();
 			}
 
-			[AsyncStateMachine(typeof(LocalPlayer.ChannelLoadContext.FavoriteRefreshStateMachine))]
-			internal Task UpdateLogosAsync()
+			[AsyncStateMachine(typeof(LocalPlayer.ChannelLoadContext.FavoriteLogosStateMachine))]
+			internal Task DownloadFavoriteLogosAsync()
 			{
-				LocalPlayer.ChannelLoadContext.FavoriteRefreshStateMachine machine = default(LocalPlayer.ChannelLoadContext.FavoriteRefreshStateMachine);
+				LocalPlayer.ChannelLoadContext.FavoriteLogosStateMachine machine = default(LocalPlayer.ChannelLoadContext.FavoriteLogosStateMachine);
 				machine.Builder = AsyncTaskMethodBuilder.Create();
 				machine.Context = this;
 				machine.State = -1;
-				machine.Builder.Start<LocalPlayer.ChannelLoadContext.FavoriteRefreshStateMachine>(ref machine);
+				machine.Builder.Start<LocalPlayer.ChannelLoadContext.FavoriteLogosStateMachine>(ref machine);
 				return machine.Builder.Task;
 			}
 
@@ -238,7 +238,7 @@ namespace belreren.Pages.VideoPlayer
 							{
 								if (num != 1)
 								{
-									awaiter = DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(context.UpdateLogosAsync), DispatcherPriority.Background).GetAwaiter();
+									awaiter = DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(context.DownloadFavoriteLogosAsync), DispatcherPriority.Background).GetAwaiter();
 									if (!awaiter.IsCompleted)
 									{
 										this.State = (num = 1);
@@ -271,9 +271,9 @@ namespace belreren.Pages.VideoPlayer
 				}
 
 				[DebuggerHidden]
-				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
 				{
-					this.Builder.SetStateMachine(c);
+					this.Builder.SetStateMachine(stateMachine);
 				}
 
 				public int State;
@@ -286,7 +286,7 @@ namespace belreren.Pages.VideoPlayer
 			}
 
 			[StructLayout(LayoutKind.Auto)]
-			internal struct FavoriteRefreshStateMachine : IAsyncStateMachine
+			internal struct FavoriteLogosStateMachine : IAsyncStateMachine
 			{
 				void IAsyncStateMachine.MoveNext()
 				{
@@ -309,7 +309,7 @@ namespace belreren.Pages.VideoPlayer
 							{
 								this.State = (num = 0);
 								this.Awaiter = configuredTaskAwaiter;
-								this.Builder.AwaitUnsafeOnCompleted<ConfiguredTaskAwaitable.ConfiguredTaskAwaiter, LocalPlayer.ChannelLoadContext.FavoriteRefreshStateMachine>(ref configuredTaskAwaiter, ref this);
+								this.Builder.AwaitUnsafeOnCompleted<ConfiguredTaskAwaitable.ConfiguredTaskAwaiter, LocalPlayer.ChannelLoadContext.FavoriteLogosStateMachine>(ref configuredTaskAwaiter, ref this);
 								return;
 							}
 							configuredTaskAwaiter.GetResult();
@@ -326,9 +326,9 @@ namespace belreren.Pages.VideoPlayer
 				}
 
 				[DebuggerHidden]
-				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
 				{
-					this.Builder.SetStateMachine(c);
+					this.Builder.SetStateMachine(stateMachine);
 				}
 
 				public int State;
@@ -352,7 +352,7 @@ namespace belreren.Pages.VideoPlayer
 						TaskAwaiter<ImageSource> awaiter;
 						if (num != 0)
 						{
-							this.CurrentEntry2 = this.Entry;
+							this.DownloadingEntry = this.Entry;
 							awaiter = BitmapExtensions.DownloadRemoteImageAsync(this.Entry.LogoUrl, context.Player._stbUserAgent, this.CancelToken, 0).GetAwaiter();
 							if (!awaiter.IsCompleted)
 							{
@@ -369,8 +369,8 @@ namespace belreren.Pages.VideoPlayer
 							num = (this.State = -1);
 						}
 						ImageSource result = awaiter.GetResult();
-						this.CurrentEntry2.Logo = result ?? context.Player._notAvailableBitmapLogo;
-						this.CurrentEntry2 = null;
+						this.DownloadingEntry.Logo = result ?? context.Player._notAvailableBitmapLogo;
+						this.DownloadingEntry = null;
 					}
 					catch (Exception exception)
 					{
@@ -383,9 +383,9 @@ namespace belreren.Pages.VideoPlayer
 				}
 
 				[DebuggerHidden]
-				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
 				{
-					this.Builder.SetStateMachine(c);
+					this.Builder.SetStateMachine(stateMachine);
 				}
 
 				public int State;
@@ -398,7 +398,7 @@ namespace belreren.Pages.VideoPlayer
 
 				public CancellationToken CancelToken;
 
-				private M3UEntry CurrentEntry2;
+				private M3UEntry DownloadingEntry;
 
 				private TaskAwaiter<ImageSource> LogoAwaiter;
 			}
@@ -459,7 +459,7 @@ namespace belreren.Pages.VideoPlayer
 			{
 			}
 
-			internal void HandleMouseDown(object c, MouseStateEventArgs e)
+			internal void HandleMouseDown(object sender, MouseStateEventArgs e)
 			{
 				if (e.Button == MouseButton.Left)
 				{
@@ -485,7 +485,7 @@ namespace belreren.Pages.VideoPlayer
 				this.Player.HidePlaylist_Click(this.Sender, new RoutedEventArgs());
 			}
 
-			internal void HandleRightClick(object c, MouseStateEventArgs e)
+			internal void HandleRightClick(object sender, MouseStateEventArgs e)
 			{
 				if (e.Button == MouseButton.Right)
 				{
@@ -502,7 +502,7 @@ namespace belreren.Pages.VideoPlayer
 				this.Player.LocalPlayerMenu.IsOpen = true;
 			}
 
-			internal void HandleMouseMove(object c, MouseStateEventArgs e)
+			internal void HandleMouseMove(object sender, MouseStateEventArgs e)
 			{
 				Point point = this.Player.PointToScreen(e.Position);
 				if (!point.X.AboutEquals(this.Player._lastMousePosition.X) || !point.Y.AboutEquals(this.Player._lastMousePosition.Y))
@@ -516,7 +516,7 @@ namespace belreren.Pages.VideoPlayer
 				}
 			}
 
-			internal void ResetMouseIdleTimer(object c, EventArgs e)
+			internal void ResetMouseIdleTimer(object sender, EventArgs e)
 			{
 				try
 				{
@@ -528,7 +528,7 @@ namespace belreren.Pages.VideoPlayer
 				this.Player._mouseMoveTimer.Start();
 			}
 
-			internal void UpdateControlsVisibility(object c, EventArgs e)
+			internal void UpdateControlsVisibility(object sender, EventArgs e)
 			{
 				try
 				{
@@ -572,13 +572,13 @@ namespace belreren.Pages.VideoPlayer
 				}
 			}
 
-			internal void HideListButtonAndCursor(object c, EventArgs e)
+			internal void HideListButtonAndCursor(object sender, EventArgs e)
 			{
 				this.Player.BorderShowList.Visibility = Visibility.Collapsed;
 				this.Player.Videoview.HideCursor();
 			}
 
-			internal void UpdateClock(object c, EventArgs e)
+			internal void UpdateClock(object sender, EventArgs e)
 			{
 				DateTime now = DateTime.Now;
 				this.Player.DigClock.Hours = now.Hour;
@@ -586,7 +586,7 @@ namespace belreren.Pages.VideoPlayer
 				this.Player.DigClock.Seconds = now.Second;
 			}
 
-			internal void HandleFileDrop(object c, MouseDragDropEventArgs e)
+			internal void HandleFileDrop(object sender, MouseDragDropEventArgs e)
 			{
 				this.Player.DropFiles(e.Files);
 			}
@@ -602,7 +602,7 @@ namespace belreren.Pages.VideoPlayer
 			{
 			}
 
-			internal void OnCancelClick(object c, RoutedEventArgs e)
+			internal void OnCancelClick(object sender, RoutedEventArgs e)
 			{
 				if (this.Player._magCancelToken != null && !this.Player._magCancelToken.IsCancellationRequested)
 				{
@@ -632,10 +632,10 @@ namespace belreren.Pages.VideoPlayer
 				return machine.Builder.Task;
 			}
 
-			internal void UpdateFavoriteFlag(M3UEntry c)
+			internal void UpdateFavoriteFlag(M3UEntry entry)
 			{
 				LocalPlayer.FavoriteContext favoriteContext = new LocalPlayer.FavoriteContext();
-				favoriteContext.entry = c;
+				favoriteContext.entry = entry;
 				favoriteContext.entry.FavoriteVisibility = this.FavoriteVisibility;
 				favoriteContext.entry.IsFavorite = (this.FavoriteChecked && AsyncEnumerableExtensions.AnyEnumerable<M3UEntry>(this.Player._favoriteCollectionEntry, new Func<M3UEntry, bool>(favoriteContext.MatchesTitle)));
 			}
@@ -839,9 +839,9 @@ namespace belreren.Pages.VideoPlayer
 				}
 
 				[DebuggerHidden]
-				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
 				{
-					this.Builder.SetStateMachine(c);
+					this.Builder.SetStateMachine(stateMachine);
 				}
 
 				public int State;
