@@ -538,14 +538,14 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed partial class CancelLoadScope
+        private sealed partial class SeriesLoadScope
         {
             public LocalPlayer owner;
             public PleaseWait waitDialog;
-            public int index;
-            public string contentKey;
-            public string contentPath;
-            public string contentLabel;
+            public int mode;
+            public string categoryId;
+            public string seriesName;
+            public string seriesId;
             public Func<M3UEntry, CancellationToken, Task> loadDelegate;
 
             internal void OnCancelClick(object sender, RoutedEventArgs e)

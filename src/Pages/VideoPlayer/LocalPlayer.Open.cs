@@ -48,12 +48,12 @@ namespace belreren.Pages.VideoPlayer
 						}
 						else
 						{
-							this.Args = new CancelLoadScope();
+							this.Args = new SeriesLoadScope();
 							this.Args.owner = this.Player;
-							this.Args.index = this.Flags;
-							this.Args.contentKey = this.CategoryName;
-							this.Args.contentPath = this.Host;
-							this.Args.contentLabel = this.Path;
+							this.Args.mode = this.Flags;
+							this.Args.categoryId = this.CategoryName;
+							this.Args.seriesName = this.Host;
+							this.Args.seriesId = this.Path;
 							if (localPlayer._logoCancelToken != null && !localPlayer._logoCancelToken.IsCancellationRequested)
 							{
 								localPlayer._logoCancelToken.Cancel(false);
@@ -73,19 +73,19 @@ namespace belreren.Pages.VideoPlayer
 						{
 							localPlayer.SearchBoxClear();
 						}
-						if (this.Args.contentKey.IsNullOrEmpty())
+						if (this.Args.categoryId.IsNullOrEmpty())
 						{
 							localPlayer._modeSeries = 1;
 						}
 						else
 						{
-							if (!this.Args.contentPath.IsNullOrEmpty())
+							if (!this.Args.seriesName.IsNullOrEmpty())
 							{
 								localPlayer.NotificationMessage = StringExtensions.StringConcat(new string[]
 								{
 									localPlayer._playerCategoryString,
 									" ",
-									this.Args.contentPath
+									this.Args.seriesName
 								});
 							}
 							localPlayer._magCancelToken = new CancellationTokenSource();
@@ -145,7 +145,7 @@ namespace belreren.Pages.VideoPlayer
 
 			public string Path;
 
-			private LocalPlayer.CancelLoadScope Args;
+			private LocalPlayer.SeriesLoadScope Args;
 
 			private TaskAwaiter DelayAwaiter;
 		}

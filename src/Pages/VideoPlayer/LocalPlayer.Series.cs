@@ -15,7 +15,7 @@ namespace belreren.Pages.VideoPlayer;
 
 public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConnector
 {
-    private sealed partial class CancelLoadScope
+    private sealed partial class SeriesLoadScope
     {
         internal async Task LoadSeriesAsync()
         {
@@ -24,13 +24,13 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
             bool isSeries;
             if (owner.AccountType == PortalType.UserPass)
             {
-                isSeries = index == 2;
-                context.Playlist = await XtreamPortalClient.GetInstance().LoadPlaylistPageAsync(contentKey, index, owner._magCancelToken.Token);
+                isSeries = mode == 2;
+                context.Playlist = await XtreamPortalClient.GetInstance().LoadPlaylistPageAsync(categoryId, mode, owner._magCancelToken.Token);
             }
             else
             {
-                isSeries = index >= 3;
-                context.Playlist = await PortalClient.GetInstance().LoadPlaylistWithCredentialsAsync(contentPath, contentLabel, contentKey, index, owner._magCancelToken.Token);
+                isSeries = mode >= 3;
+                context.Playlist = await PortalClient.GetInstance().LoadPlaylistWithCredentialsAsync(seriesName, seriesId, categoryId, mode, owner._magCancelToken.Token);
             }
             await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(context.RunSeriesRefreshAsync, DispatcherPriority.Send);
             if (owner._magCancelToken != null && !owner._magCancelToken.IsCancellationRequested)
@@ -46,7 +46,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
             }
             if (owner.IsLogoEnabled && owner._logoCancelToken != null && !owner._logoCancelToken.IsCancellationRequested)
             {
-                await owner._seriesCollectionEntry.ParallelForEachAsync(loadDelegate ?? (loadDelegate = LoadEntryAsync), 2, owner._logoCancelToken.Token).ConfigureAwait(continueOnCapturedContext: false);
+                await owner._seriesCollectionEntry.ParallelForEachAsync(loadDelegate ?? (loadDelegate = SetFolderLogoAsync), 2, owner._logoCancelToken.Token).ConfigureAwait(continueOnCapturedContext: false);
             }
             if (owner._logoCancelToken != null)
             {
@@ -59,7 +59,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
             }
         }
 
-        internal async Task LoadEntryAsync(M3UEntry entry, CancellationToken token)
+        internal async Task SetFolderLogoAsync(M3UEntry entry, CancellationToken token)
         {
             entry.Logo = owner._fileFolderBitmapLogo;
             await Task.Delay(1, token);
@@ -68,7 +68,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
 
     private sealed class PlaylistContext
     {
-        public CancelLoadScope Context;
+        public SeriesLoadScope Context;
 
         public PlaylistData Playlist;
 
