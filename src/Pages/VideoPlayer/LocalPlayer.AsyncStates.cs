@@ -673,12 +673,12 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed class LoadState
+        private sealed class PlaylistFileEntries
         {
             public List<M3UEntry> Entries;
-            public CancelLoadHandler Owner;
+            public PlaylistFileLoader Owner;
 
-            internal void ShowVodEntries()
+            internal void ShowLiveEntries()
             {
                 Owner.Context.Player._liveCollectionEntry.ReplaceRange(Entries, Owner.Context.Player._magCancelToken.Token);
                 Owner.Context.Player.VodTabItem.IsEnabled = false;

@@ -160,16 +160,16 @@ namespace belreren.Pages.VideoPlayer
         #endregion Methods
 
         #region Click Events
-        private sealed class LoadContext
+        private sealed class PlaylistFileContext
         {
             public LocalPlayer Player;
-            public string Value;
+            public string FilePath;
         }
 
-        private sealed class CancelLoadHandler
+        private sealed class PlaylistFileLoader
         {
             public PleaseWait WaitPage;
-            public LoadContext Context;
+            public PlaylistFileContext Context;
 
             internal void OnCancelClicked(object sender, RoutedEventArgs e)
             {
@@ -189,11 +189,11 @@ namespace belreren.Pages.VideoPlayer
 
             internal async Task LoadEntriesAsync()
             {
-                var state = new LoadState { Owner = this };
-                state.Entries = await M3UFile.Instance.LoadFromFileAsync(Context.Value, Context.Player._magCancelToken.Token);
+                var state = new PlaylistFileEntries { Owner = this };
+                state.Entries = await M3UFile.Instance.LoadFromFileAsync(Context.FilePath, Context.Player._magCancelToken.Token);
                 if (state.Entries is { Count: > 0 })
                 {
-                    await DispatcherHelper.RunAsyncOnUI(state.ShowVodEntries);
+                    await DispatcherHelper.RunAsyncOnUI(state.ShowLiveEntries);
                 }
 
                 DispatcherHelper.InvokeOnUI(CloseLoading);

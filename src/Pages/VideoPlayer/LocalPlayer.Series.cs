@@ -103,7 +103,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
 
         public LocalPlayer Owner;
 
-        internal void SelectAudioTrack(object item)
+        internal void UpdateMenuChecked(object item)
         {
             MenuItem menuItem = item as MenuItem;
             if (menuItem != null)
@@ -112,7 +112,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
             }
         }
 
-        internal void SelectAudioTrack()
+        internal void ApplyAudioTrack()
         {
             Owner._player.AudioTrack = TrackName;
         }
