@@ -490,7 +490,7 @@ namespace belreren.Pages.VideoPlayer
 
             internal void AddLiveEntry()
             {
-                ((Collection<M3UEntry>)context.Owner._liveCollectionEntry).Add(new M3UEntry
+                context.Owner._liveCollectionEntry.Add(new M3UEntry
                 {
                     Index = index,
                     Title = genre.title,

@@ -32,17 +32,17 @@ namespace belreren.Pages.VideoPlayer
 		{
 			void IAsyncStateMachine.MoveNext()
 			{
-				int num = this.State;
+				int state = this.State;
 				LocalPlayer localPlayer = this.Player;
 				try
 				{
-					if (num != 1)
+					if (state != 1)
 					{
-						if (num == 0)
+						if (state == 0)
 						{
 							TaskAwaiter awaiter = this.DelayAwaiter;
 							this.DelayAwaiter = default(TaskAwaiter);
-							num = (this.State = -1);
+							state = (this.State = -1);
 							awaiter.GetResult();
 							localPlayer._logoCancelToken = null;
 						}
@@ -60,7 +60,7 @@ namespace belreren.Pages.VideoPlayer
 								TaskAwaiter awaiter = Task.Delay(100).GetAwaiter();
 								if (!awaiter.IsCompleted)
 								{
-									this.State = (num = 0);
+									this.State = (state = 0);
 									this.DelayAwaiter = awaiter;
 									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref awaiter, ref this);
 									return;
@@ -93,11 +93,11 @@ namespace belreren.Pages.VideoPlayer
 							this.Args.waitDialog = new PleaseWait();
 							this.Args.waitDialog.CancelClick += new RoutedEventHandler(this.Args.OnCancelClick);
 							localPlayer.AddPage(this.Args.waitDialog);
-							((Collection<M3UEntry>)localPlayer._seriesCollectionEntry).Clear();
+							localPlayer._seriesCollectionEntry.Clear();
 							TaskAwaiter awaiter2 = Task.Run(new Func<Task>(this.Args.LoadSeriesAsync), localPlayer._magCancelToken.Token).GetAwaiter();
 							if (!awaiter2.IsCompleted)
 							{
-								this.State = (num = 1);
+								this.State = (state = 1);
 								this.DelayAwaiter = awaiter2;
 								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref awaiter2, ref this);
 								return;
@@ -109,7 +109,7 @@ namespace belreren.Pages.VideoPlayer
 					{
 						TaskAwaiter awaiter3 = this.DelayAwaiter;
 						this.DelayAwaiter = default(TaskAwaiter);
-						num = (this.State = -1);
+						state = (this.State = -1);
 						awaiter3.GetResult();
 					}
 				}
@@ -198,15 +198,15 @@ namespace belreren.Pages.VideoPlayer
 			{
 				void IAsyncStateMachine.MoveNext()
 				{
-					int num = this.State;
+					int state = this.State;
 					LocalPlayer.ChannelLoadContext context = this.Context;
 					try
 					{
 						TaskAwaiter awaiter;
 						bool updateLogos = true;
-						if (num != 1)
+						if (state != 1)
 						{
-							if (num != 0)
+							if (state != 0)
 							{
 								LocalPlayer.ChannelHolder holder = new LocalPlayer.ChannelHolder();
 								holder.Context = context;
@@ -216,7 +216,7 @@ namespace belreren.Pages.VideoPlayer
 								awaiter = context.Channels.ForEachAsync<MagChannel>(new Func<MagChannel, int, Task>(holder.AddChannelAsync), 1, default(CancellationToken)).GetAwaiter();
 								if (!awaiter.IsCompleted)
 								{
-									this.State = (num = 0);
+									this.State = (state = 0);
 									this.Awaiter = awaiter;
 									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.ChannelLoadContext.ChannelLoadStateMachine>(ref awaiter, ref this);
 									return;
@@ -226,7 +226,7 @@ namespace belreren.Pages.VideoPlayer
 							{
 								awaiter = this.Awaiter;
 								this.Awaiter = default(TaskAwaiter);
-								num = (this.State = -1);
+								state = (this.State = -1);
 							}
 							awaiter.GetResult();
 							DispatcherHelper.CheckBeginInvokeOnUI(new Action(context.ClearSearchAndFocus));
@@ -236,12 +236,12 @@ namespace belreren.Pages.VideoPlayer
 						{
 							try
 							{
-								if (num != 1)
+								if (state != 1)
 								{
 									awaiter = DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(context.DownloadFavoriteLogosAsync), DispatcherPriority.Background).GetAwaiter();
 									if (!awaiter.IsCompleted)
 									{
-										this.State = (num = 1);
+										this.State = (state = 1);
 										this.Awaiter = awaiter;
 										this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.ChannelLoadContext.ChannelLoadStateMachine>(ref awaiter, ref this);
 										return;
@@ -251,7 +251,7 @@ namespace belreren.Pages.VideoPlayer
 								{
 									awaiter = this.Awaiter;
 									this.Awaiter = default(TaskAwaiter);
-									num = (this.State = -1);
+									state = (this.State = -1);
 								}
 								awaiter.GetResult();
 							}
@@ -290,24 +290,24 @@ namespace belreren.Pages.VideoPlayer
 			{
 				void IAsyncStateMachine.MoveNext()
 				{
-					int num = this.State;
+					int state = this.State;
 					LocalPlayer.ChannelLoadContext context = this.Context;
 					try
 					{
 						ConfiguredTaskAwaitable.ConfiguredTaskAwaiter configuredTaskAwaiter;
-						if (num == 0)
+						if (state == 0)
 						{
 							configuredTaskAwaiter = this.Awaiter;
 							this.Awaiter = default(ConfiguredTaskAwaitable.ConfiguredTaskAwaiter);
-							num = (this.State = -1);
+							state = (this.State = -1);
 							configuredTaskAwaiter.GetResult();
 						}
-						else if (context.Player._favoriteCollectionEntry != null && ((Collection<M3UEntry>)context.Player._favoriteCollectionEntry).Count > 0)
+						else if (context.Player._favoriteCollectionEntry != null && context.Player._favoriteCollectionEntry.Count > 0)
 						{
 							configuredTaskAwaiter = context.Player._favoriteCollectionEntry.ParallelForEachAsync(new Func<M3UEntry, CancellationToken, Task>(context.DownloadLogoAsync), 2, default(CancellationToken)).ConfigureAwait(false).GetAwaiter();
 							if (!configuredTaskAwaiter.IsCompleted)
 							{
-								this.State = (num = 0);
+								this.State = (state = 0);
 								this.Awaiter = configuredTaskAwaiter;
 								this.Builder.AwaitUnsafeOnCompleted<ConfiguredTaskAwaitable.ConfiguredTaskAwaiter, LocalPlayer.ChannelLoadContext.FavoriteLogosStateMachine>(ref configuredTaskAwaiter, ref this);
 								return;
@@ -345,18 +345,18 @@ namespace belreren.Pages.VideoPlayer
 			{
 				void IAsyncStateMachine.MoveNext()
 				{
-					int num = this.State;
+					int state = this.State;
 					LocalPlayer.ChannelLoadContext context = this.Context;
 					try
 					{
 						TaskAwaiter<ImageSource> awaiter;
-						if (num != 0)
+						if (state != 0)
 						{
 							this.DownloadingEntry = this.Entry;
 							awaiter = BitmapExtensions.DownloadRemoteImageAsync(this.Entry.LogoUrl, context.Player._stbUserAgent, this.CancelToken, 0).GetAwaiter();
 							if (!awaiter.IsCompleted)
 							{
-								this.State = (num = 0);
+								this.State = (state = 0);
 								this.LogoAwaiter = awaiter;
 								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter<ImageSource>, LocalPlayer.ChannelLoadContext.LogoDownloadStateMachine>(ref awaiter, ref this);
 								return;
@@ -366,7 +366,7 @@ namespace belreren.Pages.VideoPlayer
 						{
 							awaiter = this.LogoAwaiter;
 							this.LogoAwaiter = default(TaskAwaiter<ImageSource>);
-							num = (this.State = -1);
+							state = (this.State = -1);
 						}
 						ImageSource result = awaiter.GetResult();
 						this.DownloadingEntry.Logo = result ?? context.Player._notAvailableBitmapLogo;
@@ -428,7 +428,7 @@ namespace belreren.Pages.VideoPlayer
 
 			internal void AddCategoryEntry()
 			{
-				((Collection<M3UEntry>)this.Owner.Player._vodCollectionEntry).Add(new M3UEntry
+				this.Owner.Player._vodCollectionEntry.Add(new M3UEntry
 				{
 					Index = this.Index,
 					Title = this.Category.category_name,
@@ -472,7 +472,7 @@ namespace belreren.Pages.VideoPlayer
 					{
 						DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.HidePlaylistDeferred));
 					}
-					if (this.Player._screenState != 1)
+					if (this.Player._screenState != (int)MainWindow.ContentStateKind.Fullscreen)
 					{
 						this.Player._lastMousePosition = this.Player.PointToScreen(e.Position);
 						SysCommands.CaptionDragMove((Window)MainWindow.Instance, this.Player._lastMousePosition);
@@ -541,8 +541,7 @@ namespace belreren.Pages.VideoPlayer
 							storyboard.Begin(this.Player.TopBar);
 							storyboard.Begin(this.Player.BottomBar);
 							storyboard.Begin(this.Player.BorderShowList);
-							double value = -40.0;
-							ThicknessAnimation thicknessAnimation = new ThicknessAnimation(new Thickness(0.0, 0.0, value, 0.0), this.Player._thicknessDuration);
+							ThicknessAnimation thicknessAnimation = new ThicknessAnimation(new Thickness(0.0, 0.0, -40.0, 0.0), this.Player._thicknessDuration);
 							this.Player.BorderShowList.BeginAnimation(FrameworkElement.MarginProperty, thicknessAnimation);
 							this.Player._mouseMoveTimer.Stop();
 						}
@@ -655,20 +654,20 @@ namespace belreren.Pages.VideoPlayer
 			{
 				void IAsyncStateMachine.MoveNext()
 				{
-					int num = this.State;
+					int state = this.State;
 					LocalPlayer.LiveRefreshContext context = this.Context;
 					try
 					{
 						TaskAwaiter awaiter;
-						if (num <= 5)
+						if (state <= 5)
 						{
-							if (num == 5)
+							if (state == 5)
 							{
 								awaiter = this.TakeTaskAwaiter();
 							}
 							else
 							{
-								if (this.LoadPlaylistData(num, context))
+								if (this.LoadPlaylistData(state, context))
 								{
 									return;
 								}
@@ -680,16 +679,16 @@ namespace belreren.Pages.VideoPlayer
 								}
 							}
 							awaiter.GetResult();
-							num = -1;
+							state = -1;
 						}
-						if (num == 6)
+						if (state == 6)
 						{
 							awaiter = this.TakeTaskAwaiter();
 							awaiter.GetResult();
 							context.Player._magCancelToken = null;
-							num = -1;
+							state = -1;
 						}
-						else if (num < 6 && context.Player._magCancelToken != null && !context.Player._magCancelToken.IsCancellationRequested)
+						else if (state < 6 && context.Player._magCancelToken != null && !context.Player._magCancelToken.IsCancellationRequested)
 						{
 							context.Player._magCancelToken.Cancel(false);
 							awaiter = Task.Delay(100).GetAwaiter();
@@ -701,12 +700,12 @@ namespace belreren.Pages.VideoPlayer
 							awaiter.GetResult();
 							context.Player._magCancelToken = null;
 						}
-						if (num == 7)
+						if (state == 7)
 						{
 							awaiter = this.TakeTaskAwaiter();
 							awaiter.GetResult();
 						}
-						else if (num == 8)
+						else if (state == 8)
 						{
 							awaiter = this.TakeTaskAwaiter();
 							awaiter.GetResult();
@@ -750,10 +749,10 @@ namespace belreren.Pages.VideoPlayer
 					this.Builder.SetResult();
 				}
 
-				private bool LoadPlaylistData(int num, LocalPlayer.LiveRefreshContext context)
+				private bool LoadPlaylistData(int state, LocalPlayer.LiveRefreshContext context)
 				{
 					TaskAwaiter<PlaylistData> playlistAwaiter;
-					switch (num)
+					switch (state)
 					{
 					case 0:
 					{
