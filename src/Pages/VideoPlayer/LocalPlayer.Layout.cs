@@ -35,12 +35,11 @@ namespace belreren.Pages.VideoPlayer
         {
             if (RightPanel.Visibility != Visibility.Visible)
             {
-                var s = _sbOpacityDown.Clone();
-                s.Completed += HideShowListAndFocus;
-                s.Begin(BorderShowList);
+                var storyboard = _sbOpacityDown.Clone();
+                storyboard.Completed += HideShowListAndFocus;
+                storyboard.Begin(BorderShowList);
 
-                var move = (double)40;
-                var animation = new ThicknessAnimation(new Thickness(0, 0, -move, 0), _thicknessDuration);
+                var animation = new ThicknessAnimation(new Thickness(0, 0, -40, 0), _thicknessDuration);
                 BorderShowList.BeginAnimation(MarginProperty, animation);
 
                 RightPanel.Visibility = Visibility.Visible;
@@ -221,9 +220,9 @@ namespace belreren.Pages.VideoPlayer
 
             if (RightPanel.Width > ActualWidth - 100)
             {
-                var width2 = ActualWidth - 100;
-                RightPanel.Width = width2;
-                ConfigMng.Instance.PlaylistWidth = width2;
+                var maxWidth = ActualWidth - 100;
+                RightPanel.Width = maxWidth;
+                ConfigMng.Instance.PlaylistWidth = maxWidth;
             }
         }
 

@@ -136,7 +136,7 @@ namespace belreren.Pages.VideoPlayer
                         break;
                     default:
                         {
-                            if (Constants.DropFormats.AnyEnumerable(x1 => x1.EndsWith(fileExt, StringComparison.OrdinalIgnoreCase)))
+                            if (Constants.DropFormats.AnyEnumerable(format => format.EndsWith(fileExt, StringComparison.OrdinalIgnoreCase)))
                             {
                                 var filename = file.SafeFileName();
                                 _liveCollectionEntry.Clear();
@@ -228,8 +228,8 @@ namespace belreren.Pages.VideoPlayer
             if (Clipboard.ContainsText(TextDataFormat.Text))
             {
                 var text = Clipboard.GetText(TextDataFormat.Text);
-                var ret = text.IndexOfAnyArray(new [] {"://", "resource\\"});
-                if (ret != -1)
+                var linkIndex = text.IndexOfAnyArray(new [] {"://", "resource\\"});
+                if (linkIndex != -1)
                 {
                     var ext = text.FastIndexOfIgnoreCase("stream=")!=-1?".TXT": text.SafeExtension();
                     var fileExt = ext.FastToUpper();
@@ -309,7 +309,7 @@ namespace belreren.Pages.VideoPlayer
                                 var title = text.SafeFileName();
                                 var attrLogoSize = MainWindow.ConfigMng.Instance.LogoSize;
                                 var logoVisibility = IsLogoEnabled ? Visibility.Visible : Visibility.Collapsed;
-                                var num = _liveCollectionEntry.Count + 1;
+                                var index = _liveCollectionEntry.Count + 1;
                                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                                 {
                                     if (!logoVisibility.Equals(Visibility.Visible))
@@ -318,7 +318,7 @@ namespace belreren.Pages.VideoPlayer
                                 
                                 var entry = new M3UEntry
                                 {
-                                    Index = num,
+                                    Index = index,
                                     Title = title,
                                     Url = text,
                                     LogoUrl = null,
@@ -439,8 +439,8 @@ namespace belreren.Pages.VideoPlayer
         {
             if (sender is MenuItem item)
             {
-                var ret = item.Uid.ParseInt();
-                switch (ret)
+                var alignment = item.Uid.ParseInt();
+                switch (alignment)
                 {
                     case 0:
                         DigClock.HorizontalAlignment = HorizontalAlignment.Right;
@@ -468,12 +468,12 @@ namespace belreren.Pages.VideoPlayer
                 }
 
                 var current = MainWindow.ConfigMng.Instance.DigitalClockAlignment;
-                if (DigClock.ContextMenu != null && (current < 4 && ret < 4))
+                if (DigClock.ContextMenu != null && (current < 4 && alignment < 4))
                 {
                     ((MenuItem)DigClock.ContextMenu.Items[current]).IsChecked = false;
-                    ((MenuItem)DigClock.ContextMenu.Items[ret]).IsChecked = true;
+                    ((MenuItem)DigClock.ContextMenu.Items[alignment]).IsChecked = true;
                 }
-                MainWindow.ConfigMng.Instance.DigitalClockAlignment = ret;
+                MainWindow.ConfigMng.Instance.DigitalClockAlignment = alignment;
             }
         }
 
@@ -959,14 +959,14 @@ namespace belreren.Pages.VideoPlayer
             {
                 switch (MainWindow.ConfigMng.Instance.RepeatMode)
                 {
-                    case 0:
+                    case (int)RepeatModeKind.RepeatOff:
                         RepeatMode = RepeatModeKind.RepeatOne;
                         MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.RepeatOne;
                         RepeatPath.Data = this.GetStoryboardResource<Geometry>("Clip_OnDemandRepeatOne");
                         NotificationMessage = _repeatOneString;
                         MainWindow.Log.Write("Repeat Clicked Repeat One.");
                         break;
-                    case 1:
+                    case (int)RepeatModeKind.RepeatOne:
                         RepeatMode = RepeatModeKind.RepeatAll;
                         MainWindow.ConfigMng.Instance.RepeatMode = (int)RepeatModeKind.RepeatAll;
                         RepeatPath.Data = this.GetStoryboardResource<Geometry>("Clip_OnDemandRepeat");

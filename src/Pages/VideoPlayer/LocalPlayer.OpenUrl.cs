@@ -241,11 +241,11 @@ namespace belreren.Pages.VideoPlayer
 							{
 								switch (MainWindow.ConfigMng.Instance.RepeatMode)
 								{
-								case 1:
+								case (int)RepeatModeKind.RepeatOne:
 									mp.RepeatMode = RepeatModeKind.RepeatOne;
 									mp.RepeatPath.Data = mp.GetStoryboardResource<Geometry>("GeometryRepeatOne");
 									break;
-								case 2:
+								case (int)RepeatModeKind.RepeatAll:
 									mp.RepeatMode = RepeatModeKind.RepeatAll;
 									mp.RepeatPath.Data = mp.GetStoryboardResource<Geometry>("GeometryRepeatAll");
 									break;
