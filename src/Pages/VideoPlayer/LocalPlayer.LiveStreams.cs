@@ -143,7 +143,7 @@ namespace belreren.Pages.VideoPlayer
 
             private async Task AddXtreamCategoryAsync(int index, XtreamCategory category)
             {
-                await DispatcherHelper.RunAsyncOnUI(new Action(new LocalPlayer.LiveEntryAdder
+                await DispatcherHelper.RunAsyncOnUI(new Action(new LocalPlayer.XtreamLiveCategoryAdder
                 {
                     Context = this,
                     Index = index,
@@ -153,7 +153,7 @@ namespace belreren.Pages.VideoPlayer
 
             private async Task AddMagGenreAsync(int index, MagGenre genre)
             {
-                await DispatcherHelper.RunAsyncOnUI(new Action(new LocalPlayer.LiveEntryBuilder
+                await DispatcherHelper.RunAsyncOnUI(new Action(new LocalPlayer.MagGenreAdder
                 {
                     context = this,
                     index = index,
@@ -329,7 +329,7 @@ namespace belreren.Pages.VideoPlayer
             public LocalPlayer Player;
         }
 
-        private sealed class LiveEntryAdder
+        private sealed class XtreamLiveCategoryAdder
         {
             internal void AddEntry()
             {

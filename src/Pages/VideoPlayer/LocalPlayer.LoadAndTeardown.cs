@@ -482,7 +482,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed class LiveEntryBuilder
+        private sealed class MagGenreAdder
         {
             public int index;
             public MagGenre genre;
