@@ -334,8 +334,8 @@ namespace belreren.Pages.VideoPlayer
 
         private sealed partial class ChannelHolder
         {
-            public double Ratio;
-            public Visibility VisibleState;
+            public double LogoSize;
+            public Visibility LogoVisibility;
             public Visibility HiddenState;
             public ChannelLoadContext Context;
 
@@ -416,9 +416,9 @@ namespace belreren.Pages.VideoPlayer
                     Title = channel.name,
                     Url = channel.cmd,
                     LogoUrl = channel.logo,
-                    LogoSize = holder.Ratio,
+                    LogoSize = holder.LogoSize,
                     Logo = holder.Context.Player._fileFolderBitmapLogo,
-                    LogoVisible = holder.VisibleState,
+                    LogoVisible = holder.LogoVisibility,
                     Id = channel.id,
                     Series = null,
                     StreamType = null,

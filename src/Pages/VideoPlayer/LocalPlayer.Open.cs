@@ -210,8 +210,8 @@ namespace belreren.Pages.VideoPlayer
 							{
 								LocalPlayer.ChannelHolder holder = new LocalPlayer.ChannelHolder();
 								holder.Context = context;
-								holder.Ratio = MainWindow.ConfigMng.Instance.LogoSize;
-								holder.VisibleState = ((!context.Player.IsLogoEnabled || context.Player.AccountType == PortalType.Playlist) ? Visibility.Collapsed : Visibility.Visible);
+								holder.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
+								holder.LogoVisibility = ((!context.Player.IsLogoEnabled || context.Player.AccountType == PortalType.Playlist) ? Visibility.Collapsed : Visibility.Visible);
 								holder.HiddenState = Visibility.Visible;
 								awaiter = context.Channels.ForEachAsync<MagChannel>(new Func<MagChannel, int, Task>(holder.AddChannelAsync), 1, default(CancellationToken)).GetAwaiter();
 								if (!awaiter.IsCompleted)
