@@ -231,7 +231,7 @@ namespace belreren.Pages.VideoPlayer
 
             internal async Task LoadAndRefreshAsync()
             {
-                LocalPlayer.PlaylistLoadContext loadContext = new LocalPlayer.PlaylistLoadContext();
+                LocalPlayer.VodPlaylistContext loadContext = new LocalPlayer.VodPlaylistContext();
                 loadContext.Loader = this;
                 PlaylistData playlist;
                 if (this.Player.AccountType == PortalType.UserPass)

@@ -108,7 +108,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed class PlaylistLoadContext
+        private sealed class VodPlaylistContext
         {
             public PlaylistData Playlist;
             public VodCategoryLoadContext Loader;

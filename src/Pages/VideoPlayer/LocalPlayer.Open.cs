@@ -48,12 +48,12 @@ namespace belreren.Pages.VideoPlayer
 						}
 						else
 						{
-							this.Args = new SeriesLoadScope();
-							this.Args.owner = this.Player;
-							this.Args.mode = this.Flags;
-							this.Args.categoryId = this.CategoryName;
-							this.Args.seriesName = this.Host;
-							this.Args.seriesId = this.Path;
+							this.Scope = new SeriesLoadScope();
+							this.Scope.owner = this.Player;
+							this.Scope.mode = this.Flags;
+							this.Scope.categoryId = this.CategoryName;
+							this.Scope.seriesName = this.Host;
+							this.Scope.seriesId = this.Path;
 							if (localPlayer._logoCancelToken != null && !localPlayer._logoCancelToken.IsCancellationRequested)
 							{
 								localPlayer._logoCancelToken.Cancel(false);
@@ -73,28 +73,28 @@ namespace belreren.Pages.VideoPlayer
 						{
 							localPlayer.SearchBoxClear();
 						}
-						if (this.Args.categoryId.IsNullOrEmpty())
+						if (this.Scope.categoryId.IsNullOrEmpty())
 						{
 							localPlayer._modeSeries = 1;
 						}
 						else
 						{
-							if (!this.Args.seriesName.IsNullOrEmpty())
+							if (!this.Scope.seriesName.IsNullOrEmpty())
 							{
 								localPlayer.NotificationMessage = StringExtensions.StringConcat(new string[]
 								{
 									localPlayer._playerCategoryString,
 									" ",
-									this.Args.seriesName
+									this.Scope.seriesName
 								});
 							}
 							localPlayer._magCancelToken = new CancellationTokenSource();
 							localPlayer._logoCancelToken = new CancellationTokenSource();
-							this.Args.waitDialog = new PleaseWait();
-							this.Args.waitDialog.CancelClick += new RoutedEventHandler(this.Args.OnCancelClick);
-							localPlayer.AddPage(this.Args.waitDialog);
+							this.Scope.waitDialog = new PleaseWait();
+							this.Scope.waitDialog.CancelClick += new RoutedEventHandler(this.Scope.OnCancelClick);
+							localPlayer.AddPage(this.Scope.waitDialog);
 							localPlayer._seriesCollectionEntry.Clear();
-							TaskAwaiter awaiter2 = Task.Run(new Func<Task>(this.Args.LoadSeriesAsync), localPlayer._magCancelToken.Token).GetAwaiter();
+							TaskAwaiter awaiter2 = Task.Run(new Func<Task>(this.Scope.LoadSeriesAsync), localPlayer._magCancelToken.Token).GetAwaiter();
 							if (!awaiter2.IsCompleted)
 							{
 								this.State = (state = 1);
@@ -116,12 +116,12 @@ namespace belreren.Pages.VideoPlayer
 				catch (Exception ex)
 				{
 					this.State = -2;
-					this.Args = null;
+					this.Scope = null;
 					this.Builder.SetException(ex);
 					return;
 				}
 				this.State = -2;
-				this.Args = null;
+				this.Scope = null;
 				this.Builder.SetResult();
 			}
 
@@ -145,7 +145,7 @@ namespace belreren.Pages.VideoPlayer
 
 			public string Path;
 
-			private LocalPlayer.SeriesLoadScope Args;
+			private LocalPlayer.SeriesLoadScope Scope;
 
 			private TaskAwaiter DelayAwaiter;
 		}

@@ -19,7 +19,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
     {
         internal async Task LoadSeriesAsync()
         {
-            PlaylistContext context = new PlaylistContext();
+            SeriesPlaylistContext context = new SeriesPlaylistContext();
             context.Context = this;
             bool isSeries;
             if (owner.AccountType == PortalType.UserPass)
@@ -66,7 +66,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
         }
     }
 
-    private sealed class PlaylistContext
+    private sealed class SeriesPlaylistContext
     {
         public SeriesLoadScope Context;
 
