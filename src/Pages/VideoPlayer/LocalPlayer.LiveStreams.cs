@@ -22,11 +22,11 @@ namespace belreren.Pages.VideoPlayer
 {
     public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
-        private async void FetchLiveStreaming(string key, string genreName)
+        private async void FetchLiveStreaming(string genreId, string genreName)
         {
             LocalPlayer.LiveRefreshContext context = new LocalPlayer.LiveRefreshContext();
             context.Player = this;
-            context.ChannelKey = key;
+            context.ChannelKey = genreId;
             if (this._logoCancelToken != null && !this._logoCancelToken.IsCancellationRequested)
             {
                 this._logoCancelToken.Cancel(false);
