@@ -40,8 +40,8 @@ namespace belreren.Pages.VideoPlayer
 					{
 						if (state == 0)
 						{
-							TaskAwaiter awaiter = this.DelayAwaiter;
-							this.DelayAwaiter = default(TaskAwaiter);
+							TaskAwaiter awaiter = this.Awaiter;
+							this.Awaiter = default(TaskAwaiter);
 							state = (this.State = -1);
 							awaiter.GetResult();
 							localPlayer._logoCancelToken = null;
@@ -61,7 +61,7 @@ namespace belreren.Pages.VideoPlayer
 								if (!awaiter.IsCompleted)
 								{
 									this.State = (state = 0);
-									this.DelayAwaiter = awaiter;
+									this.Awaiter = awaiter;
 									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref awaiter, ref this);
 									return;
 								}
@@ -94,23 +94,23 @@ namespace belreren.Pages.VideoPlayer
 							this.Scope.waitDialog.CancelClick += new RoutedEventHandler(this.Scope.OnCancelClick);
 							localPlayer.AddPage(this.Scope.waitDialog);
 							localPlayer._seriesCollectionEntry.Clear();
-							TaskAwaiter awaiter2 = Task.Run(new Func<Task>(this.Scope.LoadSeriesAsync), localPlayer._magCancelToken.Token).GetAwaiter();
-							if (!awaiter2.IsCompleted)
+							TaskAwaiter loadAwaiter = Task.Run(new Func<Task>(this.Scope.LoadSeriesAsync), localPlayer._magCancelToken.Token).GetAwaiter();
+							if (!loadAwaiter.IsCompleted)
 							{
 								this.State = (state = 1);
-								this.DelayAwaiter = awaiter2;
-								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref awaiter2, ref this);
+								this.Awaiter = loadAwaiter;
+								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref loadAwaiter, ref this);
 								return;
 							}
-							awaiter2.GetResult();
+							loadAwaiter.GetResult();
 						}
 					}
 					else
 					{
-						TaskAwaiter awaiter3 = this.DelayAwaiter;
-						this.DelayAwaiter = default(TaskAwaiter);
+						TaskAwaiter loadAwaiter = this.Awaiter;
+						this.Awaiter = default(TaskAwaiter);
 						state = (this.State = -1);
-						awaiter3.GetResult();
+						loadAwaiter.GetResult();
 					}
 				}
 				catch (Exception ex)
@@ -147,7 +147,7 @@ namespace belreren.Pages.VideoPlayer
 
 			private LocalPlayer.SeriesLoadScope Scope;
 
-			private TaskAwaiter DelayAwaiter;
+			private TaskAwaiter Awaiter;
 		}
 
 		private sealed partial class ChannelLoadContext
