@@ -42,13 +42,7 @@ namespace belreren.Pages.VideoPlayer
                 this.SearchBoxClear();
             }
             string pin = MainWindow.ConfigMng.Instance.Pin;
-            if (global::libmpv.Extensions.StringExtensions.Any(pin) && (context.ChannelKey == "*" || global::libmpv.Extensions.StringExtensions.IndexOfAnyArrayInsensitive(genreName, new string[]
-            {
-                "adult",
-                "xxx",
-                "porn",
-                "18+"
-            }) != -1))
+            if (global::libmpv.Extensions.StringExtensions.Any(pin) && (context.ChannelKey == "*" || global::libmpv.Extensions.StringExtensions.IndexOfAnyArrayInsensitive(genreName, Strings.NameListEntertaiment) != -1))
             {
                 MsgBoxResult msgBoxResult = await PinDialog.Show(pin, this);
                 if (msgBoxResult != MsgBoxResult.Yes)
