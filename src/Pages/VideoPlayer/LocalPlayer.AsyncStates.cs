@@ -511,7 +511,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private sealed class LiveRefreshHelper
+        private sealed class LiveListRefresher
         {
             public PlaylistData Playlist;
             public List<M3UEntry> PreviousEntries;
@@ -522,13 +522,13 @@ namespace belreren.Pages.VideoPlayer
             {
                 public int State;  // State machine state (kept on state machine instance)
                 public AsyncTaskMethodBuilder MethodBuilder;  // Async method builder instance (kept on state machine instance)
-                public LiveRefreshHelper Owner;  // Captured instance reference (kept on state machine instance)
+                public LiveListRefresher Owner;  // Captured instance reference (kept on state machine instance)
                 private TaskAwaiter Awaiter;
 
                 void IAsyncStateMachine.MoveNext()
                 {
                     int num = State;
-                    LiveRefreshHelper ctx = Owner;
+                    LiveListRefresher ctx = Owner;
                     try
                     {
                         List<M3UEntry> list;

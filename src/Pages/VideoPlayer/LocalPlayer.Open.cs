@@ -671,7 +671,7 @@ namespace belreren.Pages.VideoPlayer
 								{
 									return;
 								}
-								awaiter = DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(this.Playlist.RefreshLiveListAsync), DispatcherPriority.Send).GetAwaiter();
+								awaiter = DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(this.Refresher.RefreshLiveListAsync), DispatcherPriority.Send).GetAwaiter();
 								if (!awaiter.IsCompleted)
 								{
 									this.AwaitTask(5, ref awaiter);
@@ -740,12 +740,12 @@ namespace belreren.Pages.VideoPlayer
 					catch (Exception exception)
 					{
 						this.State = -2;
-						this.Playlist = null;
+						this.Refresher = null;
 						this.Builder.SetException(exception);
 						return;
 					}
 					this.State = -2;
-					this.Playlist = null;
+					this.Refresher = null;
 					this.Builder.SetResult();
 				}
 
@@ -770,11 +770,11 @@ namespace belreren.Pages.VideoPlayer
 						break;
 					default:
 					{
-						this.Playlist = new LocalPlayer.LiveRefreshHelper();
-						this.Playlist.Owner = context;
-						if (context.Player._liveDict.TryGetValue(context.ChannelKey, out this.Playlist.PreviousEntries) && this.Playlist.PreviousEntries != null && this.Playlist.PreviousEntries.Count > 0)
+						this.Refresher = new LocalPlayer.LiveListRefresher();
+						this.Refresher.Owner = context;
+						if (context.Player._liveDict.TryGetValue(context.ChannelKey, out this.Refresher.PreviousEntries) && this.Refresher.PreviousEntries != null && this.Refresher.PreviousEntries.Count > 0)
 						{
-							this.Playlist.Playlist = new PlaylistData(null, this.Playlist.PreviousEntries, null, null, null, context.Player.AccountType, null);
+							this.Refresher.Playlist = new PlaylistData(null, this.Refresher.PreviousEntries, null, null, null, context.Player.AccountType, null);
 							TaskAwaiter delayAwaiter = Task.Delay(50).GetAwaiter();
 							if (!delayAwaiter.IsCompleted)
 							{
@@ -818,7 +818,7 @@ namespace belreren.Pages.VideoPlayer
 						break;
 					}
 					}
-					this.Playlist.Playlist = playlistAwaiter.GetResult();
+					this.Refresher.Playlist = playlistAwaiter.GetResult();
 					return false;
 				}
 
@@ -849,7 +849,7 @@ namespace belreren.Pages.VideoPlayer
 
 				public LocalPlayer.LiveRefreshContext Context;
 
-				private LocalPlayer.LiveRefreshHelper Playlist;
+				private LocalPlayer.LiveListRefresher Refresher;
 
 				private TaskAwaiter TaskAwaiter;
 
