@@ -381,7 +381,7 @@ namespace belreren.Pages.VideoPlayer
             public LocalPlayer.CategoryLoader2 Owner;
         }
 
-        private sealed partial class CancelPleaseWaitContext
+        private sealed partial class DroppedPlaylistLoader
         {
             internal void OnCancelClick(object sender, RoutedEventArgs e)
             {

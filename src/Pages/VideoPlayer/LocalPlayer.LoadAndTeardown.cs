@@ -23,13 +23,13 @@ namespace belreren.Pages.VideoPlayer
 {
     public partial class LocalPlayer : Page, INotifyPropertyChanged
     {
-        private sealed partial class CancelPleaseWaitContext
+        private sealed partial class DroppedPlaylistLoader
         {
             internal partial struct PlaylistLoadStateMachine : IAsyncStateMachine
             {
                 public int State;
                 public AsyncTaskMethodBuilder Builder;
-                public CancelPleaseWaitContext Owner;
+                public DroppedPlaylistLoader Owner;
                 private LiveListUpdateScope Context;
                 private TaskAwaiter<List<M3UEntry>> ListAwaiter;
                 private TaskAwaiter Awaiter;
@@ -527,7 +527,7 @@ namespace belreren.Pages.VideoPlayer
         private sealed class LiveListUpdateScope
         {
             public List<M3UEntry> entries;
-            public CancelPleaseWaitContext owner;
+            public DroppedPlaylistLoader owner;
 
             internal void ApplyLiveEntries()
             {
