@@ -25,9 +25,9 @@ public sealed partial class PortalClient
 		return this.deviceId;
 	}
 
-	public void SetDeviceId(string value)
+	public void SetDeviceId(string c)
 	{
-		this.deviceId = value.TrimFast();
+		this.deviceId = c.TrimFast();
 	}
 
 	private async Task<MagToken> LoadTokenAsync(CancellationToken ct)

@@ -65,9 +65,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.pageSize;
 	}
 
-	public void SetPageSize(int value)
+	public void SetPageSize(int c)
 	{
-		this.pageSize = value;
+		this.pageSize = c;
 	}
 
 	public HttpRequestMethods GetHttpMethod()
@@ -75,9 +75,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.httpMethod;
 	}
 
-	public void SetHttpMethod(HttpRequestMethods value)
+	public void SetHttpMethod(HttpRequestMethods c)
 	{
-		this.httpMethod = value;
+		this.httpMethod = c;
 	}
 
 	public bool GetCacheEnabled()
@@ -85,9 +85,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.cacheEnabled;
 	}
 
-	public void SetCacheEnabled(bool value)
+	public void SetCacheEnabled(bool c)
 	{
-		this.cacheEnabled = value;
+		this.cacheEnabled = c;
 	}
 
 	public string GetMac()
@@ -95,9 +95,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.mac;
 	}
 
-	public void SetMac(string value)
+	public void SetMac(string c)
 	{
-		this.mac = value.TrimFast();
+		this.mac = c.TrimFast();
 	}
 
 	public string GetBearerToken()
@@ -105,9 +105,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.bearerToken;
 	}
 
-	public void SetBearerToken(string value)
+	public void SetBearerToken(string c)
 	{
-		this.bearerToken = value.TrimFast();
+		this.bearerToken = c.TrimFast();
 	}
 
 	public string GetDeviceId2()
@@ -115,9 +115,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.deviceId2;
 	}
 
-	public void SetDeviceId2(string value)
+	public void SetDeviceId2(string c)
 	{
-		this.deviceId2 = value.TrimFast();
+		this.deviceId2 = c.TrimFast();
 	}
 
 	public string GetStbModel()
@@ -125,9 +125,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.stbModel;
 	}
 
-	public void SetStbModel(string value)
+	public void SetStbModel(string c)
 	{
-		string trimmed = value.TrimFast();
+		string trimmed = c.TrimFast();
 		if (!trimmed.IsNullOrEmpty())
 		{
 			this.stbModel = trimmed;
@@ -145,9 +145,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.macAddress;
 	}
 
-	public void SetMacAddress(string value)
+	public void SetMacAddress(string c)
 	{
-		this.macAddress = value.TrimFast();
+		this.macAddress = c.TrimFast();
 	}
 
 	public string GetHandshakeRandom()
@@ -155,9 +155,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.handshakeRandom;
 	}
 
-	public void SetHandshakeRandom(string value)
+	public void SetHandshakeRandom(string c)
 	{
-		this.handshakeRandom = value.TrimFast();
+		this.handshakeRandom = c.TrimFast();
 	}
 
 	public string GetExpiryDate()
@@ -165,9 +165,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.expiryDate;
 	}
 
-	public void SetExpiryDate(string value)
+	public void SetExpiryDate(string c)
 	{
-		this.expiryDate = value;
+		this.expiryDate = c;
 	}
 
 	public string GetSerialNumber()
@@ -175,9 +175,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.serialNumber;
 	}
 
-	public void SetSerialNumber(string value)
+	public void SetSerialNumber(string c)
 	{
-		this.serialNumber = value;
+		this.serialNumber = c;
 	}
 
 	public string GetTimezone()
@@ -185,9 +185,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.timezone;
 	}
 
-	public void SetTimezone(string value)
+	public void SetTimezone(string c)
 	{
-		this.timezone = value;
+		this.timezone = c;
 	}
 
 	public string GetLanguage()
@@ -195,9 +195,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.language;
 	}
 
-	public void SetLanguage(string value)
+	public void SetLanguage(string c)
 	{
-		this.language = value;
+		this.language = c;
 	}
 
 	public string GetTimezoneCookie()
@@ -205,9 +205,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.escapedTimezone;
 	}
 
-	public void SetTimezoneCookie(string value)
+	public void SetTimezoneCookie(string c)
 	{
-		string trimmed = value.TrimFast();
+		string trimmed = c.TrimFast();
 		this.escapedTimezone = ((!trimmed.IsNullOrEmpty()) ? trimmed.Replace("/", "%2F") : "Europe%2FLondon");
 	}
 
@@ -216,9 +216,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.origin;
 	}
 
-	public void SetOrigin(string value)
+	public void SetOrigin(string c)
 	{
-		this.origin = value.TrimFast();
+		this.origin = c.TrimFast();
 	}
 
 	public string GetEndpoint()
@@ -226,9 +226,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.endpoint;
 	}
 
-	public void SetEndpoint(string value)
+	public void SetEndpoint(string c)
 	{
-		this.endpoint = value.TrimFast();
+		this.endpoint = c.TrimFast();
 	}
 
 	public string GetUserAgent()
@@ -236,9 +236,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.userAgent;
 	}
 
-	public void SetUserAgent(string value)
+	public void SetUserAgent(string c)
 	{
-		string trimmed = value.TrimFast();
+		string trimmed = c.TrimFast();
 		this.userAgent = ((!trimmed.IsNullOrEmpty()) ? trimmed.Replace("\\/", "/").Replace("%2F", "/") : "Mozilla/5.0 (QtEmbedded; U; Linux; C) AppleWebKit/533.3 (KHTML, like Gecko) MAG200 stbapp ver: 2 rev: 250 Safari/533.3");
 	}
 
@@ -247,9 +247,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.httpProxy;
 	}
 
-	public void SetHttpProxy(string value)
+	public void SetHttpProxy(string c)
 	{
-		this.httpProxy = value.GetSafeProxy();
+		this.httpProxy = c.GetSafeProxy();
 	}
 
 	public string GetFirmware()
@@ -261,9 +261,9 @@ public sealed partial class PortalClient : IStreamPortal
 		return this.firmware;
 	}
 
-	public void SetFirmware(string value)
+	public void SetFirmware(string c)
 	{
-		string trimmed = value.TrimFast();
+		string trimmed = c.TrimFast();
 		this.firmware = ((!trimmed.IsNullOrEmpty()) ? this.EscapeValue(trimmed) : StringExtensions.Empty);
 	}
 

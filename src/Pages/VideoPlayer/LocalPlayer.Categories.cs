@@ -29,9 +29,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
     private partial struct EmptyAsyncStateMachine : IAsyncStateMachine
     {
         [DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
         {
-            Builder.SetStateMachine(stateMachine);
+            Builder.SetStateMachine(c);
         }
     }
 
@@ -48,12 +48,12 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         void IAsyncStateMachine.MoveNext()
         {
-            int resumeState = state;
+            int num = state;
             LocalPlayer localPlayer = player;
             try
             {
                 TaskAwaiter startAwaiter;
-                if (resumeState != 0)
+                if (num != 0)
                 {
                     startAwaiter = DispatcherHelper.RunAsyncOnUI(localPlayer.HandlePlaybackStarted).GetAwaiter();
                     if (!startAwaiter.IsCompleted)
@@ -85,9 +85,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
 
         [DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
         {
-            builder.SetStateMachine(stateMachine);
+            builder.SetStateMachine(c);
         }
     }
 
@@ -104,13 +104,13 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         void IAsyncStateMachine.MoveNext()
         {
-            int resumeState = state;
+            int num = state;
             LocalPlayer localPlayer = player;
             try
             {
                 TaskAwaiter<MagUserInfo> awaiter = default(TaskAwaiter<MagUserInfo>);
                 bool hasUserInfo = false;
-                if (resumeState == 0)
+                if (num == 0)
                 {
                     awaiter = userInfoAwaiter;
                     userInfoAwaiter = default(TaskAwaiter<MagUserInfo>);
@@ -188,9 +188,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
 
         [DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
         {
-            builder.SetStateMachine(stateMachine);
+            builder.SetStateMachine(c);
         }
     }
 
@@ -269,12 +269,12 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             void IAsyncStateMachine.MoveNext()
             {
-                int resumeState = state;
+                int num = state;
                 CategoryLoader2 loader = owner;
                 try
                 {
                     TaskAwaiter loopAwaiter;
-                    if (resumeState == 0 || resumeState == 1)
+                    if (num == 0 || num == 1)
                     {
                         loopAwaiter = awaiter;
                         awaiter = default(TaskAwaiter);
@@ -316,9 +316,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             }
 
             [DebuggerHidden]
-            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
             {
-                builder.SetStateMachine(stateMachine);
+                builder.SetStateMachine(c);
             }
         }
 
@@ -339,12 +339,12 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             void IAsyncStateMachine.MoveNext()
             {
-                int resumeState = state;
+                int num = state;
                 CategoryLoader2 loader = owner;
                 try
                 {
                     TaskAwaiter addAwaiter;
-                    if (resumeState != 0)
+                    if (num != 0)
                     {
                         addAwaiter = DispatcherHelper.RunAsyncOnUI(new SeriesCategoryAdder
                         {
@@ -379,9 +379,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             }
 
             [DebuggerHidden]
-            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
             {
-                builder.SetStateMachine(stateMachine);
+                builder.SetStateMachine(c);
             }
         }
 
@@ -402,12 +402,12 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             void IAsyncStateMachine.MoveNext()
             {
-                int resumeState = state;
+                int num = state;
                 CategoryLoader2 loader = owner;
                 try
                 {
                     TaskAwaiter addAwaiter;
-                    if (resumeState != 0)
+                    if (num != 0)
                     {
                         addAwaiter = DispatcherHelper.RunAsyncOnUI(new MagCategoryAdder
                         {
@@ -442,9 +442,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             }
 
             [DebuggerHidden]
-            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
             {
-                builder.SetStateMachine(stateMachine);
+                builder.SetStateMachine(c);
             }
         }
     }
@@ -629,14 +629,14 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             void IAsyncStateMachine.MoveNext()
             {
-                int resumeState = state;
+                int num = state;
                 DownloadSource source = owner;
                 try
                 {
-                    if (resumeState != 2)
+                    if (num != 2)
                     {
                         TaskAwaiter<List<M3UEntry>> loadAwaiter;
-                        if (resumeState == 0 || resumeState == 1)
+                        if (num == 0 || num == 1)
                         {
                             loadAwaiter = listAwaiter;
                             listAwaiter = default(TaskAwaiter<List<M3UEntry>>);
@@ -705,9 +705,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             }
 
             [DebuggerHidden]
-            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+            void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
             {
-                builder.SetStateMachine(stateMachine);
+                builder.SetStateMachine(c);
             }
         }
     }
@@ -725,11 +725,11 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
         void IAsyncStateMachine.MoveNext()
         {
-            int resumeState = state;
+            int num = state;
             LocalPlayer localPlayer = player;
             try
             {
-                if (resumeState == 0)
+                if (num == 0)
                 {
                     TaskAwaiter writeAwaiter = awaiter;
                     awaiter = default(TaskAwaiter);
@@ -767,9 +767,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
 
         [DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
         {
-            builder.SetStateMachine(stateMachine);
+            builder.SetStateMachine(c);
         }
     }
 
@@ -824,9 +824,9 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         }
 
         [DebuggerHidden]
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
         {
-            Builder.SetStateMachine(stateMachine);
+            Builder.SetStateMachine(c);
         }
     }
 }

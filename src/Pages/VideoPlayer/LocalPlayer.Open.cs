@@ -32,17 +32,17 @@ namespace belreren.Pages.VideoPlayer
 		{
 			void IAsyncStateMachine.MoveNext()
 			{
-				int state = this.State;
+				int num = this.State;
 				LocalPlayer localPlayer = this.Player;
 				try
 				{
-					if (state != 1)
+					if (num != 1)
 					{
-						if (state == 0)
+						if (num == 0)
 						{
 							TaskAwaiter awaiter = this.Awaiter;
 							this.Awaiter = default(TaskAwaiter);
-							state = (this.State = -1);
+							num = (this.State = -1);
 							awaiter.GetResult();
 							localPlayer._logoCancelToken = null;
 						}
@@ -60,7 +60,7 @@ namespace belreren.Pages.VideoPlayer
 								TaskAwaiter awaiter = Task.Delay(100).GetAwaiter();
 								if (!awaiter.IsCompleted)
 								{
-									this.State = (state = 0);
+									this.State = (num = 0);
 									this.Awaiter = awaiter;
 									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref awaiter, ref this);
 									return;
@@ -97,7 +97,7 @@ namespace belreren.Pages.VideoPlayer
 							TaskAwaiter loadAwaiter = Task.Run(new Func<Task>(this.Scope.LoadSeriesAsync), localPlayer._magCancelToken.Token).GetAwaiter();
 							if (!loadAwaiter.IsCompleted)
 							{
-								this.State = (state = 1);
+								this.State = (num = 1);
 								this.Awaiter = loadAwaiter;
 								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref loadAwaiter, ref this);
 								return;
@@ -109,7 +109,7 @@ namespace belreren.Pages.VideoPlayer
 					{
 						TaskAwaiter loadAwaiter = this.Awaiter;
 						this.Awaiter = default(TaskAwaiter);
-						state = (this.State = -1);
+						num = (this.State = -1);
 						loadAwaiter.GetResult();
 					}
 				}
@@ -126,9 +126,9 @@ namespace belreren.Pages.VideoPlayer
 			}
 
 			[DebuggerHidden]
-			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
 			{
-				this.Builder.SetStateMachine(stateMachine);
+				this.Builder.SetStateMachine(c);
 			}
 
 			public int State;
@@ -198,15 +198,15 @@ namespace belreren.Pages.VideoPlayer
 			{
 				void IAsyncStateMachine.MoveNext()
 				{
-					int state = this.State;
+					int num = this.State;
 					LocalPlayer.ChannelLoadContext context = this.Context;
 					try
 					{
 						TaskAwaiter awaiter;
 						bool updateLogos = true;
-						if (state != 1)
+						if (num != 1)
 						{
-							if (state != 0)
+							if (num != 0)
 							{
 								LocalPlayer.ChannelHolder holder = new LocalPlayer.ChannelHolder();
 								holder.Context = context;
@@ -216,7 +216,7 @@ namespace belreren.Pages.VideoPlayer
 								awaiter = context.Channels.ForEachAsync<MagChannel>(new Func<MagChannel, int, Task>(holder.AddChannelAsync), 1, default(CancellationToken)).GetAwaiter();
 								if (!awaiter.IsCompleted)
 								{
-									this.State = (state = 0);
+									this.State = (num = 0);
 									this.Awaiter = awaiter;
 									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.ChannelLoadContext.ChannelLoadStateMachine>(ref awaiter, ref this);
 									return;
@@ -226,7 +226,7 @@ namespace belreren.Pages.VideoPlayer
 							{
 								awaiter = this.Awaiter;
 								this.Awaiter = default(TaskAwaiter);
-								state = (this.State = -1);
+								num = (this.State = -1);
 							}
 							awaiter.GetResult();
 							DispatcherHelper.CheckBeginInvokeOnUI(new Action(context.ClearSearchAndFocus));
@@ -236,12 +236,12 @@ namespace belreren.Pages.VideoPlayer
 						{
 							try
 							{
-								if (state != 1)
+								if (num != 1)
 								{
 									awaiter = DispatcherHelper.InvokeSynchronouslyOnUI<Task>(new Func<Task>(context.DownloadFavoriteLogosAsync), DispatcherPriority.Background).GetAwaiter();
 									if (!awaiter.IsCompleted)
 									{
-										this.State = (state = 1);
+										this.State = (num = 1);
 										this.Awaiter = awaiter;
 										this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.ChannelLoadContext.ChannelLoadStateMachine>(ref awaiter, ref this);
 										return;
@@ -251,7 +251,7 @@ namespace belreren.Pages.VideoPlayer
 								{
 									awaiter = this.Awaiter;
 									this.Awaiter = default(TaskAwaiter);
-									state = (this.State = -1);
+									num = (this.State = -1);
 								}
 								awaiter.GetResult();
 							}
@@ -271,9 +271,9 @@ namespace belreren.Pages.VideoPlayer
 				}
 
 				[DebuggerHidden]
-				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
 				{
-					this.Builder.SetStateMachine(stateMachine);
+					this.Builder.SetStateMachine(c);
 				}
 
 				public int State;
@@ -290,16 +290,16 @@ namespace belreren.Pages.VideoPlayer
 			{
 				void IAsyncStateMachine.MoveNext()
 				{
-					int state = this.State;
+					int num = this.State;
 					LocalPlayer.ChannelLoadContext context = this.Context;
 					try
 					{
 						ConfiguredTaskAwaitable.ConfiguredTaskAwaiter configuredTaskAwaiter;
-						if (state == 0)
+						if (num == 0)
 						{
 							configuredTaskAwaiter = this.Awaiter;
 							this.Awaiter = default(ConfiguredTaskAwaitable.ConfiguredTaskAwaiter);
-							state = (this.State = -1);
+							num = (this.State = -1);
 							configuredTaskAwaiter.GetResult();
 						}
 						else if (context.Player._favoriteCollectionEntry != null && context.Player._favoriteCollectionEntry.Count > 0)
@@ -307,7 +307,7 @@ namespace belreren.Pages.VideoPlayer
 							configuredTaskAwaiter = context.Player._favoriteCollectionEntry.ParallelForEachAsync(new Func<M3UEntry, CancellationToken, Task>(context.DownloadLogoAsync), 2, default(CancellationToken)).ConfigureAwait(false).GetAwaiter();
 							if (!configuredTaskAwaiter.IsCompleted)
 							{
-								this.State = (state = 0);
+								this.State = (num = 0);
 								this.Awaiter = configuredTaskAwaiter;
 								this.Builder.AwaitUnsafeOnCompleted<ConfiguredTaskAwaitable.ConfiguredTaskAwaiter, LocalPlayer.ChannelLoadContext.FavoriteLogosStateMachine>(ref configuredTaskAwaiter, ref this);
 								return;
@@ -326,9 +326,9 @@ namespace belreren.Pages.VideoPlayer
 				}
 
 				[DebuggerHidden]
-				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
 				{
-					this.Builder.SetStateMachine(stateMachine);
+					this.Builder.SetStateMachine(c);
 				}
 
 				public int State;
@@ -345,18 +345,18 @@ namespace belreren.Pages.VideoPlayer
 			{
 				void IAsyncStateMachine.MoveNext()
 				{
-					int state = this.State;
+					int num = this.State;
 					LocalPlayer.ChannelLoadContext context = this.Context;
 					try
 					{
 						TaskAwaiter<ImageSource> awaiter;
-						if (state != 0)
+						if (num != 0)
 						{
 							this.DownloadingEntry = this.Entry;
 							awaiter = BitmapExtensions.DownloadRemoteImageAsync(this.Entry.LogoUrl, context.Player._stbUserAgent, this.CancelToken, 0).GetAwaiter();
 							if (!awaiter.IsCompleted)
 							{
-								this.State = (state = 0);
+								this.State = (num = 0);
 								this.LogoAwaiter = awaiter;
 								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter<ImageSource>, LocalPlayer.ChannelLoadContext.LogoDownloadStateMachine>(ref awaiter, ref this);
 								return;
@@ -366,7 +366,7 @@ namespace belreren.Pages.VideoPlayer
 						{
 							awaiter = this.LogoAwaiter;
 							this.LogoAwaiter = default(TaskAwaiter<ImageSource>);
-							state = (this.State = -1);
+							num = (this.State = -1);
 						}
 						ImageSource result = awaiter.GetResult();
 						this.DownloadingEntry.Logo = result ?? context.Player._notAvailableBitmapLogo;
@@ -383,9 +383,9 @@ namespace belreren.Pages.VideoPlayer
 				}
 
 				[DebuggerHidden]
-				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
 				{
-					this.Builder.SetStateMachine(stateMachine);
+					this.Builder.SetStateMachine(c);
 				}
 
 				public int State;
@@ -654,20 +654,20 @@ namespace belreren.Pages.VideoPlayer
 			{
 				void IAsyncStateMachine.MoveNext()
 				{
-					int state = this.State;
+					int num = this.State;
 					LocalPlayer.LiveRefreshContext context = this.Context;
 					try
 					{
 						TaskAwaiter awaiter;
-						if (state <= 5)
+						if (num <= 5)
 						{
-							if (state == 5)
+							if (num == 5)
 							{
 								awaiter = this.TakeTaskAwaiter();
 							}
 							else
 							{
-								if (this.LoadPlaylistData(state, context))
+								if (this.LoadPlaylistData(num, context))
 								{
 									return;
 								}
@@ -679,16 +679,16 @@ namespace belreren.Pages.VideoPlayer
 								}
 							}
 							awaiter.GetResult();
-							state = -1;
+							num = -1;
 						}
-						if (state == 6)
+						if (num == 6)
 						{
 							awaiter = this.TakeTaskAwaiter();
 							awaiter.GetResult();
 							context.Player._magCancelToken = null;
-							state = -1;
+							num = -1;
 						}
-						else if (state < 6 && context.Player._magCancelToken != null && !context.Player._magCancelToken.IsCancellationRequested)
+						else if (num < 6 && context.Player._magCancelToken != null && !context.Player._magCancelToken.IsCancellationRequested)
 						{
 							context.Player._magCancelToken.Cancel(false);
 							awaiter = Task.Delay(100).GetAwaiter();
@@ -700,12 +700,12 @@ namespace belreren.Pages.VideoPlayer
 							awaiter.GetResult();
 							context.Player._magCancelToken = null;
 						}
-						if (state == 7)
+						if (num == 7)
 						{
 							awaiter = this.TakeTaskAwaiter();
 							awaiter.GetResult();
 						}
-						else if (state == 8)
+						else if (num == 8)
 						{
 							awaiter = this.TakeTaskAwaiter();
 							awaiter.GetResult();
@@ -749,10 +749,10 @@ namespace belreren.Pages.VideoPlayer
 					this.Builder.SetResult();
 				}
 
-				private bool LoadPlaylistData(int state, LocalPlayer.LiveRefreshContext context)
+				private bool LoadPlaylistData(int num, LocalPlayer.LiveRefreshContext context)
 				{
 					TaskAwaiter<PlaylistData> playlistAwaiter;
-					switch (state)
+					switch (num)
 					{
 					case 0:
 					{
@@ -838,9 +838,9 @@ namespace belreren.Pages.VideoPlayer
 				}
 
 				[DebuggerHidden]
-				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+				void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
 				{
-					this.Builder.SetStateMachine(stateMachine);
+					this.Builder.SetStateMachine(c);
 				}
 
 				public int State;
