@@ -2,9 +2,9 @@ namespace belreren
 {
     public static class Strings
     {
-        public static readonly string Time = "Start: ";
+        public static readonly string StartPrefix = "Start: ";
 
-        public static readonly string OffTime = "Stop: ";
+        public static readonly string StopPrefix = "Stop: ";
 
         public static readonly string None = "None";
 
@@ -32,8 +32,8 @@ namespace belreren
 
         public static readonly string SubtitleReturn = "SubtitleReturn";
 
-        public static readonly string PackUriLogoFilm = "*";
+        public static readonly string AllCategoriesKey = "*";
 
-        public static readonly string[] NameListEntertaiment = { "adult", "xxx", "porn", "18+" };
+        public static readonly string[] AdultCategoryWords = { "adult", "xxx", "porn", "18+" };
     }
 }

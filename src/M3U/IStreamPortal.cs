@@ -40,9 +40,9 @@ public interface IStreamPortal
     void SetHttpProxy(string httpProxy);
     string GetFirmware();
     void SetFirmware(string firmware);
-    Task<PlaylistData> LoadHostPlaylistAsync(string url, CancellationToken ct);
+    Task<PlaylistData> LoadAllChannelsAsync(string url, CancellationToken ct);
     Task<PlayEntry> LoadStreamEntryAsync(UrlTypeEnum urlType, string url, string streamId, string channelId, CancellationToken ct);
     Task<PlaylistData> LoadPagedPlaylistAsync(string category, int page, CancellationToken ct);
-    Task<PlaylistData> LoadPlaylistWithCredentialsAsync(string title, string itemId, string category, int kind, CancellationToken ct);
-    Task<PlaylistData> LoadUserPlaylistAsync(string genreId, CancellationToken ct);
+    Task<PlaylistData> LoadSeriesPageAsync(string title, string itemId, string category, int kind, CancellationToken ct);
+    Task<PlaylistData> LoadGenreChannelsAsync(string genreId, CancellationToken ct);
 }

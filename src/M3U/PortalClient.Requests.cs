@@ -154,7 +154,7 @@ public sealed partial class PortalClient
 	}
 
 	// The catch-up table of one channel for one day (date "yyyy-MM-dd").
-	public async Task<List<MagEpgDataTableItem>> GetXtreamEpgDataAsync(string channelId, string date, CancellationToken ct)
+	public async Task<List<MagEpgDataTableItem>> LoadEpgDataTableAsync(string channelId, string date, CancellationToken ct)
 	{
 		if (!this.GetEndpoint().IsHttp() || channelId.IsNullOrEmpty())
 		{

@@ -694,7 +694,7 @@ public sealed partial class PortalClient : IStreamPortal
 		return entriesByGenre;
 	}
 
-	public async Task<PlaylistData> LoadHostPlaylistAsync(string url, CancellationToken ct)
+	public async Task<PlaylistData> LoadAllChannelsAsync(string url, CancellationToken ct)
 	{
 		if (!this.GetEndpoint().IsHttp() || url.IsNullOrEmpty())
 		{
@@ -808,7 +808,7 @@ public sealed partial class PortalClient : IStreamPortal
 		return new PlaylistData(null, entries, null, null, null, PortalType.Mac, null);
 	}
 
-	public async Task<PlaylistData> LoadPlaylistWithCredentialsAsync(string title, string itemId, string category, int kind, CancellationToken ct)
+	public async Task<PlaylistData> LoadSeriesPageAsync(string title, string itemId, string category, int kind, CancellationToken ct)
 	{
 		if (!this.GetEndpoint().IsHttp() || category.IsNullOrEmpty())
 		{
@@ -841,7 +841,7 @@ public sealed partial class PortalClient : IStreamPortal
 		return new PlaylistData(null, entries, null, null, null, PortalType.Mac, null);
 	}
 
-	public async Task<PlaylistData> LoadUserPlaylistAsync(string genreId, CancellationToken ct)
+	public async Task<PlaylistData> LoadGenreChannelsAsync(string genreId, CancellationToken ct)
 	{
 		if (!this.GetEndpoint().IsHttp() || genreId.IsNullOrEmpty())
 		{

@@ -173,7 +173,7 @@ public sealed partial class XtreamPortalClient : IPlaylistPortal
         return new(null, liveEntries, null, null, null, PortalType.UserPass, null);
     }
 
-    public async Task<PlaylistData> LoadChannelPlaylistAsync(string categoryId, CancellationToken cancellationToken)
+    public async Task<PlaylistData> LoadVodPlaylistAsync(string categoryId, CancellationToken cancellationToken)
     {
         if (Url.IsNullOrEmpty())
             return new(null, null, null, null, null, PortalType.UserPass, null);

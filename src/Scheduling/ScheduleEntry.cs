@@ -24,9 +24,9 @@ namespace belreren.Scheduling
             switch (this.Action)
             {
                 case ScheduledAction.StartRecording:
-                    return Strings.Time + this.StartAt;
+                    return Strings.StartPrefix + this.StartAt;
                 case ScheduledAction.StopRecording:
-                    return Strings.OffTime + this.StopAt;
+                    return Strings.StopPrefix + this.StopAt;
                 default:
                     return Strings.None;
             }

@@ -143,7 +143,7 @@ namespace BifElevator.Tests
             var client = new PortalClient();
             client.SetEndpoint(server.Url + "portal.php?");
 
-            var items = await client.GetXtreamEpgDataAsync("7", "2026-12-10", CancellationToken.None);
+            var items = await client.LoadEpgDataTableAsync("7", "2026-12-10", CancellationToken.None);
 
             Assert.Equal(new[] { "1", "2", "3" }, items.ConvertAll(i => i.id));
             Assert.Equal(new[] { "1", "2" }, pages);

@@ -46,7 +46,7 @@ namespace belreren.Pages.VideoPlayer
                         Actions = new MediaErrorActions();
                         Actions.Owner = Owner;
                         Actions.ErrorArgs = ErrorArgs;
-                        if (!localPlayer.IsOpeneningUrl)
+                        if (!localPlayer.IsOpeningUrl)
                         {
                             localPlayer._positionUpdate?.Stop();
                             awaiter = DispatcherHelper.RunAsyncOnUI(Actions.ShowErrorAndReset).GetAwaiter();
@@ -137,7 +137,7 @@ namespace belreren.Pages.VideoPlayer
         }
 
         [StructLayout(LayoutKind.Auto)]
-        private struct EpgLoadStateMachine2 : IAsyncStateMachine
+        private struct EpgTimeTableStateMachine : IAsyncStateMachine
         {
             public int State;  // State machine state (kept on state machine instance)
             public AsyncVoidMethodBuilder MethodBuilder;  // Async method builder instance (kept on state machine instance)
@@ -207,7 +207,7 @@ namespace belreren.Pages.VideoPlayer
                             else
                             {
                                 EpgBuffer = new Dictionary<string, List<MagEpgDataTableItem>>(4);
-                                awaiter = PortalClient.GetInstance().GetXtreamEpgDataAsync(Entry.Id, TodayKey, CancelToken).GetAwaiter();
+                                awaiter = PortalClient.GetInstance().LoadEpgDataTableAsync(Entry.Id, TodayKey, CancelToken).GetAwaiter();
                                 next = 0;
                             }
                         }
@@ -240,7 +240,7 @@ namespace belreren.Pages.VideoPlayer
 
                                     dateTime = Today.AddDays(-1.0);
                                     text3 = dateTime.ToString("yyyy-MM-dd");
-                                    awaiter = PortalClient.GetInstance().GetXtreamEpgDataAsync(Entry.Id, text3, CancelToken).GetAwaiter();
+                                    awaiter = PortalClient.GetInstance().LoadEpgDataTableAsync(Entry.Id, text3, CancelToken).GetAwaiter();
                                     next = 1;
                                     break;
                                 case 1:
@@ -256,7 +256,7 @@ namespace belreren.Pages.VideoPlayer
 
                                     dateTime = Today.AddDays(-2.0);
                                     DayBeforeKey = dateTime.ToString("yyyy-MM-dd");
-                                    awaiter = PortalClient.GetInstance().GetXtreamEpgDataAsync(Entry.Id, DayBeforeKey, CancelToken).GetAwaiter();
+                                    awaiter = PortalClient.GetInstance().LoadEpgDataTableAsync(Entry.Id, DayBeforeKey, CancelToken).GetAwaiter();
                                     next = 2;
                                     break;
                                 case 2:
@@ -274,7 +274,7 @@ namespace belreren.Pages.VideoPlayer
 
                                     dateTime = Today.AddDays(-3.0);
                                     OldDayKey = dateTime.ToString("yyyy-MM-dd");
-                                    awaiter = PortalClient.GetInstance().GetXtreamEpgDataAsync(Entry.Id, OldDayKey, CancelToken).GetAwaiter();
+                                    awaiter = PortalClient.GetInstance().LoadEpgDataTableAsync(Entry.Id, OldDayKey, CancelToken).GetAwaiter();
                                     next = 3;
                                     break;
                                 default:
@@ -462,7 +462,7 @@ namespace belreren.Pages.VideoPlayer
             public Visibility PanelVisibility;
         }
 
-        private sealed class MagChannelAddContext
+        private sealed class MagVodCategoryAdder
         {
             public int Index;
             public MagCategory Category;
@@ -492,7 +492,7 @@ namespace belreren.Pages.VideoPlayer
         private sealed class AudioDeviceMenuBuilder
         {
             public string DeviceName;
-            public AudioMenuOwner Owner;
+            public VideoViewHandlers Owner;
 
             internal void AddAudioDeviceItem(AudioDeviceInfo device)
             {
@@ -687,7 +687,7 @@ namespace belreren.Pages.VideoPlayer
         }
 
         [StructLayout(LayoutKind.Auto)]
-        private partial struct EmptyAsyncStateMachine : IAsyncStateMachine
+        private partial struct FavoriteToggleStateMachine : IAsyncStateMachine
         {
             public int State;  // State machine state (kept on state machine instance)
             public AsyncVoidMethodBuilder Builder;  // Async method builder instance (kept on state machine instance)

@@ -26,7 +26,7 @@ namespace belreren.Pages.VideoPlayer;
 
 public partial class LocalPlayer : Page, INotifyPropertyChanged
 {
-    private partial struct EmptyAsyncStateMachine : IAsyncStateMachine
+    private partial struct FavoriteToggleStateMachine : IAsyncStateMachine
     {
         [DebuggerHidden]
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine c)
@@ -203,15 +203,15 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
         public ChannelHolder holder;
     }
 
-    private sealed class CategoryLoader2
+    private sealed class SeriesCategoryLoader
     {
         public LocalPlayer player;
 
         public IList entries;
 
-        public double delay;
+        public double logoSize;
 
-        public Visibility visibility;
+        public Visibility logoVisibility;
 
         [AsyncStateMachine(typeof(CategoryLoopState))]
         internal Task StartLoadingCategories()
@@ -263,14 +263,14 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             public AsyncTaskMethodBuilder builder;
 
-            public CategoryLoader2 owner;
+            public SeriesCategoryLoader owner;
 
             private TaskAwaiter awaiter;
 
             void IAsyncStateMachine.MoveNext()
             {
                 int num = state;
-                CategoryLoader2 loader = owner;
+                SeriesCategoryLoader loader = owner;
                 try
                 {
                     TaskAwaiter loopAwaiter;
@@ -329,7 +329,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             public AsyncTaskMethodBuilder builder;
 
-            public CategoryLoader2 owner;
+            public SeriesCategoryLoader owner;
 
             public int index;
 
@@ -340,7 +340,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             void IAsyncStateMachine.MoveNext()
             {
                 int num = state;
-                CategoryLoader2 loader = owner;
+                SeriesCategoryLoader loader = owner;
                 try
                 {
                     TaskAwaiter addAwaiter;
@@ -392,7 +392,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
 
             public AsyncTaskMethodBuilder builder;
 
-            public CategoryLoader2 owner;
+            public SeriesCategoryLoader owner;
 
             public int index;
 
@@ -403,7 +403,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged
             void IAsyncStateMachine.MoveNext()
             {
                 int num = state;
-                CategoryLoader2 loader = owner;
+                SeriesCategoryLoader loader = owner;
                 try
                 {
                     TaskAwaiter addAwaiter;

@@ -501,7 +501,7 @@ namespace belreren.Pages.VideoPlayer
 
             if (context.Key.IsNullOrEmpty())
             {
-                context.Key = Strings.PackUriLogoFilm;
+                context.Key = Strings.AllCategoriesKey;
             }
 
             if (this.FilterText.Any())
@@ -510,8 +510,8 @@ namespace belreren.Pages.VideoPlayer
             }
 
             var pin = MainWindow.ConfigMng.Instance.Pin;
-            if (pin.Any() && (context.Key == Strings.PackUriLogoFilm ||
-                              categoryName.IndexOfAnyArrayInsensitive(Strings.NameListEntertaiment) != -1))
+            if (pin.Any() && (context.Key == Strings.AllCategoriesKey ||
+                              categoryName.IndexOfAnyArrayInsensitive(Strings.AdultCategoryWords) != -1))
             {
                 var resultPin = await PinDialog.Show(pin, this);
                 if (resultPin != MsgBoxResult.Yes)

@@ -86,13 +86,13 @@ namespace belreren.Pages.VideoPlayer
                 DigClock.Minutes = dateTime.Minute;
                 DigClock.Seconds = dateTime.Second;
 
-                _clockTtimer.Start();
+                _clockTimer.Start();
 
                 GetStoryboardResource<Storyboard>("OpacityUpStoryboard").Clone().Begin(DigClock);
             }
             else
             {
-                _clockTtimer.Stop();
+                _clockTimer.Stop();
 
                 GetStoryboardResource<Storyboard>("OpacityDownStoryboard").Clone().Begin(DigClock);
 

@@ -428,7 +428,7 @@ namespace belreren.Pages.VideoPlayer
                     }
                     else if (category is MagCategory magCategory)
                     {
-                        await Helpers.DispatcherHelper.RunAsyncOnUI(new MagChannelAddContext { Owner = loader, Index = index++, Category = magCategory }.AddVodEntry, DispatcherPriority.Send);
+                        await Helpers.DispatcherHelper.RunAsyncOnUI(new MagVodCategoryAdder { Owner = loader, Index = index++, Category = magCategory }.AddVodEntry, DispatcherPriority.Send);
                     }
                 }
 
@@ -466,7 +466,7 @@ namespace belreren.Pages.VideoPlayer
                     return;
                 }
 
-                await new CategoryLoader2 { player = this, entries = categories, delay = logoSize, visibility = visibility }.StartLoadingCategories();
+                await new SeriesCategoryLoader { player = this, entries = categories, logoSize = logoSize, logoVisibility = visibility }.StartLoadingCategories();
 
                 await Task.Delay(100);
 
@@ -485,7 +485,7 @@ namespace belreren.Pages.VideoPlayer
                 if (entry == null)
                     return;
 
-                var machine = default(EmptyAsyncStateMachine);
+                var machine = default(FavoriteToggleStateMachine);
                 machine.Builder = AsyncVoidMethodBuilder.Create();
                 machine.Owner = this;
                 machine.Entry = entry;
@@ -700,9 +700,9 @@ namespace belreren.Pages.VideoPlayer
                 }
             };
 
-            Videoview.VideoMouseUp += new AudioMenuOwner { Player = this }.HandleRightClick;
+            Videoview.VideoMouseUp += new VideoViewHandlers { Player = this }.HandleRightClick;
 
-            var mouseDownOwner = new AudioMenuOwner { Player = this, Sender = sender };
+            var mouseDownOwner = new VideoViewHandlers { Player = this, Sender = sender };
 
             Videoview.VideoMouseDown += (s, ea) =>
             {
@@ -757,21 +757,21 @@ namespace belreren.Pages.VideoPlayer
                 AutoHideMouse();
             };
 
-            _clockTtimer = new DispatcherTimer(DispatcherPriority.Background)
+            _clockTimer = new DispatcherTimer(DispatcherPriority.Background)
             {
                 Interval = TimeSpan.FromSeconds(1),
                 IsEnabled = false
             };
 
-            _clockTtimer.Tick += (s, ea) =>
+            _clockTimer.Tick += (s, ea) =>
             {
-                _clockTtimer.Stop();
+                _clockTimer.Stop();
                 var dt = DateTime.Now;
                 DigClock.Hours = dt.Hour;
                 DigClock.Minutes = dt.Minute;
                 DigClock.Seconds = dt.Second;
 
-                _clockTtimer.Start();
+                _clockTimer.Start();
             };
 
             if (MainWindow.ConfigMng.Instance.IsDigitalClock)
@@ -784,7 +784,7 @@ namespace belreren.Pages.VideoPlayer
                 var digClockBeginOpacity = GetStoryboardResource<Storyboard>("DigClockBeginOpacity");
                 digClockBeginOpacity.Clone().Begin(DigClock);
                 MenuDigitalClock.IsChecked = true;
-                _clockTtimer.Start();
+                _clockTimer.Start();
             }
 
             var clockAlignment = MainWindow.ConfigMng.Instance.DigitalClockAlignment;
@@ -1089,7 +1089,7 @@ namespace belreren.Pages.VideoPlayer
 
                                     if (!cancelToken.IsCancellationRequested)
                                     {
-                                        await LoadEpg(cancelToken.Token);
+                                        await LoadAccountInfo(cancelToken.Token);
                                         Helpers.DispatcherHelper.CheckBeginInvokeOnUI(RemovePage);
                                     }
                                 }
@@ -1296,13 +1296,13 @@ namespace belreren.Pages.VideoPlayer
                 ChannelName.Text = string.Empty;
 
                 LastUrlType = UrlTypeEnum.Series;
-                var machine = default(OpenStateMachine);
+                var machine = default(SeriesItemSelectedStateMachine);
                 machine.Builder = AsyncTaskMethodBuilder.Create();
                 machine.Player = this;
-                machine.Flags = mode;
-                machine.CategoryName = categoryId;
-                machine.Host = seriesName;
-                machine.Path = seriesId;
+                machine.Mode = mode;
+                machine.CategoryId = categoryId;
+                machine.SeriesName = seriesName;
+                machine.SeriesId = seriesId;
                 machine.State = -1;
                 machine.Builder.Start(ref machine);
                 CategoryText.Visibility = Visibility.Visible;

@@ -42,7 +42,7 @@ namespace belreren.Pages.VideoPlayer
                 this.SearchBoxClear();
             }
             string pin = MainWindow.ConfigMng.Instance.Pin;
-            if (global::libmpv.Extensions.StringExtensions.Any(pin) && (context.ChannelKey == "*" || global::libmpv.Extensions.StringExtensions.IndexOfAnyArrayInsensitive(genreName, Strings.NameListEntertaiment) != -1))
+            if (global::libmpv.Extensions.StringExtensions.Any(pin) && (context.ChannelKey == "*" || global::libmpv.Extensions.StringExtensions.IndexOfAnyArrayInsensitive(genreName, Strings.AdultCategoryWords) != -1))
             {
                 MsgBoxResult msgBoxResult = await PinDialog.Show(pin, this);
                 if (msgBoxResult != MsgBoxResult.Yes)
@@ -166,9 +166,9 @@ namespace belreren.Pages.VideoPlayer
                     Title = this.Category.category_name,
                     Url = null,
                     LogoUrl = null,
-                    LogoSize = this.Owner.delay,
+                    LogoSize = this.Owner.logoSize,
                     Logo = this.Owner.player._fileFolderBitmapLogo,
-                    LogoVisible = this.Owner.visibility,
+                    LogoVisible = this.Owner.logoVisibility,
                     Id = this.Category.category_id.ToString(),
                     Series = null,
                     StreamType = null,
@@ -182,7 +182,7 @@ namespace belreren.Pages.VideoPlayer
 
             public XtreamCategory Category;
 
-            public LocalPlayer.CategoryLoader2 Owner;
+            public LocalPlayer.SeriesCategoryLoader Owner;
         }
 
         private sealed class DroppedFileContext
@@ -230,7 +230,7 @@ namespace belreren.Pages.VideoPlayer
                 PlaylistData playlist;
                 if (this.Player.AccountType == PortalType.UserPass)
                 {
-                    playlist = await XtreamPortalClient.GetInstance().LoadChannelPlaylistAsync(this.Key, this.Player._magCancelToken.Token);
+                    playlist = await XtreamPortalClient.GetInstance().LoadVodPlaylistAsync(this.Key, this.Player._magCancelToken.Token);
                 }
                 else
                 {
@@ -362,9 +362,9 @@ namespace belreren.Pages.VideoPlayer
                     Title = this.Category.title,
                     Url = null,
                     LogoUrl = null,
-                    LogoSize = this.Owner.delay,
+                    LogoSize = this.Owner.logoSize,
                     Logo = this.Owner.player._fileFolderBitmapLogo,
-                    LogoVisible = this.Owner.visibility,
+                    LogoVisible = this.Owner.logoVisibility,
                     Id = null,
                     Series = null,
                     StreamType = this.Category.id,
@@ -378,7 +378,7 @@ namespace belreren.Pages.VideoPlayer
 
             public MagCategory Category;
 
-            public LocalPlayer.CategoryLoader2 Owner;
+            public LocalPlayer.SeriesCategoryLoader Owner;
         }
 
         private sealed partial class DroppedPlaylistLoader

@@ -313,7 +313,7 @@ namespace belreren.Pages.VideoPlayer
                         page._logoCancelToken?.Dispose();
                         page._logoCancelToken = null;
 
-                        page._clockTtimer?.Stop();
+                        page._clockTimer?.Stop();
                         page._contentUpdate?.Stop();
                         page._positionUpdate?.Stop();
                         page._mouseMoveTimer?.Stop();

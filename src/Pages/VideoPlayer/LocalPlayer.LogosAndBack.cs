@@ -22,7 +22,7 @@ namespace belreren.Pages.VideoPlayer
         #region Methods
         private sealed partial class LogoLoaders
         {
-            internal async Task RefreshLogoAsync()
+            internal async Task LoadLiveLogosAsync()
             {
                 if (Player._liveCollectionEntry is { Count: > 0 })
                 {

@@ -90,7 +90,7 @@ namespace belreren.Pages.VideoPlayer
 #pragma warning restore EA4005, CS4014
                         {
                             await LoadRemoteM3U(file, _magCancelToken.Token);
-                            await LoadEpg(_magCancelToken.Token);
+                            await LoadAccountInfo(_magCancelToken.Token);
                             DispatcherHelper.CheckBeginInvokeOnUI(delegate
                             {
                                 if (_magCancelToken.IsCancellationRequested)
@@ -200,7 +200,7 @@ namespace belreren.Pages.VideoPlayer
 
         // The EPG source of a playlist link from an Xtream server (get.php?username=..&password=..) is that server:
         // its player_api.php gives the account (status, expiry, connections) the account button shows.
-        private async Task LoadEpg(CancellationToken token)
+        private async Task LoadAccountInfo(CancellationToken token)
         {
             var source = _remoteM3USource;
             var index = source.IsHttp() ? source.FastIndexOfIgnoreCase("get.php?") : -1;
@@ -253,7 +253,7 @@ namespace belreren.Pages.VideoPlayer
 #pragma warning restore CS4014
                             {
                                 await LoadRemoteM3U(text, _magCancelToken.Token);
-                                await LoadEpg(_magCancelToken.Token);
+                                await LoadAccountInfo(_magCancelToken.Token);
                                 DispatcherHelper.CheckBeginInvokeOnUI(delegate
                                 {
                                     if (_magCancelToken.IsCancellationRequested)
@@ -1050,7 +1050,7 @@ namespace belreren.Pages.VideoPlayer
                 {
                     var startTime = new DateTime(start.Year, start.Month, start.Day, RecSchedule.StartHour, RecSchedule.StartMinute, 0);
                     SchedulerService.ScheduleRecording(startTime,endTime);
-                    RecRemaining.Text = $"{Strings.Time}{startTime.ToString(CultureInfo.InvariantCulture)}";
+                    RecRemaining.Text = $"{Strings.StartPrefix}{startTime.ToString(CultureInfo.InvariantCulture)}";
                     _recTimer.Start();
                     RecRemaining.Visibility = Visibility.Visible;
                 }

@@ -28,7 +28,7 @@ namespace belreren.Pages.VideoPlayer
 {
 	public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConnector
 	{
-		private partial struct OpenStateMachine : IAsyncStateMachine
+		private partial struct SeriesItemSelectedStateMachine : IAsyncStateMachine
 		{
 			void IAsyncStateMachine.MoveNext()
 			{
@@ -50,10 +50,10 @@ namespace belreren.Pages.VideoPlayer
 						{
 							this.Scope = new SeriesLoadScope();
 							this.Scope.owner = this.Player;
-							this.Scope.mode = this.Flags;
-							this.Scope.categoryId = this.CategoryName;
-							this.Scope.seriesName = this.Host;
-							this.Scope.seriesId = this.Path;
+							this.Scope.mode = this.Mode;
+							this.Scope.categoryId = this.CategoryId;
+							this.Scope.seriesName = this.SeriesName;
+							this.Scope.seriesId = this.SeriesId;
 							if (localPlayer._logoCancelToken != null && !localPlayer._logoCancelToken.IsCancellationRequested)
 							{
 								localPlayer._logoCancelToken.Cancel(false);
@@ -62,7 +62,7 @@ namespace belreren.Pages.VideoPlayer
 								{
 									this.State = (num = 0);
 									this.Awaiter = awaiter;
-									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref awaiter, ref this);
+									this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.SeriesItemSelectedStateMachine>(ref awaiter, ref this);
 									return;
 								}
 								awaiter.GetResult();
@@ -99,7 +99,7 @@ namespace belreren.Pages.VideoPlayer
 							{
 								this.State = (num = 1);
 								this.Awaiter = loadAwaiter;
-								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.OpenStateMachine>(ref loadAwaiter, ref this);
+								this.Builder.AwaitUnsafeOnCompleted<TaskAwaiter, LocalPlayer.SeriesItemSelectedStateMachine>(ref loadAwaiter, ref this);
 								return;
 							}
 							loadAwaiter.GetResult();
@@ -137,13 +137,13 @@ namespace belreren.Pages.VideoPlayer
 
 			public LocalPlayer Player;
 
-			public int Flags;
+			public int Mode;
 
-			public string CategoryName;
+			public string CategoryId;
 
-			public string Host;
+			public string SeriesName;
 
-			public string Path;
+			public string SeriesId;
 
 			private LocalPlayer.SeriesLoadScope Scope;
 
@@ -453,9 +453,9 @@ namespace belreren.Pages.VideoPlayer
 			public LocalPlayer.CategoryLoader Owner;
 		}
 
-		private sealed class AudioMenuOwner
+		private sealed class VideoViewHandlers
 		{
-			public AudioMenuOwner()
+			public VideoViewHandlers()
 			{
 			}
 
@@ -789,12 +789,12 @@ namespace belreren.Pages.VideoPlayer
 						{
 							if (context.ChannelKey == "*")
 							{
-								playlistAwaiter = PortalClient.GetInstance().LoadHostPlaylistAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
+								playlistAwaiter = PortalClient.GetInstance().LoadAllChannelsAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
 								nextState = 1;
 							}
 							else
 							{
-								playlistAwaiter = PortalClient.GetInstance().LoadUserPlaylistAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
+								playlistAwaiter = PortalClient.GetInstance().LoadGenreChannelsAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
 								nextState = 2;
 							}
 						}

@@ -30,8 +30,8 @@ namespace belreren.Pages.VideoPlayer
 	{
 		private static async void OpenUrlAsync(M3UEntry m3uEntry, LocalPlayer mp)
 		{
-			if (mp.IsOpeneningUrl) return;
-			mp.IsOpeneningUrl = true;
+			if (mp.IsOpeningUrl) return;
+			mp.IsOpeningUrl = true;
 			mp.IsBuffering = false;
 			mp.ItemSubDownload.IsEnabled = false;
 			mp.AspectMenu.IsEnabled = false;
@@ -412,7 +412,7 @@ namespace belreren.Pages.VideoPlayer
 					mp._playCancelToken.Dispose();
 					mp._playCancelToken = null;
 				}
-				mp.IsOpeneningUrl = false;
+				mp.IsOpeningUrl = false;
 			}
 		}
 	}

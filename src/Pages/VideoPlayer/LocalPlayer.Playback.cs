@@ -272,10 +272,10 @@ public partial class LocalPlayer
 
     public void SearchBoxClear() => FilterText = string.Empty;
 
-    [AsyncStateMachine(typeof(EpgLoadStateMachine2))]
+    [AsyncStateMachine(typeof(EpgTimeTableStateMachine))]
     private void UpdateEpgTimeTable(M3UEntry entry, CancellationToken token)
     {
-        var machine = default(EpgLoadStateMachine2);
+        var machine = default(EpgTimeTableStateMachine);
         machine.MethodBuilder = AsyncVoidMethodBuilder.Create();
         machine.Owner = this;
         machine.Entry = entry;
@@ -296,7 +296,7 @@ public partial class LocalPlayer
         };
         if (url is null || url.IsNullOrEmpty() || (url.IsHttp() && !url.IsValidUrl())) return;
 
-        var play = !IsOpeneningUrl;
+        var play = !IsOpeningUrl;
         switch (collectionEntry.UrlType)
         {
             case UrlTypeEnum.Favorite:

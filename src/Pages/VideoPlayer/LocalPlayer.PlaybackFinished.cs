@@ -14,7 +14,7 @@ namespace belreren.Pages.VideoPlayer
     {
         private async void OnPlaybackFinished(object sender, EventArgs e)
         {
-            if (!IsOpeneningUrl)
+            if (!IsOpeningUrl)
             {
                 _positionUpdate?.Stop();
 
@@ -63,7 +63,7 @@ namespace belreren.Pages.VideoPlayer
                     case UrlTypeEnum.Live:
                         {
                             await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(
-                                loaders.RefreshLogoAsync, DispatcherPriority.Background);
+                                loaders.LoadLiveLogosAsync, DispatcherPriority.Background);
                             break;
                         }
                     case UrlTypeEnum.Vod:

@@ -30,7 +30,7 @@ public partial class LocalPlayer : Page, INotifyPropertyChanged, IComponentConne
             else
             {
                 isSeries = mode >= 3;
-                context.Playlist = await PortalClient.GetInstance().LoadPlaylistWithCredentialsAsync(seriesName, seriesId, categoryId, mode, owner._magCancelToken.Token);
+                context.Playlist = await PortalClient.GetInstance().LoadSeriesPageAsync(seriesName, seriesId, categoryId, mode, owner._magCancelToken.Token);
             }
             await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(context.RunSeriesRefreshAsync, DispatcherPriority.Send);
             if (owner._magCancelToken != null && !owner._magCancelToken.IsCancellationRequested)

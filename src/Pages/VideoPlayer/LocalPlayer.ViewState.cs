@@ -197,7 +197,7 @@ namespace belreren.Pages.VideoPlayer
         }
 
         /// <summary>
-        /// Notes the mouse move and starts the wait that fades the controls and the cursor (AudioMenuOwner).
+        /// Notes the mouse move and starts the wait that fades the controls and the cursor (VideoViewHandlers).
         /// </summary>
         private void ShowHideMouse()
         {
@@ -215,7 +215,7 @@ namespace belreren.Pages.VideoPlayer
         private void AutoHideMouse()
         {
             _mouseMoveTimer.Start();
-            new AudioMenuOwner { Player = this }.UpdateControlsVisibility(this, EventArgs.Empty);
+            new VideoViewHandlers { Player = this }.UpdateControlsVisibility(this, EventArgs.Empty);
         }
 
         /// <summary>

@@ -182,7 +182,7 @@ namespace belreren.Pages.VideoPlayer
             }
         }
 
-        private bool IsOpeneningUrl
+        private bool IsOpeningUrl
         {
             get
             {
@@ -287,7 +287,7 @@ namespace belreren.Pages.VideoPlayer
 
         private DispatcherTimer _streamInfoTimer;
 
-        private DispatcherTimer _clockTtimer;
+        private DispatcherTimer _clockTimer;
 
         private readonly object _screenshotSyncLock = new object();
 
