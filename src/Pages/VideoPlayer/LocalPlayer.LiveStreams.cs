@@ -33,16 +33,16 @@ namespace belreren.Pages.VideoPlayer
                 await Task.Delay(100);
                 this._logoCancelToken = null;
             }
-            if (global::libmpv.Extensions.StringExtensions.IsNullOrEmpty(context.ChannelKey))
+            if (context.ChannelKey.IsNullOrEmpty())
             {
-                context.ChannelKey = "*";
+                context.ChannelKey = Strings.AllCategoriesKey;
             }
-            if (global::libmpv.Extensions.StringExtensions.Any(this.FilterText))
+            if (this.FilterText.Any())
             {
                 this.SearchBoxClear();
             }
             string pin = MainWindow.ConfigMng.Instance.Pin;
-            if (global::libmpv.Extensions.StringExtensions.Any(pin) && (context.ChannelKey == "*" || global::libmpv.Extensions.StringExtensions.IndexOfAnyArrayInsensitive(genreName, Strings.AdultCategoryWords) != -1))
+            if (pin.Any() && (context.ChannelKey == Strings.AllCategoriesKey || genreName.IndexOfAnyArrayInsensitive(Strings.AdultCategoryWords) != -1))
             {
                 MsgBoxResult msgBoxResult = await PinDialog.Show(pin, this);
                 if (msgBoxResult != MsgBoxResult.Yes)
@@ -54,9 +54,9 @@ namespace belreren.Pages.VideoPlayer
                     return;
                 }
             }
-            if (!global::libmpv.Extensions.StringExtensions.IsNullOrEmpty(genreName))
+            if (!genreName.IsNullOrEmpty())
             {
-                this.NotificationMessage = global::libmpv.Extensions.StringExtensions.StringConcat(new string[]
+                this.NotificationMessage = StringExtensions.StringConcat(new string[]
                 {
                     this._playerGenreString,
                     " ",

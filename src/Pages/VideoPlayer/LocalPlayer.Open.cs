@@ -787,7 +787,7 @@ namespace belreren.Pages.VideoPlayer
 						int nextState;
 						if (context.Player.AccountType == PortalType.Mac)
 						{
-							if (context.ChannelKey == "*")
+							if (context.ChannelKey == Strings.AllCategoriesKey)
 							{
 								playlistAwaiter = PortalClient.GetInstance().LoadAllChannelsAsync(context.ChannelKey, context.Player._magCancelToken.Token).GetAwaiter();
 								nextState = 1;
@@ -798,7 +798,7 @@ namespace belreren.Pages.VideoPlayer
 								nextState = 2;
 							}
 						}
-						else if (context.ChannelKey == "*")
+						else if (context.ChannelKey == Strings.AllCategoriesKey)
 						{
 							playlistAwaiter = XtreamPortalClient.GetInstance().LoadLivePlaylistAsync(null, context.Player._magCancelToken.Token).GetAwaiter();
 							nextState = 3;
